@@ -1,0 +1,46 @@
+using System.Collections;
+using Rentetor.Helpers.Coroutines;
+using Rentetor.MetalSlug.TacticMap;
+using Rentetor.MetalSlug.TacticMap.Adrenaline;
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.SpecialActions
+{
+    [CreateAssetMenu(fileName = "WarmingUpEffect", menuName = "MetalSlug/SpecialActions/Effects/WarmingUpEffect")]
+    internal class WarmingUpEffect : SpecialActionEffect
+    {
+        [Header("PWR")]
+        [SerializeField] private int _powerGain = 1;
+        [SerializeField] private string _powerFeedback = "+[AMOUNT] PWR";
+
+        [SerializeField] private int _dodgeGain = 1;
+        [SerializeField] private string _dodgeFeedback = "+[AMOUNT] Dodge";
+
+        [Header("Dodge")] [SerializeField] private ApplyAdrenaline _applyAdrenaline;
+
+        public override EffectDescription GetDescription()
+        {
+            // A zero gain makes Feedback return null, so the text then reads ", +1 Dodge" with an
+            // empty part.
+            return new EffectDescription($"{Feedback(_powerGain, _powerFeedback)}, "
+                                       + $"{Feedback(_dodgeGain, _dodgeFeedback)}");
+        }
+
+        public override IEnumerator Run(SAContext context)
+        {
+            // Dodge is applied before power, and each step waits for its feedback to finish; a
+            // non-positive gain skips its step.
+            if (_dodgeGain > 0) yield return _applyAdrenaline.AddSurgeFeedback(context.user, _dodgeGain, context.ability);
+            if (_powerGain > 0) yield return _applyAdrenaline.AddPower(context.user, _powerGain, context.ability);
+        }
+
+        public override IEnumerator Clean(SAContext context) { return CoroutineHelper.NoWait; }
+
+        private string Feedback(int gain, string format)
+        {
+            // Null rather than an empty string, so the caller can tell that there is no gain.
+            if (gain == 0) return null;
+            return format.Replace("[AMOUNT]", gain.ToCulture());
+        }
+    }
+}
