@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using Rentetor.MetalSlug.Characters;
+using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.SpecialActions;
+using Rentetor.MetalSlug.TacticMap;
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.Example
+{
+    /// <summary>
+    /// Plays the engine's part: builds a small tactic map with two parties, loads the assets of one
+    /// modular special action, and runs it through SpecialActionProxy as the game's flow does,
+    /// ticking the player loop. Prints the map before and after.
+    /// </summary>
+    public static class Program
+    {
+        public static int Main()
+        {
+            var map = new GameObject("TacticMap").AddComponent<TacticMapGraph>();
+            for (int y = 0; y < 5; y++)
+                for (int x = 0; x < 5; x++)
+                    map.AddNode(x, y);
+
+            var players = Deserializer.Load<CharacterParty>();
+            var enemies = Deserializer.Load<CharacterParty>(("_isEnemy", true));
+            var units = new List<CharacterInstance>
+            {
+                Spawn(map, "Marco", players, 10, map.GetNode(1, 1)),
+                Spawn(map, "Rebel", enemies, 6, map.GetNode(1, 4)),
+                Spawn(map, "Rebel Sniper", enemies, 4, map.GetNode(3, 1)),
+            };
+
+            // The action: one target at distance 1 to 3 in a straight line, then face it.
+            var action = Deserializer.Load<SpecialAction>(
+                ("_targettings", new List<SpecialActionTargetting>
+                {
+                    Deserializer.Load<DistanceTargetting>(("_range", new Vector2Int(1, 3)), ("_crossShape", true),
+                        ("_conditions", new List<SpecialActionCondition>())),
+                }),
+                ("_conditions", new List<SpecialActionCondition>()),
+                ("_effects", new List<SpecialActionEffect> { ScriptableObject.CreateInstance<SetDirectionEffect>() }));
+
+            var user = units[0];
+            var target = units[1].CurrentNode;
+            Print("before", units);
+
+            var context = new SAContext(map, user, action);
+            if (!action.CanUse(map, user))
+            {
+                Console.WriteLine($"{user} cannot use the action.");
+                return 1;
+            }
+
+            action.FillRange(context);
+            Console.WriteLine($"{user} aims at {target}: {context.validTargets.Count} valid tiles in range.");
+            if (!context.validTargets.Contains(target) || !action.TryValidateTarget(context, target))
+            {
+                Console.WriteLine($"{target} is refused.");
+                return 1;
+            }
+
+            action.FillAoe(context);
+            PlayerLoop.Run(action.Prepare(context));
+            action.UpdatePreview(context);
+            PlayerLoop.Run(action.Perform(context));
+            PlayerLoop.Run(action.Cleanup(context));
+            PlayerLoop.RunUntilIdle();
+
+            Print("after", units);
+            return 0;
+        }
+
+        static CharacterInstance Spawn(TacticMapGraph map, string name, CharacterParty party, int health, Node node)
+        {
+            var sheet = Deserializer.Load<CharacterSheet>(("_displayName", name), ("_maxHealth", health));
+            var unit = new GameObject(name).AddComponent<CharacterInstance>().Set("_sheet", sheet);
+            unit.SetParty(party);
+            map.AddCharacter(unit, node);
+            return unit;
+        }
+
+        static void Print(string when, List<CharacterInstance> units)
+        {
+            Console.WriteLine($"-- {when}");
+            foreach (var unit in units)
+            {
+                Console.WriteLine($"{unit,-14} tile {unit.CurrentNode,-8} facing {unit.CurrentDirection,-6} health {unit.HP}/{unit.MaxHP}{(unit.Alive ? "" : " (dead)")}");
+            }
+        }
+    }
+}

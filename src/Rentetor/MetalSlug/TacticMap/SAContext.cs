@@ -1,0 +1,90 @@
+using System.Collections.Generic;
+using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.Tools;
+
+namespace Rentetor.MetalSlug.TacticMap
+{
+    /// <summary>
+    /// One use of a special action: who uses it from where, the tiles in range and the valid ones,
+    /// the targets picked so far (in order), the area and the action's state.
+    /// </summary>
+    public class SAContext
+    {
+        public CharacterInstance user;
+        public TacticMapGraph tacticMap;
+        public SpecialActionProxy selectedSpecialAction;
+
+        /// <summary>The tile the action is aimed at: the last target picked.</summary>
+        public Node targetNode;
+        /// <summary>The unit on targetNode, if any.</summary>
+        public CharacterInstance characterTarget;
+
+        public readonly List<Node> range = new List<Node>();
+        public readonly List<Node> validTargets = new List<Node>();
+        public readonly List<Node> aoe = new List<Node>();
+
+        /// <summary>Set once every target is picked and the action is confirmed.</summary>
+        public bool validated;
+        public bool isRunning;
+        public bool hasBeenRun;
+
+        private readonly List<Node> _targetsQueue = new List<Node>();
+        private Node _origin;
+
+        public SAContext(TacticMapGraph tacticMap, CharacterInstance user, SpecialActionProxy selectedSpecialAction)
+        {
+            this.tacticMap = tacticMap;
+            this.selectedSpecialAction = selectedSpecialAction;
+            SetUser(user);
+        }
+
+        /// <summary>The tile the action starts from: the user's tile when it was given the action.</summary>
+        public Node Origin => _origin;
+
+        public int QueueCount => _targetsQueue.Count;
+        public bool EmptyQueue => _targetsQueue.Count == 0;
+        public Node LastQueued => EmptyQueue ? null : _targetsQueue[_targetsQueue.Count - 1];
+
+        public void SetUser(CharacterInstance newUser)
+        {
+            user = newUser;
+            _origin = newUser?.CurrentNode;
+        }
+
+        public void EnqueueTarget(Node target)
+        {
+            _targetsQueue.Add(target);
+            targetNode = target;
+            tacticMap.TryFindCharacterOnNode(target, out characterTarget);
+        }
+
+        /// <summary>Removes the last target; targetNode falls back to the one before it.</summary>
+        public Node PopTarget()
+        {
+            if (EmptyQueue) return null;
+            var last = LastQueued;
+            _targetsQueue.RemoveAt(_targetsQueue.Count - 1);
+            targetNode = LastQueued;
+            characterTarget = null;
+            if (targetNode != null) tacticMap.TryFindCharacterOnNode(targetNode, out characterTarget);
+            return last;
+        }
+
+        public void ClearQueue()
+        {
+            _targetsQueue.Clear();
+            targetNode = null;
+            characterTarget = null;
+        }
+
+        public bool HasTargetInQueue(Node node) => _targetsQueue.Contains(node);
+
+        /// <summary>The target picked at that index, or null.</summary>
+        public Node GetQueuedTarget(int index) => index >= 0 && index < _targetsQueue.Count ? _targetsQueue[index] : null;
+
+        /// <summary>The target picked at that index, or the action's origin when there is none.</summary>
+        public Node GetQueuedTargetOrBase(int index) => GetQueuedTarget(index) ?? Origin;
+
+        public PoolableList<Node> PoolTargetsInQueue(out List<Node> targets) => _targetsQueue.Pool(out targets);
+    }
+}

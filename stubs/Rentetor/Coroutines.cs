@@ -1,0 +1,76 @@
+// Stand-in for the studio's toolkit (Rentetor.Helpers.Coroutines, Rentetor.Tools.Tick): coroutine
+// helpers over the engine stand-in's player loop.
+using System.Collections;
+using System.Collections.Generic;
+using Rentetor.Tools;
+using UnityEngine;
+
+namespace Rentetor.Helpers.Coroutines
+{
+    /// <summary>A started routine; yielding it waits until it ends.</summary>
+    public class WaitForRentetorCoroutine : CustomYieldInstruction
+    {
+        readonly Coroutine _coroutine;
+
+        public WaitForRentetorCoroutine(IEnumerator routine) => _coroutine = PlayerLoop.Start(routine);
+
+        public bool IsRunning => !_coroutine.IsDone;
+        public bool IsStopped => _coroutine.Stopped;
+        public override bool keepWaiting => IsRunning;
+
+        public void Stop() => PlayerLoop.Stop(_coroutine);
+    }
+
+    public static class CoroutineHelper
+    {
+        /// <summary>A routine that ends at once.</summary>
+        public static IEnumerator NoWait => Empty();
+
+        static IEnumerator Empty() { yield break; }
+
+        public static WaitForRentetorCoroutine StartCoroutine(IEnumerator routine) => new WaitForRentetorCoroutine(routine);
+
+        public static WaitForRentetorCoroutine StartCoroutine(this IEnumerator routine, bool _ = false) => new WaitForRentetorCoroutine(routine);
+
+        public static void Start(IEnumerator routine) => PlayerLoop.Start(routine);
+
+        public static WaitForRentetorCoroutine StartAndAddRoutine(IEnumerator routine, List<WaitForRentetorCoroutine> routines)
+        {
+            var started = StartCoroutine(routine);
+            routines.Add(started);
+            return started;
+        }
+
+        /// <summary>Waits until every routine of the list has ended.</summary>
+        public static IEnumerator WaitForRoutines(List<WaitForRentetorCoroutine> routines)
+        {
+            foreach (var routine in routines.ToArray())
+            {
+                while (routine != null && routine.IsRunning) yield return null;
+            }
+        }
+
+        public static PoolableList<WaitForRentetorCoroutine> PoolRoutinesContainer(out List<WaitForRentetorCoroutine> routines)
+            => PoolableList<WaitForRentetorCoroutine>.Pool(out routines);
+
+        public static bool IsNullOrStopped(this WaitForRentetorCoroutine routine) => routine == null || !routine.IsRunning;
+
+        public static void SafeStopIfRunning(this WaitForRentetorCoroutine routine)
+        {
+            if (routine != null && routine.IsRunning) routine.Stop();
+        }
+    }
+}
+
+namespace Rentetor.Tools
+{
+    public static class Tick
+    {
+        public const float FrameDuration = 1f / 60f;
+
+        public static IEnumerator WaitForFrames(int frames)
+        {
+            for (int i = 0; i < frames; i++) yield return null;
+        }
+    }
+}

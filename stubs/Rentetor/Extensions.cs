@@ -1,0 +1,35 @@
+// Stand-in for the studio's toolkit (Rentetor): null checks that honour the engine's fake
+// null, and the collection and range helpers the game's files call.
+using System.Collections.Generic;
+using System.Globalization;
+using UnityEngine;
+
+namespace Rentetor
+{
+    public static class ObjectExtensions
+    {
+        /// <summary>True for a null reference and for a destroyed engine object.</summary>
+        public static bool IsNull(this object obj) => obj == null || (obj is Object o && o == null);
+        public static bool IsNotNull(this object obj) => !obj.IsNull();
+
+        public static bool IsNullOrEmpty<T>(this ICollection<T> collection) => collection == null || collection.Count == 0;
+        public static bool IsNullOrEmpty(this string text) => string.IsNullOrEmpty(text);
+        public static bool IsNullOrWhitespace(this string text) => string.IsNullOrWhiteSpace(text);
+
+        public static string ToCulture(this int value) => value.ToString(CultureInfo.CurrentCulture);
+        public static string ToCulture(this float value) => value.ToString(CultureInfo.CurrentCulture);
+
+        /// <summary>Inclusive on both ends: x is the minimum, y the maximum.</summary>
+        public static bool IsInRange(this Vector2Int range, int value) => value >= range.x && value <= range.y;
+
+        public static void RemoveRange<T>(this List<T> list, IEnumerable<T> items)
+        {
+            foreach (var item in items) list.Remove(item);
+        }
+
+        public static void SafeSetGameobjectActive(this Component component, bool active)
+        {
+            if (component.IsNotNull() && component.gameObject != null) component.gameObject.SetActive(active);
+        }
+    }
+}

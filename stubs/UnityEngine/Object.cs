@@ -1,0 +1,164 @@
+// Stand-in for the Unity engine (UnityEngine): objects, assets and the scene's components, as far
+// as the game's files call them. Destroyed objects compare equal to null, as in the engine.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Object
+    {
+        static readonly List<Object> s_live = new List<Object>();
+
+        bool _destroyed;
+
+        public Object() { lock (s_live) s_live.Add(this); }
+
+        public string name { get; set; }
+
+        public static bool operator ==(Object a, Object b)
+        {
+            bool aNull = ReferenceEquals(a, null) || a._destroyed;
+            bool bNull = ReferenceEquals(b, null) || b._destroyed;
+            if (aNull || bNull) return aNull && bNull;
+            return ReferenceEquals(a, b);
+        }
+
+        public static bool operator !=(Object a, Object b) => !(a == b);
+        public static implicit operator bool(Object o) => o != null;
+        public override bool Equals(object other) => other is Object o ? this == o : other == null && this == null;
+        public override int GetHashCode() => base.GetHashCode();
+        public override string ToString() => name ?? GetType().Name;
+
+        public static void Destroy(Object obj)
+        {
+            if (ReferenceEquals(obj, null)) return;
+            obj._destroyed = true;
+            lock (s_live) s_live.Remove(obj);
+            if (obj is GameObject go)
+                foreach (var component in go.Components) Destroy(component);
+        }
+
+        public static T Instantiate<T>(T original) where T : Object
+        {
+            var copy = (T)original.MemberwiseClone();
+            copy._destroyed = false;
+            lock (s_live) s_live.Add(copy);
+            copy.name = original.name + "(Clone)";
+            if (copy is GameObject go) go.CloneComponents((GameObject)(Object)original);
+            return copy;
+        }
+
+        public static T FindObjectOfType<T>() where T : Object
+        {
+            lock (s_live)
+            {
+                foreach (var obj in s_live)
+                    if (obj is T found && !found._destroyed) return found;
+            }
+            return null;
+        }
+    }
+
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
+
+        public static ScriptableObject CreateInstance(Type type)
+        {
+            var instance = (ScriptableObject)Activator.CreateInstance(type, true);
+            instance.name = type.Name;
+            return instance;
+        }
+    }
+
+    public class Component : Object
+    {
+        public GameObject gameObject { get; internal set; }
+        public Transform transform => gameObject?.transform;
+        public T GetComponent<T>() => gameObject != null ? gameObject.GetComponent<T>() : default;
+    }
+
+    public class Behaviour : Component
+    {
+        public bool enabled { get; set; } = true;
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+    }
+
+    public class Transform : Component
+    {
+        public Vector3 position { get; set; }
+        public Vector3 localPosition { get => position; set => position = value; }
+        public Vector3 localScale { get; set; } = Vector3.one;
+        public Transform parent { get; set; }
+        public void SetParent(Transform p) => parent = p;
+    }
+
+    public sealed class GameObject : Object
+    {
+        internal List<Component> Components = new List<Component>();
+
+        public GameObject() : this("GameObject") { }
+
+        public GameObject(string name)
+        {
+            this.name = name;
+            transform = AddComponent<Transform>();
+        }
+
+        public Transform transform { get; private set; }
+        public bool activeSelf { get; private set; } = true;
+        public bool activeInHierarchy => activeSelf;
+        public GameObject gameObject => this;
+
+        public void SetActive(bool value) => activeSelf = value;
+
+        public T AddComponent<T>() where T : Component, new()
+        {
+            var component = new T { gameObject = this };
+            component.name = name;
+            Components.Add(component);
+            return component;
+        }
+
+        public T GetComponent<T>()
+        {
+            foreach (var component in Components)
+                if (component is T found && component != null) return found;
+            return default;
+        }
+
+        internal void CloneComponents(GameObject original)
+        {
+            var copies = new List<Component>();
+            foreach (var component in original.Components)
+            {
+                var copy = Instantiate(component);
+                copy.gameObject = this;
+                copies.Add(copy);
+                if (copy is Transform t) transform = t;
+            }
+            Components = copies;
+        }
+    }
+
+    public class Renderer : Component
+    {
+        public int sortingOrder { get; set; }
+        public string sortingLayerName { get; set; }
+        public bool enabled { get; set; } = true;
+    }
+
+    public class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+        public Color color { get; set; } = Color.white;
+        public bool flipX { get; set; }
+    }
+
+    public class Sprite : Object
+    {
+    }
+}

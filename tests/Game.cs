@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+using Rentetor.MetalSlug.Characters;
+using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Rentetor.MetalSlug.Tests
+{
+    /// <summary>
+    /// A small tactic map and its two parties, built as the level loader would, and the game's
+    /// flow for one special action, ticking the player loop as the engine does.
+    /// </summary>
+    public class Game
+    {
+        public readonly TacticMapGraph Map = new GameObject("TacticMap").AddComponent<TacticMapGraph>();
+        public readonly CharacterParty Players = Deserializer.Load<CharacterParty>();
+        public readonly CharacterParty Enemies = Deserializer.Load<CharacterParty>(("_isEnemy", true));
+
+        /// <summary>A width x height ground map; altitudes[y][x], when given, raises tiles.</summary>
+        public Game(int width = 5, int height = 5, int[][] altitudes = null)
+        {
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                    Map.AddNode(x, y, altitudes?[y][x] ?? 0);
+        }
+
+        public Node this[int x, int y] => Map.GetNode(x, y);
+
+        public CharacterInstance Unit(string name, int x, int y, bool enemy = false, int health = 10, CharacterSheet sheet = null)
+        {
+            sheet ??= Deserializer.Load<CharacterSheet>(("_displayName", name), ("_maxHealth", health));
+            var unit = new GameObject(name).AddComponent<CharacterInstance>().Set("_sheet", sheet);
+            unit.SetParty(enemy ? Enemies : Players);
+            Map.AddCharacter(unit, this[x, y]);
+            return unit;
+        }
+
+        /// <summary>
+        /// Uses the action as the game's flow does: checks that the unit can use it, picks each
+        /// target in turn (refilling the range before each), fills the area, then Prepare, the
+        /// preview, Perform and Cleanup. Returns null where the flow stops: the unit cannot use
+        /// the action, or a target is out of range or refused.
+        /// </summary>
+        public SAContext Use(SpecialActionProxy action, CharacterInstance user, params Node[] targets)
+        {
+            var context = new SAContext(Map, user, action);
+            if (!action.CanUse(Map, user)) return null;
+
+            foreach (var target in targets)
+            {
+                action.FillRange(context);
+                if (!context.validTargets.Contains(target)) return null;
+                if (action.TryValidateTarget(context, target)) break;
+            }
+            if (!context.validated) return null;
+
+            action.FillAoe(context);
+            PlayerLoop.Run(action.Prepare(context));
+            action.UpdatePreview(context);
+            PlayerLoop.Run(action.Perform(context));
+            PlayerLoop.Run(action.Cleanup(context));
+            PlayerLoop.RunUntilIdle();
+            return context;
+        }
+
+        /// <summary>The tiles in range for the action's next target, after the targets already picked.</summary>
+        public List<Node> Range(SpecialActionProxy action, CharacterInstance user, params Node[] picked)
+        {
+            var context = new SAContext(Map, user, action);
+            foreach (var target in picked)
+            {
+                action.FillRange(context);
+                action.TryValidateTarget(context, target);
+            }
+            action.FillRange(context);
+            return new List<Node>(context.range);
+        }
+    }
+}
