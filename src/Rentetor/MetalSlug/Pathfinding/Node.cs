@@ -22,6 +22,8 @@ namespace Rentetor.MetalSlug.Pathfinding
         public int y => Coordinates.y;
         public int z => Coordinates.z;
         public int Altitude { get; set; }
+        /// <summary>A path modifier: set by PathFactory.ComputeGraph while something stands in the way.</summary>
+        public bool Blocked { get; set; }
         public Vector2Int Coordinates2D => new Vector2Int(x, y);
 
         /// <summary>World position of the tile's floor, on an isometric grid.</summary>

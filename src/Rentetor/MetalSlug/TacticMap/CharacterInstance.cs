@@ -1,3 +1,4 @@
+using System.Collections;
 using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.Pathfinding;
 using UnityEngine;
@@ -13,13 +14,17 @@ namespace Rentetor.MetalSlug.TacticMap
 
         private TacticMapGraph _graph;
         private Node _currentNode;
+        private Node _simulatedNode;
         private EDirection _currentDirection = EDirection.Down;
         private int _hp = -1;
 
         public CharacterSheet Sheet => _sheet;
         public CharacterParty Party => _party;
         public TacticMapGraph Graph => _graph;
-        public Node CurrentNode => _currentNode;
+        /// <summary>The unit's tile, or the one it is previewed on while a simulation runs.</summary>
+        public Node CurrentNode => _simulatedNode ?? _currentNode;
+        /// <summary>The tile the unit is previewed on, or null when it is not simulated.</summary>
+        public Node SimulatedNode => _simulatedNode;
         public EDirection CurrentDirection => _currentDirection;
 
         public CharacterInstanceView View
@@ -54,8 +59,36 @@ namespace Rentetor.MetalSlug.TacticMap
         public void SetNode(Node node)
         {
             _currentNode = node;
+            _simulatedNode = null;
             if (node != null) transform.position = node.ElevatedPosition;
         }
+
+        /// <summary>
+        /// Previews the unit on a node (its own node ends the preview): CurrentNode reads it, but
+        /// the map still finds the unit on its real tile and it is not drawn elsewhere.
+        /// </summary>
+        public void SimulateNode(Node node) => _simulatedNode = node == _currentNode ? null : node;
+
+        /// <summary>
+        /// Walks the path node after node, facing each step, and ends on its target. The walk
+        /// animation is a stand-in: the unit is placed at once.
+        /// </summary>
+        public IEnumerator SetPath(PathContext path)
+        {
+            if (path == null || path.Target == null) yield break;
+            OnBeforeMovement(path);
+            for (int i = 1; i < path.Nodes.Count; i++)
+            {
+                SetDirection(path.Nodes[i - 1].DirectionToNotAligned(path.Nodes[i]));
+                transform.position = path.Nodes[i].ElevatedPosition;
+            }
+            SetNode(path.Target);
+            SetDirection(path.GetFinalDirection());
+            yield return OnAfterMovement(path);
+        }
+
+        protected virtual void OnBeforeMovement(PathContext path) { }
+        protected virtual IEnumerator OnAfterMovement(PathContext path) { yield break; }
 
         public void SetDirection(EDirection direction)
         {

@@ -45,6 +45,13 @@ namespace Rentetor.MetalSlug.TacticMap
             character.SetNode(node);
         }
 
+        /// <summary>Takes off the path modifiers a PathFactory set on the tiles.</summary>
+        public void ClearPathModifiers()
+        {
+            foreach (var node in _nodes.Values) node.Blocked = false;
+            foreach (var node in ExtendGraph.Nodes) node.Blocked = false;
+        }
+
         public bool TryGetEntityOnNode(Node node, out IEntity entity)
         {
             foreach (var candidate in _entities)
