@@ -1,3 +1,5 @@
+using System;
+using System.Collections;
 using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.Pathfinding;
 using UnityEngine;
@@ -72,6 +74,83 @@ namespace Rentetor.MetalSlug.TacticMap
         public bool IsOnNode(Node node) => _currentNode != null && _currentNode == node;
 
         public bool IsEnemy() => _party != null && _party.IsEnemy;
+
+        // Animation: the view is a stand-in whose routines end at once but keep what was asked.
+
+        /// <summary>Plays the animation once, facing the direction (None keeps the facing).</summary>
+        public IEnumerator PlayAnim(string anim, EDirection direction = EDirection.None, string next = null, bool cancelIdle = true, bool showShadow = false)
+        {
+            if (showShadow) View.HideShadow(false);
+            return View.PlayAnimRoutine(anim, direction, next);
+        }
+
+        public IEnumerator PlayAnimThenIdle(string anim, EDirection direction = EDirection.None) => View.PlayAnimRoutine(anim, direction, CharacterInstanceView.IdleAnimation);
+
+        public IEnumerator PlayAnimThenLoop(string anim, string loop, EDirection direction = EDirection.None)
+        {
+            yield return View.PlayAnimRoutine(anim, direction);
+            View.PlayLoop(loop, direction);
+        }
+
+        public IEnumerator PlayAnimThenHide(string anim, EDirection direction = EDirection.None)
+        {
+            yield return View.PlayAnimRoutine(anim, direction);
+            View.Hide();
+        }
+
+        /// <summary>Plays the animation facing the node.</summary>
+        public IEnumerator PlayAnimTowards(string anim, Node target, string next = null, bool cancelIdle = true)
+            => PlayAnim(anim, _currentNode != null && target != null ? _currentNode.DirectionToNotAligned(target) : EDirection.None, next, cancelIdle);
+
+        public IEnumerator PlayAnimTowards(string anim, CharacterInstance target, string next = null, bool cancelIdle = true)
+            => PlayAnimTowards(anim, target != null ? target.CurrentNode : null, next, cancelIdle);
+
+        public void PlayIdle(EDirection direction = EDirection.None) => View.ResetDirection(direction);
+
+        public void LoopAnim(string anim, EDirection direction = EDirection.None) => View.PlayLoop(anim, direction);
+
+        public IEnumerator PlayHit(EDirection direction, string hitType = null) => View.PlayAnimRoutine("hit", direction, CharacterInstanceView.IdleAnimation);
+
+        public IEnumerator PlayDeath(EDirection direction, string hitType = null, ECanRevive canRevive = default) => View.PlayAnimRoutine("death", direction);
+
+        public IEnumerator PlayRevive() => View.PlayAnimRoutine("revive", EDirection.None, CharacterInstanceView.IdleAnimation);
+
+        /// <summary>Fades the unit in or out; the stand-in does it at once.</summary>
+        public IEnumerator Show(float fadeDuration, bool show)
+        {
+            if (show) View.Show();
+            else View.Hide();
+            yield break;
+        }
+
+        public void ShowShadow(bool show, bool async = false) => View.HideShadow(!show);
+
+        /// <summary>Hides the unit's shadow until disposed.</summary>
+        public HideShadow HideShadowScope(bool async = false, bool state = true) => new HideShadow(this, state);
+
+        public void SkipFrames(int frames) => View.SkipFrames(frames);
+
+        /// <summary>Slides the unit onto the node's position (the stand-in gets there at once).</summary>
+        public IEnumerator LerpTo(Node target, float duration)
+        {
+            if (target != null) transform.position = target.ElevatedPosition;
+            yield break;
+        }
+
+        public readonly struct HideShadow : IDisposable
+        {
+            private readonly CharacterInstance _unit;
+            private readonly bool _wasVisible;
+
+            public HideShadow(CharacterInstance unit, bool hide)
+            {
+                _unit = unit;
+                _wasVisible = unit.View.ShadowVisible;
+                if (hide) unit.View.HideShadow(true);
+            }
+
+            public void Dispose() => _unit?.View.HideShadow(!_wasVisible);
+        }
 
         public override string ToString() => _sheet != null ? _sheet.DisplayName : name;
     }
