@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using Rentetor.MetalSlug.Abilities;
+using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.Pathfinding;
 using UnityEngine;
@@ -15,6 +18,13 @@ namespace Rentetor.MetalSlug.TacticMap
         private Node _currentNode;
         private EDirection _currentDirection = EDirection.Down;
         private int _hp = -1;
+
+        // Abilities given or cancelled on top of the sheet's, counted so overrides can nest.
+        private readonly Dictionary<Ability, int> _addedAbilities = new Dictionary<Ability, int>();
+        private readonly Dictionary<Ability, int> _cancelledAbilities = new Dictionary<Ability, int>();
+        // Statuses and the turns they have left.
+        private readonly Dictionary<Status, int> _statuses = new Dictionary<Status, int>();
+        private readonly Dictionary<Status, CharacterInstance> _statusSources = new Dictionary<Status, CharacterInstance>();
 
         public CharacterSheet Sheet => _sheet;
         public CharacterParty Party => _party;
@@ -72,6 +82,106 @@ namespace Rentetor.MetalSlug.TacticMap
         public bool IsOnNode(Node node) => _currentNode != null && _currentNode == node;
 
         public bool IsEnemy() => _party != null && _party.IsEnemy;
+
+        #region Abilities
+        /// <summary>Whether the unit has the ability: from its sheet or added, and not cancelled.</summary>
+        public bool HasAbility(Ability ability)
+        {
+            if (ability == null || _cancelledAbilities.ContainsKey(ability)) return false;
+            if (_addedAbilities.ContainsKey(ability)) return true;
+            return _sheet != null && Contains(_sheet.Abilities, ability);
+        }
+
+        public bool HasAnyAbility(IEnumerable<Ability> abilities)
+        {
+            if (abilities == null) return false;
+            foreach (var ability in abilities)
+                if (HasAbility(ability)) return true;
+            return false;
+        }
+
+        /// <summary>Gives the ability (activate) or takes back one given before (!activate).</summary>
+        public void AddAbility(Ability ability, bool activate = true) => Count(_addedAbilities, ability, activate);
+
+        /// <summary>Hides an ability the unit has (activate) or gives it back (!activate).</summary>
+        public void CancelAbility(Ability ability, bool activate = true) => Count(_cancelledAbilities, ability, activate);
+
+        private static void Count(Dictionary<Ability, int> counts, Ability ability, bool add)
+        {
+            if (ability == null) return;
+            counts.TryGetValue(ability, out int count);
+            count += add ? 1 : -1;
+            if (count > 0) counts[ability] = count;
+            else counts.Remove(ability);
+        }
+
+        private static bool Contains(IReadOnlyList<Ability> abilities, Ability ability)
+        {
+            for (int i = 0; i < abilities.Count; i++)
+                if (abilities[i] == ability) return true;
+            return false;
+        }
+        #endregion
+
+        #region Statuses
+        public bool HasStatus(Status status) => status != null && _statuses.ContainsKey(status);
+
+        public bool HasAnyStatus(IEnumerable<Status> statuses)
+        {
+            if (statuses == null) return false;
+            foreach (var status in statuses)
+                if (HasStatus(status)) return true;
+            return false;
+        }
+
+        /// <summary>Turns the status has left on the unit, 0 when it has none.</summary>
+        public int GetStatusDuration(Status status) => status != null && _statuses.TryGetValue(status, out int turns) ? turns : 0;
+
+        /// <summary>The unit that gave the status, if any.</summary>
+        public CharacterInstance GetStatusSource(Status status) => status != null && _statusSources.TryGetValue(status, out var source) ? source : null;
+
+        /// <summary>Gives the status for that many turns; a status already there keeps the longer duration.</summary>
+        public void AddStatus(Status status, int turns)
+        {
+            if (status == null || turns <= 0) return;
+            _statuses[status] = Mathf.Max(turns, GetStatusDuration(status));
+        }
+
+        /// <summary>Gives the status for its default duration (toggle) or takes it off (!toggle).</summary>
+        public void AddStatus(Status status, bool toggle)
+        {
+            if (toggle) AddStatus(status, status != null ? Mathf.Max(1, status.DefaultDuration) : 0);
+            else RemoveStatus(status);
+        }
+
+        /// <summary>Gives the status for its default duration, from that unit.</summary>
+        public void AddStatus(CharacterInstance source, Status status)
+        {
+            if (status == null) return;
+            AddStatus(status, true);
+            _statusSources[status] = source;
+        }
+
+        public void RemoveStatus(Status status)
+        {
+            if (status == null) return;
+            _statuses.Remove(status);
+            _statusSources.Remove(status);
+        }
+        #endregion
+
+        #region Characteristics
+        /// <summary>The sheet's value of the characteristic, before modifiers.</summary>
+        public int GetBaseCharacteristicValue(Characteristic characteristic)
+            => _sheet != null ? _sheet.GetBaseValue(characteristic) : characteristic != null ? characteristic.DefaultValue : 0;
+
+        /// <summary>The unit's value of the characteristic: its base plus its modifiers, within the characteristic's bounds.</summary>
+        public int GetCharacteristicValue(Characteristic characteristic)
+        {
+            if (characteristic == null) return 0;
+            return characteristic.Clamp(GetBaseCharacteristicValue(characteristic));
+        }
+        #endregion
 
         public override string ToString() => _sheet != null ? _sheet.DisplayName : name;
     }

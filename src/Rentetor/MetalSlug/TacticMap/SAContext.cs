@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.Tools;
 
@@ -13,6 +14,8 @@ namespace Rentetor.MetalSlug.TacticMap
         public CharacterInstance user;
         public TacticMapGraph tacticMap;
         public SpecialActionProxy selectedSpecialAction;
+        /// <summary>The ability the action comes from, if any: its feedbacks name it.</summary>
+        public Ability ability;
 
         /// <summary>The tile the action is aimed at: the last target picked.</summary>
         public Node targetNode;
