@@ -4,6 +4,7 @@ using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.SpecialActions;
 using Rentetor.MetalSlug.TacticMap;
+using Rentetor.MetalSlug.TacticMap.Flow;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.Example
@@ -24,6 +25,7 @@ namespace Rentetor.MetalSlug.Example
 
             var players = Deserializer.Load<CharacterParty>();
             var enemies = Deserializer.Load<CharacterParty>(("_isEnemy", true));
+            var flow = new GameObject("Flow").AddComponent<TacticMapFlowManager>().Set("_tacticMap", map).Set("_playerParty", players);
             var units = new List<CharacterInstance>
             {
                 Spawn(map, "Marco", players, 10, map.GetNode(1, 1)),
@@ -60,11 +62,7 @@ namespace Rentetor.MetalSlug.Example
                 return 1;
             }
 
-            action.FillAoe(context);
-            PlayerLoop.Run(action.Prepare(context));
-            action.UpdatePreview(context);
-            PlayerLoop.Run(action.Perform(context));
-            PlayerLoop.Run(action.Cleanup(context));
+            PlayerLoop.Run(flow.PerformSpecialAction(context));
             PlayerLoop.RunUntilIdle();
 
             Print("after", units);

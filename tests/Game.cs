@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap;
+using Rentetor.MetalSlug.TacticMap.Flow;
 using UnityEngine;
 using Xunit;
 
@@ -18,6 +19,7 @@ namespace Rentetor.MetalSlug.Tests
         public readonly TacticMapGraph Map = new GameObject("TacticMap").AddComponent<TacticMapGraph>();
         public readonly CharacterParty Players = Deserializer.Load<CharacterParty>();
         public readonly CharacterParty Enemies = Deserializer.Load<CharacterParty>(("_isEnemy", true));
+        public readonly TacticMapFlowManager Flow;
 
         /// <summary>A width x height ground map; altitudes[y][x], when given, raises tiles.</summary>
         public Game(int width = 5, int height = 5, int[][] altitudes = null)
@@ -25,6 +27,7 @@ namespace Rentetor.MetalSlug.Tests
             for (int y = 0; y < height; y++)
                 for (int x = 0; x < width; x++)
                     Map.AddNode(x, y, altitudes?[y][x] ?? 0);
+            Flow = new GameObject("Flow").AddComponent<TacticMapFlowManager>().Set("_tacticMap", Map).Set("_playerParty", Players);
         }
 
         public Node this[int x, int y] => Map.GetNode(x, y);
@@ -40,9 +43,9 @@ namespace Rentetor.MetalSlug.Tests
 
         /// <summary>
         /// Uses the action as the game's flow does: checks that the unit can use it, picks each
-        /// target in turn (refilling the range before each), fills the area, then Prepare, the
-        /// preview, Perform and Cleanup. Returns null where the flow stops: the unit cannot use
-        /// the action, or a target is out of range or refused.
+        /// target in turn (refilling the range before each), then has the flow perform it.
+        /// Returns null where the flow stops: the unit cannot use the action, or a target is out
+        /// of range or refused.
         /// </summary>
         public SAContext Use(SpecialActionProxy action, CharacterInstance user, params Node[] targets)
         {
@@ -57,11 +60,7 @@ namespace Rentetor.MetalSlug.Tests
             }
             if (!context.validated) return null;
 
-            action.FillAoe(context);
-            PlayerLoop.Run(action.Prepare(context));
-            action.UpdatePreview(context);
-            PlayerLoop.Run(action.Perform(context));
-            PlayerLoop.Run(action.Cleanup(context));
+            PlayerLoop.Run(Flow.PerformSpecialAction(context));
             PlayerLoop.RunUntilIdle();
             return context;
         }

@@ -11,6 +11,7 @@ namespace Rentetor.MetalSlug.TacticMap
     {
         readonly Dictionary<Vector3Int, Node> _nodes = new Dictionary<Vector3Int, Node>();
         readonly List<IEntity> _entities = new List<IEntity>();
+        readonly List<CharacterInstance> _specialActionUsersThisTurn = new List<CharacterInstance>();
         ExtendedGraph _extendGraph;
 
         public IEnumerable<Node> Nodes => _nodes.Values;
@@ -74,5 +75,11 @@ namespace Rentetor.MetalSlug.TacticMap
             character = null;
             return false;
         }
+
+        public void RecordSpecialActionUse(CharacterInstance user) => _specialActionUsersThisTurn.Add(user);
+
+        public bool HasUsedSpecialActionThisTurn(CharacterInstance user) => _specialActionUsersThisTurn.Contains(user);
+
+        public void ClearSpecialActionsUsedThisTurn() => _specialActionUsersThisTurn.Clear();
     }
 }

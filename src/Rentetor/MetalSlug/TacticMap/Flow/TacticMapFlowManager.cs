@@ -1,0 +1,88 @@
+using System.Collections;
+using System.Collections.Generic;
+using Rentetor.MetalSlug.TacticMap.SpecialActions;
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.TacticMap.Flow
+{
+    /// <summary>
+    /// The level's flow: its map, the turn count, the player's units as they join and leave, and
+    /// what runs after a special action (its post processors) and at the level's end (the flow post
+    /// processors).
+    /// </summary>
+    public class TacticMapFlowManager : MonoBehaviour
+    {
+        [SerializeField] private TacticMapGraph _tacticMap;
+        [SerializeField] private CharacterParty _playerParty;
+        [SerializeField] private List<SpecialActionPostProcessor> _specialActionPostProcessors = new List<SpecialActionPostProcessor>();
+        [SerializeField] private List<FlowPostProcessor> _flowPostProcessors = new List<FlowPostProcessor>();
+
+        private int _turns = 1;
+
+        public TacticMapGraph TacticMap => _tacticMap;
+        /// <summary>The current turn, from 1.</summary>
+        public int Turns => _turns;
+
+        public void NewTurn()
+        {
+            _turns++;
+            _tacticMap.ClearSpecialActionsUsedThisTurn();
+        }
+
+        /// <summary>A unit joins the player's party and stands on the map at its node.</summary>
+        public IEnumerator AddPlayerCharacter(CharacterInstance unit)
+        {
+            unit.SetParty(_playerParty);
+            _tacticMap.AddCharacter(unit, unit.CurrentNode);
+            yield break;
+        }
+
+        /// <summary>A unit leaves the player's party and the map.</summary>
+        public IEnumerator RemovePlayerCharacter(CharacterInstance unit)
+        {
+            _playerParty.Remove(unit);
+            _tacticMap.RemoveEntity(unit);
+            yield break;
+        }
+
+        /// <summary>Puts every unit of the player's party that stands on a node back on the map.</summary>
+        public IEnumerator ForceSetParty()
+        {
+            foreach (var unit in _playerParty.AllInstances)
+            {
+                if (unit.CurrentNode != null) _tacticMap.AddEntity(unit);
+            }
+            yield break;
+        }
+
+        /// <summary>
+        /// Runs a validated action: Prepare, the preview, Perform and Cleanup, then each post
+        /// processor in turn. The use is recorded for the turn only after the post processors.
+        /// </summary>
+        public IEnumerator PerformSpecialAction(SAContext context)
+        {
+            var action = context.selectedSpecialAction;
+            action.FillAoe(context);
+            yield return action.Prepare(context);
+            action.UpdatePreview(context);
+            yield return action.Perform(context);
+            yield return action.Cleanup(context);
+
+            foreach (var postProcessor in _specialActionPostProcessors)
+            {
+                yield return postProcessor.Run(context);
+            }
+
+            _tacticMap.RecordSpecialActionUse(context.user);
+        }
+
+        /// <summary>At the level's end, each flow post processor in turn.</summary>
+        public IEnumerator EndLevel()
+        {
+            foreach (var postProcessor in _flowPostProcessors)
+            {
+                yield return postProcessor.Run();
+            }
+        }
+    }
+}
