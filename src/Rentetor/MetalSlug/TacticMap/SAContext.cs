@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.Tools;
@@ -10,6 +11,9 @@ namespace Rentetor.MetalSlug.TacticMap
     /// </summary>
     public class SAContext
     {
+        /// <summary>Raised when a context's user or targets change.</summary>
+        public static event Action onValueChanged;
+
         public CharacterInstance user;
         public TacticMapGraph tacticMap;
         public SpecialActionProxy selectedSpecialAction;
@@ -49,6 +53,7 @@ namespace Rentetor.MetalSlug.TacticMap
         {
             user = newUser;
             _origin = newUser?.CurrentNode;
+            onValueChanged?.Invoke();
         }
 
         public void EnqueueTarget(Node target)
@@ -56,6 +61,7 @@ namespace Rentetor.MetalSlug.TacticMap
             _targetsQueue.Add(target);
             targetNode = target;
             tacticMap.TryFindCharacterOnNode(target, out characterTarget);
+            onValueChanged?.Invoke();
         }
 
         /// <summary>Removes the last target; targetNode falls back to the one before it.</summary>
@@ -67,6 +73,7 @@ namespace Rentetor.MetalSlug.TacticMap
             targetNode = LastQueued;
             characterTarget = null;
             if (targetNode != null) tacticMap.TryFindCharacterOnNode(targetNode, out characterTarget);
+            onValueChanged?.Invoke();
             return last;
         }
 
@@ -75,6 +82,7 @@ namespace Rentetor.MetalSlug.TacticMap
             _targetsQueue.Clear();
             targetNode = null;
             characterTarget = null;
+            onValueChanged?.Invoke();
         }
 
         public bool HasTargetInQueue(Node node) => _targetsQueue.Contains(node);

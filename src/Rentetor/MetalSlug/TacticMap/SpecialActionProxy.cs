@@ -18,6 +18,7 @@ namespace Rentetor.MetalSlug.TacticMap
         [Header("Special Action")]
         [SerializeField] private ESpecialActionType _type;
         [SerializeField] private string _uniqueId = System.Guid.NewGuid().ToString();
+        [SerializeField] private bool _isAttack;
         [Header("Range")]
         [SerializeField] private Vector2Int _range = Vector2Int.one;
         [SerializeField] private bool _checkAltitude = true;
@@ -32,6 +33,9 @@ namespace Rentetor.MetalSlug.TacticMap
         public bool CrossShape => _crossShape;
         public bool FeedbackActionRange => _feedbackActionRange;
         public virtual int RequiredTargets => 1;
+
+        /// <summary>Whether the action as a whole counts as an attack, whatever its effects.</summary>
+        public bool IsAttack() => _isAttack;
 
         public bool CanUse(TacticMapGraph tacticMap, CharacterInstance character)
             => character.IsNotNull() && character.Alive && AdditionalCanUseCheck(tacticMap, character);
