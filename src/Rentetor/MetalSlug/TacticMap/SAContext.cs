@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.Tools;
 
@@ -17,6 +18,8 @@ namespace Rentetor.MetalSlug.TacticMap
         public CharacterInstance user;
         public TacticMapGraph tacticMap;
         public SpecialActionProxy selectedSpecialAction;
+        /// <summary>The ability the action comes from, if any: its feedbacks name it.</summary>
+        public Ability ability;
 
         /// <summary>The tile the action is aimed at: the last target picked.</summary>
         public Node targetNode;
