@@ -1,11 +1,10 @@
 namespace Rentetor.MetalSlug.TacticMap
 {
-    /// <summary>Whether a unit that dies may be revived: its death plays accordingly.</summary>
+    /// <summary>Whether a unit killed now may be revived.</summary>
     public enum ECanRevive
     {
-        No = 0,
-        Yes = 1,
-        /// <summary>Never revived, whatever the unit could do.</summary>
-        ForceNo = 2,
+        No,
+        Yes,
+        ForceNo,
     }
 }
