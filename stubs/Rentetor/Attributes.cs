@@ -6,3 +6,10 @@ namespace Rentetor.Tools.Attributes
     [AttributeUsage(AttributeTargets.Field)]
     public class ContextualizedTextAttribute : Attribute { }
 }
+
+namespace Rentetor
+{
+    /// <summary>The same inspector attribute, as the game's files that don't import the attributes' namespace reach it.</summary>
+    [AttributeUsage(AttributeTargets.Field)]
+    public class ContextualizedTextAttribute : Attribute { }
+}

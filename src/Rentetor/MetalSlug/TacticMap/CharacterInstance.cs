@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.Weapons;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap
@@ -10,6 +12,8 @@ namespace Rentetor.MetalSlug.TacticMap
         [SerializeField] private CharacterSheet _sheet;
         [SerializeField] private CharacterParty _party;
         [SerializeField] private CharacterInstanceView _view;
+        [SerializeField] private List<WeaponInstance> _weapons = new List<WeaponInstance>();
+        [SerializeField] private int _equippedWeaponIndex;
 
         private TacticMapGraph _graph;
         private Node _currentNode;
@@ -40,6 +44,24 @@ namespace Rentetor.MetalSlug.TacticMap
         public int HP => _hp < 0 ? MaxHP : _hp;
         public bool Alive => HP > 0;
         public bool IsAlive() => Alive;
+
+        public List<WeaponInstance> Weapons => _weapons;
+        /// <summary>The weapon in hand, or null.</summary>
+        public WeaponInstance EquippedWeapon => _equippedWeaponIndex >= 0 && _equippedWeaponIndex < _weapons.Count ? _weapons[_equippedWeaponIndex] : null;
+
+        /// <summary>The first weapon of the unit that can be used now and is of one of the systems.</summary>
+        public bool TryGetUseableWeaponOfType(List<WeaponSystem> systems, out WeaponInstance weapon)
+        {
+            weapon = _weapons.Find(candidate => candidate.IsNotNull() && candidate.IsUseable && systems.Contains(candidate.System));
+            return weapon != null;
+        }
+
+        /// <summary>The first weapon of the unit that can be used now and is of none of the systems.</summary>
+        public bool TryGetUseableWeaponNotOfType(List<WeaponSystem> systems, out WeaponInstance weapon)
+        {
+            weapon = _weapons.Find(candidate => candidate.IsNotNull() && candidate.IsUseable && !systems.Contains(candidate.System));
+            return weapon != null;
+        }
 
         public void SetGraph(TacticMapGraph graph) => _graph = graph;
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Rentetor.MetalSlug.Characters;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap
@@ -21,5 +22,12 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         public void Remove(CharacterInstance unit) => _instances.Remove(unit);
+
+        /// <summary>The first living unit of the party made from that sheet.</summary>
+        public bool TryGetUnit(CharacterSheet sheet, out CharacterInstance unit)
+        {
+            unit = _instances.Find(instance => instance.Alive && instance.Sheet == sheet);
+            return unit != null;
+        }
     }
 }

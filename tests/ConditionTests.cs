@@ -1,0 +1,116 @@
+using System.Collections.Generic;
+using Rentetor.MetalSlug.Characters;
+using Rentetor.MetalSlug.SpecialActions;
+using Rentetor.MetalSlug.SpecialActions.Conditions;
+using Rentetor.MetalSlug.TacticMap;
+using Rentetor.MetalSlug.Weapons;
+using Rentetor.MetalSlug.Weapons.Descriptions;
+using UnityEngine;
+using Xunit;
+using static Rentetor.MetalSlug.Tests.SpecialActionTests;
+
+namespace Rentetor.MetalSlug.Tests
+{
+    public class ConditionTests
+    {
+        static SpecialAction With(params SpecialActionCondition[] conditions)
+            => Action(new[] { Distance(1, 3) }, new SpecialActionEffect[0], conditions);
+
+        static WeaponInstance Weapon(WeaponSystem system, int ammo = 0, int ammoPerAttack = 0)
+            => new GameObject("Weapon").AddComponent<WeaponInstance>().Set("_system", system).Set("_maxAmmo", ammo).Set("_ammoPerAttack", ammoPerAttack);
+
+        static CharacterInstance Armed(CharacterInstance unit, params WeaponInstance[] weapons) => unit.Set("_weapons", new List<WeaponInstance>(weapons));
+
+        [Fact]
+        public void UnitSheetCondition_AcceptsOnlyLivingUnitsOfTheSheets()
+        {
+            var game = new Game();
+            var soldier = Deserializer.Load<CharacterSheet>();
+            var user = game.Unit("Marco", 0, 0);
+            var ally = game.Unit("Rebel", 1, 0, sheet: soldier);
+            game.Unit("Other", 2, 0);
+            var action = With(Deserializer.Load<UnitSheetCondition>(("_allowed", new List<CharacterSheet> { soldier })));
+
+            Assert.NotNull(game.Use(action, user, game[1, 0]));
+            Assert.Null(game.Use(action, user, game[2, 0]));
+            Assert.Null(game.Use(action, user, game[3, 0]));
+            ally.KillImmediate();
+            Assert.Null(game.Use(action, user, game[1, 0]));
+        }
+
+        [Fact]
+        public void UnitWithSheetCondition_NeedsRequiredUnitsAliveAndNoForbiddenOne()
+        {
+            var game = new Game();
+            var fio = Deserializer.Load<CharacterSheet>();
+            var eri = Deserializer.Load<CharacterSheet>();
+            var user = game.Unit("Marco", 0, 0);
+            var ally = game.Unit("Fio", 1, 1, sheet: fio);
+            var required = With(Deserializer.Load<UnitWithSheetCondition>(("_party", game.Players), ("_required", new List<CharacterSheet> { fio }), ("_forbidden", new List<CharacterSheet>())));
+            var forbidden = With(Deserializer.Load<UnitWithSheetCondition>(("_party", game.Players), ("_required", new List<CharacterSheet>()), ("_forbidden", new List<CharacterSheet> { eri })));
+
+            Assert.NotNull(game.Use(required, user, game[1, 0]));
+            Assert.NotNull(game.Use(forbidden, user, game[1, 0]));
+            game.Unit("Eri", 2, 2, sheet: eri);
+            Assert.Null(game.Use(forbidden, user, game[1, 0]));
+            ally.KillImmediate();
+            Assert.Null(game.Use(required, user, game[1, 0]));
+        }
+
+        [Fact]
+        public void AmmoCondition_NeedsAmmoForEveryAttack()
+        {
+            var game = new Game();
+            var gun = Weapon(Deserializer.Load<WeaponSystem>(), ammo: 7, ammoPerAttack: 2);
+            var user = Armed(game.Unit("Marco", 0, 0), gun);
+            var action = With(Deserializer.Load<AmmoCondition>(("_attacksCount", 3)));
+
+            Assert.NotNull(game.Use(action, user, game[1, 0]));
+            gun.ConsumeAmmo();
+            // 5 left: 2 + 2 spent, the third attack fires the last round.
+            Assert.True(action.CanUse(game.Map, user));
+            gun.ConsumeAmmo();
+            Assert.Null(game.Use(action, user, game[1, 0]));
+
+            // A weapon that uses no ammo always passes; no weapon never does.
+            Armed(user, Weapon(Deserializer.Load<WeaponSystem>()));
+            Assert.True(action.CanUse(game.Map, user));
+            Armed(user);
+            Assert.False(action.CanUse(game.Map, user));
+        }
+
+        [Fact]
+        public void WeaponSystemConditions_LookAtEveryUseableWeapon()
+        {
+            var game = new Game();
+            var pistol = Deserializer.Load<WeaponSystem>();
+            var shotgun = Deserializer.Load<WeaponSystem>();
+            shotgun.name = "Shotgun";
+            var descriptor = Deserializer.Load<WeaponSystemDescriptor>(("_format", "[SYSTEM]"));
+            var shotguns = new List<WeaponSystem> { shotgun };
+            var gun = Weapon(pistol);
+            var spare = Weapon(shotgun, ammo: 2, ammoPerAttack: 1);
+            var user = Armed(game.Unit("Marco", 0, 0), gun, spare);
+            var only = Deserializer.Load<WeaponSystemCondition>(("_validSystems", shotguns), ("_weaponSystemDescriptor", descriptor));
+            var not = Deserializer.Load<NotWeaponSystemCondition>(("_forbiddenSystems", shotguns), ("_weaponSystemDescriptor", descriptor));
+
+            Assert.Equal("Unit uses a Shotgun", only.ToString());
+            // The shotgun is not in hand but counts.
+            Assert.NotNull(game.Use(With(only), user, game[1, 0]));
+            Assert.NotNull(game.Use(With(not), user, game[1, 0]));
+            Assert.True(only.CanUse(shotgun));
+            Assert.False(not.CanUse(shotgun));
+            Assert.False(only.CanUse((WeaponSystem)null));
+
+            // A weapon in cooldown, or out of ammo, is not useable.
+            spare.SetCooldown(1);
+            Assert.Null(game.Use(With(only), user, game[1, 0]));
+            spare.SetCooldown(0);
+            spare.ConsumeAmmo();
+            spare.ConsumeAmmo();
+            Assert.False(With(only).CanUse(game.Map, user));
+            gun.SetCooldown(2);
+            Assert.Null(game.Use(With(not), user, game[1, 0]));
+        }
+    }
+}
