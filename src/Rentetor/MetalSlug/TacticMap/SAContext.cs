@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.Tools;
 
@@ -10,9 +12,14 @@ namespace Rentetor.MetalSlug.TacticMap
     /// </summary>
     public class SAContext
     {
+        /// <summary>Raised when a context's user or targets change.</summary>
+        public static event Action onValueChanged;
+
         public CharacterInstance user;
         public TacticMapGraph tacticMap;
         public SpecialActionProxy selectedSpecialAction;
+        /// <summary>The ability the action comes from, if any: its feedbacks name it.</summary>
+        public Ability ability;
 
         /// <summary>The tile the action is aimed at: the last target picked.</summary>
         public Node targetNode;
@@ -49,6 +56,7 @@ namespace Rentetor.MetalSlug.TacticMap
         {
             user = newUser;
             _origin = newUser?.CurrentNode;
+            onValueChanged?.Invoke();
         }
 
         public void EnqueueTarget(Node target)
@@ -56,6 +64,7 @@ namespace Rentetor.MetalSlug.TacticMap
             _targetsQueue.Add(target);
             targetNode = target;
             tacticMap.TryFindCharacterOnNode(target, out characterTarget);
+            onValueChanged?.Invoke();
         }
 
         /// <summary>Removes the last target; targetNode falls back to the one before it.</summary>
@@ -67,6 +76,7 @@ namespace Rentetor.MetalSlug.TacticMap
             targetNode = LastQueued;
             characterTarget = null;
             if (targetNode != null) tacticMap.TryFindCharacterOnNode(targetNode, out characterTarget);
+            onValueChanged?.Invoke();
             return last;
         }
 
@@ -75,6 +85,7 @@ namespace Rentetor.MetalSlug.TacticMap
             _targetsQueue.Clear();
             targetNode = null;
             characterTarget = null;
+            onValueChanged?.Invoke();
         }
 
         public bool HasTargetInQueue(Node node) => _targetsQueue.Contains(node);
