@@ -22,6 +22,13 @@ namespace Rentetor
         /// <summary>Inclusive on both ends: x is the minimum, y the maximum.</summary>
         public static bool IsInRange(this Vector2Int range, int value) => value >= range.x && value <= range.y;
 
+        public static bool ContainsAny<T>(this IEnumerable<T> collection, IEnumerable<T> items)
+        {
+            foreach (var item in items)
+                if (System.Linq.Enumerable.Contains(collection, item)) return true;
+            return false;
+        }
+
         public static void RemoveRange<T>(this List<T> list, IEnumerable<T> items)
         {
             foreach (var item in items) list.Remove(item);

@@ -31,6 +31,8 @@ namespace Rentetor.MetalSlug.TacticMap
         public TacticMapGraph Graph => _graph;
         public Node CurrentNode => _currentNode;
         public EDirection CurrentDirection => _currentDirection;
+        /// <summary>The special action the unit was last given to aim.</summary>
+        public SpecialActionProxy CurrentSpecialAction { get; set; }
 
         public CharacterInstanceView View
         {

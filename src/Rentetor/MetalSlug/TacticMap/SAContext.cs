@@ -43,6 +43,7 @@ namespace Rentetor.MetalSlug.TacticMap
             this.tacticMap = tacticMap;
             this.selectedSpecialAction = selectedSpecialAction;
             SetUser(user);
+            if (user.IsNotNull()) user.CurrentSpecialAction = selectedSpecialAction;
         }
 
         /// <summary>The tile the action starts from: the user's tile when it was given the action.</summary>
