@@ -13,3 +13,10 @@ namespace Rentetor
     [AttributeUsage(AttributeTargets.Field)]
     public class ContextualizedTextAttribute : Attribute { }
 }
+
+namespace Rentetor.Tools
+{
+    /// <summary>The same inspector attribute, as the game's files name it through Tools.</summary>
+    [AttributeUsage(AttributeTargets.Field)]
+    public class ContextualizedTextAttribute : Attribute { }
+}

@@ -97,6 +97,9 @@ namespace Rentetor.MetalSlug.TacticMap
             if (node != null) transform.position = node.ElevatedPosition;
         }
 
+        /// <summary>Where the unit is drawn, off its node's position (its tile does not change).</summary>
+        public void SetPosition(Vector3 position) => transform.position = position;
+
         /// <summary>
         /// Previews the unit on a node (its own node ends the preview): CurrentNode reads it, but
         /// the map still finds the unit on its real tile and it is not drawn elsewhere.

@@ -1,0 +1,36 @@
+// Stand-in for the studio's toolkit (Rentetor.Tools): list, vector and transform helpers. The
+// transform's lerp is an engine motion: the stand-in puts the transform there at once.
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Rentetor.Tools
+{
+    public static class ToolkitExtensions
+    {
+        /// <summary>Adds the item unless it is null or already in the list.</summary>
+        public static void AddNotNullNoDuplicate<T>(this List<T> list, T item)
+        {
+            if (item.IsNotNull() && !list.Contains(item)) list.Add(item);
+        }
+
+        /// <summary>The item at the index, when the index is in the list.</summary>
+        public static bool TryGet<T>(this IList<T> list, int index, out T item)
+        {
+            bool found = list != null && index >= 0 && index < list.Count;
+            item = found ? list[index] : default;
+            return found;
+        }
+
+        /// <summary>The item at the index, or the default value outside the list.</summary>
+        public static T SafeGet<T>(this IList<T> list, int index) => list.TryGet(index, out T item) ? item : default;
+
+        public static Vector3 AddY(this Vector3 vector, float y) => new Vector3(vector.x, vector.y + y, vector.z);
+
+        public static IEnumerator LerpPosition(this Transform transform, float duration, Vector3 target)
+        {
+            transform.position = target;
+            yield break;
+        }
+    }
+}
