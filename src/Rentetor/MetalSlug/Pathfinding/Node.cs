@@ -1,3 +1,4 @@
+using Rentetor.MetalSlug.LevelBuilding;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.Pathfinding
@@ -23,6 +24,8 @@ namespace Rentetor.MetalSlug.Pathfinding
         public int z => Coordinates.z;
         public int Altitude { get; set; }
         public Vector2Int Coordinates2D => new Vector2Int(x, y);
+        /// <summary>The ground tile the level built this node from, if any.</summary>
+        public MsTile Tile { get; set; }
 
         /// <summary>World position of the tile's floor, on an isometric grid.</summary>
         public Vector3 Position => new Vector3((x - y) * 0.5f, (x + y) * 0.25f + z * TileHeight);

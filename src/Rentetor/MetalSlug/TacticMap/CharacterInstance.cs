@@ -5,6 +5,7 @@ using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap.Attack;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap
@@ -84,6 +85,10 @@ namespace Rentetor.MetalSlug.TacticMap
         public void KillImmediate() => SetHP(0);
 
         public bool IsOnNode(Node node) => _currentNode != null && _currentNode == node;
+
+        public virtual ETargetType EntityType => ETargetType.CHARACTER;
+        /// <summary>A dead unit lies on its tile but leaves it free.</summary>
+        public bool BlocksNode => Alive;
 
         public bool IsEnemy() => _party != null && _party.IsEnemy;
 

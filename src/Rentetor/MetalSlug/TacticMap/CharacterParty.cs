@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Rentetor.MetalSlug.Pathfinding;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap
@@ -10,16 +11,51 @@ namespace Rentetor.MetalSlug.TacticMap
         [SerializeField] private bool _isEnemy;
 
         private readonly List<CharacterInstance> _instances = new List<CharacterInstance>();
+        private readonly List<CharacterInstance> _assists = new List<CharacterInstance>();
 
         public bool IsEnemy => _isEnemy;
         /// <summary>Every unit of the party, dead ones included.</summary>
         public List<CharacterInstance> AllInstances => _instances;
+        public List<CharacterInstance> Instances => _instances;
 
         public void Add(CharacterInstance unit)
         {
             if (!_instances.Contains(unit)) _instances.Add(unit);
         }
 
-        public void Remove(CharacterInstance unit) => _instances.Remove(unit);
+        /// <summary>An invoked unit joins the party as an assist: it fights along but is not one of the squad.</summary>
+        public void AddAssist(CharacterInstance unit)
+        {
+            Add(unit);
+            if (!_assists.Contains(unit)) _assists.Add(unit);
+        }
+
+        public void Remove(CharacterInstance unit)
+        {
+            _instances.Remove(unit);
+            _assists.Remove(unit);
+        }
+
+        public bool IsAssist(CharacterInstance unit) => _assists.Contains(unit);
+
+        /// <summary>The player may pick the unit: one of the party, alive and standing on the map.</summary>
+        public bool IsSelectable(CharacterInstance unit)
+            => unit != null && _instances.Contains(unit) && unit.Alive && unit.CurrentNode != null;
+
+        /// <summary>A unit of the party (dead or alive) stands on the node.</summary>
+        public bool ContainsNode(Node node, out CharacterInstance unit)
+        {
+            foreach (var instance in _instances)
+            {
+                if (instance.IsOnNode(node))
+                {
+                    unit = instance;
+                    return true;
+                }
+            }
+
+            unit = null;
+            return false;
+        }
     }
 }

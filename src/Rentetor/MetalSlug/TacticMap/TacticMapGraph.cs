@@ -61,6 +61,56 @@ namespace Rentetor.MetalSlug.TacticMap
             return false;
         }
 
+        /// <summary>
+        /// No entity of the blocking kinds stands on the node (a dead unit does not stand).
+        /// </summary>
+        public bool IsNodeFree(Node node, ENodeFreeRequestBlockingEntities blockingEntities = ENodeFreeRequestBlockingEntities.All)
+        {
+            foreach (var entity in _entities)
+            {
+                if (entity.IsOnNode(node) && entity.BlocksNode
+                    && (blockingEntities & (ENodeFreeRequestBlockingEntities)(1 << (int)entity.EntityType)) != 0)
+                    return false;
+            }
+
+            return true;
+        }
+
+        public bool TryGetBossOnNode(Node node, out BossInstance boss)
+        {
+            foreach (var candidate in _entities)
+            {
+                if (candidate is BossInstance found && found.IsOnNode(node))
+                {
+                    boss = found;
+                    return true;
+                }
+            }
+
+            boss = null;
+            return false;
+        }
+
+        /// <summary>The next tile of the map in the direction, on the same layer, or null.</summary>
+        public Node Neighbour(Node node, EDirection direction)
+        {
+            var step = direction.ToVector();
+            if (node == null || step == Vector2Int.zero) return null;
+            return GetNode(node.x + step.x, node.y + step.y, node.z);
+        }
+
+        /// <summary>Fills the tiles of the map within range of the unit's tile, at its altitude when checkAltitude.</summary>
+        public void FillNodesInRange(CharacterInstance unit, Vector2Int range, bool checkAltitude, List<Node> nodes)
+        {
+            var origin = unit.CurrentNode;
+            if (origin == null) return;
+            foreach (var node in _nodes.Values)
+            {
+                if (range.IsInRange(origin.Distance(node)) && (!checkAltitude || origin.HasSameAltitude(node)))
+                    nodes.Add(node);
+            }
+        }
+
         public bool TryFindCharacterOnNode(Node node, out CharacterInstance character)
         {
             foreach (var candidate in _entities)

@@ -27,5 +27,19 @@ namespace Rentetor.MetalSlug.TacticMap
             }
             return handle;
         }
+
+        /// <summary>The tiles next to the node, of the map or over void, on any layer.</summary>
+        public static PoolableList<Node> PoolNeighbours(this TacticMapGraph graph, Node node, out List<Node> neighbours)
+        {
+            var handle = PoolableList<Node>.Pool(out neighbours);
+            using (graph.PoolAllNodesWithExtended(out var nodes))
+            {
+                foreach (var other in nodes)
+                {
+                    if (other.Distance(node) == 1) neighbours.Add(other);
+                }
+            }
+            return handle;
+        }
     }
 }

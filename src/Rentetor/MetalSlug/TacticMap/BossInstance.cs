@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap.Attack;
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.TacticMap
+{
+    /// <summary>A boss on the tactic map: one entity whose body covers several tiles, on one or more layers.</summary>
+    public class BossInstance : MonoBehaviour, IEntity
+    {
+        [SerializeField] private BossSheet _sheet;
+
+        private readonly List<Node> _nodes = new List<Node>();
+
+        public BossSheet Sheet => _sheet;
+        public IReadOnlyList<Node> Nodes => _nodes;
+        public ETargetType EntityType => ETargetType.BOSS;
+
+        public void SetNodes(IEnumerable<Node> nodes)
+        {
+            _nodes.Clear();
+            _nodes.AddRange(nodes);
+        }
+
+        public bool IsOnNode(Node node) => node != null && _nodes.Contains(node);
+    }
+}
