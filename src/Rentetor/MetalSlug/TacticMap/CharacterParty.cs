@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.Pathfinding;
 using UnityEngine;
 
@@ -56,6 +57,13 @@ namespace Rentetor.MetalSlug.TacticMap
 
             unit = null;
             return false;
+        }
+
+        /// <summary>The first living unit of the party made from that sheet.</summary>
+        public bool TryGetUnit(CharacterSheet sheet, out CharacterInstance unit)
+        {
+            unit = _instances.Find(instance => instance.Alive && instance.Sheet == sheet);
+            return unit != null;
         }
     }
 }
