@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap.Props;
+using Rentetor.Tools;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap
@@ -11,12 +13,15 @@ namespace Rentetor.MetalSlug.TacticMap
     {
         readonly Dictionary<Vector3Int, Node> _nodes = new Dictionary<Vector3Int, Node>();
         readonly List<IEntity> _entities = new List<IEntity>();
+        readonly List<Prop> _props = new List<Prop>();
         readonly List<CharacterInstance> _specialActionUsersThisTurn = new List<CharacterInstance>();
         ExtendedGraph _extendGraph;
 
         public IEnumerable<Node> Nodes => _nodes.Values;
         public ExtendedGraph ExtendGraph => _extendGraph ??= new ExtendedGraph(this);
         public IReadOnlyList<IEntity> Entities => _entities;
+        /// <summary>The props standing on the map.</summary>
+        public IReadOnlyList<Prop> Props => _props;
 
         public Node AddNode(int x, int y, int altitude = 0, int elevation = 0)
         {
@@ -81,5 +86,73 @@ namespace Rentetor.MetalSlug.TacticMap
         public bool HasUsedSpecialActionThisTurn(CharacterInstance user) => _specialActionUsersThisTurn.Contains(user);
 
         public void ClearSpecialActionsUsedThisTurn() => _specialActionUsersThisTurn.Clear();
+
+        #region Props
+        /// <summary>A prop stands on the map: it becomes one of its entities.</summary>
+        public void AddProp(Prop prop)
+        {
+            if (!_props.Contains(prop)) _props.Add(prop);
+            AddEntity(prop);
+        }
+
+        public Prop SpawnProp(TacticMapFactory factory, Node node) => factory.SpawnProp(this, node);
+
+        /// <summary>Takes the module's prop off the map.</summary>
+        public void DeactivateProp(PropModule module) => DeactivateProp(module.Prop);
+
+        public void DeactivateProp(Prop prop)
+        {
+            if (prop == null) return;
+            prop.Deactivate();
+            _props.Remove(prop);
+            RemoveEntity(prop);
+        }
+
+        public bool TryFindPropModule<T>(Node node, out T module) where T : PropModule => TryFindPropModuleGeneric(node, out module);
+
+        /// <summary>The first module of the type (a class or an interface) on a prop standing on the node.</summary>
+        public bool TryFindPropModuleGeneric<T>(Node node, out T module) where T : class
+        {
+            foreach (var prop in _props)
+            {
+                if (node != null && prop.IsOnNode(node) && prop.TryGetModule(out module))
+                    return true;
+            }
+
+            module = null;
+            return false;
+        }
+
+        public bool HasPropModule<T>(Node node) where T : PropModule => TryFindPropModule<T>(node, out _);
+
+        /// <summary>Every module of the type on the map's props, in the order they were spawned.</summary>
+        public PoolableList<T> PoolPropModules<T>(out List<T> modules) where T : class
+        {
+            var handle = PoolableList<T>.Pool(out modules);
+            foreach (var prop in _props)
+            {
+                if (prop.Active && prop.TryGetModule(out T module))
+                    modules.Add(module);
+            }
+            return handle;
+        }
+
+        public int CountPropModules<T>() where T : class
+        {
+            using (PoolPropModules(out List<T> modules))
+                return modules.Count;
+        }
+
+        public int CountActivableInteractibles()
+        {
+            int count = 0;
+            using (PoolPropModules(out List<Interactible> interactibles))
+            {
+                foreach (var interactible in interactibles)
+                    if (interactible.CanBeActivated) count++;
+            }
+            return count;
+        }
+        #endregion
     }
 }

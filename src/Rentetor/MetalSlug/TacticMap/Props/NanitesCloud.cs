@@ -1,0 +1,17 @@
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.TacticMap.Props
+{
+    /// <summary>A cloud of nanites over a node, which lasts a number of turns.</summary>
+    public class NanitesCloud : PropModule
+    {
+        private NanitesCloudInstance _instance;
+        private int _durationInTurns;
+
+        /// <summary>The cloud's view.</summary>
+        public NanitesCloudInstance Instance => _instance ??= gameObject.GetComponent<NanitesCloudInstance>() ?? gameObject.AddComponent<NanitesCloudInstance>();
+        public int DurationInTurns => _durationInTurns;
+
+        public void SetDuration(int durationInTurns) => _durationInTurns = durationInTurns;
+    }
+}
