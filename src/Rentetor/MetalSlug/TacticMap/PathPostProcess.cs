@@ -6,8 +6,8 @@ using UnityEngine;
 namespace Rentetor.MetalSlug.TacticMap
 {
     /// <summary>
-    /// What a path does to the map once it is walked: the moved unit faces the path's end, then
-    /// each post processor (mines, clouds, after images...) runs on the path in turn.
+    /// What a path does to the map once it is walked: each post processor (mines, clouds, after
+    /// images...) runs on the path in turn.
     /// </summary>
     [CreateAssetMenu(fileName = "PathPostProcess", menuName = "MetalSlug/TacticMap/PathPostProcess")]
     public class PathPostProcess : RentetorScriptableObject
@@ -17,8 +17,6 @@ namespace Rentetor.MetalSlug.TacticMap
         public IEnumerator PostProcess(PathContext path)
         {
             if (path == null || path.Owner == null) yield break;
-            path.Owner.SetDirection(path.GetFinalDirection());
-
             foreach (PathPostProcessor postProcessor in _postProcessors)
             {
                 if (postProcessor != null) yield return postProcessor.PostProcess(path);

@@ -1,0 +1,133 @@
+using System.Collections.Generic;
+using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.SpecialActions;
+using Rentetor.MetalSlug.TacticMap;
+using UnityEngine;
+using Xunit;
+
+namespace Rentetor.MetalSlug.Tests
+{
+    /// <summary>Moves, jumps, teleports and swaps, and the path system they rest on.</summary>
+    public class MoveTests
+    {
+        static SpecialAction Action(SpecialActionEffect effect, params SpecialActionTargetting[] steps)
+            => SpecialActionTests.Action(steps, new[] { effect });
+
+        static DistanceTargetting Distance(int min, int max) => SpecialActionTests.Distance(min, max);
+
+        static PathFactory Factory(bool crossUnits = false) => Deserializer.Load<PathFactory>(("_crossUnits", crossUnits));
+
+        static CharacterInstance On(Game game, int x, int y)
+            => game.Map.TryFindCharacterOnNode(game[x, y], out var unit) ? unit : null;
+
+        [Fact]
+        public void TeleportUserEffect_PutsTheUserOnTheTarget()
+        {
+            var game = new Game();
+            var user = game.Unit("Marco", 0, 0);
+            var teleport = Deserializer.Load<TeleportUserEffect>(("_pathPostProcess", Deserializer.Load<PathPostProcess>()));
+
+            var context = game.Use(Action(teleport, Distance(1, 3)), user, game[3, 0]);
+
+            Assert.Same(user, On(game, 3, 0));
+            Assert.Equal(game[3, 0], user.CurrentNode);
+            Assert.Null(user.SimulatedNode);
+            Assert.Equal(game[3, 0], context.moved[user]);
+            Assert.Empty(context.previewedPaths);
+        }
+
+        [Fact]
+        public void OverheadMoveToTargetEffect_WalksAroundUnitsToTheTarget()
+        {
+            var game = new Game();
+            var user = game.Unit("Marco", 0, 0);
+            game.Unit("Rebel", 1, 0, enemy: true);
+            game.Unit("Rebel", 1, 1, enemy: true);
+            var move = Deserializer.Load<OverheadMoveToTargetEffect>(("_pathFactory", Factory()), ("_pathPostProcess", Deserializer.Load<PathPostProcess>()));
+
+            var context = game.Use(Action(move, Distance(1, 4)), user, game[2, 0]);
+
+            Assert.Same(user, On(game, 2, 0));
+            Assert.Equal(game[2, 0], context.moved[user]);
+            // The walk goes up and around the two rebels, so its last step comes down onto the target.
+            Assert.Equal(EDirection.Down, user.CurrentDirection);
+            Assert.Equal(new[] { game[0, 0], game[0, 1], game[0, 2], game[1, 2], game[2, 2], game[2, 1], game[2, 0] }, context.previewedPaths[user]);
+        }
+
+        [Fact]
+        public void CharactersNodesPermutationEffect_SwapsTheUserAndTheTarget()
+        {
+            var game = new Game();
+            var user = game.Unit("Nadia", 0, 0);
+            var rebel = game.Unit("Rebel", 2, 0, enemy: true);
+            var drone = new GameObject("Drone").AddComponent<CharacterInstance>();
+            var swap = Deserializer.Load<CharactersNodesPermutationEffect>(("_firstTargetIsSelf", true), ("_dronePrefab", drone),
+                ("_pathPostProcess", Deserializer.Load<PathPostProcess>()));
+
+            var context = game.Use(Action(swap, Distance(1, 3)), user, game[2, 0]);
+
+            Assert.Same(user, On(game, 2, 0));
+            Assert.Same(rebel, On(game, 0, 0));
+            Assert.Equal(game[2, 0], user.CurrentNode);
+            Assert.Equal(game[0, 0], rebel.CurrentNode);
+            Assert.Equal(game[0, 0], context.moved[rebel]);
+            Assert.Equal(game[2, 0], context.moved[user]);
+        }
+
+        [Fact]
+        public void PathFactory_StopsShortOfBlockedTilesAndCrossesUnitsOnlyWhenAsked()
+        {
+            var game = new Game(3, 3);
+            var user = game.Unit("Marco", 0, 0);
+            game.Unit("Rebel", 1, 0, enemy: true);
+            game.Unit("Rebel", 0, 1, enemy: true);
+
+            // Walled in: no path, the unit stays on its tile.
+            using (var path = Factory().CreatePath(game.Map, user, game[2, 0]))
+            {
+                Assert.Equal(0, path.Distance);
+                Assert.Equal(game[0, 0], path.Target);
+            }
+            // A unit's own tile cannot be the end, even when crossing units.
+            using (var path = Factory(crossUnits: true).CreatePath(game.Map, user, game[1, 0]))
+                Assert.Equal(game[0, 0], path.Target);
+            using (var path = Factory(crossUnits: true).CreatePath(game.Map, user, game[2, 0]))
+            {
+                Assert.Equal(new[] { game[0, 0], game[1, 0], game[2, 0] }, path.Nodes);
+                Assert.Single(path.Lines);
+                Assert.Equal(EDirection.Right, path.GetFinalDirection());
+            }
+            // The path modifiers are taken off once the path is made.
+            Assert.DoesNotContain(game.Map.Nodes, node => node.Blocked);
+        }
+
+        [Fact]
+        public void SimulatePathScope_PreviewsTheOwnerOnTheTargetUntilDisposed()
+        {
+            var game = new Game();
+            var user = game.Unit("Marco", 0, 0);
+            var path = Rentetor.Tools.StaticPooler<PathContext>.Get();
+            path.path.Nodes.Add(game[0, 0]);
+            path.path.Nodes.Add(game[2, 0]);
+            path.SetOwner(user);
+
+            var scope = SimulatePathScope.Pool(path);
+            path.Dispose();
+            Assert.Equal(game[2, 0], user.CurrentNode);
+            // The map still finds the unit on its real tile.
+            Assert.Same(user, On(game, 0, 0));
+            scope.Dispose();
+            Assert.Equal(game[0, 0], user.CurrentNode);
+
+            // A unit that really moved meanwhile stays where it went.
+            path = Rentetor.Tools.StaticPooler<PathContext>.Get();
+            path.path.Nodes.Add(game[0, 0]);
+            path.path.Nodes.Add(game[2, 0]);
+            path.SetOwner(user);
+            scope = SimulatePathScope.Pool(path);
+            user.SetNode(game[4, 4]);
+            scope.Dispose();
+            Assert.Equal(game[4, 4], user.CurrentNode);
+        }
+    }
+}
