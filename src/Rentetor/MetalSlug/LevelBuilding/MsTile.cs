@@ -6,5 +6,9 @@ namespace Rentetor.MetalSlug.LevelBuilding
     [CreateAssetMenu(fileName = "MsTile", menuName = "MetalSlug/LevelBuilding/MsTile")]
     public class MsTile : RentetorScriptableObject
     {
+        [SerializeField] private bool _isHole;
+
+        /// <summary>A hole the level was built with: nothing stands on its nodes.</summary>
+        public bool IsHole => _isHole;
     }
 }

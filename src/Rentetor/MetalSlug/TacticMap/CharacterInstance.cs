@@ -144,6 +144,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public bool BlocksNode => Alive;
 
         public bool IsEnemy() => _party != null && _party.IsEnemy;
+        public bool IsPlayer() => _party != null && !_party.IsEnemy;
 
         // Animation: the view is a stand-in whose routines end at once but keep what was asked.
 

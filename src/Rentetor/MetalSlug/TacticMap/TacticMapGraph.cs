@@ -88,6 +88,12 @@ namespace Rentetor.MetalSlug.TacticMap
             return true;
         }
 
+        /// <summary>A hole laid on the node during the level (a hole prop).</summary>
+        public bool HasVirtualHole(Node node) => HasPropModule<Hole>(node);
+
+        /// <summary>A hole the level was built with: the node's tile is a hole.</summary>
+        public bool HasLevelDesignHole(Node node) => node != null && node.Tile != null && node.Tile.IsHole;
+
         public bool TryGetBossOnNode(Node node, out BossInstance boss)
         {
             foreach (var candidate in _entities)
