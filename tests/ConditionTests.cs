@@ -1,8 +1,14 @@
 using System.Collections.Generic;
+using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Characters;
+using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.SpecialActions;
 using Rentetor.MetalSlug.SpecialActions.Conditions;
 using Rentetor.MetalSlug.TacticMap;
+using Rentetor.MetalSlug.TacticMap.Characters;
+using Rentetor.MetalSlug.TacticMap.Flow;
+using Rentetor.MetalSlug.TacticMap.SpecialActions;
+using Rentetor.Tools.Tables.Generic;
 using Rentetor.MetalSlug.Weapons;
 using Rentetor.MetalSlug.Weapons.Descriptions;
 using UnityEngine;
@@ -20,6 +26,101 @@ namespace Rentetor.MetalSlug.Tests
             => new GameObject("Weapon").AddComponent<WeaponInstance>().Set("_system", system).Set("_maxAmmo", ammo).Set("_ammoPerAttack", ammoPerAttack);
 
         static CharacterInstance Armed(CharacterInstance unit, params WeaponInstance[] weapons) => unit.Set("_weapons", new List<WeaponInstance>(weapons));
+
+        /// <summary>A level's flow that counts the uses of the ability giving each action, and the tables the conditions read.</summary>
+        class Level
+        {
+            public readonly Game game = new Game();
+            public readonly Ability ability = Deserializer.Load<Ability>();
+            public readonly AbilityUsesCount uses;
+            public readonly AbilitySpecialActionsTable table = Deserializer.Load<AbilitySpecialActionsTable>();
+            public readonly TacticMapFlowManager flow;
+
+            public Level()
+            {
+                flow = new GameObject("Flow").AddComponent<TacticMapFlowManager>().Set("_tacticMap", game.Map);
+                uses = Deserializer.Load<AbilityUsesCount>(("_flow", flow));
+                var record = Deserializer.Load<RecordAbilityUsesSaPostProcessor>(("_abilityUsesCount", uses), ("_abilitySpecialActionsTable", table));
+                flow.Set("_specialActionPostProcessors", new List<SpecialActionPostProcessor> { record });
+            }
+
+            /// <summary>An action given by the ability, with one condition that reads the tables.</summary>
+            public SpecialAction Action<T>(params (string, object)[] fields) where T : SpecialActionCondition
+            {
+                var condition = Deserializer.Load<T>(("_flow", flow), ("_abilityUsesCountTable", uses), ("_abilitySpecialActionsTable", table));
+                foreach (var (field, value) in fields) condition.Set(field, value);
+                var action = With(condition);
+                table.Set("_entries", new List<AssetTable<Ability, SpecialActionProxy>.Entry> { new AssetTable<Ability, SpecialActionProxy>.Entry { key = ability, value = action } });
+                return action;
+            }
+
+            /// <summary>The flow's use of the action on one tile: false where the unit may not use it.</summary>
+            public bool Use(SpecialActionProxy action, CharacterInstance user, Node target)
+            {
+                var context = new SAContext(game.Map, user, action);
+                if (!action.CanUse(game.Map, user)) return false;
+                action.FillRange(context);
+                Assert.True(action.TryValidateTarget(context, target));
+                PlayerLoop.Run(flow.PerformSpecialAction(context));
+                return true;
+            }
+        }
+
+        [Fact]
+        public void CooldownCondition_BlocksTheActionForTurnsAfterItsUse()
+        {
+            var level = new Level();
+            var user = level.game.Unit("Marco", 0, 0);
+            var action = level.Action<CooldownCondition>(("_cooldown", 1));
+
+            Assert.True(level.Use(action, user, level.game[1, 0]));
+            Assert.False(level.Use(action, user, level.game[1, 0]));
+            level.flow.NewTurn();
+            Assert.False(action.CanUse(level.game.Map, user));
+            level.flow.NewTurn();
+            Assert.True(level.Use(action, user, level.game[1, 0]));
+
+            // Another unit has its own count; a unit gone from the map is forgotten.
+            var other = level.game.Unit("Tarma", 4, 4);
+            Assert.True(level.Use(action, other, level.game[3, 4]));
+            level.game.Map.RemoveEntity(user);
+            action.CanUse(level.game.Map, other);
+            level.game.Map.AddEntity(user);
+            Assert.True(action.CanUse(level.game.Map, user));
+            Assert.False(action.CanUse(level.game.Map, other));
+        }
+
+        [Fact]
+        public void LimitedUseCondition_CountsUsesAcrossTurns()
+        {
+            var level = new Level();
+            var user = level.game.Unit("Marco", 0, 0);
+            var action = level.Action<LimitedUseCondition>(("_maxUses", 2));
+
+            Assert.True(level.Use(action, user, level.game[1, 0]));
+            level.flow.NewTurn();
+            Assert.True(level.Use(action, user, level.game[1, 0]));
+            level.flow.NewTurn();
+            Assert.False(level.Use(action, user, level.game[1, 0]));
+            Assert.Equal(2, level.uses.GetAbilityUsedCount(user, level.ability));
+
+            // An action that no ability gives can never be used.
+            level.table.Set("_entries", new List<AssetTable<Ability, SpecialActionProxy>.Entry>());
+            Assert.False(action.CanUse(level.game.Map, level.game.Unit("Tarma", 4, 4)));
+        }
+
+        [Fact]
+        public void NotUsedThisTurnCondition_AllowsOneUseATurn()
+        {
+            var level = new Level();
+            var user = level.game.Unit("Marco", 0, 0);
+            var action = level.Action<NotUsedThisTurnCondition>();
+
+            Assert.True(level.Use(action, user, level.game[1, 0]));
+            Assert.False(level.Use(action, user, level.game[1, 0]));
+            level.flow.NewTurn();
+            Assert.True(level.Use(action, user, level.game[1, 0]));
+        }
 
         [Fact]
         public void UnitSheetCondition_AcceptsOnlyLivingUnitsOfTheSheets()
