@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Pathfinding;
@@ -11,6 +12,9 @@ namespace Rentetor.MetalSlug.TacticMap
     /// </summary>
     public class SAContext
     {
+        /// <summary>Raised when a context's user or targets change.</summary>
+        public static event Action onValueChanged;
+
         public CharacterInstance user;
         public TacticMapGraph tacticMap;
         public SpecialActionProxy selectedSpecialAction;
@@ -52,6 +56,7 @@ namespace Rentetor.MetalSlug.TacticMap
         {
             user = newUser;
             _origin = newUser?.CurrentNode;
+            onValueChanged?.Invoke();
         }
 
         public void EnqueueTarget(Node target)
@@ -59,6 +64,7 @@ namespace Rentetor.MetalSlug.TacticMap
             _targetsQueue.Add(target);
             targetNode = target;
             tacticMap.TryFindCharacterOnNode(target, out characterTarget);
+            onValueChanged?.Invoke();
         }
 
         /// <summary>Removes the last target; targetNode falls back to the one before it.</summary>
@@ -70,6 +76,7 @@ namespace Rentetor.MetalSlug.TacticMap
             targetNode = LastQueued;
             characterTarget = null;
             if (targetNode != null) tacticMap.TryFindCharacterOnNode(targetNode, out characterTarget);
+            onValueChanged?.Invoke();
             return last;
         }
 
@@ -78,6 +85,7 @@ namespace Rentetor.MetalSlug.TacticMap
             _targetsQueue.Clear();
             targetNode = null;
             characterTarget = null;
+            onValueChanged?.Invoke();
         }
 
         public bool HasTargetInQueue(Node node) => _targetsQueue.Contains(node);
