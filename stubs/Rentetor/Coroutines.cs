@@ -34,7 +34,7 @@ namespace Rentetor.Helpers.Coroutines
 
         public static void Start(IEnumerator routine) => PlayerLoop.Start(routine);
 
-        public static WaitForRentetorCoroutine StartAndAddRoutine(IEnumerator routine, List<WaitForRentetorCoroutine> routines)
+        public static WaitForRentetorCoroutine StartAndAddRoutine(this IEnumerator routine, List<WaitForRentetorCoroutine> routines)
         {
             var started = StartCoroutine(routine);
             routines.Add(started);

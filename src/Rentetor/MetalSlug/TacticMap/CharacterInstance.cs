@@ -10,7 +10,7 @@ using UnityEngine;
 namespace Rentetor.MetalSlug.TacticMap
 {
     /// <summary>A unit on the tactic map: its sheet, party, tile, facing and health.</summary>
-    public class CharacterInstance : MonoBehaviour, IEntity
+    public partial class CharacterInstance : MonoBehaviour, IEntity
     {
         [SerializeField] private CharacterSheet _sheet;
         [SerializeField] private CharacterParty _party;
@@ -258,7 +258,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public int GetCharacteristicValue(Characteristic characteristic)
         {
             if (characteristic == null) return 0;
-            return characteristic.Clamp(GetBaseCharacteristicValue(characteristic));
+            return characteristic.Clamp(_modifiers.GetModifiedValue(characteristic, GetBaseCharacteristicValue(characteristic)));
         }
         #endregion
 
