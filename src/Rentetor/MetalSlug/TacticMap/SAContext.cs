@@ -43,6 +43,7 @@ namespace Rentetor.MetalSlug.TacticMap
             this.tacticMap = tacticMap;
             this.selectedSpecialAction = selectedSpecialAction;
             SetUser(user);
+            if (user.IsNotNull()) user.CurrentSpecialAction = selectedSpecialAction;
         }
 
         /// <summary>The tile the action starts from: the user's tile when it was given the action.</summary>
@@ -97,5 +98,40 @@ namespace Rentetor.MetalSlug.TacticMap
         public Node GetQueuedTargetOrBase(int index) => GetQueuedTarget(index) ?? Origin;
 
         public PoolableList<Node> PoolTargetsInQueue(out List<Node> targets) => _targetsQueue.Pool(out targets);
+
+        #region Moves
+        /// <summary>The units the action moved, each with the tile it was sent to.</summary>
+        public readonly Dictionary<CharacterInstance, Node> moved = new Dictionary<CharacterInstance, Node>();
+        /// <summary>The paths shown as preview: each moving unit with the tiles it goes through.</summary>
+        public readonly Dictionary<CharacterInstance, List<Node>> previewedPaths = new Dictionary<CharacterInstance, List<Node>>();
+
+        public void AddMove(PathContext path)
+        {
+            if (path != null && path.Owner != null) AddMove(path.Owner, path.Target);
+        }
+
+        public void AddMove(CharacterInstance unit, Node target)
+        {
+            if (unit != null && target != null) moved[unit] = target;
+        }
+
+        /// <summary>Shows the path; its nodes are copied, so the pooled path may be freed after.</summary>
+        public void PreviewPath(PathContext path)
+        {
+            if (path == null || path.Owner == null) return;
+            previewedPaths[path.Owner] = new List<Node>(path.Nodes);
+        }
+
+        public void PreviewPaths(List<PathContext> paths)
+        {
+            foreach (var path in paths) PreviewPath(path);
+        }
+        #endregion
+
+        /// <summary>Takes off what the action shows on the map.</summary>
+        public void ClearView()
+        {
+            previewedPaths.Clear();
+        }
     }
 }
