@@ -24,6 +24,9 @@ namespace Rentetor.MetalSlug.TacticMap
         [SerializeField] private bool _checkAltitude = true;
         [SerializeField] private bool _crossShape;
         [SerializeField] private bool _feedbackActionRange;
+        [Header("Cost")]
+        [SerializeField] private int _adrenalineCost;
+        [SerializeField] private bool _consumeAllAdrenaline;
 
         public ESpecialActionType Type => _type;
         public string UniqueId => _uniqueId;
@@ -33,6 +36,18 @@ namespace Rentetor.MetalSlug.TacticMap
         public bool CrossShape => _crossShape;
         public bool FeedbackActionRange => _feedbackActionRange;
         public virtual int RequiredTargets => 1;
+        /// <summary>The action costs all the user's adrenaline, whatever it has.</summary>
+        public bool ConsumeAllAdrenaline => _consumeAllAdrenaline;
+
+        /// <summary>The adrenaline the action costs as written on it.</summary>
+        public int AdrenalineCost() => _adrenalineCost;
+
+        /// <summary>What the action costs this user: an override the user holds comes first, then all its adrenaline when the action takes all.</summary>
+        public int AdrenalineCost(CharacterInstance user, Characters.UnitsTrackedData trackedData)
+        {
+            if (trackedData != null && trackedData.TryGetOverriddenCost(user, out int cost)) return cost;
+            return _consumeAllAdrenaline && user != null ? user.Adrenaline : _adrenalineCost;
+        }
 
         /// <summary>Whether the action as a whole counts as an attack, whatever its effects.</summary>
         public bool IsAttack() => _isAttack;
