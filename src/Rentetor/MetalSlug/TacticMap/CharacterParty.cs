@@ -19,6 +19,19 @@ namespace Rentetor.MetalSlug.TacticMap
         public List<CharacterInstance> AllInstances => _instances;
         public List<CharacterInstance> Instances => _instances;
 
+
+        /// <summary>The living units, or only the selectable ones.</summary>
+        public Rentetor.Tools.PoolableList<CharacterInstance> PoolUnits(bool selectableOnly, out List<CharacterInstance> units)
+        {
+            var lease = Rentetor.Tools.PoolableList<CharacterInstance>.Pool(out units);
+            foreach (var instance in _instances)
+                if (selectableOnly ? IsSelectable(instance) : instance.Alive) units.Add(instance);
+            return lease;
+        }
+
+        /// <summary>How many living units of the party are made from that sheet.</summary>
+        public int CountUnitsWithSheet(CharacterSheet sheet) => _instances.FindAll(instance => instance.Alive && instance.Sheet == sheet).Count;
+
         public void Add(CharacterInstance unit)
         {
             if (!_instances.Contains(unit)) _instances.Add(unit);
