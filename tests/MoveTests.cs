@@ -75,6 +75,25 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         [Fact]
+        public void JumpToTargetEffect_LandsTheUserOnTheTargetAndKeepsItThere()
+        {
+            var game = new Game();
+            var user = game.Unit("Fio", 0, 0);
+            var jump = Deserializer.Load<JumpToTargetEffect>(("_jumpSpeed", 2f), ("_loopAnim", "jump"), ("_endAnim", "land"));
+            var action = Action(jump, Distance(1, 3));
+
+            var context = game.Use(action, user, game[2, 1]);
+
+            Assert.Same(user, On(game, 2, 1));
+            Assert.Equal(game[2, 1].ElevatedPosition, user.transform.position);
+            Assert.Contains("land", user.View.PlayedAnimations);
+            // The preview's simulation, freed after the jump, does not take the user back.
+            PlayerLoop.Run(action.CancelPrepare(context));
+            Assert.Equal(game[2, 1], user.CurrentNode);
+            Assert.Null(user.SimulatedNode);
+        }
+
+        [Fact]
         public void PathFactory_StopsShortOfBlockedTilesAndCrossesUnitsOnlyWhenAsked()
         {
             var game = new Game(3, 3);
