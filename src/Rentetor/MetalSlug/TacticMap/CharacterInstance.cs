@@ -11,7 +11,7 @@ using UnityEngine;
 namespace Rentetor.MetalSlug.TacticMap
 {
     /// <summary>A unit on the tactic map: its sheet, party, tile, facing and health.</summary>
-    public class CharacterInstance : MonoBehaviour, IEntity
+    public partial class CharacterInstance : MonoBehaviour, IEntity
     {
         [SerializeField] private CharacterSheet _sheet;
         [SerializeField] private CharacterParty _party;
@@ -59,8 +59,8 @@ namespace Rentetor.MetalSlug.TacticMap
         public bool IsAlive() => Alive;
 
         public List<WeaponInstance> Weapons => _weapons;
-        /// <summary>The weapon in hand, or null.</summary>
-        public WeaponInstance EquippedWeapon => _equippedWeaponIndex >= 0 && _equippedWeaponIndex < _weapons.Count ? _weapons[_equippedWeaponIndex] : null;
+        /// <summary>The weapon in hand, or null: a weapon lent over the unit's own, else its own.</summary>
+        public WeaponInstance EquippedWeapon => _overrideWeapon.IsNotNull() ? _overrideWeapon : _equippedWeaponIndex >= 0 && _equippedWeaponIndex < _weapons.Count ? _weapons[_equippedWeaponIndex] : null;
 
         /// <summary>The first weapon of the unit that can be used now and is of one of the systems.</summary>
         public bool TryGetUseableWeaponOfType(List<WeaponSystem> systems, out WeaponInstance weapon)

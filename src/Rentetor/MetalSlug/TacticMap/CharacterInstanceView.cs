@@ -122,5 +122,11 @@ namespace Rentetor.MetalSlug.TacticMap
             CurrentAnimation = anim;
             PlayedAnimations.Add(anim);
         }
+    
+
+        /// <summary>The weapon the unit is drawn holding.</summary>
+        public WeaponInstance ShownWeapon { get; private set; }
+
+        public void ShowWeapon(WeaponInstance weapon) => ShownWeapon = weapon;
     }
 }

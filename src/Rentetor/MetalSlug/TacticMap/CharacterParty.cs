@@ -15,6 +15,8 @@ namespace Rentetor.MetalSlug.TacticMap
         public bool IsEnemy => _isEnemy;
         /// <summary>Every unit of the party, dead ones included.</summary>
         public List<CharacterInstance> AllInstances => _instances;
+        /// <summary>The party's living units.</summary>
+        public List<CharacterInstance> Instances => _instances.FindAll(unit => unit.Alive);
 
         public void Add(CharacterInstance unit)
         {

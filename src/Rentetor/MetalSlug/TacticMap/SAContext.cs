@@ -25,6 +25,8 @@ namespace Rentetor.MetalSlug.TacticMap
         public Node targetNode;
         /// <summary>The unit on targetNode, if any.</summary>
         public CharacterInstance characterTarget;
+        /// <summary>The vehicle on targetNode, if any.</summary>
+        public VehicleInstance vehicleTarget;
 
         public readonly List<Node> range = new List<Node>();
         public readonly List<Node> validTargets = new List<Node>();
@@ -65,6 +67,7 @@ namespace Rentetor.MetalSlug.TacticMap
             _targetsQueue.Add(target);
             targetNode = target;
             tacticMap.TryFindCharacterOnNode(target, out characterTarget);
+            tacticMap.TryFindVehicleOnNode(target, out vehicleTarget);
             onValueChanged?.Invoke();
         }
 
@@ -76,7 +79,9 @@ namespace Rentetor.MetalSlug.TacticMap
             _targetsQueue.RemoveAt(_targetsQueue.Count - 1);
             targetNode = LastQueued;
             characterTarget = null;
+            vehicleTarget = null;
             if (targetNode != null) tacticMap.TryFindCharacterOnNode(targetNode, out characterTarget);
+            if (targetNode != null) tacticMap.TryFindVehicleOnNode(targetNode, out vehicleTarget);
             onValueChanged?.Invoke();
             return last;
         }
@@ -86,6 +91,7 @@ namespace Rentetor.MetalSlug.TacticMap
             _targetsQueue.Clear();
             targetNode = null;
             characterTarget = null;
+            vehicleTarget = null;
             onValueChanged?.Invoke();
         }
 

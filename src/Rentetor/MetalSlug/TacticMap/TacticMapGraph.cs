@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.MetalSlug.Pathfinding;
 using UnityEngine;
 
@@ -9,6 +10,8 @@ namespace Rentetor.MetalSlug.TacticMap
     /// </summary>
     public class TacticMapGraph : MonoBehaviour
     {
+        [SerializeField] private BiomeSheet _biome;
+
         readonly Dictionary<Vector3Int, Node> _nodes = new Dictionary<Vector3Int, Node>();
         readonly List<IEntity> _entities = new List<IEntity>();
         readonly List<CharacterInstance> _specialActionUsersThisTurn = new List<CharacterInstance>();
@@ -74,6 +77,29 @@ namespace Rentetor.MetalSlug.TacticMap
 
             character = null;
             return false;
+        }
+
+        public bool TryFindVehicleOnNode(Node node, out VehicleInstance vehicle)
+        {
+            foreach (var candidate in _entities)
+            {
+                if (node != null && candidate is VehicleInstance found && found.IsOnNode(node))
+                {
+                    vehicle = found;
+                    return true;
+                }
+            }
+
+            vehicle = null;
+            return false;
+        }
+
+        /// <summary>The biome the level is set in, when it has one.</summary>
+        public bool TryGetBiome(ref BiomeSheet biome)
+        {
+            if (_biome == null) return false;
+            biome = _biome;
+            return true;
         }
 
         public void RecordSpecialActionUse(CharacterInstance user) => _specialActionUsersThisTurn.Add(user);

@@ -1,11 +1,16 @@
+using System.Collections.Generic;
+using Rentetor.MetalSlug.Abilities;
+using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.Weapons;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap
 {
-    /// <summary>A unit's weapon: its system, its ammo and its cooldown.</summary>
+    /// <summary>A unit's weapon: its sheet, the slot it fills, its system, its ammo and its cooldown.</summary>
     public class WeaponInstance : MonoBehaviour
     {
+        [SerializeField] private string _slot;
+        [SerializeField] private WeaponSheet _sheet;
         [SerializeField] private WeaponSystem _system;
         [SerializeField] private int _ammoPerAttack = 1;
         [SerializeField] private int _maxAmmo;
@@ -13,7 +18,11 @@ namespace Rentetor.MetalSlug.TacticMap
         private int _currentAmmo = -1;
         private int _cooldown;
 
+        public string Slot => _slot;
+        public WeaponSheet Sheet => _sheet;
         public WeaponSystem System => _system;
+        /// <summary>Set, the weapon may fire whatever its ammo and cooldown.</summary>
+        public bool ForceCanFire { get; set; }
         /// <summary>Ammo one attack spends; zero or less means the weapon uses no ammo.</summary>
         public int AmmoPerAttack => _ammoPerAttack;
         public int MaxAmmo => _maxAmmo;
@@ -23,11 +32,42 @@ namespace Rentetor.MetalSlug.TacticMap
         public int Cooldown => _cooldown;
 
         /// <summary>Not in cooldown, and enough ammo left for one attack.</summary>
-        public bool IsUseable => _cooldown <= 0 && (_ammoPerAttack <= 0 || CurrentAmmo >= _ammoPerAttack);
+        public bool IsUseable => ForceCanFire || _cooldown <= 0 && (_ammoPerAttack <= 0 || CurrentAmmo >= _ammoPerAttack);
 
         /// <summary>Spends one attack's ammo, never below zero.</summary>
         public void ConsumeAmmo() => _currentAmmo = Mathf.Max(0, CurrentAmmo - Mathf.Max(0, _ammoPerAttack));
 
         public void SetCooldown(int turns) => _cooldown = Mathf.Max(0, turns);
+
+        /// <summary>Makes the weapon one of that sheet: its system and ammo, full, out of cooldown.</summary>
+        public void Init(WeaponSheet sheet)
+        {
+            _sheet = sheet;
+            _system = sheet.System;
+            _ammoPerAttack = sheet.AmmoPerAttack;
+            _maxAmmo = sheet.MaxAmmo;
+            _currentAmmo = -1;
+            _cooldown = 0;
+        }
+
+        /// <summary>The weapon's value of the characteristic, from its sheet, within the characteristic's bounds.</summary>
+        public int GetValue(Characteristic characteristic)
+        {
+            if (characteristic == null) return 0;
+            int value = _sheet != null ? _sheet.GetBaseValue(characteristic) : characteristic.DefaultValue;
+            return characteristic.Clamp(value);
+        }
+
+        /// <summary>Whether the weapon's sheet gives one of the abilities.</summary>
+        public bool HasAnyAbility(List<Ability> abilities)
+        {
+            if (_sheet == null || abilities == null) return false;
+            foreach (var ability in _sheet.Abilities)
+                if (abilities.Contains(ability)) return true;
+            return false;
+        }
+
+        /// <summary>Takes the weapon off its unit for good: the unit no longer finds it.</summary>
+        public void Remove() => Destroy(this);
     }
 }

@@ -1,0 +1,27 @@
+using System;
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.TacticMap
+{
+    /// <summary>The unit's weapon in hand and the weapon lent over it; its health given back; its display refresh.</summary>
+    public partial class CharacterInstance
+    {
+        private WeaponInstance _overrideWeapon;
+
+        /// <summary>Raised when what the unit shows (health, previews) must be drawn again.</summary>
+        public event Action onUpdate;
+
+        public void CallUpdateCallback() => onUpdate?.Invoke();
+
+        /// <summary>Takes the weapon in hand; a weapon the unit does not have yet joins its weapons.</summary>
+        public void SetEquippedWeapon(WeaponInstance weapon)
+        {
+            if (weapon.IsNull()) return;
+            if (!_weapons.Contains(weapon)) _weapons.Add(weapon);
+            _equippedWeaponIndex = _weapons.IndexOf(weapon);
+        }
+
+        /// <summary>Holds the weapon over the unit's own; null gives back its own.</summary>
+        public void SetOverrideWeapon(WeaponInstance weapon) => _overrideWeapon = weapon;
+    }
+}

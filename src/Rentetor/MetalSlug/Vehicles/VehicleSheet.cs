@@ -1,0 +1,22 @@
+using Rentetor.MetalSlug.TacticMap;
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.Vehicles
+{
+    /// <summary>A kind of vehicle: its name, its animations' prefix, its armor and the prefab that lands on the map.</summary>
+    [CreateAssetMenu(fileName = "VehicleSheet", menuName = "MetalSlug/Vehicles/VehicleSheet")]
+    public class VehicleSheet : RentetorScriptableObject
+    {
+        [SerializeField] private string _displayName;
+        [SerializeField] private string _prefix;
+        [SerializeField] private int _maxArmor = 1;
+        [SerializeField] private VehicleInstance _prefab;
+
+        public string DisplayName => string.IsNullOrEmpty(_displayName) ? name : _displayName;
+        public string Prefix => _prefix;
+        public int MaxArmor => _maxArmor;
+        public VehicleInstance Prefab => _prefab;
+
+        public override string ToString() => DisplayName;
+    }
+}
