@@ -5,6 +5,7 @@ using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap.Attack;
 using Rentetor.MetalSlug.Weapons;
 using UnityEngine;
 
@@ -21,6 +22,7 @@ namespace Rentetor.MetalSlug.TacticMap
 
         private TacticMapGraph _graph;
         private Node _currentNode;
+        private Node _simulatedNode;
         private EDirection _currentDirection = EDirection.Down;
         private int _hp = -1;
 
@@ -34,7 +36,10 @@ namespace Rentetor.MetalSlug.TacticMap
         public CharacterSheet Sheet => _sheet;
         public CharacterParty Party => _party;
         public TacticMapGraph Graph => _graph;
-        public Node CurrentNode => _currentNode;
+        /// <summary>The unit's tile, or the one it is previewed on while a simulation runs.</summary>
+        public Node CurrentNode => _simulatedNode ?? _currentNode;
+        /// <summary>The tile the unit is previewed on, or null when it is not simulated.</summary>
+        public Node SimulatedNode => _simulatedNode;
         public EDirection CurrentDirection => _currentDirection;
         /// <summary>The special action the unit was last given to aim.</summary>
         public SpecialActionProxy CurrentSpecialAction { get; set; }
@@ -89,8 +94,36 @@ namespace Rentetor.MetalSlug.TacticMap
         public void SetNode(Node node)
         {
             _currentNode = node;
+            _simulatedNode = null;
             if (node != null) transform.position = node.ElevatedPosition;
         }
+
+        /// <summary>
+        /// Previews the unit on a node (its own node ends the preview): CurrentNode reads it, but
+        /// the map still finds the unit on its real tile and it is not drawn elsewhere.
+        /// </summary>
+        public void SimulateNode(Node node) => _simulatedNode = node == _currentNode ? null : node;
+
+        /// <summary>
+        /// Walks the path node after node, facing each step, and ends on its target. The walk
+        /// animation is a stand-in: the unit is placed at once.
+        /// </summary>
+        public IEnumerator SetPath(PathContext path)
+        {
+            if (path == null || path.Target == null) yield break;
+            OnBeforeMovement(path);
+            for (int i = 1; i < path.Nodes.Count; i++)
+            {
+                SetDirection(path.Nodes[i - 1].DirectionToNotAligned(path.Nodes[i]));
+                transform.position = path.Nodes[i].ElevatedPosition;
+            }
+            SetNode(path.Target);
+            SetDirection(path.GetFinalDirection());
+            yield return OnAfterMovement(path);
+        }
+
+        protected virtual void OnBeforeMovement(PathContext path) { }
+        protected virtual IEnumerator OnAfterMovement(PathContext path) { yield break; }
 
         public void SetDirection(EDirection direction)
         {
@@ -106,7 +139,12 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public bool IsOnNode(Node node) => _currentNode != null && _currentNode == node;
 
+        public virtual ETargetType EntityType => ETargetType.CHARACTER;
+        /// <summary>A dead unit lies on its tile but leaves it free.</summary>
+        public bool BlocksNode => Alive;
+
         public bool IsEnemy() => _party != null && _party.IsEnemy;
+        public bool IsPlayer() => _party != null && !_party.IsEnemy;
 
         // Animation: the view is a stand-in whose routines end at once but keep what was asked.
 
@@ -281,7 +319,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public int GetCharacteristicValue(Characteristic characteristic)
         {
             if (characteristic == null) return 0;
-            return characteristic.Clamp(GetBaseCharacteristicValue(characteristic));
+            return characteristic.Clamp(_modifiers.GetModifiedValue(characteristic, GetBaseCharacteristicValue(characteristic)));
         }
         #endregion
 

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap.Props;
+using Rentetor.Tools;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap
@@ -14,12 +16,15 @@ namespace Rentetor.MetalSlug.TacticMap
 
         readonly Dictionary<Vector3Int, Node> _nodes = new Dictionary<Vector3Int, Node>();
         readonly List<IEntity> _entities = new List<IEntity>();
+        readonly List<Prop> _props = new List<Prop>();
         readonly List<CharacterInstance> _specialActionUsersThisTurn = new List<CharacterInstance>();
         ExtendedGraph _extendGraph;
 
         public IEnumerable<Node> Nodes => _nodes.Values;
         public ExtendedGraph ExtendGraph => _extendGraph ??= new ExtendedGraph(this);
         public IReadOnlyList<IEntity> Entities => _entities;
+        /// <summary>The props standing on the map.</summary>
+        public IReadOnlyList<Prop> Props => _props;
 
         public Node AddNode(int x, int y, int altitude = 0, int elevation = 0)
         {
@@ -49,6 +54,13 @@ namespace Rentetor.MetalSlug.TacticMap
             character.SetNode(node);
         }
 
+        /// <summary>Takes off the path modifiers a PathFactory set on the tiles.</summary>
+        public void ClearPathModifiers()
+        {
+            foreach (var node in _nodes.Values) node.Blocked = false;
+            foreach (var node in ExtendGraph.Nodes) node.Blocked = false;
+        }
+
         public bool TryGetEntityOnNode(Node node, out IEntity entity)
         {
             foreach (var candidate in _entities)
@@ -62,6 +74,62 @@ namespace Rentetor.MetalSlug.TacticMap
 
             entity = null;
             return false;
+        }
+
+        /// <summary>
+        /// No entity of the blocking kinds stands on the node (a dead unit does not stand).
+        /// </summary>
+        public bool IsNodeFree(Node node, ENodeFreeRequestBlockingEntities blockingEntities = ENodeFreeRequestBlockingEntities.All)
+        {
+            foreach (var entity in _entities)
+            {
+                if (entity.IsOnNode(node) && entity.BlocksNode
+                    && (blockingEntities & (ENodeFreeRequestBlockingEntities)(1 << (int)entity.EntityType)) != 0)
+                    return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>A hole laid on the node during the level (a hole prop).</summary>
+        public bool HasVirtualHole(Node node) => HasPropModule<Hole>(node);
+
+        /// <summary>A hole the level was built with: the node's tile is a hole.</summary>
+        public bool HasLevelDesignHole(Node node) => node != null && node.Tile != null && node.Tile.IsHole;
+
+        public bool TryGetBossOnNode(Node node, out BossInstance boss)
+        {
+            foreach (var candidate in _entities)
+            {
+                if (candidate is BossInstance found && found.IsOnNode(node))
+                {
+                    boss = found;
+                    return true;
+                }
+            }
+
+            boss = null;
+            return false;
+        }
+
+        /// <summary>The next tile of the map in the direction, on the same layer, or null.</summary>
+        public Node Neighbour(Node node, EDirection direction)
+        {
+            var step = direction.ToVector();
+            if (node == null || step == Vector2Int.zero) return null;
+            return GetNode(node.x + step.x, node.y + step.y, node.z);
+        }
+
+        /// <summary>Fills the tiles of the map within range of the unit's tile, at its altitude when checkAltitude.</summary>
+        public void FillNodesInRange(CharacterInstance unit, Vector2Int range, bool checkAltitude, List<Node> nodes)
+        {
+            var origin = unit.CurrentNode;
+            if (origin == null) return;
+            foreach (var node in _nodes.Values)
+            {
+                if (range.IsInRange(origin.Distance(node)) && (!checkAltitude || origin.HasSameAltitude(node)))
+                    nodes.Add(node);
+            }
         }
 
         public bool TryFindCharacterOnNode(Node node, out CharacterInstance character)
@@ -107,5 +175,73 @@ namespace Rentetor.MetalSlug.TacticMap
         public bool HasUsedSpecialActionThisTurn(CharacterInstance user) => _specialActionUsersThisTurn.Contains(user);
 
         public void ClearSpecialActionsUsedThisTurn() => _specialActionUsersThisTurn.Clear();
+
+        #region Props
+        /// <summary>A prop stands on the map: it becomes one of its entities.</summary>
+        public void AddProp(Prop prop)
+        {
+            if (!_props.Contains(prop)) _props.Add(prop);
+            AddEntity(prop);
+        }
+
+        public Prop SpawnProp(TacticMapFactory factory, Node node) => factory.SpawnProp(this, node);
+
+        /// <summary>Takes the module's prop off the map.</summary>
+        public void DeactivateProp(PropModule module) => DeactivateProp(module.Prop);
+
+        public void DeactivateProp(Prop prop)
+        {
+            if (prop == null) return;
+            prop.Deactivate();
+            _props.Remove(prop);
+            RemoveEntity(prop);
+        }
+
+        public bool TryFindPropModule<T>(Node node, out T module) where T : PropModule => TryFindPropModuleGeneric(node, out module);
+
+        /// <summary>The first module of the type (a class or an interface) on a prop standing on the node.</summary>
+        public bool TryFindPropModuleGeneric<T>(Node node, out T module) where T : class
+        {
+            foreach (var prop in _props)
+            {
+                if (node != null && prop.IsOnNode(node) && prop.TryGetModule(out module))
+                    return true;
+            }
+
+            module = null;
+            return false;
+        }
+
+        public bool HasPropModule<T>(Node node) where T : PropModule => TryFindPropModule<T>(node, out _);
+
+        /// <summary>Every module of the type on the map's props, in the order they were spawned.</summary>
+        public PoolableList<T> PoolPropModules<T>(out List<T> modules) where T : class
+        {
+            var handle = PoolableList<T>.Pool(out modules);
+            foreach (var prop in _props)
+            {
+                if (prop.Active && prop.TryGetModule(out T module))
+                    modules.Add(module);
+            }
+            return handle;
+        }
+
+        public int CountPropModules<T>() where T : class
+        {
+            using (PoolPropModules(out List<T> modules))
+                return modules.Count;
+        }
+
+        public int CountActivableInteractibles()
+        {
+            int count = 0;
+            using (PoolPropModules(out List<Interactible> interactibles))
+            {
+                foreach (var interactible in interactibles)
+                    if (interactible.CanBeActivated) count++;
+            }
+            return count;
+        }
+        #endregion
     }
 }
