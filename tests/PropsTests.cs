@@ -3,6 +3,7 @@ using System.Linq;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.SpecialActions;
 using Rentetor.MetalSlug.TacticMap;
+using Rentetor.MetalSlug.TacticMap.Attack;
 using Rentetor.MetalSlug.TacticMap.Props;
 using UnityEngine;
 using Xunit;
@@ -55,6 +56,55 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Equal(user, interactible.Activator);
             Assert.False(interactible.CanBeActivated);
             Assert.Equal(0, game.Map.CountActivableInteractibles());
+        }
+
+        HypertensionAttackPostProcessor Hypertension(int maxMines = 3)
+            => Deserializer.Load<HypertensionAttackPostProcessor>(("_factory", _factory), ("_propTable", _table), ("_maxMines", maxMines));
+
+        [Fact]
+        public void SpawnElectricMine_LaysAMineOwnedByTheUserUpToItsLimit()
+        {
+            var game = new Game();
+            var user = game.Unit("Eri", 0, 0);
+            var action = Action(Deserializer.Load<SpawnElectricMineEffect>(("_hypertension", Hypertension(2)), ("_mineAnim", "drop")));
+
+            game.Use(action, user, game[1, 0]);
+            Assert.True(game.Map.TryFindPropModule(game[1, 0], out ElectricMine first));
+            Assert.True(first.TryGetOwner(game.Map, out var owner));
+            Assert.Equal(user, owner);
+            Assert.Equal("drop", first.CurrentAnimation);
+            // A mine does not take up its node.
+            Assert.True(game.Map.IsNodeFree(game[1, 0]));
+
+            // No second mine on a mined node; a third of the user's takes its oldest off.
+            game.Use(action, user, game[1, 0]);
+            Assert.Equal(1, game.Map.CountPropModules<ElectricMine>());
+            game.Use(action, user, game[2, 0]);
+            game.Use(action, user, game[3, 0]);
+            Assert.False(game.Map.HasPropModule<LandMine>(game[1, 0]));
+            Assert.True(game.Map.HasPropModule<ElectricMine>(game[2, 0]));
+            Assert.True(game.Map.HasPropModule<ElectricMine>(game[3, 0]));
+        }
+
+        [Fact]
+        public void MoveElectricMine_MovesTheMineAndKeepsItsOwner()
+        {
+            var game = new Game();
+            var user = game.Unit("Eri", 0, 0);
+            var ally = game.Unit("Fio", 4, 4);
+            var hypertension = Hypertension();
+            PlayerLoop.Run(hypertension.SpawnMine(game.Map, ally, game[1, 0], false, false, null));
+            var effect = Deserializer.Load<MoveElectricMineEffect>(("_hypertension", hypertension), ("_inAnim", "in"), ("_outAnim", "out"));
+            var action = SpecialActionTests.Action(new[] { Distance(1, 3), Distance(1, 3) }, new SpecialActionEffect[] { effect });
+
+            game.Use(action, user, game[1, 0], game[3, 0]);
+
+            Assert.False(game.Map.HasPropModule<ElectricMine>(game[1, 0]));
+            Assert.True(game.Map.TryFindPropModule(game[3, 0], out ElectricMine moved));
+            Assert.True(moved.TryGetOwner(game.Map, out var owner));
+            Assert.Equal(ally, owner);
+            Assert.Equal("out", moved.CurrentAnimation);
+            Assert.Equal(1, game.Map.CountPropModules<ElectricMine>());
         }
     }
 }

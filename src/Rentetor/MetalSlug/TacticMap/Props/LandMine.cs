@@ -1,3 +1,7 @@
+using System.Collections.Generic;
+using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap.Attack;
+using Rentetor.Tools;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap.Props
@@ -6,9 +10,22 @@ namespace Rentetor.MetalSlug.TacticMap.Props
     public class LandMine : PropModule
     {
         [SerializeField] private int _damage = 1;
+        /// <summary>The explosion's area: offsets from the mine's node.</summary>
+        [SerializeField] private List<Vector2Int> _aoe = new List<Vector2Int> { Vector2Int.zero, Vector2Int.up, Vector2Int.right, Vector2Int.down, Vector2Int.left };
 
         public int Damage => _damage;
+        public override bool BlocksNode => false;
 
         public void SetDamage(int damage) => _damage = damage;
+
+        public void SetAoe(List<Vector2Int> aoe) => _aoe = aoe;
+
+        /// <summary>The nodes the explosion reaches, laid on the map by the computer.</summary>
+        public PoolableList<Node> PoolAoeNodes(TacticMapGraph tacticMap, AoeComputer aoeComputer, out List<Node> nodes)
+        {
+            var handle = PoolableList<Node>.Pool(out nodes);
+            aoeComputer.FillAoe(tacticMap, Origin, EDirection.Up, _aoe, nodes);
+            return handle;
+        }
     }
 }

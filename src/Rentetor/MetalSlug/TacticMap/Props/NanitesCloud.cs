@@ -11,6 +11,7 @@ namespace Rentetor.MetalSlug.TacticMap.Props
         /// <summary>The cloud's view.</summary>
         public NanitesCloudInstance Instance => _instance ??= gameObject.GetComponent<NanitesCloudInstance>() ?? gameObject.AddComponent<NanitesCloudInstance>();
         public int DurationInTurns => _durationInTurns;
+        public override bool BlocksNode => false;
 
         public void SetDuration(int durationInTurns) => _durationInTurns = durationInTurns;
     }

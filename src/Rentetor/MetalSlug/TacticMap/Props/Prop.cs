@@ -61,6 +61,17 @@ namespace Rentetor.MetalSlug.TacticMap.Props
 
         public bool IsOnNode(Node node) => _active && _origin != null && _origin == node;
 
+        /// <summary>Takes up its node when one of its modules does.</summary>
+        public bool BlocksNode
+        {
+            get
+            {
+                foreach (var module in _modules)
+                    if (module.BlocksNode) return true;
+                return false;
+            }
+        }
+
         public override string ToString() => $"{name} {_origin}";
     }
 }

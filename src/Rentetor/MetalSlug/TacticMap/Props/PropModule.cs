@@ -11,6 +11,8 @@ namespace Rentetor.MetalSlug.TacticMap.Props
         public Prop Prop => _prop;
         public Node Origin => _prop != null ? _prop.Origin : null;
         public bool Active => _prop != null && _prop.Active;
+        /// <summary>Whether the prop takes up its node; units walk onto mines, clouds and trampolines.</summary>
+        public virtual bool BlocksNode => true;
 
         internal void SetProp(Prop prop) => _prop = prop;
     }

@@ -13,6 +13,7 @@ namespace Rentetor.MetalSlug.TacticMap.Props
         public int MaxUses => _maxUses;
         public int RemainingUses => Mathf.Max(0, _maxUses - _uses);
         public bool Revealed { get; private set; }
+        public override bool BlocksNode => false;
 
         public void SetMaxUses(int maxUses) => _maxUses = maxUses;
 
