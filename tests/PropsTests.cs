@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using Rentetor.MetalSlug.Characteristics;
+using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.SpecialActions;
 using Rentetor.MetalSlug.TacticMap;
@@ -105,6 +107,37 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Equal(ally, owner);
             Assert.Equal("out", moved.CurrentAnimation);
             Assert.Equal(1, game.Map.CountPropModules<ElectricMine>());
+        }
+
+        [Fact]
+        public void SpawnAfterImage_SpawnsAfterImagesAndRunsBonusesBelowTheThreshold()
+        {
+            var game = new Game();
+            var user = game.Unit("Leona", 0, 0);
+            var sheet = Deserializer.Load<CharacterSheet>(("_displayName", "AfterImage"), ("_maxHealth", 1));
+            var afterImages = Deserializer.Load<AfterImagePathPostProcessor>(("_afterImageSheet", sheet), ("_maxAfterImages", 2));
+            var modifiers = Deserializer.Load<Modifiers>(("_modifiers", new List<ModifierImplementation> { new ModifierImplementation() }));
+            var bonus = Deserializer.Load<SpawnElectricMineEffect>(("_hypertension", Hypertension()));
+            var action = Action(Deserializer.Load<SpawnAfterImageEffect>(("_afterImagePathPostProcessor", afterImages), ("_modifiers", modifiers),
+                ("_bonusThreshold", 2), ("_afterImage", sheet), ("_playerParty", game.Players), ("_bonusEffects", new List<SpecialActionEffect> { bonus })));
+
+            game.Use(action, user, game[1, 0]);
+            Assert.True(game.Map.TryFindCharacterOnNode(game[1, 0], out var first));
+            Assert.Equal(sheet, first.Sheet);
+            Assert.Equal(game.Players, first.Party);
+            Assert.Equal(EDirection.Right, first.CurrentDirection);
+            Assert.True(first.ContainsModifiersIgnorePreview(modifiers));
+            // One after-image is below the threshold of two: the bonus runs.
+            Assert.True(game.Map.HasPropModule<ElectricMine>(game[1, 0]));
+
+            game.Use(action, user, game[0, 2]);
+            Assert.False(game.Map.HasPropModule<ElectricMine>(game[0, 2]));
+
+            // A third after-image makes the oldest vanish.
+            game.Use(action, user, game[2, 0]);
+            Assert.False(first.Alive);
+            Assert.False(game.Map.TryFindCharacterOnNode(game[1, 0], out _));
+            Assert.Equal(2, game.Players.CountUnitsWithSheet(sheet));
         }
     }
 }

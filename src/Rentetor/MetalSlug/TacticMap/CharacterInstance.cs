@@ -83,6 +83,9 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void SetGraph(TacticMapGraph graph) => _graph = graph;
 
+        /// <summary>Gives a unit spawned during the level its sheet.</summary>
+        public void SetSheet(CharacterSheet sheet) => _sheet = sheet;
+
         public void SetParty(CharacterParty party)
         {
             _party?.Remove(this);
