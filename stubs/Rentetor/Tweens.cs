@@ -1,0 +1,54 @@
+// Stand-in for the studio's toolkit (Rentetor.Tools tweens): moves and fades of the scene's
+// objects. Nothing is animated: each routine sets the end value at once and yields nothing.
+using System.Collections;
+using UnityEngine;
+
+namespace Rentetor.Tools
+{
+    public static class TweenExtensions
+    {
+        public static IEnumerator LerpPosition(this Transform transform, float duration, Vector3 target, AnimationCurve curve = null)
+        {
+            transform.position = target;
+            yield break;
+        }
+
+        /// <summary>Moves along an arc (the vertical offset curve); it ends on the target.</summary>
+        public static IEnumerator LerpPositionVerticalOffset(this Transform transform, float duration, Vector3 target, AnimationCurve verticalOffset, AnimationCurve curve = null)
+            => transform.LerpPosition(duration, target, curve);
+
+        public static void Move(this Transform transform, Vector3 offset) => transform.position += offset;
+
+        public static void SetPosition(this Transform transform, Vector3 position) => transform.position = position;
+
+        public static IEnumerator LerpAlpha(this SpriteRenderer renderer, float alpha, float duration)
+        {
+            var color = renderer.color;
+            color.a = alpha;
+            renderer.color = color;
+            yield break;
+        }
+    }
+}
+
+namespace Rentetor.Tools.Extensions
+{
+    public static class ListExtensions
+    {
+        public static void AddNotNullNoDuplicate<T>(this System.Collections.Generic.List<T> list, T item)
+        {
+            if (!item.IsNull() && !list.Contains(item)) list.Add(item);
+        }
+    }
+}
+
+namespace Tools
+{
+    public static class RendererExtensions
+    {
+        public static void SafeSetSprite(this SpriteRenderer renderer, Sprite sprite)
+        {
+            if (renderer != null) renderer.sprite = sprite;
+        }
+    }
+}
