@@ -1,5 +1,5 @@
-// Stand-in for the studio's toolkit (Rentetor.Tools tweens): moves and fades of the scene's
-// objects. Nothing is animated: each routine sets the end value at once and yields nothing.
+// Stand-in for the studio's toolkit (Rentetor.Tools tweens, Rentetor.Tools.Extensions, Tools): moves and
+// fades of the scene's objects, which set the end value at once and yield nothing; small helpers.
 using System.Collections;
 using UnityEngine;
 

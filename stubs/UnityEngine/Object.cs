@@ -48,6 +48,11 @@ namespace UnityEngine
             return copy;
         }
 
+        public static T[] FindObjectsOfType<T>() where T : Object
+        {
+            lock (s_live) return s_live.FindAll(obj => obj is T && !obj._destroyed).ConvertAll(obj => (T)obj).ToArray();
+        }
+
         public static T FindObjectOfType<T>() where T : Object
         {
             lock (s_live)

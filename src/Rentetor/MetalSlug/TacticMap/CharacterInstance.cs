@@ -95,7 +95,9 @@ namespace Rentetor.MetalSlug.TacticMap
         {
             _currentNode = node;
             _simulatedNode = null;
-            if (node != null) transform.position = node.ElevatedPosition;
+            if (node == null) return;
+            transform.position = node.ElevatedPosition;
+            View.SortOn(node);
         }
 
         /// <summary>

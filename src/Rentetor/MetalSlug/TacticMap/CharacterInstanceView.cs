@@ -1,6 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.Sort;
+using Rentetor.MetalSlug.TacticMap.DefaultData;
 using Rentetor.Tools;
 using UnityEngine;
 
@@ -80,6 +82,13 @@ namespace Rentetor.MetalSlug.TacticMap
         public void Freeze() => Frozen = true;
         public void Resume() => Frozen = false;
         public void SkipFrames(int frames) => SkippedFrames += frames;
+        /// <summary>Draws the unit in the order of what stands on the tile.</summary>
+        public void SortOn(Node node)
+        {
+            Renderer.sortingLayerName = SortingLayers.Units;
+            Renderer.sortingOrder = NodeSorting.Order(node, true);
+        }
+
         public void IncreaseSortingOrder() => Renderer.sortingOrder++;
         public void SetSortingOrder(int order) => Renderer.sortingOrder = order;
 

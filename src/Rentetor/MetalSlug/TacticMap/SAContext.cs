@@ -38,6 +38,9 @@ namespace Rentetor.MetalSlug.TacticMap
         private readonly List<Node> _targetsQueue = new List<Node>();
         private Node _origin;
 
+        /// <summary>A bare context that the caller fills (a map, a user), as an fx played outside an action does.</summary>
+        public SAContext() { }
+
         public SAContext(TacticMapGraph tacticMap, CharacterInstance user, SpecialActionProxy selectedSpecialAction)
         {
             this.tacticMap = tacticMap;
@@ -51,6 +54,17 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public int QueueCount => _targetsQueue.Count;
         public bool EmptyQueue => _targetsQueue.Count == 0;
+        /// <summary>The second target picked, if any.</summary>
+        public Node secondTarget => GetQueuedTarget(1);
+        /// <summary>The vehicle on targetNode, if any.</summary>
+        public VehicleInstance vehicleTarget => characterTarget as VehicleInstance;
+
+        public bool TryGetCharacterTarget(out CharacterInstance target)
+        {
+            target = characterTarget;
+            return target != null;
+        }
+
         public Node LastQueued => EmptyQueue ? null : _targetsQueue[_targetsQueue.Count - 1];
 
         public void SetUser(CharacterInstance newUser)

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.Sort;
+using Rentetor.MetalSlug.TacticMap.DefaultData;
 using Rentetor.Tools;
 
 namespace Rentetor.MetalSlug.TacticMap
@@ -7,6 +9,18 @@ namespace Rentetor.MetalSlug.TacticMap
     /// <summary>Pooled queries on the tactic map.</summary>
     public static class TacticMapGraphExtensions
     {
+        /// <summary>
+        /// The sorting layer and order of a tile of the map (onTop: of what stands on it); false,
+        /// leaving them as they are, for a tile that is not on the map.
+        /// </summary>
+        public static bool TryGetSorting(this TacticMapGraph graph, Node node, bool onTop, ref string layer, ref int order)
+        {
+            if (node == null || (graph.GetNode(node.x, node.y, node.z) != node && !graph.IsExtendedNode(node))) return false;
+            layer = onTop ? SortingLayers.Units : SortingLayers.Ground;
+            order = NodeSorting.Order(node, onTop);
+            return true;
+        }
+
         /// <summary>Every tile of the map, then every tile over void.</summary>
         public static PoolableList<Node> PoolAllNodesWithExtended(this TacticMapGraph graph, out List<Node> nodes)
         {

@@ -1,0 +1,153 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Rentetor.MetalSlug.Fx;
+using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.SpecialActions;
+using Rentetor.MetalSlug.TacticMap;
+using Rentetor.Tools.Audio;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using Xunit;
+using static Rentetor.MetalSlug.Tests.SpecialActionTests;
+
+namespace Rentetor.MetalSlug.Tests
+{
+    public class PresentationTests
+    {
+        static FxHandle Handle(string instance, string anim) => new FxHandle().Set("_instanceName", instance).Set("_animName", anim);
+
+        static FxAnimationEffect.Config Config(FxAnimationEffect.Config.FxTarget on, FxAnimationEffect.Config.TargetType type = default, int orderOffset = 0)
+            => new FxAnimationEffect.Config { playFxOnInstance = on, targetType = type, orderOffset = orderOffset, startOffset = Vector3.up, lerpFrames = 3 };
+
+        [Fact]
+        public void PlayAnimationEffect_PreparesThenPlaysFacingTheTarget()
+        {
+            var game = new Game();
+            var user = game.Unit("Marco", 1, 1);
+            var audio = Deserializer.Load<AudioPlayer>();
+            var prep = Deserializer.Load<AudioEvent>();
+            var run = Deserializer.Load<AudioEvent>();
+            var effect = Deserializer.Load<PlayAnimationEffect>(("_prepareAnim", "aim"), ("_anim", "shoot"), ("_faceTarget", true),
+                ("_audioPlayer", audio), ("_sfxPrep", prep), ("_sfxRun", run), ("_setShadow", true), ("_setShadowAfterFrames", 2));
+            user.View.PlayedAnimations.Clear();
+
+            var context = game.Use(Action(new[] { Distance(1, 3) }, new[] { effect }), user, game[1, 3]);
+
+            Assert.NotNull(context);
+            Assert.Equal(new[] { "aim", "shoot", "idle" }, user.View.PlayedAnimations);
+            Assert.Equal(EDirection.Up, user.CurrentDirection);
+            Assert.Equal(new[] { prep, run }, audio.Played);
+            Assert.False(user.View.ShadowVisible);
+        }
+
+        [Fact]
+        public void FxAnimationEffect_PlaysTheHandleOnTheTargetInItsSortingPlusTheOffset()
+        {
+            var game = new Game();
+            var user = game.Unit("Marco", 0, 0);
+            var enemy = game.Unit("Rebel", 2, 0, enemy: true);
+            var effect = Deserializer.Load<FxAnimationEffect>(("_useFxHandle", true), ("_fxHandle", Handle("explosion", "blast")),
+                ("_config", Config(FxAnimationEffect.Config.FxTarget.Target, FxAnimationEffect.Config.TargetType.CharacterInstance, 2)));
+            FxPlayer.Played.Clear();
+
+            Assert.NotNull(game.Use(Action(new[] { Distance(1, 2) }, new[] { effect }), user, game[2, 0]));
+
+            var fx = Assert.Single(FxPlayer.Played).config;
+            Assert.Equal(("explosion", "blast"), (fx.instanceName, fx.animName));
+            Assert.Equal(enemy.View.Renderer.sortingLayerName, fx.sortingLayer);
+            Assert.Equal(enemy.View.Renderer.sortingOrder + 2, fx.sortingOrder);
+            Assert.Equal(game[2, 0].ElevatedPosition + Vector3.up, fx.worldPos);
+            Assert.Equal(game[2, 0].ElevatedPosition, fx.endLerpPosition);
+            Assert.Equal(3, fx.lerpFrames);
+        }
+
+        [Theory]
+        [InlineData(EDirection.Down, "front")]
+        [InlineData(EDirection.Up, "back")]
+        public void FxAnimationEffect_OrientedPicksTheBackHandleWhenTheUserFacesAway(EDirection facing, string expected)
+        {
+            var game = new Game();
+            var user = game.Unit("Marco", 0, 0);
+            user.SetDirection(facing);
+            var effect = Deserializer.Load<FxAnimationEffect>(("_useFxHandle", true), ("_oriented", true), ("_blocksFlow", true),
+                ("_fxHandle", Handle("slash", "front")), ("_fxBackHandle", Handle("slash", "back")), ("_config", Config(FxAnimationEffect.Config.FxTarget.User)));
+            FxPlayer.Played.Clear();
+
+            game.Use(Action(new[] { Distance(0, 0) }, new[] { effect }), user, game[0, 0]);
+
+            var fx = Assert.Single(FxPlayer.Played).config;
+            Assert.Equal(expected, fx.animName);
+            Assert.Equal(user.View.Renderer.sortingOrder, fx.sortingOrder);
+        }
+
+        [Fact]
+        public void FxAnimationEffect_WithoutHandlePlaysTheLoadedSpritesInOrderAndReleasesThem()
+        {
+            var game = new Game();
+            var user = game.Unit("Marco", 0, 0);
+            var sprites = new[] { new Sprite { name = "a" }, new Sprite { name = "b" } };
+            var effect = Deserializer.Load<FxAnimationEffect>(("_spritesRef", sprites.Select(s => new AssetReferenceAtlasedSprite(s)).ToList()),
+                ("_config", Config(FxAnimationEffect.Config.FxTarget.Target, FxAnimationEffect.Config.TargetType.TargetsQueue)));
+            FxPlayer.Played.Clear();
+            int released = Addressables.ReleasedCount;
+
+            game.Use(Action(new[] { Distance(1, 2) }, new[] { effect }), user, game[1, 0]);
+
+            var played = Assert.Single(FxPlayer.Played);
+            Assert.Equal(sprites, played.sprites);
+            // A queued target gives only the node: no layer, order -1.
+            Assert.Equal((null, -1), (played.config.sortingLayer, played.config.sortingOrder));
+            Assert.Equal(game[1, 0].ElevatedPosition + Vector3.up, played.config.worldPos);
+            Assert.Equal(released + 2, Addressables.ReleasedCount);
+        }
+
+        [Fact]
+        public void PlayChiropracticSpecialEffect_ShowsEachSpriteAFrameBehindThenInFrontOfTheTarget()
+        {
+            var game = new Game();
+            var user = game.Unit("Fio", 0, 0);
+            var target = game.Unit("Rebel", 1, 0, enemy: true);
+            var layerType = typeof(PlayChiropracticSpecialEffect).GetNestedType("LayerRef", System.Reflection.BindingFlags.NonPublic);
+            var layers = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(layerType));
+            foreach (var (names, front) in new[] { (new[] { "b1" }, false), (new[] { "f1", "f2" }, true) })
+            {
+                var layer = Activator.CreateInstance(layerType)
+                    .Set("sprites", names.Select(n => new AssetReferenceAtlasedSprite(new Sprite { name = n })).ToList()).Set("front", front);
+                layers.Add(layer);
+            }
+            var effect = Deserializer.Load<PlayChiropracticSpecialEffect>(("_fxLayersRef", layers));
+            var shown = new List<(string, int)>();
+            CoroutineHelperWatch(shown);
+
+            game.Use(Action(new[] { Distance(1, 1) }, new[] { effect }), user, game[1, 0]);
+
+            int order = target.View.Renderer.sortingOrder;
+            Assert.Equal(new[] { ("b1", order - 1), ("f1", order + 1), ("f2", order + 1) }, shown);
+            var renderer = Flame();
+            Assert.Null(renderer.sprite);
+            Assert.Equal(target.View.Renderer.sortingLayerName, renderer.sortingLayerName);
+            Assert.Equal(game[1, 0].ElevatedPosition, renderer.transform.position);
+        }
+
+        static SpriteRenderer Flame() => UnityEngine.Object.FindObjectsOfType<SpriteRenderer>().LastOrDefault(r => r.gameObject?.name == "Chiro_Flame");
+
+        /// <summary>Records, each frame, the sprite the effect's renderer shows when it changes.</summary>
+        static void CoroutineHelperWatch(List<(string, int)> shown)
+        {
+            IEnumerator Watch()
+            {
+                var before = Flame();
+                for (int frame = 0; frame < 20; frame++)
+                {
+                    var renderer = Flame();
+                    var sprite = renderer != before ? renderer.sprite : null;
+                    if (sprite != null && (shown.Count == 0 || shown[^1].Item1 != sprite.name)) shown.Add((sprite.name, renderer.sortingOrder));
+                    yield return null;
+                }
+            }
+            PlayerLoop.Start(Watch());
+        }
+    }
+}
