@@ -12,7 +12,7 @@ using UnityEngine;
 namespace Rentetor.MetalSlug.TacticMap
 {
     /// <summary>A unit on the tactic map: its sheet, party, tile, facing and health.</summary>
-    public class CharacterInstance : MonoBehaviour, IEntity
+    public partial class CharacterInstance : MonoBehaviour, IEntity
     {
         [SerializeField] private CharacterSheet _sheet;
         [SerializeField] private CharacterParty _party;
@@ -100,6 +100,9 @@ namespace Rentetor.MetalSlug.TacticMap
             View.SortOn(node);
         }
 
+        /// <summary>Where the unit is drawn, off its node's position (its tile does not change).</summary>
+        public void SetPosition(Vector3 position) => transform.position = position;
+
         /// <summary>
         /// Previews the unit on a node (its own node ends the preview): CurrentNode reads it, but
         /// the map still finds the unit on its real tile and it is not drawn elsewhere.
@@ -146,6 +149,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public bool BlocksNode => Alive;
 
         public bool IsEnemy() => _party != null && _party.IsEnemy;
+        public bool IsPlayer() => _party != null && !_party.IsEnemy;
 
         // Animation: the view is a stand-in whose routines end at once but keep what was asked.
 
@@ -320,7 +324,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public int GetCharacteristicValue(Characteristic characteristic)
         {
             if (characteristic == null) return 0;
-            return characteristic.Clamp(GetBaseCharacteristicValue(characteristic));
+            return characteristic.Clamp(_modifiers.GetModifiedValue(characteristic, GetBaseCharacteristicValue(characteristic)));
         }
         #endregion
 
