@@ -65,9 +65,10 @@ namespace Rentetor.MetalSlug.TacticMap
         public void SetMovementActionPoints(int points) => _movementActionPoints = Mathf.Max(0, points);
         public void SetAttackPoints(int points) => _attackPoints = Mathf.Max(0, points);
 
-        /// <summary>Back to a new turn's points: full movement, one move and the attacks of a turn.</summary>
+        /// <summary>Back to a new turn's points: full movement, one move, the attacks of a turn and every special action.</summary>
         public void RefillActionPoints()
         {
+            _usedSpecialActions.Clear();
             _movementPoints = MaxMovementPoints;
             _movementActionPoints = _movementActionPointsPerTurn;
             _attackPoints = _attackPointsPerTurn;

@@ -113,6 +113,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public IEnumerator Perform(SAContext context)
         {
             context.isRunning = true;
+            context.user?.SetUsed(this);
             yield return Run(context);
             context.isRunning = false;
             context.hasBeenRun = true;
