@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap.Attack;
 using UnityEngine;
