@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Rentetor.MetalSlug.LevelBuilding
 {
-    /// <summary>A kind of boss: its name, its base health, and a body of several tiles standing on the layer BaseHeight.</summary>
+    /// <summary>A kind of boss: its name, its base health and the layer its body stands on.</summary>
     [CreateAssetMenu(fileName = "BossSheet", menuName = "MetalSlug/LevelBuilding/BossSheet")]
     public class BossSheet : RentetorScriptableObject
     {

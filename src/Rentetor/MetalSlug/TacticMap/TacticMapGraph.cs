@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap.Props;
 using Rentetor.Tools;
@@ -11,6 +12,8 @@ namespace Rentetor.MetalSlug.TacticMap
     /// </summary>
     public class TacticMapGraph : MonoBehaviour
     {
+        [SerializeField] private BiomeSheet _biome;
+
         readonly Dictionary<Vector3Int, Node> _nodes = new Dictionary<Vector3Int, Node>();
         readonly List<IEntity> _entities = new List<IEntity>();
         readonly List<Prop> _props = new List<Prop>();
@@ -88,6 +91,12 @@ namespace Rentetor.MetalSlug.TacticMap
             return true;
         }
 
+        /// <summary>A hole laid on the node during the level (a hole prop).</summary>
+        public bool HasVirtualHole(Node node) => HasPropModule<Hole>(node);
+
+        /// <summary>A hole the level was built with: the node's tile is a hole.</summary>
+        public bool HasLevelDesignHole(Node node) => node != null && node.Tile != null && node.Tile.IsHole;
+
         public bool TryGetBossOnNode(Node node, out BossInstance boss)
         {
             foreach (var candidate in _entities)
@@ -136,6 +145,29 @@ namespace Rentetor.MetalSlug.TacticMap
 
             character = null;
             return false;
+        }
+
+        public bool TryFindVehicleOnNode(Node node, out VehicleInstance vehicle)
+        {
+            foreach (var candidate in _entities)
+            {
+                if (node != null && candidate is VehicleInstance found && found.IsOnNode(node))
+                {
+                    vehicle = found;
+                    return true;
+                }
+            }
+
+            vehicle = null;
+            return false;
+        }
+
+        /// <summary>The biome the level is set in, when it has one.</summary>
+        public bool TryGetBiome(ref BiomeSheet biome)
+        {
+            if (_biome == null) return false;
+            biome = _biome;
+            return true;
         }
 
         public void RecordSpecialActionUse(CharacterInstance user) => _specialActionUsersThisTurn.Add(user);
