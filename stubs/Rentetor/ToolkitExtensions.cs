@@ -1,6 +1,4 @@
-// Stand-in for the studio's toolkit (Rentetor.Tools): list, vector and transform helpers. The
-// transform's lerp is an engine motion: the stand-in puts the transform there at once.
-using System.Collections;
+// Stand-in for the studio's toolkit (Rentetor.Tools): list and vector helpers.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -26,11 +24,5 @@ namespace Rentetor.Tools
         public static T SafeGet<T>(this IList<T> list, int index) => list.TryGet(index, out T item) ? item : default;
 
         public static Vector3 AddY(this Vector3 vector, float y) => new Vector3(vector.x, vector.y + y, vector.z);
-
-        public static IEnumerator LerpPosition(this Transform transform, float duration, Vector3 target)
-        {
-            transform.position = target;
-            yield break;
-        }
     }
 }
