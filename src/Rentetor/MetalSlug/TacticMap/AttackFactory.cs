@@ -1,0 +1,65 @@
+using Rentetor.MetalSlug.Characteristics;
+using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap.Attack;
+using Rentetor.MetalSlug.Weapons;
+using Rentetor.Tools;
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.TacticMap
+{
+    /// <summary>
+    /// Builds attacks: from the attacker's tile towards the pivot, the area its patron (or, when
+    /// set, the shared override tiles) covers around the pivot, and every living unit there that is
+    /// not on the attacker's side, hit with the attacker's damage. The attacks it builds are dummies
+    /// until their user makes them real.
+    /// </summary>
+    [CreateAssetMenu(fileName = "AttackFactory", menuName = "MetalSlug/TacticMap/Attack/AttackFactory")]
+    public class AttackFactory : RentetorScriptableObject
+    {
+        [SerializeField] private Characteristic _damage;
+        [SerializeField] private AoEPatron _aoe;
+        [SerializeField] private NodeListValue _overrideAoeNodes;
+
+        /// <summary>The last attack built.</summary>
+        public AttackContext CurrentAttack { get; private set; }
+
+        public AttackContext CreateAttack(TacticMapGraph tacticMap, CharacterInstance attacker, Node origin, Node target)
+        {
+            var attack = StaticPooler<AttackContext>.Get();
+            attack.TryReset(tacticMap, attacker, origin, target);
+            attack.DamageCharacteristic = _damage;
+            attack.AoePatron = _aoe;
+            attack.RangeContext.Nodes.AddNotNullNoDuplicate(target);
+
+            if (_overrideAoeNodes.IsNotNull() && _overrideAoeNodes.GetValue.Count > 0)
+                attack.AoeContext.Nodes.AddRange(_overrideAoeNodes.GetValue);
+            else if (_aoe.IsNotNull())
+                _aoe.FillNodes(tacticMap, target, attack.Direction, attack.AoeContext.Nodes);
+            else
+                attack.AoeContext.Nodes.AddNotNullNoDuplicate(target);
+
+            FillTargets(attack);
+            CurrentAttack = attack;
+            return attack;
+        }
+
+        public AttackContext CreateSpecialActionAttack(TacticMapGraph tacticMap, CharacterInstance attacker, Node origin, Node target)
+        {
+            var attack = CreateAttack(tacticMap, attacker, origin, target);
+            attack.IsSpecialAction = true;
+            return attack;
+        }
+
+        /// <summary>Every living unit in the area, but the attacker and its allies.</summary>
+        private static void FillTargets(AttackContext attack)
+        {
+            var attacker = attack.Attacker;
+            foreach (var node in attack.AoeContext.Nodes)
+            {
+                if (!attack.TacticMap.TryFindCharacterOnNode(node, out var unit) || !unit.Alive || unit == attacker) continue;
+                if (attacker != null && attacker.Party != null && unit.Party == attacker.Party) continue;
+                attack.TargetsContext.Add(unit);
+            }
+        }
+    }
+}
