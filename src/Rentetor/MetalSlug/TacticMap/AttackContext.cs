@@ -94,6 +94,17 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         #region Targets
+        /// <summary>Adds every living unit in the area as a target, but the attacker and its allies.</summary>
+        public void FillTargetsInAoe()
+        {
+            foreach (var node in AoeContext.Nodes)
+            {
+                if (TacticMap == null || !TacticMap.TryFindCharacterOnNode(node, out var unit) || !unit.Alive || unit == Attacker) continue;
+                if (Attacker != null && Attacker.Party != null && unit.Party == Attacker.Party) continue;
+                if (!TargetsContext.Contains(new Target(unit, unit.CurrentNode))) TargetsContext.Add(unit);
+            }
+        }
+
         public int CountTargetsHit() => TargetsContext.GetTargetsCount();
 
         public void FillTargetsHit(List<Target> targets)

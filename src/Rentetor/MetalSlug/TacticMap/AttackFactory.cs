@@ -18,6 +18,7 @@ namespace Rentetor.MetalSlug.TacticMap
     {
         [SerializeField] private Characteristic _damage;
         [SerializeField] private AoEPatron _aoe;
+        [SerializeField] private AoeComputer _aoeComputer;
         [SerializeField] private NodeListValue _overrideAoeNodes;
 
         /// <summary>The last attack built.</summary>
@@ -32,13 +33,19 @@ namespace Rentetor.MetalSlug.TacticMap
             attack.RangeContext.Nodes.AddNotNullNoDuplicate(target);
 
             if (_overrideAoeNodes.IsNotNull() && _overrideAoeNodes.GetValue.Count > 0)
+            {
                 attack.AoeContext.Nodes.AddRange(_overrideAoeNodes.GetValue);
-            else if (_aoe.IsNotNull())
-                _aoe.FillNodes(tacticMap, target, attack.Direction, attack.AoeContext.Nodes);
+                attack.FillTargetsInAoe();
+            }
+            else if (_aoeComputer.IsNotNull())
+            {
+                _aoeComputer.Apply(attack);
+            }
             else
+            {
                 attack.AoeContext.Nodes.AddNotNullNoDuplicate(target);
-
-            FillTargets(attack);
+                attack.FillTargetsInAoe();
+            }
             CurrentAttack = attack;
             return attack;
         }
@@ -48,18 +55,6 @@ namespace Rentetor.MetalSlug.TacticMap
             var attack = CreateAttack(tacticMap, attacker, origin, target);
             attack.IsSpecialAction = true;
             return attack;
-        }
-
-        /// <summary>Every living unit in the area, but the attacker and its allies.</summary>
-        private static void FillTargets(AttackContext attack)
-        {
-            var attacker = attack.Attacker;
-            foreach (var node in attack.AoeContext.Nodes)
-            {
-                if (!attack.TacticMap.TryFindCharacterOnNode(node, out var unit) || !unit.Alive || unit == attacker) continue;
-                if (attacker != null && attacker.Party != null && unit.Party == attacker.Party) continue;
-                attack.TargetsContext.Add(unit);
-            }
         }
     }
 }

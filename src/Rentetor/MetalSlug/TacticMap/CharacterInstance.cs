@@ -137,6 +137,25 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void KillImmediate() => SetHP(0);
 
+        /// <summary>Dies at once; removeFromMap also takes the unit off the map's entities.</summary>
+        public void KillImmediate(bool removeFromMap)
+        {
+            KillImmediate();
+            if (removeFromMap) _graph?.RemoveEntity(this);
+        }
+
+        /// <summary>Health drops to zero; Die then plays the death and takes the unit off the map.</summary>
+        public void Kill(bool force) => KillImmediate();
+
+        public IEnumerator Die(EDirection direction = EDirection.None)
+        {
+            yield return PlayDeath(direction);
+            _graph?.RemoveEntity(this);
+        }
+
+        /// <summary>An attack on the unit that takes all its health: its death, as a preview shows it.</summary>
+        public AttackContext GetOneShotAttack(TacticMapGraph tacticMap) => this.GetAttackOnEntity(tacticMap, HP);
+
         public bool IsOnNode(Node node) => _currentNode != null && _currentNode == node;
 
         public virtual ETargetType EntityType => ETargetType.CHARACTER;

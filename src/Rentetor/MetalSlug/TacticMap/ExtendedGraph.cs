@@ -25,6 +25,14 @@ namespace Rentetor.MetalSlug.TacticMap
             return node;
         }
 
+        /// <summary>Adds the other graph's tiles this one lacks.</summary>
+        public void Merge(ExtendedGraph other)
+        {
+            if (other == null) return;
+            foreach (var node in other._nodes)
+                if (!_nodes.Contains(node)) _nodes.Add(node);
+        }
+
         /// <summary>The other tiles, of the map or over void, with the same (x, y) as the node.</summary>
         public PoolableList<Node> PoolNodesMatching2DCoordinates(Node node, out List<Node> nodes)
         {

@@ -123,6 +123,12 @@ namespace Rentetor.MetalSlug.TacticMap
             }
         }
 
+        /// <summary>A living unit stands on the node: something an attack there would hit.</summary>
+        public bool HasPotentialTarget(Node node) => TryFindCharacterOnNode(node, out var unit) && unit.Alive;
+
+        /// <summary>A living unit or a boss stands on the node.</summary>
+        public bool HasKillableEntity(Node node) => HasPotentialTarget(node) || TryGetBossOnNode(node, out _);
+
         public bool TryFindCharacterOnNode(Node node, out CharacterInstance character)
         {
             foreach (var candidate in _entities)

@@ -25,6 +25,14 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
             }
         }
 
+        /// <summary>Lays the attack's patron (the pivot alone without one) around its pivot, facing its direction, then takes what stands there as its targets.</summary>
+        public void Apply(AttackContext attack)
+        {
+            var cells = attack.AoePatron.IsNotNull() ? attack.AoePatron.Cells : new[] { Vector2Int.zero };
+            FillAoe(attack.TacticMap, attack.Pivot, attack.Direction, cells, attack.AoeContext.Nodes);
+            attack.FillTargetsInAoe();
+        }
+
         /// <summary>Turns an offset drawn facing Up to face the direction (any other direction keeps it).</summary>
         private static Vector2Int Rotate(Vector2Int cell, EDirection direction) => direction switch
         {

@@ -1,0 +1,76 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Rentetor.Tools;
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.TacticMap.Attack
+{
+    /// <summary>
+    /// Runs attacks: the attacker turns to the pivot and plays its attack animation (an override
+    /// set for it wins), then, unless the attack is a dummy, each living target takes its damage;
+    /// the hit is reported to the listeners, and the targets play their hit, or die at zero health
+    /// and leave the map. The attack is then marked as run.
+    /// </summary>
+    [CreateAssetMenu(fileName = "AttackManager", menuName = "MetalSlug/TacticMap/Attack/AttackManager")]
+    public class AttackManager : RentetorScriptableObject
+    {
+        [SerializeField] private string _attackAnim = "attack";
+        [SerializeField] private AttackAnimationOverrideContext _animationOverride;
+
+        private static event Action<HitContext> s_onHit;
+
+        public static void ListenOnHit(Action<HitContext> listener, bool listen)
+        {
+            if (listen) s_onHit += listener;
+            else s_onHit -= listener;
+        }
+
+        /// <summary>Runs the attack; a null attack does nothing.</summary>
+        public IEnumerator SafeAttack(AttackContext attack)
+        {
+            if (attack == null) yield break;
+            yield return Attack(attack);
+        }
+
+        private IEnumerator Attack(AttackContext attack)
+        {
+            var attacker = attack.Attacker;
+            if (attacker.IsNotNull())
+            {
+                attacker.SetDirection(attack.Direction);
+                if (attack.PlayAttackAnim) yield return attacker.PlayAnim(GetAttackAnim(attacker), attack.Direction);
+            }
+
+            if (!attack.IsDummy)
+            {
+                using (PoolableList<CharacterInstance>.Pool(out List<CharacterInstance> hits))
+                {
+                    var targets = attack.TargetsContext.Targets;
+                    for (int i = 0; i < targets.Count; i++)
+                    {
+                        var unit = targets[i].Character;
+                        if (unit.IsNull() || !unit.Alive) continue;
+                        unit.TakeDamage(attack.GetDamage(i));
+                        hits.Add(unit);
+                    }
+
+                    var hit = new HitContext(attack);
+                    hit.Targets.AddRange(hits);
+                    s_onHit?.Invoke(hit);
+
+                    foreach (var unit in hits)
+                    {
+                        if (!unit.Alive) yield return unit.Die(attack.Direction);
+                        else if (!attack.NoHitAnim) yield return unit.PlayHit(attack.Direction);
+                    }
+                }
+            }
+
+            attack.SetExecuted();
+        }
+
+        private string GetAttackAnim(CharacterInstance attacker)
+            => _animationOverride.IsNotNull() && _animationOverride.TryGet(attacker, out var anim) ? anim : _attackAnim;
+    }
+}
