@@ -14,6 +14,20 @@ namespace Rentetor.Tools
             if (item.IsNotNull() && !list.Contains(item)) list.Add(item);
         }
 
+        /// <summary>The last item, or the default when the list is empty.</summary>
+        public static T Last<T>(this List<T> list) => list.Count > 0 ? list[list.Count - 1] : default;
+
+        /// <summary>The item at the index wrapped around the list's length; the default when empty.</summary>
+        public static T GetModulo<T>(this List<T> list, int index)
+            => list == null || list.Count == 0 ? default : list[((index % list.Count) + list.Count) % list.Count];
+
+        /// <summary>Makes the list hold exactly the source's items, in its order.</summary>
+        public static void Synchronize<T>(this List<T> list, IEnumerable<T> source)
+        {
+            list.Clear();
+            list.AddRange(source);
+        }
+
         /// <summary>The item at the index, when the index is in the list.</summary>
         public static bool TryGet<T>(this IList<T> list, int index, out T item)
         {
