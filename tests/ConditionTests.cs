@@ -7,6 +7,7 @@ using Rentetor.MetalSlug.SpecialActions.Conditions;
 using Rentetor.MetalSlug.TacticMap;
 using Rentetor.MetalSlug.TacticMap.Characters;
 using Rentetor.MetalSlug.TacticMap.Flow;
+using Rentetor.MetalSlug.TacticMap.Props;
 using Rentetor.MetalSlug.TacticMap.SpecialActions;
 using Rentetor.Tools.Tables.Generic;
 using Rentetor.MetalSlug.Weapons;
@@ -120,6 +121,82 @@ namespace Rentetor.MetalSlug.Tests
             Assert.False(level.Use(action, user, level.game[1, 0]));
             level.flow.NewTurn();
             Assert.True(level.Use(action, user, level.game[1, 0]));
+        }
+
+        [Fact]
+        public void HasTargetCondition_NeedsAUnitOnTheTile()
+        {
+            var game = new Game();
+            var user = game.Unit("Marco", 0, 0);
+            game.Unit("Rebel", 1, 0, enemy: true);
+            var action = With(ScriptableObject.CreateInstance<HasTargetCondition>());
+
+            Assert.NotNull(game.Use(action, user, game[1, 0]));
+            Assert.Null(game.Use(action, user, game[0, 1]));
+        }
+
+        [Fact]
+        public void HasElectricMineCondition_NeedsAMineOnTheMap()
+        {
+            var game = new Game();
+            var user = game.Unit("Marco", 0, 0);
+            var action = With(ScriptableObject.CreateInstance<HasElectricMineCondition>());
+
+            Assert.Null(game.Use(action, user, game[1, 0]));
+            game.Map.SpawnProp(Deserializer.Load<TacticMapFactory>(), game[4, 4]).AddModule<ElectricMine>();
+            Assert.NotNull(game.Use(action, user, game[1, 0]));
+        }
+
+        [Fact]
+        public void TargetIsFreeCondition_RefusesTilesWhereABlockingEntityStands()
+        {
+            var game = new Game();
+            var user = game.Unit("Marco", 0, 0);
+            var rebel = game.Unit("Rebel", 1, 0, enemy: true);
+            var condition = ScriptableObject.CreateInstance<TargetIsFreeCondition>();
+            var action = With(condition);
+
+            Assert.NotNull(game.Use(action, user, game[0, 1]));
+            Assert.Null(game.Use(action, user, game[1, 0]));
+
+            // Only props block; then the unit's tile is free.
+            condition.Set("_blockingEntities", ENodeFreeRequestBlockingEntities.Props);
+            Assert.NotNull(game.Use(action, user, game[1, 0]));
+            condition.Set("_blockingEntities", ENodeFreeRequestBlockingEntities.All);
+
+            // The excepted unit's tile counts as free, and so may the tile picked last.
+            var exception = ScriptableObject.CreateInstance<CharacterInstanceReference>();
+            condition.Set("_exception", exception);
+            exception.SetObject(rebel);
+            Assert.NotNull(game.Use(action, user, game[1, 0]));
+            exception.SetObject(null);
+            var context = new SAContext(game.Map, user, action);
+            context.EnqueueTarget(game[1, 0]);
+            Assert.False(condition.CanValidate(context, game[1, 0]));
+            condition.Set("_allowPreviousTarget", true);
+            Assert.True(condition.CanValidate(context, game[1, 0]));
+        }
+
+        [Fact]
+        public void UnblockedNodeCondition_RefusesTilesTheUserCannotStandOn()
+        {
+            var game = new Game();
+            var user = game.Unit("Marco", 0, 0);
+            var rebel = game.Unit("Rebel", 1, 0, enemy: true);
+            game.Map.SpawnProp(Deserializer.Load<TacticMapFactory>(), game[0, 1]).AddModule<Obstacle>();
+            var condition = Deserializer.Load<UnblockedNodeCondition>(("_pathFactory", Deserializer.Load<PathFactory>()));
+            var action = With(condition);
+
+            Assert.NotNull(game.Use(action, user, game[2, 0]));
+            Assert.Null(game.Use(action, user, game[1, 0]));
+            Assert.Null(game.Use(action, user, game[0, 1]));
+            Assert.DoesNotContain(game.Map.Nodes, node => node.Blocked);
+            rebel.KillImmediate();
+            Assert.NotNull(game.Use(action, user, game[1, 0]));
+
+            // A mine may be laid on a blocked tile.
+            action.Set("_type", ESpecialActionType.SPAWN_MINE);
+            Assert.NotNull(game.Use(action, user, game[0, 1]));
         }
 
         [Fact]
