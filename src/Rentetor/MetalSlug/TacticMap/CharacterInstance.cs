@@ -83,6 +83,9 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void SetGraph(TacticMapGraph graph) => _graph = graph;
 
+        /// <summary>Gives a unit spawned during the level its sheet.</summary>
+        public void SetSheet(CharacterSheet sheet) => _sheet = sheet;
+
         public void SetParty(CharacterParty party)
         {
             _party?.Remove(this);
@@ -95,7 +98,9 @@ namespace Rentetor.MetalSlug.TacticMap
         {
             _currentNode = node;
             _simulatedNode = null;
-            if (node != null) transform.position = node.ElevatedPosition;
+            if (node == null) return;
+            transform.position = node.ElevatedPosition;
+            View.SortOn(node);
         }
 
         /// <summary>Where the unit is drawn, off its node's position (its tile does not change).</summary>
