@@ -1,5 +1,6 @@
 using System.Collections;
 using Rentetor.MetalSlug.Abilities;
+using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap;
 using Rentetor.Tools;
 using Rentetor.Tools.Audio;

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Rentetor.Helpers.Coroutines;
 using Rentetor.MetalSlug.Attacks;
-using Rentetor.MetalSlug.Battle.Characters;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap;
 using Rentetor.MetalSlug.TacticMap.Adrenaline;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Rentetor.MetalSlug.Attacks;
 using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap.Attack;

@@ -157,21 +157,6 @@ namespace Rentetor.MetalSlug.TacticMap
         /// <summary>The tiles over void the action's range reached.</summary>
         public ExtendedGraph ExtendGraph => _extendGraph ??= new ExtendedGraph(tacticMap);
 
-        /// <summary>Shows the attack from its pivot: the damage each unit would take, added to what is shown already.</summary>
-        public void ShowAttack(Node pivot, AttackContext attack)
-        {
-            if (attack == null) return;
-            if (pivot != null) previewedAttackPivots.Add(pivot);
-            var targets = attack.TargetsContext.Targets;
-            for (int i = 0; i < targets.Count; i++)
-            {
-                var unit = targets[i].Character;
-                if (unit == null) continue;
-                previewedDamages.TryGetValue(unit, out int damage);
-                previewedDamages[unit] = damage + attack.GetDamage(i);
-            }
-        }
-
         /// <summary>Whether the attacks shown kill the unit.</summary>
         public bool IsPreviewedKilled(CharacterInstance unit) => previewedDamages.TryGetValue(unit, out int damage) && damage >= unit.HP;
         #endregion

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Rentetor.MetalSlug.Pathfinding;
 
-namespace Rentetor.MetalSlug.TacticMap.Attack
+namespace Rentetor.MetalSlug.Attacks
 {
     /// <summary>A set of an attack's tiles (its range or its area), seen from the attack's origin.</summary>
     public class NodesContext

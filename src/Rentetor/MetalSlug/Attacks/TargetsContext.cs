@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap;
+using Rentetor.MetalSlug.TacticMap.Attack;
 
-namespace Rentetor.MetalSlug.TacticMap.Attack
+namespace Rentetor.MetalSlug.Attacks
 {
     /// <summary>
     /// What an attack hits, with the damage each one takes: a fixed amount, or (when none is given)
