@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Rentetor.MetalSlug.Abilities;
+using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.SpecialActions;
@@ -197,6 +200,35 @@ namespace Rentetor.MetalSlug.Tests
             // A mine may be laid on a blocked tile.
             action.Set("_type", ESpecialActionType.SPAWN_MINE);
             Assert.NotNull(game.Use(action, user, game[0, 1]));
+        }
+
+        [Fact]
+        public void MovementCondition_ReadsTheMovementLeftThisTurn()
+        {
+            var game = new Game();
+            var movement = Deserializer.Load<Characteristic>(("_defaultValue", 4), ("_maxValue", 10));
+            var user = game.Unit("Marco", 0, 0).Set("_movement", movement);
+            var condition = Deserializer.Load<MovementCondition>(("_movement", movement));
+            var action = With(condition);
+            var type = typeof(MovementCondition).GetNestedType("EConditionType", BindingFlags.NonPublic);
+            bool Check(string name)
+            {
+                condition.Set("_type", Enum.Parse(type, name));
+                return game.Use(action, user, game[1, 0]) != null;
+            }
+
+            Assert.True(Check("SkippedMovement"));
+            Assert.False(Check("HasMoved"));
+            Assert.True(Check("HasMovementPointLeft"));
+            Assert.False(Check("ConsumedAllMovementPoints"));
+
+            user.SetMovementPoints(1);
+            Assert.True(Check("HasMoved"));
+            user.SetMovementActionPoints(0);
+            Assert.False(Check("SkippedMovement"));
+            user.SetMovementPoints(0);
+            Assert.True(Check("ConsumedAllMovementPoints"));
+            Assert.False(Check("HasMovementPointLeft"));
         }
 
         [Fact]

@@ -61,6 +61,9 @@ namespace Rentetor.MetalSlug.TacticMap
         /// <summary>Attacks (and special actions) the unit may still make this turn.</summary>
         public int AttackPoints => _attackPoints < 0 ? _attackPointsPerTurn : _attackPoints;
 
+        /// <summary>The unit may still start a move this turn, over at least one tile.</summary>
+        public bool CanMove() => Alive && MovementActionPoints > 0 && MovementPoints > 0;
+
         public void SetMovementPoints(int points) => _movementPoints = Mathf.Max(0, points);
         public void SetMovementActionPoints(int points) => _movementActionPoints = Mathf.Max(0, points);
         public void SetAttackPoints(int points) => _attackPoints = Mathf.Max(0, points);

@@ -329,6 +329,8 @@ namespace Rentetor.MetalSlug.TacticMap
             if (characteristic == null) return 0;
             return characteristic.Clamp(_modifiers.GetModifiedValue(characteristic, GetBaseCharacteristicValue(characteristic)));
         }
+
+        public int GetCharacterValue(Characteristic characteristic) => GetCharacteristicValue(characteristic);
         #endregion
 
         public override string ToString() => _sheet != null ? _sheet.DisplayName : name;
