@@ -139,5 +139,26 @@ namespace Rentetor.MetalSlug.Tests
             Assert.False(game.Map.TryFindCharacterOnNode(game[1, 0], out _));
             Assert.Equal(2, game.Players.CountUnitsWithSheet(sheet));
         }
+
+        [Fact]
+        public void VigilanceAoeFeedback_ShowsTheWatchedAreaThroughWalls()
+        {
+            var game = new Game();
+            var user = game.Unit("Ralf", 2, 0);
+            game.Map.SpawnProp(_factory, game[2, 1]).AddModule<Obstacle>();
+            var vigilance = Deserializer.Load<VigilancePathPreProcessor>(("_aoeComputer", Deserializer.Load<AoeComputer>()));
+            var action = Action(Deserializer.Load<VigilanceAoeFeedback>(("_preProcessor", vigilance)));
+
+            var context = game.Use(action, user, game[2, 3]);
+
+            Assert.Equal(9, context.aoe.Count);
+            Assert.Contains(game[2, 2], context.aoe);
+            Assert.DoesNotContain(game[2, 0], context.aoe);
+            // Out of the preview, the obstacle hides what stands behind it.
+            var inSight = new List<Node>();
+            vigilance.FillNodesInVigilance(game.Map, user, EDirection.Up, inSight, false);
+            Assert.DoesNotContain(game[2, 2], inSight);
+            Assert.Contains(game[1, 1], inSight);
+        }
     }
 }
