@@ -66,7 +66,7 @@ namespace Rentetor.MetalSlug.SpecialActions
 				if (attack.Pivot != context.user.CurrentNode
 					&& context.tacticMap.TryFindCharacterOnNode(attack.Pivot, out var character))
 				{
-					_=CoroutineHelper.StartCoroutine(_fx.Play(context.tacticMap, character, character.CurrentNode, false));
+					CoroutineHelper.StartCoroutine(_fx.Play(context.tacticMap, character, character.CurrentNode, false));
 				}
 				yield return _attackManager.SafeAttack(attack);
 			}

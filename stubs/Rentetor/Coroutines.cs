@@ -11,14 +11,24 @@ namespace Rentetor.Helpers.Coroutines
     public class WaitForRentetorCoroutine : CustomYieldInstruction
     {
         readonly Coroutine _coroutine;
+        readonly Queue<IEnumerator> _appended = new Queue<IEnumerator>();
 
-        public WaitForRentetorCoroutine(IEnumerator routine) => _coroutine = PlayerLoop.Start(routine);
+        public WaitForRentetorCoroutine(IEnumerator routine) => _coroutine = PlayerLoop.Start(RunThenAppended(routine));
 
         public bool IsRunning => !_coroutine.IsDone;
         public bool IsStopped => _coroutine.Stopped;
         public override bool keepWaiting => IsRunning;
 
         public void Stop() => PlayerLoop.Stop(_coroutine);
+
+        /// <summary>Runs the routine after this one (and the ones appended before it), as part of it.</summary>
+        public void Append(IEnumerator routine) => _appended.Enqueue(routine);
+
+        IEnumerator RunThenAppended(IEnumerator routine)
+        {
+            yield return routine;
+            while (_appended.Count > 0) yield return _appended.Dequeue();
+        }
     }
 
     public static class CoroutineHelper
@@ -32,7 +42,7 @@ namespace Rentetor.Helpers.Coroutines
 
         public static WaitForRentetorCoroutine StartCoroutine(this IEnumerator routine, bool _ = false) => new WaitForRentetorCoroutine(routine);
 
-        public static void Start(IEnumerator routine) => PlayerLoop.Start(routine);
+        public static void Start(this IEnumerator routine) => PlayerLoop.Start(routine);
 
         public static WaitForRentetorCoroutine StartAndAddRoutine(this IEnumerator routine, List<WaitForRentetorCoroutine> routines)
         {
@@ -42,7 +52,7 @@ namespace Rentetor.Helpers.Coroutines
         }
 
         /// <summary>Waits until every routine of the list has ended.</summary>
-        public static IEnumerator WaitForRoutines(List<WaitForRentetorCoroutine> routines)
+        public static IEnumerator WaitForRoutines(this List<WaitForRentetorCoroutine> routines)
         {
             foreach (var routine in routines.ToArray())
             {
@@ -68,7 +78,7 @@ namespace Rentetor.Tools
     {
         public const float FrameDuration = 1f / 60f;
 
-        public static IEnumerator WaitForFrames(int frames)
+        public static IEnumerator WaitForFrames(this int frames)
         {
             for (int i = 0; i < frames; i++) yield return null;
         }

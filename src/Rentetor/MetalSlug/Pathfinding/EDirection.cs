@@ -42,6 +42,9 @@ namespace Rentetor.MetalSlug.Pathfinding
             _ => direction,
         };
 
+        /// <summary>The opposite direction; the special values are kept.</summary>
+        public static EDirection Reverse(this EDirection direction) => direction.RotateClockwise().RotateClockwise();
+
         public static EDirection RotateCounterClockwise(this EDirection direction) => direction switch
         {
             EDirection.Up => EDirection.Left,

@@ -33,6 +33,8 @@ namespace Rentetor.MetalSlug.TacticMap
         private readonly Dictionary<Status, int> _statuses = new Dictionary<Status, int>();
         private readonly Dictionary<Status, CharacterInstance> _statusSources = new Dictionary<Status, CharacterInstance>();
 
+        /// <summary>Names this unit apart from every other for the game's run.</summary>
+        public string UniqueId { get; } = Guid.NewGuid().ToString();
         public CharacterSheet Sheet => _sheet;
         public CharacterParty Party => _party;
         public TacticMapGraph Graph => _graph;
@@ -341,6 +343,9 @@ namespace Rentetor.MetalSlug.TacticMap
         /// <summary>The sheet's value of the characteristic, before modifiers.</summary>
         public int GetBaseCharacteristicValue(Characteristic characteristic)
             => _sheet != null ? _sheet.GetBaseValue(characteristic) : characteristic != null ? characteristic.DefaultValue : 0;
+
+        /// <summary>The equipped weapon's value of the characteristic, 0 without a weapon.</summary>
+        public int GetWeaponCharacteristicValue(Characteristic characteristic) => EquippedWeapon.IsNotNull() ? EquippedWeapon.GetValue(characteristic) : 0;
 
         /// <summary>The unit's value of the characteristic: its base plus its modifiers, within the characteristic's bounds.</summary>
         public int GetCharacteristicValue(Characteristic characteristic)

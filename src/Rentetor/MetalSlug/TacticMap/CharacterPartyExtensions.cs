@@ -18,6 +18,17 @@ namespace Rentetor.MetalSlug.TacticMap
             return handle;
         }
 
+        /// <summary>The party's living units of any of the sheets.</summary>
+        public static PoolableList<CharacterInstance> PoolUnitsAliveWithSheets(this CharacterParty party, List<CharacterSheet> sheets, out List<CharacterInstance> units)
+        {
+            var handle = PoolableList<CharacterInstance>.Pool(out units);
+            foreach (var unit in party.Instances)
+            {
+                if (unit.Alive && sheets != null && sheets.Contains(unit.Sheet)) units.Add(unit);
+            }
+            return handle;
+        }
+
         /// <summary>
         /// Brings a dead unit back: it belongs to the party and stands on the map again, with at
         /// least 1 HP. With revertDeath its death is undone altogether: it is back at full health.

@@ -117,6 +117,9 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public PoolableList<Node> PoolTargetsInQueue(out List<Node> targets) => _targetsQueue.Pool(out targets);
 
+        /// <summary>Adds the targets picked, in order, to the list.</summary>
+        public void FillTargetsInQueue(List<Node> targets) => targets.AddRange(_targetsQueue);
+
         #region Moves
         /// <summary>The units the action moved, each with the tile it was sent to.</summary>
         public readonly Dictionary<CharacterInstance, Node> moved = new Dictionary<CharacterInstance, Node>();
