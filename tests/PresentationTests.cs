@@ -131,6 +131,25 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Equal(game[1, 0].ElevatedPosition, renderer.transform.position);
         }
 
+        [Theory]
+        [InlineData(0, new[] { "user" })]
+        [InlineData(1, new[] { "target" })]
+        [InlineData(2, new[] { "user", "target" })]
+        public void CharacterFeedbacksEffect_ShowsTheFeedbackOverTheUserTheTargetOrBoth(int type, string[] expected)
+        {
+            var game = new Game();
+            var user = game.Unit("user", 0, 0);
+            game.Unit("target", 1, 0, enemy: true);
+            var effect = Deserializer.Load<CharacterFeedbacksEffect>(("_feedback", "Tired!"));
+            effect.Set("_type", Enum.ToObject(typeof(CharacterFeedbacksEffect).GetNestedType("Feedback", System.Reflection.BindingFlags.NonPublic), type));
+            CharacterFeedback.Shown.Clear();
+
+            game.Use(Action(new[] { Distance(1, 1) }, new[] { effect }), user, game[1, 0]);
+
+            Assert.Equal(expected, CharacterFeedback.Shown.Select(f => f.unit.name));
+            Assert.All(CharacterFeedback.Shown, f => Assert.Equal("Tired!", f.text));
+        }
+
         static SpriteRenderer Flame() => UnityEngine.Object.FindObjectsOfType<SpriteRenderer>().LastOrDefault(r => r.gameObject?.name == "Chiro_Flame");
 
         /// <summary>Records, each frame, the sprite the effect's renderer shows when it changes.</summary>

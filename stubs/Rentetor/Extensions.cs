@@ -11,6 +11,8 @@ namespace Rentetor
         /// <summary>True for a null reference and for a destroyed engine object.</summary>
         public static bool IsNull(this object obj) => obj == null || (obj is Object o && o == null);
         public static bool IsNotNull(this object obj) => !obj.IsNull();
+        /// <summary>The object, or null for a destroyed engine object.</summary>
+        public static T Safe<T>(this T obj) where T : class => obj.IsNull() ? null : obj;
 
         public static bool IsNullOrEmpty<T>(this ICollection<T> collection) => collection == null || collection.Count == 0;
         public static bool IsNullOrEmpty(this string text) => string.IsNullOrEmpty(text);
