@@ -3,14 +3,21 @@ using UnityEngine;
 
 namespace Rentetor.MetalSlug.Weapons
 {
-    /// <summary>An area of effect's pattern: the tiles it covers, as offsets from its target, laid out facing NE.</summary>
+    /// <summary>
+    /// The shape of an attack's area: tile offsets from the pivot, drawn for an attack going Up
+    /// (+y) and turned with the attack's direction.
+    /// An empty patron covers the pivot alone.
+    /// </summary>
     [CreateAssetMenu(fileName = "AoEPatron", menuName = "MetalSlug/Weapons/AoEPatron")]
-    public class AoEPatron : ScriptableObject
+    public class AoEPatron : RentetorScriptableObject
     {
-        [SerializeField] private List<Vector2Int> _cells = new List<Vector2Int>();
+        [SerializeField] private List<Vector2Int> _nodes = new List<Vector2Int>();
 
-        public IReadOnlyList<Vector2Int> Cells => _cells;
+        public bool IsEmpty() => _nodes.IsNullOrEmpty();
 
-        public bool IsEmpty() => _cells == null || _cells.Count == 0;
+        public int GetNodesCount() => IsEmpty() ? 1 : _nodes.Count;
+
+        /// <summary>The offsets from the pivot, drawn facing Up; the pivot alone when empty.</summary>
+        public IEnumerable<Vector2Int> Cells => IsEmpty() ? new[] { Vector2Int.zero } : (IEnumerable<Vector2Int>)_nodes;
     }
 }
