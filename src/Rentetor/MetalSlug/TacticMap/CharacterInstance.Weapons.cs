@@ -1,9 +1,10 @@
 using System;
+using System.Collections;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap
 {
-    /// <summary>The unit's weapon in hand and the weapon lent over it; its health given back; its display refresh.</summary>
+    /// <summary>The unit's weapon in hand and the weapon lent over it, its new turn, its display refresh.</summary>
     public partial class CharacterInstance
     {
         private WeaponInstance _overrideWeapon;
@@ -12,6 +13,14 @@ namespace Rentetor.MetalSlug.TacticMap
         public event Action onUpdate;
 
         public void CallUpdateCallback() => onUpdate?.Invoke();
+
+        /// <summary>The unit's turn starts: its action points are back and its special actions available again.</summary>
+        public IEnumerator NewTurn()
+        {
+            RefillActionPoints();
+            _usedSpecialActions.Clear();
+            yield break;
+        }
 
         /// <summary>Takes the weapon in hand; a weapon the unit does not have yet joins its weapons.</summary>
         public void SetEquippedWeapon(WeaponInstance weapon)

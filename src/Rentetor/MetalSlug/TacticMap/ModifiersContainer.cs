@@ -65,6 +65,8 @@ namespace Rentetor.MetalSlug.TacticMap
             return charges;
         }
 
+        public void Clear() => _entries.Clear();
+
         public bool Contains(IModifiers modifiers, bool ignorePreview)
             => _entries.Exists(e => e.modifiers == modifiers && !(ignorePreview && e.preview));
 

@@ -1,3 +1,4 @@
+using System;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.Vehicles;
 using UnityEngine;
@@ -13,6 +14,9 @@ namespace Rentetor.MetalSlug.TacticMap
         private Node _currentNode;
         private EDirection _currentDirection = EDirection.Down;
         private int _armor = -1;
+
+        /// <summary>Raised when what the vehicle shows (armor, previews) must be drawn again.</summary>
+        public event Action onUpdate;
 
         public VehicleSheet Sheet => _sheet;
         public Node CurrentNode => _currentNode;
@@ -36,6 +40,8 @@ namespace Rentetor.MetalSlug.TacticMap
             _sheet = sheet;
             _armor = -1;
         }
+
+        public void CallUpdateCallback() => onUpdate?.Invoke();
 
         public void SetArmor(int armor) => _armor = Mathf.Clamp(armor, 0, MaxArmor);
 
