@@ -1,6 +1,4 @@
-// Stand-in for the studio's toolkit (Rentetor.Tools): list, vector and transform helpers. The
-// transform's lerp is an engine motion: the stand-in puts the transform there at once.
-using System.Collections;
+// Stand-in for the studio's toolkit (Rentetor.Tools): list and vector helpers.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -12,6 +10,20 @@ namespace Rentetor.Tools
         public static void AddNotNullNoDuplicate<T>(this List<T> list, T item)
         {
             if (item.IsNotNull() && !list.Contains(item)) list.Add(item);
+        }
+
+        /// <summary>The last item, or the default when the list is empty.</summary>
+        public static T Last<T>(this List<T> list) => list.Count > 0 ? list[list.Count - 1] : default;
+
+        /// <summary>The item at the index wrapped around the list's length; the default when empty.</summary>
+        public static T GetModulo<T>(this List<T> list, int index)
+            => list == null || list.Count == 0 ? default : list[((index % list.Count) + list.Count) % list.Count];
+
+        /// <summary>Makes the list hold exactly the source's items, in its order.</summary>
+        public static void Synchronize<T>(this List<T> list, IEnumerable<T> source)
+        {
+            list.Clear();
+            list.AddRange(source);
         }
 
         /// <summary>The item at the index, when the index is in the list.</summary>
@@ -26,11 +38,5 @@ namespace Rentetor.Tools
         public static T SafeGet<T>(this IList<T> list, int index) => list.TryGet(index, out T item) ? item : default;
 
         public static Vector3 AddY(this Vector3 vector, float y) => new Vector3(vector.x, vector.y + y, vector.z);
-
-        public static IEnumerator LerpPosition(this Transform transform, float duration, Vector3 target)
-        {
-            transform.position = target;
-            yield break;
-        }
     }
 }

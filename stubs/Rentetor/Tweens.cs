@@ -33,12 +33,9 @@ namespace Rentetor.Tools
 
 namespace Rentetor.Tools.Extensions
 {
+    /// <summary>The namespace the files import; AddNotNullNoDuplicate is in Rentetor.Tools (ToolkitExtensions.cs), where every caller finds it.</summary>
     public static class ListExtensions
     {
-        public static void AddNotNullNoDuplicate<T>(this System.Collections.Generic.List<T> list, T item)
-        {
-            if (!item.IsNull() && !list.Contains(item)) list.Add(item);
-        }
     }
 }
 

@@ -25,6 +25,10 @@ namespace Rentetor.MetalSlug.TacticMap
             return scope;
         }
 
+        /// <summary>As Pool; without a unit or a node nothing is simulated and there is no scope (null).</summary>
+        public static SimulateUnitNodeScope SafePool(CharacterInstance unit, Node node)
+            => unit.IsNotNull() && node != null ? Pool(unit, node) : null;
+
         public void Dispose()
         {
             if (Unit == null) return;
