@@ -25,6 +25,8 @@ namespace Rentetor.MetalSlug.TacticMap
         public Node targetNode;
         /// <summary>The unit on targetNode, if any.</summary>
         public CharacterInstance characterTarget;
+        /// <summary>The vehicle on targetNode, if any.</summary>
+        public VehicleInstance vehicleTarget;
 
         public readonly List<Node> range = new List<Node>();
         public readonly List<Node> validTargets = new List<Node>();
@@ -37,6 +39,9 @@ namespace Rentetor.MetalSlug.TacticMap
 
         private readonly List<Node> _targetsQueue = new List<Node>();
         private Node _origin;
+
+        /// <summary>A bare context that the caller fills (a map, a user), as an fx played outside an action does.</summary>
+        public SAContext() { }
 
         public SAContext(TacticMapGraph tacticMap, CharacterInstance user, SpecialActionProxy selectedSpecialAction)
         {
@@ -51,6 +56,15 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public int QueueCount => _targetsQueue.Count;
         public bool EmptyQueue => _targetsQueue.Count == 0;
+        /// <summary>The second target picked, if any.</summary>
+        public Node secondTarget => GetQueuedTarget(1);
+
+        public bool TryGetCharacterTarget(out CharacterInstance target)
+        {
+            target = characterTarget;
+            return target != null;
+        }
+
         public Node LastQueued => EmptyQueue ? null : _targetsQueue[_targetsQueue.Count - 1];
 
         public void SetUser(CharacterInstance newUser)
@@ -65,6 +79,7 @@ namespace Rentetor.MetalSlug.TacticMap
             _targetsQueue.Add(target);
             targetNode = target;
             tacticMap.TryFindCharacterOnNode(target, out characterTarget);
+            tacticMap.TryFindVehicleOnNode(target, out vehicleTarget);
             onValueChanged?.Invoke();
         }
 
@@ -76,7 +91,9 @@ namespace Rentetor.MetalSlug.TacticMap
             _targetsQueue.RemoveAt(_targetsQueue.Count - 1);
             targetNode = LastQueued;
             characterTarget = null;
+            vehicleTarget = null;
             if (targetNode != null) tacticMap.TryFindCharacterOnNode(targetNode, out characterTarget);
+            if (targetNode != null) tacticMap.TryFindVehicleOnNode(targetNode, out vehicleTarget);
             onValueChanged?.Invoke();
             return last;
         }
@@ -86,6 +103,7 @@ namespace Rentetor.MetalSlug.TacticMap
             _targetsQueue.Clear();
             targetNode = null;
             characterTarget = null;
+            vehicleTarget = null;
             onValueChanged?.Invoke();
         }
 
