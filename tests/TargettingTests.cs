@@ -209,7 +209,8 @@ namespace Rentetor.MetalSlug.Tests
             var action = Act(Deserializer.Load<MagneticRiftTargetting>(("_aoeComputer", Deserializer.Load<AoeComputer>())));
 
             Same(new[] { game[2, 2], game[1, 2], game[3, 2], game[2, 1], game[2, 3] }, game.Range(action, user));
-            Same(new[] { game[2, 1] }, Valid(game, action, user));
+            // A mine does not stand in the way: its own tile stays free.
+            Same(new[] { game[2, 1], game[2, 2] }, Valid(game, action, user));
             Assert.NotNull(game.Use(action, user, game[2, 1]));
         }
 
