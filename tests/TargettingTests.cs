@@ -176,6 +176,27 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         [Fact]
+        public void TeleportTargetting_SwapsTwoUnitsInRangeButNotRumiDriversOrTheForbidden()
+        {
+            var game = new Game();
+            var user = game.Unit("Marco", 0, 0);
+            var rumi = Deserializer.Load<CharacterSheet>();
+            var heavy = Deserializer.Load<Ability>();
+            game.Unit("Fio", 1, 0);
+            game.Unit("Tarma", 0, 2);
+            game.Unit("Rumi", 0, 1, sheet: rumi);
+            game.Unit("Heavy", 1, 1).Sheet.Set("_abilities", new List<Ability> { heavy });
+            game.Unit("Driver", 2, 0).EnterVehicle(new GameObject("Slug").AddComponent<VehicleInstance>());
+            game.Unit("Far", 3, 0);
+            var step = Deserializer.Load<TeleportTargetting>(("_rumi", rumi), ("_forbiddenAbilities", new List<Ability> { heavy }));
+            var action = Act(new Vector2Int(1, 2), step, step);
+
+            Same(new[] { game[1, 0], game[0, 2] }, Valid(game, action, user));
+            Same(new[] { game[0, 2] }, Valid(game, action, user, game[1, 0]));
+            Assert.NotNull(game.Use(action, user, game[1, 0], game[0, 2]));
+        }
+
+        [Fact]
         public void WormholeTargetting_GoesFromAnElectricMineToAFreeTile()
         {
             var game = new Game(4, 3);

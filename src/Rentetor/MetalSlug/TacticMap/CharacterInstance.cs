@@ -25,6 +25,7 @@ namespace Rentetor.MetalSlug.TacticMap
         private Node _simulatedNode;
         private EDirection _currentDirection = EDirection.Down;
         private int _hp = -1;
+        private VehicleInstance _vehicle;
 
         // Abilities given or cancelled on top of the sheet's, counted so overrides can nest.
         private readonly Dictionary<Ability, int> _addedAbilities = new Dictionary<Ability, int>();
@@ -172,6 +173,13 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public bool IsEnemy() => _party != null && _party.IsEnemy;
         public bool IsPlayer() => _party != null && !_party.IsEnemy;
+
+        /// <summary>The vehicle the unit is inside, if any.</summary>
+        public VehicleInstance Vehicle => _vehicle;
+        public bool IsInVehicle() => _vehicle.IsNotNull();
+
+        /// <summary>The unit gets into the vehicle (null: out of any).</summary>
+        public void EnterVehicle(VehicleInstance vehicle) => _vehicle = vehicle;
 
         // Animation: the view is a stand-in whose routines end at once but keep what was asked.
 

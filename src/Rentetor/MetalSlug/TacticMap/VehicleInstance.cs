@@ -1,5 +1,6 @@
 using System;
 using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap.Attack;
 using Rentetor.MetalSlug.Vehicles;
 using UnityEngine;
 
@@ -57,6 +58,8 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         public bool IsOnNode(Node node) => _currentNode != null && _currentNode == node;
+
+        public ETargetType EntityType => ETargetType.VEHICLE;
 
         public override string ToString() => _sheet != null ? _sheet.DisplayName : name;
     }
