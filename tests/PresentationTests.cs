@@ -5,7 +5,11 @@ using System.Linq;
 using Rentetor.MetalSlug.Fx;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.SpecialActions;
+using Rentetor.MetalSlug.SpecialActions.UI;
 using Rentetor.MetalSlug.TacticMap;
+using Rentetor.MetalSlug.TacticMap.UI;
+using Rentetor.MetalSlug.Weapons;
+using Rentetor.MetalSlug.Weapons.UI;
 using Rentetor.Tools.Audio;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -148,6 +152,37 @@ namespace Rentetor.MetalSlug.Tests
 
             Assert.Equal(expected, CharacterFeedback.Shown.Select(f => f.unit.name));
             Assert.All(CharacterFeedback.Shown, f => Assert.Equal("Tired!", f.text));
+        }
+
+        /// <summary>An effect whose area follows a pattern, as the nanites cloud's does.</summary>
+        class PatternEffect : SpecialActionEffect, IAoePatronProvider
+        {
+            public AoEPatron patron;
+            public override EffectDescription GetDescription() => null;
+            public override IEnumerator Run(SAContext context) { yield break; }
+            public override IEnumerator Clean(SAContext context) => null;
+            public AoEPatron GetAoEPatron(SpecialActionUiContext context) => patron;
+        }
+
+        [Fact]
+        public void SpecialActionAoeGridView_ShowsThePatternOfTheFirstEffectThatHasOne()
+        {
+            var game = new Game();
+            var user = game.Unit("Marco", 0, 0);
+            var cells = new List<Vector2Int> { Vector2Int.zero, Vector2Int.up, Vector2Int.right };
+            var pattern = ScriptableObject.CreateInstance<PatternEffect>();
+            pattern.patron = Deserializer.Load<AoEPatron>(("_nodes", cells));
+            var go = new GameObject("Grid");
+            var grid = go.AddComponent<AoEPatronView>();
+            var view = go.AddComponent<SpecialActionAoeGridView>().Set("_view", grid);
+
+            view.Setup(new SpecialActionUiContext(Action(new[] { Distance(1, 2) }, new SpecialActionEffect[] { Deserializer.Load<PlayAnimationEffect>(), pattern }), user));
+            Assert.Equal(cells, grid.LitCells);
+            Assert.True(go.activeSelf);
+
+            view.Setup(new SpecialActionUiContext(Action(new[] { Distance(1, 2) }, new[] { Deserializer.Load<PlayAnimationEffect>() }), user));
+            Assert.Empty(grid.LitCells);
+            Assert.False(go.activeSelf);
         }
 
         static SpriteRenderer Flame() => UnityEngine.Object.FindObjectsOfType<SpriteRenderer>().LastOrDefault(r => r.gameObject?.name == "Chiro_Flame");
