@@ -160,5 +160,31 @@ namespace Rentetor.MetalSlug.Tests
             Assert.DoesNotContain(game[2, 2], inSight);
             Assert.Contains(game[1, 1], inSight);
         }
+
+        [Fact]
+        public void DetonateElectricMines_EachMineHitsTheEnemiesAroundIt()
+        {
+            var game = new Game();
+            var user = game.Unit("Eri", 0, 0);
+            var ally = game.Unit("Fio", 1, 2);
+            var near = game.Unit("Rebel", 2, 3, enemy: true);
+            var onMine = game.Unit("Rebel", 4, 4, enemy: true);
+            var far = game.Unit("Rebel", 0, 4, enemy: true);
+            var hypertension = Hypertension();
+            PlayerLoop.Run(hypertension.SpawnMine(game.Map, user, game[2, 2], false, false, null));
+            PlayerLoop.Run(hypertension.SpawnMine(game.Map, user, game[4, 4], false, false, null));
+            var kit = new AttackTests.Kit(Vector2Int.zero, Vector2Int.up, Vector2Int.right, Vector2Int.down, Vector2Int.left);
+            var landMine = Deserializer.Load<LandMinePathPostProcessor>(("_attackFactory", kit.Factory), ("_attackManager", kit.Manager));
+            var action = Action(Deserializer.Load<DetonateElectricMinesEffect>(("_landmine", landMine), ("_attackFactory", kit.Factory)), 1, 1);
+
+            var context = game.Use(action, user, game[1, 0]);
+
+            Assert.Equal(0, game.Map.CountPropModules<ElectricMine>());
+            Assert.Equal(new[] { 7, 7, 10, 10 }, new[] { near.HP, onMine.HP, far.HP, ally.HP });
+            // The preview showed every mine's attack at once.
+            Assert.Equal(3, context.previewedDamages[near]);
+            Assert.Equal(3, context.previewedDamages[onMine]);
+            Assert.False(context.previewedDamages.ContainsKey(ally));
+        }
     }
 }

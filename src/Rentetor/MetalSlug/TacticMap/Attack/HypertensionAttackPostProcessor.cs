@@ -10,11 +10,12 @@ using UnityEngine;
 namespace Rentetor.MetalSlug.TacticMap.Attack
 {
     /// <summary>
-    /// Lays electric mines for a unit with Hypertension. A unit keeps at most _maxMines of its
+    /// Lays electric mines for a unit with Hypertension: one on the pivot of each of its attacks
+    /// that has run, and those its special actions lay. A unit keeps at most _maxMines of its
     /// own on the map: laying one more takes its oldest one off.
     /// </summary>
     [CreateAssetMenu(fileName = nameof(HypertensionAttackPostProcessor), menuName = "MetalSlug/TacticMap/AttackPostProcess/" + nameof(HypertensionAttackPostProcessor))]
-    public class HypertensionAttackPostProcessor : RentetorScriptableObject
+    public class HypertensionAttackPostProcessor : AttackPostProcessor
     {
         [SerializeField] private Ability _hypertension;
         [SerializeField] private TacticMapFactory _factory;
@@ -23,6 +24,12 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
         [SerializeField] private string _spawnAnim = "spawn";
         [SerializeField] private AudioPlayer _audioPlayer;
         [SerializeField] private AudioEvent _sfx;
+
+        public override IEnumerator PostProcess(AttackContext attack)
+        {
+            if (attack.Executed && !attack.IsDummy && attack.Attacker != null)
+                yield return SpawnMine(attack.TacticMap, attack.Attacker, attack.Pivot, true, true, null);
+        }
 
         /// <summary>
         /// Lays a mine owned by the unit on the node, unless the node already holds a land mine, or

@@ -1,9 +1,6 @@
 using System.Collections;
-using System.Collections.Generic;
 using System.Linq;
-using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap.Attack;
-using Rentetor.Tools;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap.Props
@@ -11,9 +8,6 @@ namespace Rentetor.MetalSlug.TacticMap.Props
     /// <summary>A land mine laid by a unit; its owner is the one its explosion attacks for.</summary>
     public class ElectricMine : LandMine
     {
-        /// <summary>The tiles the mine electrifies, as offsets from its own: itself and the four around it.</summary>
-        [SerializeField] private List<Vector2Int> _aoe = new List<Vector2Int> { Vector2Int.zero, Vector2Int.up, Vector2Int.right, Vector2Int.down, Vector2Int.left };
-
         private CharacterInstance _owner;
 
         /// <summary>The animation the mine's view was last asked to play (a stand-in: nothing is drawn).</summary>
@@ -28,12 +22,14 @@ namespace Rentetor.MetalSlug.TacticMap.Props
             return owner != null;
         }
 
-        /// <summary>The tiles of the map the mine's area covers, laid by the computer around the mine.</summary>
-        public PoolableList<Node> PoolAoeNodes(TacticMapGraph tacticMap, AoeComputer aoeComputer, out List<Node> nodes)
+        /// <summary>
+        /// The mine's explosion as its owner's attack on the area around the mine (the factory's
+        /// area); none without a living owner.
+        /// </summary>
+        public bool TryGetAttack(TacticMapGraph tacticMap, AttackFactory attackFactory, out AttackContext attack)
         {
-            var handle = PoolableList<Node>.Pool(out nodes);
-            aoeComputer.FillAoe(tacticMap, Origin, EDirection.Up, _aoe, nodes);
-            return handle;
+            attack = Active && TryGetOwner(tacticMap, out var owner) ? attackFactory.CreateAttack(tacticMap, owner, Origin, Origin) : null;
+            return attack != null;
         }
 
         public IEnumerator PlayAnim(string anim)

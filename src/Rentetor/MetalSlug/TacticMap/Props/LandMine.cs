@@ -9,18 +9,14 @@ namespace Rentetor.MetalSlug.TacticMap.Props
     /// <summary>A mine on a node: it explodes when a unit walks onto it or when it is detonated.</summary>
     public class LandMine : PropModule
     {
-        [SerializeField] private int _damage = 1;
-        /// <summary>The explosion's area: offsets from the mine's node.</summary>
+        /// <summary>The tiles the mine covers, as offsets from its own: itself and the four around it.</summary>
         [SerializeField] private List<Vector2Int> _aoe = new List<Vector2Int> { Vector2Int.zero, Vector2Int.up, Vector2Int.right, Vector2Int.down, Vector2Int.left };
 
-        public int Damage => _damage;
         public override bool BlocksNode => false;
-
-        public void SetDamage(int damage) => _damage = damage;
 
         public void SetAoe(List<Vector2Int> aoe) => _aoe = aoe;
 
-        /// <summary>The nodes the explosion reaches, laid on the map by the computer.</summary>
+        /// <summary>The tiles of the map the mine's area covers, laid by the computer around the mine.</summary>
         public PoolableList<Node> PoolAoeNodes(TacticMapGraph tacticMap, AoeComputer aoeComputer, out List<Node> nodes)
         {
             var handle = PoolableList<Node>.Pool(out nodes);

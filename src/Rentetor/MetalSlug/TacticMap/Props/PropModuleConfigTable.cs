@@ -2,12 +2,10 @@ using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap.Props
 {
-    /// <summary>The settings of each kind of prop module, and what gives a spawned prop its module.</summary>
+    /// <summary>What gives a spawned prop its module: a cloud, a trampoline, a mine.</summary>
     [CreateAssetMenu(fileName = "PropModuleConfigTable", menuName = "MetalSlug/TacticMap/Props/PropModuleConfigTable")]
     public class PropModuleConfigTable : RentetorScriptableObject
     {
-        [SerializeField] private int _electricMineDamage = 1;
-
         public NanitesCloud SpawnNanites(Prop prop, int durationInTurns)
         {
             var nanites = prop.AddModule<NanitesCloud>();
@@ -21,7 +19,6 @@ namespace Rentetor.MetalSlug.TacticMap.Props
         {
             var mine = prop.AddModule<ElectricMine>();
             mine.SetOwner(owner);
-            mine.SetDamage(_electricMineDamage);
             return mine;
         }
     }
