@@ -231,6 +231,60 @@ namespace Rentetor.MetalSlug.Tests
             Assert.False(Check("HasMovementPointLeft"));
         }
 
+        /// <summary>An effect that kills the unit on the target tile.</summary>
+        class KillEffect : SpecialActionEffect
+        {
+            public override EffectDescription GetDescription() => null;
+            public override System.Collections.IEnumerator Run(SAContext context) { context.characterTarget.KillImmediate(); yield break; }
+            public override System.Collections.IEnumerator Clean(SAContext context) { yield break; }
+        }
+
+        [Fact]
+        public void AllyDiedCondition_NeedsAnAllyDeadForFewTurnsAndAimsAtIt()
+        {
+            var level = new Level();
+            var game = level.game;
+            var data = ScriptableObject.CreateInstance<UnitsTrackedData>();
+            level.flow.Set("_unitsData", data);
+            var user = game.Unit("Marco", 0, 0);
+            var ally = game.Unit("Fio", 1, 0);
+            var enemy = game.Unit("Rebel", 0, 1, enemy: true);
+            var action = With(Deserializer.Load<AllyDiedCondition>(("_flow", level.flow), ("_playerParty", game.Players), ("_unitsData", data), ("_turns", 1)));
+
+            Assert.False(action.CanUse(game.Map, user));
+            Assert.True(level.Use(Action(new[] { Distance(1, 1) }, new[] { ScriptableObject.CreateInstance<KillEffect>() }), user, game[1, 0]));
+            Assert.Equal(1, data.TurnOfDeath(ally));
+            level.flow.NewTurn();
+            // The dead ally's tile is valid; an enemy's, even dead, is not.
+            enemy.KillImmediate();
+            Assert.NotNull(game.Use(action, user, game[1, 0]));
+            Assert.Null(game.Use(action, user, game[0, 1]));
+            // The dead one itself cannot use it.
+            Assert.False(action.CanUse(game.Map, ally));
+            level.flow.NewTurn();
+            Assert.False(action.CanUse(game.Map, user));
+            action.Conditions[0].Set("_turns", 0);
+            Assert.True(action.CanUse(game.Map, user));
+        }
+
+        [Fact]
+        public void HasKillableTarget_NeedsALivingUnitOrABoss()
+        {
+            var game = new Game();
+            var user = game.Unit("Marco", 0, 0);
+            var rebel = game.Unit("Rebel", 1, 0, enemy: true);
+            var boss = new GameObject("Boss").AddComponent<BossInstance>();
+            boss.SetNodes(new[] { game[0, 2], game[1, 2] });
+            game.Map.AddEntity(boss);
+            var action = With(ScriptableObject.CreateInstance<HasKillableTarget>());
+
+            Assert.NotNull(game.Use(action, user, game[1, 0]));
+            Assert.NotNull(game.Use(action, user, game[1, 2]));
+            Assert.Null(game.Use(action, user, game[0, 1]));
+            rebel.KillImmediate();
+            Assert.Null(game.Use(action, user, game[1, 0]));
+        }
+
         [Fact]
         public void UnitSheetCondition_AcceptsOnlyLivingUnitsOfTheSheets()
         {

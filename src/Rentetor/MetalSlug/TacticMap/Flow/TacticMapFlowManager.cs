@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using Rentetor.MetalSlug.TacticMap.Characters;
 using Rentetor.MetalSlug.TacticMap.SpecialActions;
 using UnityEngine;
 
@@ -16,6 +17,8 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
         [SerializeField] private CharacterParty _playerParty;
         [SerializeField] private List<SpecialActionPostProcessor> _specialActionPostProcessors = new List<SpecialActionPostProcessor>();
         [SerializeField] private List<FlowPostProcessor> _flowPostProcessors = new List<FlowPostProcessor>();
+        /// <summary>Where the turn each unit died on is recorded.</summary>
+        [SerializeField] private UnitsTrackedData _unitsData;
 
         private int _turns = 1;
 
@@ -74,6 +77,18 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             }
 
             _tacticMap.RecordSpecialActionUse(context.user);
+            RecordDeaths();
+        }
+
+        /// <summary>Records the current turn for each unit of the map that has died and has no death recorded yet.</summary>
+        private void RecordDeaths()
+        {
+            if (_unitsData == null) return;
+            foreach (var entity in _tacticMap.Entities)
+            {
+                if (entity is CharacterInstance unit && !unit.Alive && _unitsData.TurnOfDeath(unit) < 0)
+                    _unitsData.RecordDeath(unit, _turns);
+            }
         }
 
         /// <summary>At the level's end, each flow post processor in turn.</summary>
