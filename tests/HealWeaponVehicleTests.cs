@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Rentetor.MetalSlug.Characteristics;
+using Rentetor.MetalSlug.Fx;
 using Rentetor.MetalSlug.SpecialActions;
 using Rentetor.MetalSlug.TacticMap;
 using Rentetor.MetalSlug.TacticMap.Characters;
@@ -30,6 +31,28 @@ namespace Rentetor.MetalSlug.Tests
             return Deserializer.Load<ReviveEffect>(("_healManager", Deserializer.Load<HealManager>()), ("_reviveHealthSource", Enum.Parse(sourceType, source)),
                 ("_modifier", modifier), ("_fixedHealth", fixedHealth), ("_playerParty", game.Players), ("_revertDeath", revertDeath),
                 ("_flow", game.Flow), ("_unitsData", data), ("_description", "Revive"));
+        }
+
+        [Fact]
+        public void HealTeam_HealsEveryPlayerUnit_UpToItsMaximum()
+        {
+            var game = new Game();
+            var user = game.Unit("Marco", 0, 0);
+            var hurt = game.Unit("Eri", 2, 0);
+            var scratched = game.Unit("Tarma", 0, 2);
+            var enemy = game.Unit("Rebel", 4, 4, enemy: true);
+            hurt.SetHP(3);
+            scratched.SetHP(8);
+            enemy.SetHP(3);
+            var effect = Deserializer.Load<HealTeamEffect>(("_playerParty", game.Players), ("_toHeal", 5), ("_healManager", Deserializer.Load<HealManager>()), ("_healFx", new FxHandle()));
+
+            Assert.NotNull(game.Use(Action(new[] { Distance(0, 0) }, new[] { effect }), user, game[0, 0]));
+
+            Assert.Equal(8, hurt.HP);
+            Assert.Equal(10, scratched.HP);
+            Assert.Equal(10, user.HP);
+            Assert.Equal(3, enemy.HP);
+            Assert.Equal(Color.white, hurt.View.Renderer.color);
         }
 
         [Fact]

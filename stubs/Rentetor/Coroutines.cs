@@ -42,7 +42,7 @@ namespace Rentetor.Helpers.Coroutines
         }
 
         /// <summary>Waits until every routine of the list has ended.</summary>
-        public static IEnumerator WaitForRoutines(List<WaitForRentetorCoroutine> routines)
+        public static IEnumerator WaitForRoutines(this List<WaitForRentetorCoroutine> routines)
         {
             foreach (var routine in routines.ToArray())
             {
