@@ -298,10 +298,13 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         /// <summary>Gives the status for its default duration, from that unit.</summary>
-        public void AddStatus(CharacterInstance source, Status status)
+        public void AddStatus(CharacterInstance source, Status status) => AddStatus(source, status, status != null ? Mathf.Max(1, status.DefaultDuration) : 0);
+
+        /// <summary>Gives the status for that many turns, from that unit.</summary>
+        public void AddStatus(CharacterInstance source, Status status, int turns)
         {
-            if (status == null) return;
-            AddStatus(status, true);
+            if (status == null || turns <= 0) return;
+            AddStatus(status, turns);
             _statusSources[status] = source;
         }
 

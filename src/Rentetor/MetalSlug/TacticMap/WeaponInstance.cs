@@ -17,6 +17,7 @@ namespace Rentetor.MetalSlug.TacticMap
 
         private int _currentAmmo = -1;
         private int _cooldown;
+        private readonly ModifiersContainer _modifiers = new ModifiersContainer();
 
         public string Slot => _slot;
         public WeaponSheet Sheet => _sheet;
@@ -50,13 +51,16 @@ namespace Rentetor.MetalSlug.TacticMap
             _cooldown = 0;
         }
 
-        /// <summary>The weapon's value of the characteristic, from its sheet, within the characteristic's bounds.</summary>
+        /// <summary>The weapon's value of the characteristic, from its sheet and its modifiers, within the characteristic's bounds.</summary>
         public int GetValue(Characteristic characteristic)
         {
             if (characteristic == null) return 0;
             int value = _sheet != null ? _sheet.GetBaseValue(characteristic) : characteristic.DefaultValue;
-            return characteristic.Clamp(value);
+            return characteristic.Clamp(_modifiers.GetModifiedValue(characteristic, value));
         }
+
+        /// <summary>Gives the weapon the modifiers until they are taken off (toggle), or takes one stack off (!toggle).</summary>
+        public void AddModifiers(IModifiers modifiers, bool toggle) => _modifiers.Toggle(modifiers, toggle);
 
         /// <summary>Whether the weapon's sheet gives one of the abilities.</summary>
         public bool HasAnyAbility(List<Ability> abilities)

@@ -1,0 +1,37 @@
+using System;
+using System.Collections;
+using Rentetor.MetalSlug.Abilities;
+using UnityEngine;
+
+namespace Rentetor.MetalSlug.TacticMap
+{
+    /// <summary>
+    /// Gives a status to a unit from another: for the duration asked (or the status's own), plus
+    /// the giver's bonus turns from the table, with the feedback over the unit. In preview mode the
+    /// status is given silently.
+    /// </summary>
+    public static class ApplyStatus
+    {
+        private static int s_previewMode;
+
+        public static bool IsPreviewMode => s_previewMode > 0;
+
+        public static IEnumerator Apply(CharacterInstance user, ApplyStatusDurationBonusTable bonusTable, CharacterInstance target, Status status,
+            int duration = 0, string feedbackValue = null, Ability bonusOwner = null)
+        {
+            if (target.IsNull() || status == null) yield break;
+            int turns = (duration > 0 ? duration : status.DefaultDuration) + (bonusTable != null ? bonusTable.GetBonus(user, status) : 0);
+            target.AddStatus(user, status, turns);
+            if (!IsPreviewMode) yield return CharacterFeedback.FeedbackStatus(feedbackValue, target, status);
+        }
+
+        public static PreviewMode PreviewModeScope() => new PreviewMode(true);
+
+        public readonly struct PreviewMode : IDisposable
+        {
+            public PreviewMode(bool _) => s_previewMode++;
+
+            public void Dispose() => s_previewMode = Mathf.Max(0, s_previewMode - 1);
+        }
+    }
+}
