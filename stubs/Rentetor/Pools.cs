@@ -23,6 +23,9 @@ namespace Rentetor.Tools
             List.Clear();
             s_free.Push(this);
         }
+
+        /// <summary>Gives the list back to the pool, as Dispose.</summary>
+        public void Free() => Dispose();
     }
 
     public sealed class PoolableDictionary<TKey, TValue> : IDisposable

@@ -117,6 +117,20 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public PoolableList<Node> PoolTargetsInQueue(out List<Node> targets) => _targetsQueue.Pool(out targets);
 
+        /// <summary>The living units the action targets: on its area and on the tiles picked.</summary>
+        public PoolableList<CharacterInstance> PoolCharacterTargets(out List<CharacterInstance> units)
+        {
+            var lease = PoolableList<CharacterInstance>.Pool(out units);
+            foreach (var node in aoe) AddCharacterTarget(node, units);
+            foreach (var node in _targetsQueue) AddCharacterTarget(node, units);
+            return lease;
+        }
+
+        private void AddCharacterTarget(Node node, List<CharacterInstance> units)
+        {
+            if (tacticMap.TryFindCharacterOnNode(node, out var unit) && unit.Alive && !units.Contains(unit)) units.Add(unit);
+        }
+
         #region Moves
         /// <summary>The units the action moved, each with the tile it was sent to.</summary>
         public readonly Dictionary<CharacterInstance, Node> moved = new Dictionary<CharacterInstance, Node>();

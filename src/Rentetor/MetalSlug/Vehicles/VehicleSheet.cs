@@ -11,11 +11,13 @@ namespace Rentetor.MetalSlug.Vehicles
         [SerializeField] private string _prefix;
         [SerializeField] private int _maxArmor = 1;
         [SerializeField] private VehicleInstance _prefab;
+        [SerializeField] private Abilities.AbilitiesContainer _abilities = new Abilities.AbilitiesContainer();
 
         public string DisplayName => string.IsNullOrEmpty(_displayName) ? name : _displayName;
         public string Prefix => _prefix;
         public int MaxArmor => _maxArmor;
         public VehicleInstance Prefab => _prefab;
+        public Abilities.AbilitiesContainer Abilities => _abilities;
 
         public override string ToString() => DisplayName;
     }
