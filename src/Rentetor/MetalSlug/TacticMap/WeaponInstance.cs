@@ -51,7 +51,9 @@ namespace Rentetor.MetalSlug.TacticMap
             _cooldown = 0;
         }
 
-        /// <summary>The weapon's value of the characteristic, from its sheet and its modifiers, within the characteristic's bounds.</summary>
+        public ModifiersContainer Modifiers => _modifiers;
+
+        /// <summary>The weapon's value of the characteristic: its sheet's, changed by its modifiers, within the characteristic's bounds.</summary>
         public int GetValue(Characteristic characteristic)
         {
             if (characteristic == null) return 0;
@@ -61,6 +63,8 @@ namespace Rentetor.MetalSlug.TacticMap
 
         /// <summary>Gives the weapon the modifiers until they are taken off (toggle), or takes one stack off (!toggle).</summary>
         public void AddModifiers(IModifiers modifiers, bool toggle) => _modifiers.Toggle(modifiers, toggle);
+
+        public void ClearCharacteristicModifiers() => _modifiers.Clear();
 
         /// <summary>Whether the weapon's sheet gives one of the abilities.</summary>
         public bool HasAnyAbility(List<Ability> abilities)
