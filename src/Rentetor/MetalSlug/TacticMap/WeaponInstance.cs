@@ -61,6 +61,9 @@ namespace Rentetor.MetalSlug.TacticMap
             return characteristic.Clamp(_modifiers.GetModifiedValue(characteristic, value));
         }
 
+        /// <summary>Gives the weapon the modifiers until they are taken off (toggle), or takes one stack off (!toggle).</summary>
+        public void AddModifiers(IModifiers modifiers, bool toggle) => _modifiers.Toggle(modifiers, toggle);
+
         public void ClearCharacteristicModifiers() => _modifiers.Clear();
 
         /// <summary>Whether the weapon's sheet gives one of the abilities.</summary>
