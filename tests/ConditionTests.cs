@@ -286,6 +286,49 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         [Fact]
+        public void CanSpawnMineCondition_RefusesBossesObstaclesAndHoles()
+        {
+            var game = new Game();
+            var factory = Deserializer.Load<TacticMapFactory>();
+            var user = game.Unit("Eri", 0, 0);
+            game.Unit("Rebel", 1, 0, enemy: true);
+            game.Map.SpawnProp(factory, game[2, 0]).AddModule<Obstacle>();
+            game.Map.SpawnProp(factory, game[0, 1]).AddModule<Hole>();
+            var boss = new GameObject("Boss").AddComponent<BossInstance>();
+            boss.SetNodes(new[] { game[1, 1] });
+            game.Map.AddEntity(boss);
+            var action = With(ScriptableObject.CreateInstance<CanSpawnMineCondition>());
+
+            Assert.NotNull(game.Use(action, user, game[0, 2]));
+            Assert.NotNull(game.Use(action, user, game[1, 0]));
+            Assert.Null(game.Use(action, user, game[2, 0]));
+            Assert.Null(game.Use(action, user, game[0, 1]));
+            Assert.Null(game.Use(action, user, game[1, 1]));
+        }
+
+        [Fact]
+        public void BusterWrathReachTargetCondition_AimsAtTheFirstUnitInLine()
+        {
+            var game = new Game(5, 2);
+            var user = game.Unit("Allen", 0, 0);
+            game.Unit("Rebel", 3, 0, enemy: true);
+            game.Unit("Rebel", 4, 0, enemy: true);
+            var step = Deserializer.Load<BusterWrathReachTargetCondition>();
+            var action = Action(new[] { step }, new SpecialActionEffect[0]).Set("_range", new Vector2Int(1, 4));
+
+            Assert.Equal(new[] { game[1, 0], game[2, 0], game[3, 0], game[4, 0], game[0, 1] }, game.Range(action, user));
+            Assert.NotNull(game.Use(action, user, game[3, 0]));
+            Assert.Null(game.Use(action, user, game[4, 0]));
+            Assert.Null(game.Use(action, user, game[2, 0]));
+            // Nobody in reach along the column.
+            Assert.Null(game.Use(action, user, game[0, 1]));
+
+            // A prop in the way ends the charge.
+            game.Map.SpawnProp(Deserializer.Load<TacticMapFactory>(), game[1, 0]).AddModule<Obstacle>();
+            Assert.Null(game.Use(action, user, game[3, 0]));
+        }
+
+        [Fact]
         public void UnitSheetCondition_AcceptsOnlyLivingUnitsOfTheSheets()
         {
             var game = new Game();

@@ -18,6 +18,8 @@ namespace Rentetor.Tools
             return handle;
         }
 
+        public static PoolableList<T> Pool() => Pool(out _);
+
         public void Dispose()
         {
             List.Clear();

@@ -12,6 +12,7 @@ namespace Rentetor.MetalSlug.TacticMap
         [SerializeField] private BossSheet _sheet;
 
         private readonly List<Node> _nodes = new List<Node>();
+        private readonly List<BossModuleInstance> _modules = new List<BossModuleInstance>();
 
         public BossSheet Sheet => _sheet;
         public IReadOnlyList<Node> Nodes => _nodes;
@@ -21,7 +22,17 @@ namespace Rentetor.MetalSlug.TacticMap
         {
             _nodes.Clear();
             _nodes.AddRange(nodes);
+            _modules.Clear();
+            foreach (var node in _nodes)
+            {
+                var module = gameObject.AddComponent<BossModuleInstance>();
+                module.Init(this, node);
+                _modules.Add(module);
+            }
         }
+
+        /// <summary>The part of the body on that tile, or null.</summary>
+        public BossModuleInstance GetModuleOnNode(TacticMapGraph tacticMap, Node node) => _modules.Find(module => module.Node == node);
 
         public bool IsOnNode(Node node) => node != null && _nodes.Contains(node);
     }

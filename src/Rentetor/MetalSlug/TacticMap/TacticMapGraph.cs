@@ -112,6 +112,30 @@ namespace Rentetor.MetalSlug.TacticMap
             return false;
         }
 
+        public bool TryFindBossModuleOnNode(Node node, out BossModuleInstance module)
+        {
+            module = TryGetBossOnNode(node, out var boss) ? boss.GetModuleOnNode(this, node) : null;
+            return module != null;
+        }
+
+        /// <summary>
+        /// The tile so many steps away in the direction: on the same layer, or else the one the map
+        /// has there on another layer; null past the map's edge.
+        /// </summary>
+        public Node DistantNeighbour(Node node, EDirection direction, int distance)
+        {
+            var step = direction.ToVector();
+            if (node == null || step == Vector2Int.zero) return null;
+            int x = node.x + step.x * distance, y = node.y + step.y * distance;
+            var sameLayer = GetNode(x, y, node.z);
+            if (sameLayer != null) return sameLayer;
+            foreach (var other in _nodes.Values)
+            {
+                if (other.x == x && other.y == y) return other;
+            }
+            return null;
+        }
+
         /// <summary>The next tile of the map in the direction, on the same layer, or null.</summary>
         public Node Neighbour(Node node, EDirection direction)
         {
