@@ -117,10 +117,9 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public PoolableList<Node> PoolTargetsInQueue(out List<Node> targets) => _targetsQueue.Pool(out targets);
 
-<<<<<<< HEAD
         /// <summary>Adds the targets picked, in order, to the list.</summary>
         public void FillTargetsInQueue(List<Node> targets) => targets.AddRange(_targetsQueue);
-=======
+
         /// <summary>The living units the action targets: on its area and on the tiles picked.</summary>
         public PoolableList<CharacterInstance> PoolCharacterTargets(out List<CharacterInstance> units)
         {
@@ -134,7 +133,6 @@ namespace Rentetor.MetalSlug.TacticMap
         {
             if (tacticMap.TryFindCharacterOnNode(node, out var unit) && unit.Alive && !units.Contains(unit)) units.Add(unit);
         }
->>>>>>> main
 
         #region Moves
         /// <summary>The units the action moved, each with the tile it was sent to.</summary>
