@@ -4,101 +4,101 @@ using Rentetor.Helpers.Coroutines;
 using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.Characters;
+using Rentetor.MetalSlug.Fx;
 using Rentetor.MetalSlug.SpecialActions;
 using Rentetor.MetalSlug.TacticMap;
 using Rentetor.MetalSlug.TacticMap.Adrenaline;
 using Rentetor.MetalSlug.TacticMap.Characters;
+using Rentetor.MetalSlug.TacticMap.Path;
+using Rentetor.MetalSlug.TacticMap.Props;
 using UnityEngine;
 using Xunit;
 using static Rentetor.MetalSlug.Characteristics.ModifierImplementation;
 
 namespace Rentetor.MetalSlug.Tests
 {
+    /// <summary>Modifiers, adrenaline, dodge and power, statuses, action points, costs and ability overrides.</summary>
     public class ModifiersTests
     {
-        /// <summary>Reads a unit's value of a characteristic while the action runs.</summary>
-        class ProbeEffect : SpecialActionEffect
+        /// <summary>Reads a unit's damage while the action runs.</summary>
+        class Probe : SpecialActionEffect
         {
-            public Characteristic characteristic;
+            public Characteristic c;
             public bool onTarget;
             public int seen = -1;
             public override EffectDescription GetDescription() => null;
-            public override IEnumerator Run(SAContext context) { seen = (onTarget ? context.characterTarget : context.user).GetCharacteristicValue(characteristic); yield break; }
+            public override IEnumerator Run(SAContext context) { seen = (onTarget ? context.characterTarget : context.user).GetCharacteristicValue(c); yield break; }
             public override IEnumerator Clean(SAContext context) => CoroutineHelper.NoWait;
         }
 
         readonly Game game = new Game();
-        readonly Characteristic damage = Deserializer.Load<Characteristic>(("_displayName", "Damage"), ("_defaultValue", 5));
+        readonly Characteristic dmg = Deserializer.Load<Characteristic>(("_defaultValue", 5));
         readonly UnitsTrackedData data = Deserializer.Load<UnitsTrackedData>();
+        readonly ApplyAdrenaline adr;
         readonly CharacterInstance user, ally, enemy;
 
         public ModifiersTests()
         {
+            adr = Load<ApplyAdrenaline>(("_trackedData", data), ("_maxAdrenaline", 100), ("_maxSurge", 3), ("_maxPower", 3));
             user = game.Unit("Marco", 0, 0);
             ally = game.Unit("Eri", 1, 0);
             enemy = game.Unit("Rebel", 2, 0, enemy: true);
         }
 
-        Modifiers Mods(params ModifierImplementation[] modifiers) => Deserializer.Load<Modifiers>(("_modifiers", new List<ModifierImplementation>(modifiers)));
-        ModifierImplementation Add(int value, Characteristic characteristic = null) => new ModifierImplementation(characteristic ?? damage, EModifierOperation.Add, value);
-        ApplyAdrenaline Adrenaline() => Deserializer.Load<ApplyAdrenaline>(("_trackedData", data), ("_maxAdrenaline", 100), ("_maxSurge", 3), ("_maxPower", 3));
-        SpecialAction Action(params SpecialActionEffect[] effects) => SpecialActionTests.Action(new[] { SpecialActionTests.Distance(0, 3) }, effects);
-        T Effect<T>(params (string, object)[] fields) where T : ScriptableObject => Deserializer.Load<T>(fields);
-        ProbeEffect Probe() { var p = ScriptableObject.CreateInstance<ProbeEffect>(); p.characteristic = damage; return p; }
+        static T Load<T>(params (string, object)[] fields) where T : ScriptableObject => Deserializer.Load<T>(fields);
+        Modifiers Mods(params ModifierImplementation[] m) => Load<Modifiers>(("_modifiers", new List<ModifierImplementation>(m)));
+        ModifierImplementation Mod(int value, EModifierOperation op = EModifierOperation.Add, Characteristic c = null) => new ModifierImplementation(c ?? dmg, op, value);
+        static SpecialAction Action(params SpecialActionEffect[] effects) => SpecialActionTests.Action(new[] { SpecialActionTests.Distance(0, 3) }, effects);
+        Probe Probing(bool onTarget = false) { var p = ScriptableObject.CreateInstance<Probe>(); p.c = dmg; p.onTarget = onTarget; return p; }
+        SAContext UseAndEnd(SpecialAction action, CharacterInstance by, int x = 1)
+        {
+            var context = game.Use(action, by, game[x, 0]);
+            PlayerLoop.Run(action.CancelPrepare(context));
+            return context;
+        }
 
         [Fact]
-        public void ModifiersEffect_GivesChargedModifiersOnceAndEndMovementUsesThem()
+        public void ModifiersEffect_GivesChargedModifiersOnceAndTheirEventUsesThem()
         {
-            var mods = Mods(Add(2));
-            var effect = Effect<ModifiersEffect>(("_type", EModifiersType.Turn), ("_charges", 2), ("_modifiers", mods));
-            var action = Action(effect);
-
-            game.Use(action, user, game[1, 0]);
-            PlayerLoop.Run(action.CancelPrepare(new SAContext(game.Map, user, action)));
-            // The preview copy of Prepare is gone: the modifiers count once.
-            Assert.Equal(7, user.GetCharacteristicValue(damage));
+            UseAndEnd(Action(Load<ModifiersEffect>(("_type", EModifiersType.Turn), ("_charges", 2), ("_modifiers", Mods(Mod(2))))), user);
+            Assert.Equal(7, user.GetCharacteristicValue(dmg));
             user.UseModifiersCharge(EChargeType.AttackPerformed);
             user.UseModifiersCharge(EChargeType.EndMovement);
-            Assert.Equal(7, user.GetCharacteristicValue(damage));
+            Assert.Equal(7, user.GetCharacteristicValue(dmg));
             user.UseModifiersCharge(EChargeType.EndMovement);
-            Assert.Equal(5, user.GetCharacteristicValue(damage));
-        }
+            Assert.Equal(5, user.GetCharacteristicValue(dmg));
 
-        [Fact]
-        public void ModifiersEffect_ActionTypeOnTargetLastsTheActionOnly()
-        {
-            var probe = Probe();
-            probe.onTarget = true;
-            var effect = Effect<ModifiersEffect>(("_type", EModifiersType.Action), ("_target", EModifierTarget.Target), ("_modifiers", Mods(Add(3))));
-            var action = Action(effect, probe);
-
-            game.Use(action, user, game[1, 0]);
+            var probe = Probing(true);
+            game.Use(Action(Load<ModifiersEffect>(("_type", EModifiersType.Action), ("_target", EModifierTarget.Target), ("_modifiers", Mods(Mod(3)))), probe), user, game[1, 0]);
             Assert.Equal(8, probe.seen);
-            Assert.Equal(5, ally.GetCharacteristicValue(damage));
-            Assert.Equal(5, user.GetCharacteristicValue(damage));
+            Assert.Equal(5, ally.GetCharacteristicValue(dmg));
         }
 
         [Fact]
-        public void ModifiersTeamEffect_GivesEveryLivingUnitOfTheParty()
+        public void TeamAndAbilityModifiers_GoToLivingAlliesOrWhenTheTargetHasTheAbility()
         {
             var dead = game.Unit("Tarma", 3, 3);
             dead.KillImmediate();
-            var effect = Effect<ModifiersTeamEffect>(("_type", EModifiersType.Mission), ("_party", game.Players), ("_modifiers", Mods(Add(1))));
+            game.Use(Action(Load<ModifiersTeamEffect>(("_type", EModifiersType.Mission), ("_party", game.Players), ("_modifiers", Mods(Mod(1))))), user, game[1, 0]);
+            Assert.Equal((6, 6, 5, 5), (user.GetCharacteristicValue(dmg), ally.GetCharacteristicValue(dmg), dead.GetCharacteristicValue(dmg), enemy.GetCharacteristicValue(dmg)));
 
-            game.Use(Action(effect), user, game[1, 0]);
-            Assert.Equal(6, user.GetCharacteristicValue(damage));
-            Assert.Equal(6, ally.GetCharacteristicValue(damage));
-            Assert.Equal(5, dead.GetCharacteristicValue(damage));
-            Assert.Equal(5, enemy.GetCharacteristicValue(damage));
+            var ability = Load<Ability>();
+            var probe = Probing();
+            var action = Action(Load<AbilityModifiersEffect>(("_ability", ability), ("_modifiers", Mods(Mod(4)))), probe);
+            game.Use(action, ally, game[0, 0]);
+            Assert.Equal(6, probe.seen);
+            ally.AddAbility(ability);
+            game.Use(action, user, game[1, 0]);
+            Assert.Equal(10, probe.seen);
+            Assert.Equal(6, user.GetCharacteristicValue(dmg));
         }
 
         [Fact]
         public void ModifiersCondition_IgnoresPreviewModifiers()
         {
-            var mods = Mods(Add(1));
-            var lacks = Effect<ModifiersCondition>(("_modifiers", mods));
+            var mods = Mods(Mod(1));
+            var lacks = Load<ModifiersCondition>(("_modifiers", mods));
             var action = SpecialActionTests.Action(new[] { SpecialActionTests.Distance(0, 3) }, new SpecialActionEffect[0], lacks);
-
             user.AddModifiersPreview(mods, true);
             Assert.True(action.CanUse(game.Map, user));
             user.AddModifiers(mods, true);
@@ -108,64 +108,149 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         [Fact]
-        public void ComboDamageModifierEffect_ScalesDamageByComboThenConsumesIt()
+        public void ValueModifiers_ScaleDamageByComboPowerAfterImagesAndMinesUntilCleanPrepare()
         {
             data.AddCombo(user, 3);
-            var probe = Probe();
-            var effect = Effect<ComboDamageModifierEffect>(("_trackedData", data), ("_damage", damage),
-                ("_comboModifiers", Mods(new ModifierImplementation(damage, EModifierOperation.Multiply, 200))));
-            var action = Action(effect, probe);
-
-            var context = game.Use(action, user, game[1, 0]);
-            Assert.Equal(11, probe.seen);
-            PlayerLoop.Run(action.CancelPrepare(context));
-            Assert.Equal(5, user.GetCharacteristicValue(damage));
-            Assert.Equal(0, data.CurrentCombo(user));
-        }
-
-        [Fact]
-        public void ConvertValueToModifiersEffects_TurnPowerAndAfterImagesIntoModifiers()
-        {
-            var afterImage = Deserializer.Load<CharacterSheet>();
-            game.Unit("Image", 4, 4, sheet: afterImage);
-            game.Unit("Image", 4, 3, sheet: afterImage);
             data.SetPower(user, 2);
-            var probe = Probe();
-            var power = Effect<ConvertPowerToModifiersEffect>(("_trackedData", data), ("_impactedCharacteristic", damage), ("_valueModifiers", Mods()));
-            var images = Effect<ConvertAfterImagesCountToModifiersEffect>(("_playerParty", game.Players), ("_afterImageSheet", afterImage), ("_impactedCharacteristic", damage), ("_valueModifiers", Mods()));
-            var action = Action(power, images, probe);
+            var image = Deserializer.Load<CharacterSheet>();
+            game.Unit("Image", 4, 4, sheet: image);
+            game.Map.SpawnProp(Load<TacticMapFactory>(), game[4, 0]).AddModule<ElectricMine>();
+            var probe = Probing();
+            var action = Action(
+                Load<ComboDamageModifierEffect>(("_trackedData", data), ("_damage", dmg), ("_comboModifiers", Mods(Mod(200, EModifierOperation.Multiply)))),
+                Load<ConvertPowerToModifiersEffect>(("_trackedData", data), ("_impactedCharacteristic", dmg), ("_valueModifiers", Mods())),
+                Load<ConvertAfterImagesCountToModifiersEffect>(("_playerParty", game.Players), ("_afterImageSheet", image), ("_impactedCharacteristic", dmg), ("_valueModifiers", Mods())),
+                Load<ConvertElectricMinesCountToModifiersEffect>(("_impactedCharacteristic", dmg), ("_valueModifiers", Mods())), probe);
 
-            var context = game.Use(action, user, game[1, 0]);
-            Assert.Equal(9, probe.seen);
-            Assert.Equal(2, data.GetPower(user));
-            PlayerLoop.Run(action.CancelPrepare(context));
-            Assert.Equal(5, user.GetCharacteristicValue(damage));
+            UseAndEnd(action, user);
+            Assert.Equal(5 + 6 + 2 + 1 + 1, probe.seen);
+            Assert.Equal(5, user.GetCharacteristicValue(dmg));
+            Assert.Equal((0, 2), (data.CurrentCombo(user), data.GetPower(user)));
         }
 
         [Fact]
-        public void Modifiers_StackAddsThenMultipliesThenOverridesAndComeOffOneStackAtATime()
+        public void Modifiers_StackAddThenMultiplyThenOverrideAndComeOffAStackAtATime()
         {
-            var add = Mods(Add(2));
+            var add = Mods(Mod(2));
             user.AddModifiers(add, true);
             user.AddModifiers(add, true);
-            user.AddModifiers(Mods(new ModifierImplementation(damage, EModifierOperation.Multiply, 200)), true);
-            Assert.Equal(18, user.GetCharacteristicValue(damage));
+            user.AddModifiers(Mods(Mod(200, EModifierOperation.Multiply)), true);
+            Assert.Equal(18, user.GetCharacteristicValue(dmg));
             user.AddModifiers(add, false);
-            Assert.Equal(14, user.GetCharacteristicValue(damage));
-            var set = Mods(new ModifierImplementation(damage, EModifierOperation.Override, 1));
+            Assert.Equal(14, user.GetCharacteristicValue(dmg));
+            var set = Mods(Mod(1, EModifierOperation.Override));
             user.AddModifiers(set, EChargeType.AttackReceived, 1);
-            Assert.Equal(1, user.GetCharacteristicValue(damage));
+            Assert.Equal(1, user.GetCharacteristicValue(dmg));
             user.UseModifiersCharge(EChargeType.AttackReceived);
             Assert.False(user.ContainsModifiersIgnorePreview(set));
-            // None is never used up; a toggle off takes no charged stack while an uncharged one is there.
+            // None is never used up, and a toggle off takes an uncharged stack first.
             user.AddModifiers(add, EChargeType.None, 1);
             user.UseModifiersCharge(EChargeType.None);
             user.AddModifiers(add, false);
             Assert.True(user.ContainsModifiersIgnorePreview(add));
-            // A characteristic keeps its bounds.
-            var bounded = Deserializer.Load<Characteristic>(("_defaultValue", 1), ("_minValue", 0), ("_maxValue", 2));
-            user.AddModifiers(Mods(Add(-5, bounded)), true);
+            var bounded = Load<Characteristic>(("_defaultValue", 1), ("_maxValue", 2));
+            user.AddModifiers(Mods(Mod(-5, c: bounded)), true);
             Assert.Equal(0, user.GetCharacteristicValue(bounded));
+        }
+
+        [Fact]
+        public void AdrenalineEffects_PreviewThenGiveWithinBounds()
+        {
+            ally.SetAdrenaline(20);
+            var effect = Load<AdrenalineModifierEffect>(("_applyAdrenaline", adr), ("_modifier", Mod(150, EModifierOperation.Multiply)), ("_description", ""));
+            var action = Action(effect);
+            var context = new SAContext(game.Map, user, action);
+            context.EnqueueTarget(game[1, 0]);
+            action.UpdatePreview(context);
+            action.UpdatePreview(context);
+            Assert.Equal(10, ally.AdrenalinePreview);
+            game.Use(action, user, game[1, 0]);
+            Assert.Equal((30, 0), (ally.Adrenaline, ally.AdrenalinePreview));
+
+            var team = Load<AddAdrenalineToTeamEffect>(("_applyAdrenaline", adr), ("_party", game.Players), ("_adrenalineGain", 80), ("_healFx", new FxHandle()));
+            PlayerLoop.Run(team.Prepare(context));
+            Assert.Equal((80, 80), (user.AdrenalinePreview, ally.AdrenalinePreview));
+            PlayerLoop.Run(team.CleanPrepare(context));
+            UseAndEnd(Action(team), user);
+            Assert.Equal((80, 100, 0, 0), (user.Adrenaline, ally.Adrenaline, ally.AdrenalinePreview, enemy.Adrenaline));
+            Assert.Equal(-100, adr.AddAdrenaline(ally, -130));
+        }
+
+        [Fact]
+        public void DodgeAndPowerEffects_AddTransferAndConsume()
+        {
+            game.Use(Action(Load<AddDodgeEffect>(("_applyAdrenaline", adr), ("_gainedDodge", 2), ("_targetSelf", true))), user, game[1, 0]);
+            game.Use(Action(Load<TransferDodgeEffect>(("_applyAdrenaline", adr))), user, game[1, 0]);
+            Assert.Equal((0, 2), (user.Surge, ally.Surge));
+            game.Use(Action(Load<WarmingUpEffect>(("_applyAdrenaline", adr), ("_dodgeGain", 2), ("_powerGain", 5))), ally, game[0, 0]);
+            Assert.Equal((3, 3), (ally.Surge, data.GetPower(ally)));
+
+            var weapon = new GameObject("Gun").AddComponent<WeaponInstance>();
+            ally.SetEquippedWeapon(weapon);
+            var max = Load<MaxPowerBonusEffect>(("_applyAdrenaline", adr), ("_bonus", Mods(Mod(3))));
+            UseAndEnd(Action(max), ally, 0);
+            Assert.Equal((0, 5), (data.GetPower(ally), weapon.GetValue(dmg)));
+            game.Use(Action(max, Load<ConsumePowerEffect>(("_applyAdrenaline", adr))), ally, game[0, 0]);
+            Assert.Equal(0, data.GetPower(ally));
+            var cooldown = new Values.IntValueRef().Set("_constant", 2);
+            game.Use(Action(Load<CooldownEffect>(("_cooldown", cooldown))), ally, game[0, 0]);
+            Assert.Equal(2, weapon.Cooldown);
+        }
+
+        [Fact]
+        public void CostEffects_OverrideForItsUsesThenRefundWhatWasPaid()
+        {
+            user.SetAdrenaline(50);
+            var costly = Action(Load<RefundAdrenalineEffect>(("_trackedData", data), ("_applyAdrenaline", adr)));
+            costly.Set("_adrenalineCost", 30);
+            game.Use(Action(Load<OverrideSpecialActionCostEffect>(("_trackedData", data), ("_overridenCost", 10))), user, game[1, 0]);
+            Assert.Equal(10, data.PaySpecialActionCost(user, costly));
+            Assert.Equal(30, costly.AdrenalineCost(user, data));
+            data.PaySpecialActionCost(user, costly);
+            game.Use(costly, user, game[1, 0]);
+            Assert.Equal(40, user.Adrenaline);
+            costly.Set("_consumeAllAdrenaline", true);
+            Assert.Equal(40, costly.AdrenalineCost(user, data));
+        }
+
+        [Fact]
+        public void ActionPointEffects_ModifyRefillGrantAndMakeAvailable()
+        {
+            ally.Set("_movement", Load<Characteristic>(("_defaultValue", 4)));
+            game.Use(Action(Load<ModifyActionPointEffect>(("_target", 1), ("_type", 1), ("_modifier", Mod(1)), ("_description", ""))), user, game[1, 0]);
+            Assert.Equal(2, ally.AttackPoints);
+            ally.SetMovementPoints(0);
+            ally.SetMovementActionPoints(0);
+            ally.SetAttackPoints(0);
+            game.Use(Action(Load<RefillActionsEffect>(("_useTargetsQueue", false))), user, game[1, 0]);
+            Assert.Equal((4, 1, 1), (ally.MovementPoints, ally.MovementActionPoints, ally.AttackPoints));
+
+            var glint = Load<GlintConditionalBonusActionEffect>(("_applyBonusAction", Load<ApplyBonusAction>()), ("_characterParty", game.Players));
+            game.Use(Action(glint), user, game[2, 0]);
+            game.Use(Action(glint), user, game[1, 0]);
+            Assert.Equal(2, user.AttackPoints);
+            game.Use(Action(Load<ForcedMarchEffect>(("_applyToTeam", true), ("_party", game.Players), ("_applyBonus", Load<ApplyBonusMovement>()), ("_fx", new FxHandle()), ("_fxConfig", new FxAnimationEffect.Config()))), user, game[1, 0]);
+            Assert.Equal(7, ally.MovementPoints);
+
+            var plain = Action();
+            game.Use(plain, user, game[1, 0]);
+            Assert.False(user.IsAvailable(plain));
+            var again = Action(Load<SetActionAvailableEffect>());
+            game.Use(again, user, game[1, 0]);
+            Assert.True(user.IsAvailable(again));
+        }
+
+        [Fact]
+        public void OverrideAbilitiesEffect_SwapsAbilitiesUntilCleanPrepare()
+        {
+            var given = Load<Ability>();
+            var own = Load<Ability>();
+            user.Sheet.Set("_abilities", new List<Ability> { own });
+            var action = Action(Load<OverrideAbilitiesEffect>(("_toAdd", new List<Ability> { given }), ("_toCancel", new List<Ability> { own })));
+            var context = game.Use(action, user, game[1, 0]);
+            Assert.True(user.HasAbility(given) && !user.HasAnyAbility(new[] { own }));
+            PlayerLoop.Run(action.CancelPrepare(context));
+            Assert.True(!user.HasAbility(given) && user.HasAbility(own));
         }
     }
 }
