@@ -186,5 +186,23 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Equal(3, context.previewedDamages[onMine]);
             Assert.False(context.previewedDamages.ContainsKey(ally));
         }
+
+        [Fact]
+        public void GunbotSelfDestruct_DestroysTheGunbotAndTakesItAway()
+        {
+            var game = new Game();
+            var sheet = Deserializer.Load<CharacterSheet>(("_displayName", "Gunbot"), ("_maxHealth", 4));
+            var gunbot = game.Unit("Gunbot", 1, 1, sheet: sheet);
+            var postProcessor = Deserializer.Load<GunbotDestroyedAttackPostProcessor>(("_gunbot", sheet), ("_playerParty", game.Players), ("_flow", game.Flow));
+            var action = Action(Deserializer.Load<GunbotSelfDestructEffect>(("_anim", "boom"), ("_postProcessor", postProcessor)), 1, 1);
+
+            var context = game.Use(action, gunbot, game[1, 2]);
+
+            Assert.Equal(4, context.previewedDamages[gunbot]);
+            Assert.False(gunbot.Alive);
+            Assert.Equal("boom", gunbot.View.CurrentAnimation);
+            Assert.False(game.Map.Entities.Contains(gunbot));
+            Assert.DoesNotContain(gunbot, game.Players.AllInstances);
+        }
     }
 }
