@@ -18,11 +18,16 @@ namespace Rentetor.Tools
             return handle;
         }
 
+        public static PoolableList<T> Pool() => Pool(out _);
+
         public void Dispose()
         {
             List.Clear();
             s_free.Push(this);
         }
+
+        /// <summary>Gives the list back to the pool, as Dispose.</summary>
+        public void Free() => Dispose();
     }
 
     public sealed class PoolableDictionary<TKey, TValue> : IDisposable
