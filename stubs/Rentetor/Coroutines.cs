@@ -78,7 +78,7 @@ namespace Rentetor.Tools
     {
         public const float FrameDuration = 1f / 60f;
 
-        public static IEnumerator WaitForFrames(this int frames)
+        public static IEnumerator WaitForFrames(int frames)
         {
             for (int i = 0; i < frames; i++) yield return null;
         }

@@ -1,8 +1,14 @@
+using System.Collections;
+using Rentetor.Tools;
+
 namespace Rentetor.MetalSlug.TacticMap
 {
-    /// <summary>What a special action shows on the map as its preview.</summary>
+    /// <summary>Helpers the special actions' files import statically from the tactic map.</summary>
     public static class SpecialActionExtensions
     {
+        /// <summary>Waits that many frames.</summary>
+        public static IEnumerator WaitForFrames(this int frames) => Tick.WaitForFrames(frames);
+
         /// <summary>Shows the attack from its pivot: the damage each unit would take, added to what is shown already.</summary>
         public static void ShowAttack(this SAContext context, Pathfinding.Node pivot, AttackContext attack)
         {
