@@ -7,8 +7,8 @@ namespace Rentetor.MetalSlug.TacticMap
 {
     /// <summary>
     /// Finds the path a unit takes to a tile: the shortest walk over the map's tiles, one grid step
-    /// at a time, around the tiles where something else stands. With _crossUnits the unit passes
-    /// over them (it still cannot stop on one).
+    /// at a time, around the blocked tiles. With _crossUnits the unit passes over them (it still
+    /// cannot stop on one).
     /// </summary>
     [CreateAssetMenu(fileName = "PathFactory", menuName = "MetalSlug/TacticMap/PathFactory")]
     public class PathFactory : RentetorScriptableObject
@@ -16,18 +16,16 @@ namespace Rentetor.MetalSlug.TacticMap
         [SerializeField] private bool _crossUnits = false;
 
         /// <summary>
-        /// Sets the path modifiers for the unit: a tile is Blocked while a living unit or another
-        /// entity than the unit stands on it. TacticMapGraph.ClearPathModifiers takes them off.
+        /// Sets the path modifiers for the unit: a tile is Blocked while something else that blocks
+        /// stands on it (TacticMapGraph.IsNodeFree), or when it is a hole. TacticMapGraph.
+        /// ClearPathModifiers takes them off.
         /// </summary>
         public void ComputeGraph(TacticMapGraph graph, CharacterInstance unit, Node target)
         {
-            graph.ClearPathModifiers();
-            foreach (IEntity entity in graph.Entities)
+            foreach (Node node in graph.Nodes)
             {
-                if (entity is CharacterInstance character && (character == unit || !character.Alive))
-                    continue;
-                foreach (Node node in graph.Nodes)
-                    if (entity.IsOnNode(node)) node.Blocked = true;
+                node.Blocked = graph.HasLevelDesignHole(node) || graph.HasVirtualHole(node)
+                    || (!unit.IsOnNode(node) && !graph.IsNodeFree(node));
             }
         }
 
