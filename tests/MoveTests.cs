@@ -31,7 +31,6 @@ namespace Rentetor.MetalSlug.Tests
 
             Assert.Same(user, On(game, 3, 0));
             Assert.Equal(game[3, 0], user.CurrentNode);
-            Assert.Null(user.SimulatedNode);
             Assert.Equal(game[3, 0], context.moved[user]);
             Assert.Empty(context.previewedPaths);
         }
@@ -90,7 +89,6 @@ namespace Rentetor.MetalSlug.Tests
             // The preview's simulation, freed after the jump, does not take the user back.
             PlayerLoop.Run(action.CancelPrepare(context));
             Assert.Equal(game[2, 1], user.CurrentNode);
-            Assert.Null(user.SimulatedNode);
         }
 
         [Fact]
@@ -125,28 +123,28 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var user = game.Unit("Marco", 0, 0);
-            var path = Rentetor.Tools.StaticPooler<PathContext>.Get();
-            path.path.Nodes.Add(game[0, 0]);
-            path.path.Nodes.Add(game[2, 0]);
-            path.SetOwner(user);
+            SimulatePathScope Simulate()
+            {
+                using var path = Rentetor.Tools.StaticPooler<PathContext>.Get();
+                path.path.Nodes.Add(game[0, 0]);
+                path.path.Nodes.Add(game[2, 0]);
+                path.SetOwner(user);
+                return SimulatePathScope.Pool(path);
+            }
 
-            var scope = SimulatePathScope.Pool(path);
-            path.Dispose();
-            Assert.Equal(game[2, 0], user.CurrentNode);
-            // The map still finds the unit on its real tile.
-            Assert.Same(user, On(game, 0, 0));
+            // The scope outlives its path; the map finds the unit on the previewed tile, but it is
+            // still drawn on its own.
+            var scope = Simulate();
+            Assert.Same(user, On(game, 2, 0));
+            Assert.Equal(game[0, 0].ElevatedPosition, user.transform.position);
             scope.Dispose();
-            Assert.Equal(game[0, 0], user.CurrentNode);
+            Assert.Same(user, On(game, 0, 0));
 
-            // A unit that really moved meanwhile stays where it went.
-            path = Rentetor.Tools.StaticPooler<PathContext>.Get();
-            path.path.Nodes.Add(game[0, 0]);
-            path.path.Nodes.Add(game[2, 0]);
-            path.SetOwner(user);
-            scope = SimulatePathScope.Pool(path);
+            // A unit placed again meanwhile stays where it went.
+            scope = Simulate();
             user.SetNode(game[4, 4]);
             scope.Dispose();
-            Assert.Equal(game[4, 4], user.CurrentNode);
+            Assert.Same(user, On(game, 4, 4));
         }
     }
 }

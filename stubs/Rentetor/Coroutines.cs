@@ -32,7 +32,7 @@ namespace Rentetor.Helpers.Coroutines
 
         public static WaitForRentetorCoroutine StartCoroutine(this IEnumerator routine, bool _ = false) => new WaitForRentetorCoroutine(routine);
 
-        public static void Start(IEnumerator routine) => PlayerLoop.Start(routine);
+        public static void Start(this IEnumerator routine) => PlayerLoop.Start(routine);
 
         public static WaitForRentetorCoroutine StartAndAddRoutine(this IEnumerator routine, List<WaitForRentetorCoroutine> routines)
         {

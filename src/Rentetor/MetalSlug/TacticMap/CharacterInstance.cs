@@ -22,7 +22,7 @@ namespace Rentetor.MetalSlug.TacticMap
 
         private TacticMapGraph _graph;
         private Node _currentNode;
-        private Node _simulatedNode;
+        private int _placements;
         private EDirection _currentDirection = EDirection.Down;
         private int _hp = -1;
 
@@ -36,10 +36,9 @@ namespace Rentetor.MetalSlug.TacticMap
         public CharacterSheet Sheet => _sheet;
         public CharacterParty Party => _party;
         public TacticMapGraph Graph => _graph;
-        /// <summary>The unit's tile, or the one it is previewed on while a simulation runs.</summary>
-        public Node CurrentNode => _simulatedNode ?? _currentNode;
-        /// <summary>The tile the unit is previewed on, or null when it is not simulated.</summary>
-        public Node SimulatedNode => _simulatedNode;
+        public Node CurrentNode => _currentNode;
+        /// <summary>How many times the unit was placed on a node (SetNode or SimulateNode).</summary>
+        public int Placements => _placements;
         public EDirection CurrentDirection => _currentDirection;
         /// <summary>The special action the unit was last given to aim.</summary>
         public SpecialActionProxy CurrentSpecialAction { get; set; }
@@ -97,7 +96,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public void SetNode(Node node)
         {
             _currentNode = node;
-            _simulatedNode = null;
+            _placements++;
             if (node == null) return;
             transform.position = node.ElevatedPosition;
             View.SortOn(node);
@@ -107,10 +106,21 @@ namespace Rentetor.MetalSlug.TacticMap
         public void SetPosition(Vector3 position) => transform.position = position;
 
         /// <summary>
-        /// Previews the unit on a node (its own node ends the preview): CurrentNode reads it, but
-        /// the map still finds the unit on its real tile and it is not drawn elsewhere.
+        /// Puts the unit on a node for the map's rules without moving where it is drawn: a preview,
+        /// or the end of a move whose motion is played apart.
         /// </summary>
-        public void SimulateNode(Node node) => _simulatedNode = node == _currentNode ? null : node;
+        public void SimulateNode(Node node)
+        {
+            _currentNode = node;
+            _placements++;
+        }
+
+        /// <summary>Undoes a simulation: the node and the placement count from before it.</summary>
+        internal void RestoreNode(Node node, int placements)
+        {
+            _currentNode = node;
+            _placements = placements;
+        }
 
         /// <summary>
         /// Walks the path node after node, facing each step, and ends on its target. The walk

@@ -11,7 +11,8 @@ namespace Rentetor.MetalSlug.TacticMap
     public class SimulatePathScope : IDisposable
     {
         private Node _previous;
-        private Node _simulated;
+        private int _previousPlacements;
+        private int _placements;
 
         public CharacterInstance Unit { get; private set; }
 
@@ -20,19 +21,19 @@ namespace Rentetor.MetalSlug.TacticMap
             var scope = StaticPooler<SimulatePathScope>.Get();
             scope.Unit = path.Owner;
             scope._previous = path.Owner.CurrentNode;
-            scope._simulated = path.Target;
+            scope._previousPlacements = path.Owner.Placements;
             path.Owner.SimulateNode(path.Target);
+            scope._placements = path.Owner.Placements;
             return scope;
         }
 
-        /// <summary>Puts the unit back, unless it has really moved since.</summary>
+        /// <summary>Puts the unit back, unless it was placed again since.</summary>
         public void Dispose()
         {
             if (Unit == null) return;
-            if (Unit.SimulatedNode == _simulated) Unit.SimulateNode(_previous);
+            if (Unit.Placements == _placements) Unit.RestoreNode(_previous, _previousPlacements);
             Unit = null;
             _previous = null;
-            _simulated = null;
             StaticPooler<SimulatePathScope>.Free(this);
         }
     }

@@ -5,13 +5,14 @@ using Rentetor.Tools;
 namespace Rentetor.MetalSlug.TacticMap
 {
     /// <summary>
-    /// Previews a unit standing on a node (its CurrentNode reads it) until disposed; a unit that
-    /// really moved meanwhile is left where it went. Pooled.
+    /// Previews a unit standing on a node until disposed; a unit placed again meanwhile is left
+    /// where it went. Pooled.
     /// </summary>
     public class SimulateUnitNodeScope : IDisposable
     {
         private Node _previous;
-        private Node _simulated;
+        private int _previousPlacements;
+        private int _placements;
 
         public CharacterInstance Unit { get; private set; }
 
@@ -20,8 +21,9 @@ namespace Rentetor.MetalSlug.TacticMap
             var scope = StaticPooler<SimulateUnitNodeScope>.Get();
             scope.Unit = unit;
             scope._previous = unit.CurrentNode;
-            scope._simulated = node;
+            scope._previousPlacements = unit.Placements;
             unit.SimulateNode(node);
+            scope._placements = unit.Placements;
             return scope;
         }
 
@@ -32,10 +34,9 @@ namespace Rentetor.MetalSlug.TacticMap
         public void Dispose()
         {
             if (Unit == null) return;
-            if (Unit.SimulatedNode == _simulated) Unit.SimulateNode(_previous);
+            if (Unit.Placements == _placements) Unit.RestoreNode(_previous, _previousPlacements);
             Unit = null;
             _previous = null;
-            _simulated = null;
             StaticPooler<SimulateUnitNodeScope>.Free(this);
         }
     }
