@@ -92,6 +92,28 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         [Fact]
+        public void ExplosiveJumpEffect_BlastsTheOriginJumpsAndBlastsTheLanding()
+        {
+            var game = new Game();
+            var kit = new AttackTests.Kit(Vector2Int.up, Vector2Int.down, Vector2Int.left, Vector2Int.right);
+            var user = game.Unit("Fio", 0, 0);
+            var nearOrigin = game.Unit("Rebel", 0, 1, enemy: true);
+            var nearLanding = game.Unit("Grunt", 3, 1, enemy: true);
+            var jump = Deserializer.Load<ExplosiveJumpEffect>(("_attackFactory", kit.Factory), ("_attackManager", kit.Manager),
+                ("_attackPostProcess", kit.PostProcess), ("_pathPostProcess", Deserializer.Load<PathPostProcess>()),
+                ("_explosion", new Fx.FxHandle()), ("_fxConfig", new FxAnimationEffect.Config()));
+
+            var context = game.Use(Action(jump, Distance(1, 3)), user, game[3, 0]);
+
+            Assert.Same(user, On(game, 3, 0));
+            Assert.Equal(game[3, 0].ElevatedPosition, user.transform.position);
+            Assert.Equal(game[3, 0], context.moved[user]);
+            Assert.Equal(7, nearOrigin.HP);
+            Assert.Equal(7, nearLanding.HP);
+            Assert.Equal(10, user.HP);
+        }
+
+        [Fact]
         public void PathFactory_StopsShortOfBlockedTilesAndCrossesUnitsOnlyWhenAsked()
         {
             var game = new Game(3, 3);
