@@ -18,6 +18,9 @@ namespace Rentetor.Tools
             return handle;
         }
 
+        /// <summary>A cleared pooled list, read through List.</summary>
+        public static PoolableList<T> Pool() => Pool(out _);
+
         public void Dispose()
         {
             List.Clear();

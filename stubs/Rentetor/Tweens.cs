@@ -1,6 +1,7 @@
 // Stand-in for the studio's toolkit (Rentetor.Tools tweens, Rentetor.Tools.Extensions, Tools): moves and
 // fades of the scene's objects, which set the end value at once and yield nothing; small helpers.
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Rentetor.Tools
@@ -36,6 +37,8 @@ namespace Rentetor.Tools.Extensions
     /// <summary>The namespace the files import; AddNotNullNoDuplicate is in Rentetor.Tools (ToolkitExtensions.cs), where every caller finds it.</summary>
     public static class ListExtensions
     {
+        /// <summary>The items' texts joined by the separator (a null item writes nothing).</summary>
+        public static string Join<T>(this IEnumerable<T> items, string separator) => string.Join(separator, items);
     }
 }
 

@@ -1,0 +1,82 @@
+using System.Collections;
+using System.Collections.Generic;
+using Rentetor.Helpers.Coroutines;
+using Rentetor.MetalSlug.Abilities;
+using Rentetor.MetalSlug.Abilities.Descriptions;
+using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.SpecialActions;
+using Rentetor.MetalSlug.TacticMap;
+using Rentetor.MetalSlug.TacticMap.Characters;
+using Rentetor.Tools.Tables.Generic;
+using UnityEngine;
+using Xunit;
+
+namespace Rentetor.MetalSlug.Tests
+{
+    public class AbilityTablesTests
+    {
+        class DescribedCondition : SpecialActionCondition
+        {
+            public string text;
+            public override ConditionDescription GetDescription() => new ConditionDescription { description = text };
+            public override bool CanUse(SpecialAction specialAction, TacticMapGraph tacticMap, CharacterInstance unit) => true;
+            public override bool CanValidate(SAContext context, Node target) => true;
+        }
+
+        class DescribedEffect : SpecialActionEffect
+        {
+            public EffectDescription description;
+            public override EffectDescription GetDescription() => description;
+            public override IEnumerator Run(SAContext context) => CoroutineHelper.NoWait;
+            public override IEnumerator Clean(SAContext context) => CoroutineHelper.NoWait;
+        }
+
+        static T Table<T, TKey, TValue>(TKey key, TValue value) where T : AssetTable<TKey, TValue>
+            => Deserializer.Load<T>(("_entries", new List<AssetTable<TKey, TValue>.Entry> { new AssetTable<TKey, TValue>.Entry { key = key, value = value } }));
+
+        static DescribedEffect Effect(EffectDescription description)
+        {
+            var effect = ScriptableObject.CreateInstance<DescribedEffect>();
+            effect.description = description;
+            return effect;
+        }
+
+        [Fact]
+        public void AbilitySpecialActionsDescriptor_DescribesTheAbilitysActionAndItsCostForTheSelectedUnit()
+        {
+            var game = new Game();
+            var user = game.Unit("Marco", 0, 0);
+            var ability = Deserializer.Load<Ability>();
+            var condition = ScriptableObject.CreateInstance<DescribedCondition>();
+            condition.text = "Has ammo";
+            var shared = new EffectDescription("Shoots");
+            // The same description twice is listed once, a missing one not at all.
+            var action = SpecialActionTests.Action(new SpecialActionTargetting[0],
+                new SpecialActionEffect[] { Effect(shared), Effect(null), Effect(shared), Effect(new EffectDescription("Heals")) }, condition);
+            action.Set("_adrenalineCost", 3);
+            var selected = Deserializer.Load<CharacterInstanceReference>();
+            selected.SetObject(user);
+            var data = Deserializer.Load<UnitsTrackedData>();
+            var descriptor = Deserializer.Load<AbilitySpecialActionsDescriptor>(("_table", Table<AbilitySpecialActionsTable, Ability, SpecialActionProxy>(ability, action)),
+                ("_selectedUnit", selected), ("_trackedData", data));
+
+            Assert.True(descriptor.TryGetDescription(ability, out AbilityDescription description));
+            Assert.Equal("Special Action!\nConditions:\n- Has ammo\nEffects:\n- Shoots\n- Heals", description.Description);
+            Assert.True(descriptor.TryGetType(ability, out AbilityType type));
+            Assert.Equal(("[SpecialAction]", "<link=\"Adrenaline\">3</link>"), (type.Full, type.Short));
+
+            // The selected unit's overridden cost is the one shown; an action that takes all shows "All".
+            data.OverrideSpecialActionCost(new SAContext(game.Map, user, action), 1, 1);
+            Assert.True(descriptor.TryGetType(ability, out type));
+            Assert.Equal("<link=\"Adrenaline\">1</link>", type.Short);
+            action.Set("_consumeAllAdrenaline", true);
+            Assert.True(descriptor.TryGetType(ability, out type));
+            Assert.Equal("<link=\"Adrenaline\">All</link>", type.Short);
+
+            // An ability the table does not know is left to other descriptors.
+            var other = Deserializer.Load<Ability>();
+            Assert.False(descriptor.TryGetDescription(other, out _));
+            Assert.False(descriptor.TryGetType(other, out _));
+        }
+    }
+}
