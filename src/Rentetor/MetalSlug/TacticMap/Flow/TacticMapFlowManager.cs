@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Rentetor.MetalSlug.TacticMap.Characters;
+using Rentetor.MetalSlug.TacticMap.Path;
 using Rentetor.MetalSlug.TacticMap.SpecialActions;
 using UnityEngine;
 
@@ -19,6 +20,8 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
         [SerializeField] private List<FlowPostProcessor> _flowPostProcessors = new List<FlowPostProcessor>();
         /// <summary>Where the turn each unit died on is recorded.</summary>
         [SerializeField] private UnitsTrackedData _unitsData;
+        /// <summary>The units' walking ranges, cleared whenever units may have moved.</summary>
+        [SerializeField] private UnitsRangeCache _rangeCache;
 
         private int _turns = 1;
 
@@ -30,6 +33,7 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
         {
             _turns++;
             _tacticMap.ClearSpecialActionsUsedThisTurn();
+            if (_rangeCache != null) _rangeCache.Clear();
         }
 
         /// <summary>A unit joins the player's party and stands on the map at its node.</summary>
@@ -78,6 +82,7 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
 
             _tacticMap.RecordSpecialActionUse(context.user);
             RecordDeaths();
+            if (_rangeCache != null) _rangeCache.Clear();
         }
 
         /// <summary>Records the current turn for each unit of the map that has died and has no death recorded yet.</summary>
