@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Rentetor.MetalSlug.Attacks;
 using Rentetor.MetalSlug.Characteristics;
+using Rentetor.MetalSlug.Fx.Weapons;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap.Attack;
 using Rentetor.MetalSlug.Weapons;
@@ -39,6 +40,8 @@ namespace Rentetor.MetalSlug.TacticMap
         public bool IsSpecialAction { get; set; }
         public bool IsPathAndAttackSpecialAction { get; set; }
         public bool Executed { get; private set; }
+        /// <summary>The FX it was fired with.</summary>
+        public WeaponFxSheet Fx { get; set; }
         /// <summary>Tiles over void the range reached.</summary>
         public ExtendedGraph ExtendGraph => _extendGraph ??= new ExtendedGraph(TacticMap);
 
@@ -187,6 +190,7 @@ namespace Rentetor.MetalSlug.TacticMap
             Origin = Pivot = null;
             Direction = EDirection.None;
             AoePatron = null;
+            Fx = null;
             DamageCharacteristic = null;
             Cost = 0;
             IsDummy = true;

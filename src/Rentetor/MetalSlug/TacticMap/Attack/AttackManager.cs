@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Rentetor.MetalSlug.Fx.Weapons;
 using Rentetor.Tools;
 using UnityEngine;
 
@@ -8,7 +9,7 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
 {
     /// <summary>
     /// Runs attacks: the attacker turns to the pivot and plays its attack animation (an override
-    /// set for it wins), then, unless the attack is a dummy, each living target takes its damage;
+    /// set for it wins) and fires its FX (the override's, when set), then, unless the attack is a dummy, each living target takes its damage;
     /// the hit is reported to the listeners, and the targets play their hit, or die at zero health
     /// and leave the map. The attack is then marked as run.
     /// </summary>
@@ -17,6 +18,8 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
     {
         [SerializeField] private string _attackAnim = "attack";
         [SerializeField] private AttackAnimationOverrideContext _animationOverride;
+        [SerializeField] private WeaponFxSheet _defaultFx;
+        [SerializeField] private WeaponFxSheetReference _fxOverride;
 
         private static event Action<HitContext> s_onHit;
 
@@ -36,6 +39,8 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
         private IEnumerator Attack(AttackContext attack)
         {
             var attacker = attack.Attacker;
+            // The projectile FX are a stand-in: the attack only keeps the sheet it is fired with.
+            attack.Fx = _fxOverride.SafeGetObject() ?? _defaultFx;
             if (attacker.IsNotNull())
             {
                 attacker.SetDirection(attack.Direction);
