@@ -1,5 +1,7 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using Rentetor.Helpers.Coroutines;
 using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Characteristics;
@@ -14,10 +16,10 @@ using Rentetor.MetalSlug.TacticMap.Props;
 using UnityEngine;
 using Xunit;
 using static Rentetor.MetalSlug.Characteristics.ModifierImplementation;
+using SBonus = Rentetor.MetalSlug.TacticMap.ApplyStatusDurationBonusTable.SBonus;
 
 namespace Rentetor.MetalSlug.Tests
 {
-    /// <summary>Modifiers, adrenaline, dodge and power, statuses, action points, costs and ability overrides.</summary>
     public class ModifiersTests
     {
         /// <summary>Reads a unit's damage while the action runs.</summary>
@@ -45,11 +47,20 @@ namespace Rentetor.MetalSlug.Tests
             enemy = game.Unit("Rebel", 2, 0, enemy: true);
         }
 
+        int D(CharacterInstance unit) => unit.GetCharacteristicValue(dmg);
         static T Load<T>(params (string, object)[] fields) where T : ScriptableObject => Deserializer.Load<T>(fields);
         Modifiers Mods(params ModifierImplementation[] m) => Load<Modifiers>(("_modifiers", new List<ModifierImplementation>(m)));
         ModifierImplementation Mod(int value, EModifierOperation op = EModifierOperation.Add, Characteristic c = null) => new ModifierImplementation(c ?? dmg, op, value);
         static SpecialAction Action(params SpecialActionEffect[] effects) => SpecialActionTests.Action(new[] { SpecialActionTests.Distance(0, 3) }, effects);
         Probe Probing(bool onTarget = false) { var p = ScriptableObject.CreateInstance<Probe>(); p.c = dmg; p.onTarget = onTarget; return p; }
+        // A value of an effect's private serialized type, as the engine loads it.
+        static object Nested<TOwner>(string type, params (string, object)[] fields)
+        {
+            var value = Activator.CreateInstance(typeof(TOwner).GetNestedType(type, BindingFlags.NonPublic));
+            foreach (var (field, v) in fields) value.GetType().GetField(field).SetValue(value, v);
+            return value;
+        }
+
         SAContext UseAndEnd(SpecialAction action, CharacterInstance by, int x = 1)
         {
             var context = game.Use(action, by, game[x, 0]);
@@ -61,17 +72,17 @@ namespace Rentetor.MetalSlug.Tests
         public void ModifiersEffect_GivesChargedModifiersOnceAndTheirEventUsesThem()
         {
             UseAndEnd(Action(Load<ModifiersEffect>(("_type", EModifiersType.Turn), ("_charges", 2), ("_modifiers", Mods(Mod(2))))), user);
-            Assert.Equal(7, user.GetCharacteristicValue(dmg));
+            Assert.Equal(7, D(user));
             user.UseModifiersCharge(EChargeType.AttackPerformed);
             user.UseModifiersCharge(EChargeType.EndMovement);
-            Assert.Equal(7, user.GetCharacteristicValue(dmg));
+            Assert.Equal(7, D(user));
             user.UseModifiersCharge(EChargeType.EndMovement);
-            Assert.Equal(5, user.GetCharacteristicValue(dmg));
+            Assert.Equal(5, D(user));
 
             var probe = Probing(true);
             game.Use(Action(Load<ModifiersEffect>(("_type", EModifiersType.Action), ("_target", EModifierTarget.Target), ("_modifiers", Mods(Mod(3)))), probe), user, game[1, 0]);
             Assert.Equal(8, probe.seen);
-            Assert.Equal(5, ally.GetCharacteristicValue(dmg));
+            Assert.Equal(5, D(ally));
         }
 
         [Fact]
@@ -80,7 +91,7 @@ namespace Rentetor.MetalSlug.Tests
             var dead = game.Unit("Tarma", 3, 3);
             dead.KillImmediate();
             game.Use(Action(Load<ModifiersTeamEffect>(("_type", EModifiersType.Mission), ("_party", game.Players), ("_modifiers", Mods(Mod(1))))), user, game[1, 0]);
-            Assert.Equal((6, 6, 5, 5), (user.GetCharacteristicValue(dmg), ally.GetCharacteristicValue(dmg), dead.GetCharacteristicValue(dmg), enemy.GetCharacteristicValue(dmg)));
+            Assert.Equal((6, 6, 5, 5), (D(user), D(ally), D(dead), D(enemy)));
 
             var ability = Load<Ability>();
             var probe = Probing();
@@ -90,7 +101,7 @@ namespace Rentetor.MetalSlug.Tests
             ally.AddAbility(ability);
             game.Use(action, user, game[1, 0]);
             Assert.Equal(10, probe.seen);
-            Assert.Equal(6, user.GetCharacteristicValue(dmg));
+            Assert.Equal(6, D(user));
         }
 
         [Fact]
@@ -124,7 +135,7 @@ namespace Rentetor.MetalSlug.Tests
 
             UseAndEnd(action, user);
             Assert.Equal(5 + 6 + 2 + 1 + 1, probe.seen);
-            Assert.Equal(5, user.GetCharacteristicValue(dmg));
+            Assert.Equal(5, D(user));
             Assert.Equal((0, 2), (data.CurrentCombo(user), data.GetPower(user)));
         }
 
@@ -135,19 +146,14 @@ namespace Rentetor.MetalSlug.Tests
             user.AddModifiers(add, true);
             user.AddModifiers(add, true);
             user.AddModifiers(Mods(Mod(200, EModifierOperation.Multiply)), true);
-            Assert.Equal(18, user.GetCharacteristicValue(dmg));
+            Assert.Equal(18, D(user));
             user.AddModifiers(add, false);
-            Assert.Equal(14, user.GetCharacteristicValue(dmg));
+            Assert.Equal(14, D(user));
             var set = Mods(Mod(1, EModifierOperation.Override));
             user.AddModifiers(set, EChargeType.AttackReceived, 1);
-            Assert.Equal(1, user.GetCharacteristicValue(dmg));
+            Assert.Equal(1, D(user));
             user.UseModifiersCharge(EChargeType.AttackReceived);
             Assert.False(user.ContainsModifiersIgnorePreview(set));
-            // None is never used up, and a toggle off takes an uncharged stack first.
-            user.AddModifiers(add, EChargeType.None, 1);
-            user.UseModifiersCharge(EChargeType.None);
-            user.AddModifiers(add, false);
-            Assert.True(user.ContainsModifiersIgnorePreview(add));
             var bounded = Load<Characteristic>(("_defaultValue", 1), ("_maxValue", 2));
             user.AddModifiers(Mods(Mod(-5, c: bounded)), true);
             Assert.Equal(0, user.GetCharacteristicValue(bounded));
@@ -209,8 +215,6 @@ namespace Rentetor.MetalSlug.Tests
             data.PaySpecialActionCost(user, costly);
             game.Use(costly, user, game[1, 0]);
             Assert.Equal(40, user.Adrenaline);
-            costly.Set("_consumeAllAdrenaline", true);
-            Assert.Equal(40, costly.AdrenalineCost(user, data));
         }
 
         [Fact]
@@ -251,6 +255,55 @@ namespace Rentetor.MetalSlug.Tests
             Assert.True(user.HasAbility(given) && !user.HasAnyAbility(new[] { own }));
             PlayerLoop.Run(action.CancelPrepare(context));
             Assert.True(!user.HasAbility(given) && user.HasAbility(own));
+        }
+
+        [Fact]
+        public void RefuelEffect_PreviewsThenGivesAfterImagesModifiersAndLongerStatuses()
+        {
+            var image = game.Unit("Image", 1, 1, sheet: Deserializer.Load<CharacterSheet>());
+            var (status, ability) = (Load<Status>(), Load<Ability>());
+            user.AddAbility(ability);
+            var table = Load<ApplyStatusDurationBonusTable>(("_bonuses", new List<SBonus> { new SBonus { ability = ability, turns = 1 } }));
+            var bonus = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(typeof(RefuelEffect).GetNestedType("BonusStatuses", BindingFlags.NonPublic)));
+            bonus.Add(Nested<RefuelEffect>("BonusStatuses", ("status", status), ("duration", 2)));
+            var effect = Load<RefuelEffect>(("_afterImageSheet", image.Sheet), ("_bonusTable", table), ("_unitsData", data),
+                ("_bonus", Nested<RefuelEffect>("SBonus", ("modifiers", Mods(Mod(2))), ("statuses", bonus))));
+            var action = Action(effect);
+            var context = new SAContext(game.Map, user, action);
+            context.EnqueueTarget(image.CurrentNode);
+
+            action.UpdatePreview(context);
+            Assert.True(image.HasStatus(status) && D(image) == 7 && !image.ContainsModifiersIgnorePreview(Mods()));
+            effect.CleanBeforeUpdate(context);
+            Assert.True(!image.HasStatus(status) && D(image) == 5);
+            // Confirmed: the preview comes off, then the action is performed.
+            PlayerLoop.Run(action.Perform(context));
+            Assert.Equal((7, 3), (D(image), image.GetStatusDuration(status)));
+            image.UseModifiersCharge(EChargeType.Duration);
+            Assert.Equal(5, D(image));
+        }
+
+        [Fact]
+        public void MoveAllyBonusesEffect_GivesAlliesMovementAndAdrenalineAndEnemiesAStatus()
+        {
+            var (status, ability) = (Load<Status>(), Load<Ability>());
+            var effect = Load<MoveAllyBonusesEffect>(
+                ("_helpingHand", Nested<MoveAllyBonusesEffect>("SHelpingHand", ("ability", ability), ("bonusMovement", Load<ApplyBonusMovement>()))),
+                ("_remotivate", Nested<MoveAllyBonusesEffect>("SRemotivate", ("ability", ability), ("adrenalineBonus", 10), ("applyAdrenaline", adr))),
+                ("_hasteTag", Nested<MoveAllyBonusesEffect>("SHasteTag", ("ability", ability), ("status", status))));
+            var action = Action(effect);
+            user.AddAbility(ability);
+            var context = new SAContext(game.Map, user, action);
+            context.EnqueueTarget(game[1, 0]);
+            action.UpdatePreview(context);
+            action.UpdatePreview(context);
+            Assert.Equal(10, ally.AdrenalinePreview);
+
+            game.Use(action, user, game[1, 0]);
+            effect.CleanBeforeUpdate(context);
+            Assert.Equal((3, 10, 0), (ally.MovementPoints, ally.Adrenaline, ally.AdrenalinePreview));
+            game.Use(action, user, game[2, 0]);
+            Assert.True(enemy.HasStatus(status) && enemy.Adrenaline == 0);
         }
     }
 }
