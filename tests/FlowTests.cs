@@ -1,8 +1,10 @@
 using System.Collections.Generic;
+using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.SpecialActions;
 using Rentetor.MetalSlug.SpecialActions.Tutorials;
 using Rentetor.MetalSlug.TacticMap;
 using Rentetor.MetalSlug.TacticMap.Characters;
+using Rentetor.MetalSlug.TacticMap.Path;
 using Rentetor.MetalSlug.TacticMap.SpecialActions;
 using UnityEngine;
 using Xunit;
@@ -22,16 +24,55 @@ namespace Rentetor.MetalSlug.Tests
             var rebel = game.Unit("Rebel", 2, 0, enemy: true);
             var data = ScriptableObject.CreateInstance<UnitsTrackedData>();
             PostProcessors(game, Deserializer.Load<RecordMovesSaPostProcessor>(("_unitsData", data)));
-            var swap = Deserializer.Load<CharactersNodesPermutationEffect>(("_firstTargetIsSelf", true),
-                ("_dronePrefab", new GameObject("Drone").AddComponent<CharacterInstance>()), ("_pathPostProcess", Deserializer.Load<PathPostProcess>()));
 
-            game.Use(SpecialActionTests.Action(new[] { SpecialActionTests.Distance(1, 3) }, new SpecialActionEffect[] { swap }), user, game[2, 0]);
+            game.Use(Swap(), user, game[2, 0]);
 
             var moves = data.GetMoves(user);
             Assert.Equal(2, moves.Count);
             Assert.Contains((user, game[2, 0]), moves);
             Assert.Contains((rebel, game[0, 0]), moves);
             Assert.Empty(data.GetMoves(rebel));
+        }
+
+        static SpecialAction Swap() => SpecialActionTests.Action(new[] { SpecialActionTests.Distance(1, 3) }, new SpecialActionEffect[]
+        {
+            Deserializer.Load<CharactersNodesPermutationEffect>(("_firstTargetIsSelf", true),
+                ("_dronePrefab", new GameObject("Drone").AddComponent<CharacterInstance>()), ("_pathPostProcess", Deserializer.Load<PathPostProcess>())),
+        });
+
+        [Fact]
+        public void CaffeinSaPostProcessor_GivesMovementOnlyToUnitsWithCaffein()
+        {
+            var game = new Game();
+            var user = game.Unit("Marco", 0, 0);
+            var caffein = Deserializer.Load<Ability>();
+            PostProcessors(game, Deserializer.Load<CaffeinSaPostProcessor>(("_caffein", caffein), ("_bonusMovement", Deserializer.Load<ApplyBonusMovement>())));
+            var action = SpecialActionTests.Action(new[] { SpecialActionTests.Distance(1, 1) }, new SpecialActionEffect[0]);
+
+            game.Use(action, user, game[1, 0]);
+            Assert.Equal(0, user.MovementPoints);
+
+            user.AddAbility(caffein);
+            game.Use(action, user, game[1, 0]);
+            Assert.Equal(3, user.MovementPoints);
+        }
+
+        [Fact]
+        public void AnticipationSaPostProcessor_GivesTheStatusToMovedUnitsWithAnticipation()
+        {
+            var game = new Game();
+            var user = game.Unit("Nadia", 0, 0);
+            game.Unit("Rebel", 2, 0, enemy: true);
+            var anticipation = Deserializer.Load<Ability>();
+            var weapons = Deserializer.Load<Status>();
+            PostProcessors(game, Deserializer.Load<AnticipationSaPostProcessor>(("_anticipation", anticipation), ("_anticipationWeapons", weapons)));
+
+            game.Use(Swap(), user, game[2, 0]);
+            Assert.False(user.HasStatus(weapons));
+
+            user.AddAbility(anticipation);
+            game.Use(Swap(), user, game[0, 0]);
+            Assert.True(user.HasStatus(weapons));
         }
 
         [Fact]
