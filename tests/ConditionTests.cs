@@ -4,6 +4,7 @@ using System.Reflection;
 using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.Characters;
+using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.SpecialActions;
 using Rentetor.MetalSlug.SpecialActions.Conditions;
@@ -354,6 +355,35 @@ namespace Rentetor.MetalSlug.Tests
             rebel.SetNode(game[2, 0]);
             flow.NewTurn();
             Assert.Null(game.Use(action, user, game[2, 0]));
+        }
+
+        [Fact]
+        public void WildRideCanReachTargetCondition_RidesThroughAllButObstaclesAndOtherBosses()
+        {
+            var game = new Game(5, 3);
+            var factory = Deserializer.Load<TacticMapFactory>();
+            var user = game.Unit("Metal", 0, 0);
+            game.Unit("Rebel", 1, 0, enemy: true);
+            var rideable = Deserializer.Load<BossSheet>();
+            var boss = new GameObject("Boss").AddComponent<BossInstance>().Set("_sheet", Deserializer.Load<BossSheet>());
+            boss.SetNodes(new[] { game[0, 1] });
+            game.Map.AddEntity(boss);
+            var action = With(Deserializer.Load<WildRideCanReachTargetCondition>(("_validBosses", new List<BossSheet> { rideable })));
+
+            Assert.NotNull(game.Use(action, user, game[3, 0]));
+            Assert.Null(game.Use(action, user, game[1, 1]));
+            Assert.Null(game.Use(action, user, game[0, 2]));
+            boss.Set("_sheet", rideable);
+            Assert.NotNull(game.Use(action, user, game[0, 2]));
+
+            // An obstacle stops the ride, unless it can be broken.
+            var crate = game.Map.SpawnProp(factory, game[2, 0]);
+            crate.AddModule<Obstacle>();
+            Assert.Null(game.Use(action, user, game[3, 0]));
+            crate.AddModule<Destructible>().Set("_elevation", 1);
+            Assert.NotNull(game.Use(action, user, game[3, 0]));
+            Assert.True(game.Map.TryFindPropModule(game[2, 0], out Destructible destructible));
+            Assert.Equal(0, destructible.Elevation);
         }
 
         [Fact]
