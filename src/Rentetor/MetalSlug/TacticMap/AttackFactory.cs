@@ -29,7 +29,8 @@ namespace Rentetor.MetalSlug.TacticMap
             var attack = StaticPooler<AttackContext>.Get();
             attack.TryReset(tacticMap, attacker, origin, target);
             attack.DamageCharacteristic = _damage;
-            attack.AoePatron = _aoe;
+            // Without a patron of its own, the attack hits the area of the attacker's weapon.
+            attack.AoePatron = _aoe.IsNotNull() ? _aoe : attacker.IsNotNull() && attacker.EquippedWeapon.IsNotNull() ? attacker.EquippedWeapon.Aoe : null;
             attack.RangeContext.Nodes.AddNotNullNoDuplicate(target);
 
             if (_overrideAoeNodes.IsNotNull() && _overrideAoeNodes.GetValue.Count > 0)
