@@ -4,12 +4,14 @@ using System.Reflection;
 using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.Characters;
+using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.SpecialActions;
 using Rentetor.MetalSlug.SpecialActions.Conditions;
 using Rentetor.MetalSlug.TacticMap;
 using Rentetor.MetalSlug.TacticMap.Characters;
 using Rentetor.MetalSlug.TacticMap.Flow;
+using Rentetor.MetalSlug.TacticMap.Path;
 using Rentetor.MetalSlug.TacticMap.Props;
 using Rentetor.MetalSlug.TacticMap.SpecialActions;
 using Rentetor.Tools.Tables.Generic;
@@ -326,6 +328,62 @@ namespace Rentetor.MetalSlug.Tests
             // A prop in the way ends the charge.
             game.Map.SpawnProp(Deserializer.Load<TacticMapFactory>(), game[1, 0]).AddModule<Obstacle>();
             Assert.Null(game.Use(action, user, game[3, 0]));
+        }
+
+        [Fact]
+        public void OverheadCanReachTargetCondition_NeedsAPathToTheTile()
+        {
+            var game = new Game(5, 3);
+            var movement = Deserializer.Load<Characteristic>(("_defaultValue", 2), ("_maxValue", 10));
+            var user = game.Unit("Marco", 0, 0).Set("_movement", movement);
+            var rebel = game.Unit("Rebel", 1, 1, enemy: true);
+            var factory = Deserializer.Load<PathFactory>();
+            var cache = Deserializer.Load<UnitsRangeCache>(("_pathFactory", factory));
+            var flow = new GameObject("Flow").AddComponent<TacticMapFlowManager>().Set("_tacticMap", game.Map).Set("_rangeCache", cache);
+            var condition = Deserializer.Load<OverheadCanReachTargetCondition>(("_rangeCache", cache), ("_pathFactory", factory));
+            var action = Action(new[] { Distance(1, 6) }, new SpecialActionEffect[0], condition);
+
+            Assert.NotNull(game.Use(action, user, game[2, 0]));
+            Assert.Null(game.Use(action, user, game[1, 1]));
+            // Past the unit's movement, the tile aimed at needs a fresh path.
+            var context = new SAContext(game.Map, user, action) { targetNode = game[4, 2] };
+            Assert.True(condition.CanValidate(context, game[4, 2]));
+            context.targetNode = game[1, 1];
+            Assert.False(condition.CanValidate(context, game[1, 1]));
+
+            // The range is kept until the flow clears it.
+            rebel.SetNode(game[2, 0]);
+            flow.NewTurn();
+            Assert.Null(game.Use(action, user, game[2, 0]));
+        }
+
+        [Fact]
+        public void WildRideCanReachTargetCondition_RidesThroughAllButObstaclesAndOtherBosses()
+        {
+            var game = new Game(5, 3);
+            var factory = Deserializer.Load<TacticMapFactory>();
+            var user = game.Unit("Metal", 0, 0);
+            game.Unit("Rebel", 1, 0, enemy: true);
+            var rideable = Deserializer.Load<BossSheet>();
+            var boss = new GameObject("Boss").AddComponent<BossInstance>().Set("_sheet", Deserializer.Load<BossSheet>());
+            boss.SetNodes(new[] { game[0, 1] });
+            game.Map.AddEntity(boss);
+            var action = With(Deserializer.Load<WildRideCanReachTargetCondition>(("_validBosses", new List<BossSheet> { rideable })));
+
+            Assert.NotNull(game.Use(action, user, game[3, 0]));
+            Assert.Null(game.Use(action, user, game[1, 1]));
+            Assert.Null(game.Use(action, user, game[0, 2]));
+            boss.Set("_sheet", rideable);
+            Assert.NotNull(game.Use(action, user, game[0, 2]));
+
+            // An obstacle stops the ride, unless it can be broken.
+            var crate = game.Map.SpawnProp(factory, game[2, 0]);
+            crate.AddModule<Obstacle>();
+            Assert.Null(game.Use(action, user, game[3, 0]));
+            crate.AddModule<Destructible>().Set("_elevation", 1);
+            Assert.NotNull(game.Use(action, user, game[3, 0]));
+            Assert.True(game.Map.TryFindPropModule(game[2, 0], out Destructible destructible));
+            Assert.Equal(0, destructible.Elevation);
         }
 
         [Fact]
