@@ -22,7 +22,7 @@ namespace Rentetor.MetalSlug.TacticMap
 
         private TacticMapGraph _graph;
         private Node _currentNode;
-        private Node _simulatedNode;
+        private int _placements;
         private EDirection _currentDirection = EDirection.Down;
         private int _hp = -1;
         private VehicleInstance _vehicle;
@@ -34,13 +34,14 @@ namespace Rentetor.MetalSlug.TacticMap
         private readonly Dictionary<Status, int> _statuses = new Dictionary<Status, int>();
         private readonly Dictionary<Status, CharacterInstance> _statusSources = new Dictionary<Status, CharacterInstance>();
 
+        /// <summary>Names this unit apart from every other for the game's run.</summary>
+        public string UniqueId { get; } = Guid.NewGuid().ToString();
         public CharacterSheet Sheet => _sheet;
         public CharacterParty Party => _party;
         public TacticMapGraph Graph => _graph;
-        /// <summary>The unit's tile, or the one it is previewed on while a simulation runs.</summary>
-        public Node CurrentNode => _simulatedNode ?? _currentNode;
-        /// <summary>The tile the unit is previewed on, or null when it is not simulated.</summary>
-        public Node SimulatedNode => _simulatedNode;
+        public Node CurrentNode => _currentNode;
+        /// <summary>How many times the unit was placed on a node (SetNode or SimulateNode).</summary>
+        public int Placements => _placements;
         public EDirection CurrentDirection => _currentDirection;
         /// <summary>The special action the unit was last given to aim.</summary>
         public SpecialActionProxy CurrentSpecialAction { get; set; }
@@ -98,7 +99,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public void SetNode(Node node)
         {
             _currentNode = node;
-            _simulatedNode = null;
+            _placements++;
             if (node == null) return;
             transform.position = node.ElevatedPosition;
             View.SortOn(node);
@@ -108,10 +109,21 @@ namespace Rentetor.MetalSlug.TacticMap
         public void SetPosition(Vector3 position) => transform.position = position;
 
         /// <summary>
-        /// Previews the unit on a node (its own node ends the preview): CurrentNode reads it, but
-        /// the map still finds the unit on its real tile and it is not drawn elsewhere.
+        /// Puts the unit on a node for the map's rules without moving where it is drawn: a preview,
+        /// or the end of a move whose motion is played apart.
         /// </summary>
-        public void SimulateNode(Node node) => _simulatedNode = node == _currentNode ? null : node;
+        public void SimulateNode(Node node)
+        {
+            _currentNode = node;
+            _placements++;
+        }
+
+        /// <summary>Undoes a simulation: the node and the placement count from before it.</summary>
+        internal void RestoreNode(Node node, int placements)
+        {
+            _currentNode = node;
+            _placements = placements;
+        }
 
         /// <summary>
         /// Walks the path node after node, facing each step, and ends on its target. The walk
@@ -352,6 +364,9 @@ namespace Rentetor.MetalSlug.TacticMap
         /// <summary>The sheet's value of the characteristic, before modifiers.</summary>
         public int GetBaseCharacteristicValue(Characteristic characteristic)
             => _sheet != null ? _sheet.GetBaseValue(characteristic) : characteristic != null ? characteristic.DefaultValue : 0;
+
+        /// <summary>The equipped weapon's value of the characteristic, 0 without a weapon.</summary>
+        public int GetWeaponCharacteristicValue(Characteristic characteristic) => EquippedWeapon.IsNotNull() ? EquippedWeapon.GetValue(characteristic) : 0;
 
         /// <summary>The unit's value of the characteristic: its base plus its modifiers, within the characteristic's bounds.</summary>
         public int GetCharacteristicValue(Characteristic characteristic)
