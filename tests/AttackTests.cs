@@ -189,5 +189,88 @@ namespace Rentetor.MetalSlug.Tests
             Assert.True(survivor.Alive);
             Assert.Equal(3, survivor.Surge);
         }
+
+        [Fact]
+        public void OverrideEffects_GiveTheAttackTheirAnimationAndFxUntilClean()
+        {
+            var game = new Game();
+            var kit = new Kit();
+            var user = game.Unit("Marco", 0, 0);
+            game.Unit("Rebel", 1, 0, enemy: true);
+            var animOverride = ScriptableObject.CreateInstance<AttackAnimationOverrideContext>();
+            var fxOverride = ScriptableObject.CreateInstance<WeaponFxSheetReference>();
+            var fx = ScriptableObject.CreateInstance<WeaponFxSheet>();
+            kit.Manager.Set("_animationOverride", animOverride).Set("_fxOverride", fxOverride);
+            var action = Act(Distance(1, 1),
+                Deserializer.Load<OverrideAttackAnimEffect>(("_overridenAnim", "uppercut"), ("_overrideAnimReference", animOverride)),
+                Deserializer.Load<OverrideProjectileEffect>(("_overridenFx", fx), ("_overrideFxReference", fxOverride)),
+                kit.Effect<AttackEffect>());
+
+            var fired = Hits(hit => hit.Attack.Fx, () => game.Use(action, user, game[1, 0]));
+
+            Assert.Equal(new[] { fx }, fired);
+            Assert.Contains("uppercut", user.View.PlayedAnimations);
+            Assert.False(animOverride.TryGet(user, out _));
+            Assert.Null(fxOverride.Object);
+        }
+
+        [Fact]
+        public void PlayAnimationOnHitTargetEffect_PlaysOnEachHitOfTheAction()
+        {
+            var game = new Game();
+            var kit = new Kit();
+            var user = game.Unit("Marco", 0, 0);
+            game.Unit("Rebel", 1, 0, enemy: true);
+            var onHit = Deserializer.Load<PlayAnimationOnHitTargetEffect>(("_animation", "cheer"));
+
+            game.Use(Act(Distance(1, 1), onHit, kit.Effect<AttackEffect>()), user, game[1, 0]);
+            game.Use(Act(Distance(1, 1), kit.Effect<AttackEffect>()), user, game[1, 0]);
+
+            Assert.Single(user.View.PlayedAnimations.FindAll(a => a == "cheer"));
+        }
+
+        [Fact]
+        public void CoilBlastAttackEffect_BlastsAroundEveryLivingBot()
+        {
+            var game = new Game();
+            var kit = new Kit(Cross);
+            var bot = Deserializer.Load<CharacterSheet>(("_displayName", "Bot"), ("_maxHealth", 5));
+            var user = game.Unit("Marco", 0, 0);
+            game.Unit("Bot1", 2, 2, sheet: bot);
+            game.Unit("Bot2", 4, 0, sheet: bot);
+            var nearFirst = game.Unit("A", 2, 3, enemy: true);
+            var nearSecond = game.Unit("B", 4, 1, enemy: true);
+            var far = game.Unit("C", 0, 4, enemy: true);
+            var coil = kit.Effect<CoilBlastAttackEffect>(("_playerParty", (object)game.Players), ("_botSheets", new List<CharacterSheet> { bot }), ("_fx", new FxSortHandle { handle = new Fx.FxHandle(), config = new FxAnimationEffect.Config() }));
+
+            game.Use(Act(Distance(1, 1), coil), user, game[1, 0]);
+
+            Assert.Equal(new[] { 7, 7, 10 }, new[] { nearFirst.HP, nearSecond.HP, far.HP });
+        }
+
+        [Fact]
+        public void GrenadeJugglesEffect_ThrowsToTheFirstTargetThenFromItToTheSecond()
+        {
+            var game = new Game();
+            var kit = new Kit();
+            var user = game.Unit("Marco", 0, 0);
+            var first = game.Unit("A", 2, 0, enemy: true);
+            var second = game.Unit("B", 2, 2, enemy: true);
+            object Throw()
+            {
+                var type = typeof(GrenadeJugglesEffect).GetNestedType("SAttack", System.Reflection.BindingFlags.NonPublic);
+                var box = System.Activator.CreateInstance(type);
+                type.GetField("fx").SetValue(box, Deserializer.Load<FxAnimationEffect>(("_config", new FxAnimationEffect.Config()), ("_useFxHandle", true), ("_fxHandle", new Fx.FxHandle())));
+                type.GetField("anim").SetValue(box, Deserializer.Load<PlayAnimationOnHitTargetEffect>());
+                return box;
+            }
+            var juggle = kit.Effect<GrenadeJugglesEffect>(("_attack1", Throw()), ("_attack2", Throw()), ("_framesBeforeAttack2", 2));
+            var step = Distance(1, 2);
+
+            var directions = Hits(hit => hit.Attack.Origin, () => game.Use(Action(new[] { step, Distance(1, 2, ("_usePreviousTargetAsOrigin", true)) }, new SpecialActionEffect[] { juggle }), user, game[2, 0], game[2, 2]));
+
+            Assert.Equal(new[] { game[0, 0], game[2, 0] }, directions);
+            Assert.Equal(new[] { 7, 7 }, new[] { first.HP, second.HP });
+        }
     }
 }
