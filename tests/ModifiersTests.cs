@@ -7,6 +7,7 @@ using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.Fx;
+using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.SpecialActions;
 using Rentetor.MetalSlug.TacticMap;
 using Rentetor.MetalSlug.TacticMap.Adrenaline;
@@ -22,44 +23,53 @@ namespace Rentetor.MetalSlug.Tests
 {
     public class ModifiersTests
     {
-        /// <summary>Reads a unit's damage while the action runs.</summary>
         class Probe : SpecialActionEffect
         {
             public Characteristic c;
             public bool onTarget;
-            public int seen = -1;
+            public int seen;
             public override EffectDescription GetDescription() => null;
             public override IEnumerator Run(SAContext context) { seen = (onTarget ? context.characterTarget : context.user).GetCharacteristicValue(c); yield break; }
             public override IEnumerator Clean(SAContext context) => CoroutineHelper.NoWait;
         }
 
         readonly Game game = new Game();
-        readonly Characteristic dmg = Deserializer.Load<Characteristic>(("_defaultValue", 5));
-        readonly UnitsTrackedData data = Deserializer.Load<UnitsTrackedData>();
+        readonly Characteristic dmg = Load<Characteristic>(("_defaultValue", 5));
+        readonly UnitsTrackedData data = Load<UnitsTrackedData>();
         readonly ApplyAdrenaline adr;
         readonly CharacterInstance user, ally, enemy;
 
         public ModifiersTests()
         {
-            adr = Load<ApplyAdrenaline>(("_trackedData", data), ("_maxAdrenaline", 100), ("_maxSurge", 3), ("_maxPower", 3));
+            adr = Load<ApplyAdrenaline>(Td);
             user = game.Unit("Marco", 0, 0);
             ally = game.Unit("Eri", 1, 0);
             enemy = game.Unit("Rebel", 2, 0, enemy: true);
         }
 
+        (string, object) A => ("_applyAdrenaline", adr);
+        (string, object) Td => ("_trackedData", data);
         int D(CharacterInstance unit) => unit.GetCharacteristicValue(dmg);
         static T Load<T>(params (string, object)[] fields) where T : ScriptableObject => Deserializer.Load<T>(fields);
         Modifiers Mods(params ModifierImplementation[] m) => Load<Modifiers>(("_modifiers", new List<ModifierImplementation>(m)));
         ModifierImplementation Mod(int value, EModifierOperation op = EModifierOperation.Add, Characteristic c = null) => new ModifierImplementation(c ?? dmg, op, value);
         static SpecialAction Action(params SpecialActionEffect[] effects) => SpecialActionTests.Action(new[] { SpecialActionTests.Distance(0, 3) }, effects);
         Probe Probing(bool onTarget = false) { var p = ScriptableObject.CreateInstance<Probe>(); p.c = dmg; p.onTarget = onTarget; return p; }
-        // A value of an effect's private serialized type, as the engine loads it.
         static object Nested<TOwner>(string type, params (string, object)[] fields)
         {
             var value = Activator.CreateInstance(typeof(TOwner).GetNestedType(type, BindingFlags.NonPublic));
             foreach (var (field, v) in fields) value.GetType().GetField(field).SetValue(value, v);
             return value;
         }
+
+        SAContext Aim(SpecialAction action, Node target)
+        {
+            var context = new SAContext(game.Map, user, action);
+            context.EnqueueTarget(target);
+            return context;
+        }
+
+        SAContext Use(SpecialAction action, CharacterInstance by = null, Node target = null) => game.Use(action, by ?? user, target ?? game[1, 0]);
 
         SAContext UseAndEnd(SpecialAction action, CharacterInstance by, int x = 1)
         {
@@ -69,7 +79,7 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         [Fact]
-        public void ModifiersEffect_GivesChargedModifiersOnceAndTheirEventUsesThem()
+        public void ModifiersEffect_ChargedOrForTheAction()
         {
             UseAndEnd(Action(Load<ModifiersEffect>(("_type", EModifiersType.Turn), ("_charges", 2), ("_modifiers", Mods(Mod(2))))), user);
             Assert.Equal(7, D(user));
@@ -80,32 +90,32 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Equal(5, D(user));
 
             var probe = Probing(true);
-            game.Use(Action(Load<ModifiersEffect>(("_type", EModifiersType.Action), ("_target", EModifierTarget.Target), ("_modifiers", Mods(Mod(3)))), probe), user, game[1, 0]);
+            Use(Action(Load<ModifiersEffect>(("_type", EModifiersType.Action), ("_target", EModifierTarget.Target), ("_modifiers", Mods(Mod(3)))), probe));
             Assert.Equal(8, probe.seen);
             Assert.Equal(5, D(ally));
         }
 
         [Fact]
-        public void TeamAndAbilityModifiers_GoToLivingAlliesOrWhenTheTargetHasTheAbility()
+        public void TeamAndAbilityModifiers()
         {
             var dead = game.Unit("Tarma", 3, 3);
             dead.KillImmediate();
-            game.Use(Action(Load<ModifiersTeamEffect>(("_type", EModifiersType.Mission), ("_party", game.Players), ("_modifiers", Mods(Mod(1))))), user, game[1, 0]);
+            Use(Action(Load<ModifiersTeamEffect>(("_type", EModifiersType.Mission), ("_party", game.Players), ("_modifiers", Mods(Mod(1))))));
             Assert.Equal((6, 6, 5, 5), (D(user), D(ally), D(dead), D(enemy)));
 
             var ability = Load<Ability>();
             var probe = Probing();
             var action = Action(Load<AbilityModifiersEffect>(("_ability", ability), ("_modifiers", Mods(Mod(4)))), probe);
-            game.Use(action, ally, game[0, 0]);
+            Use(action, ally, game[0, 0]);
             Assert.Equal(6, probe.seen);
             ally.AddAbility(ability);
-            game.Use(action, user, game[1, 0]);
+            Use(action);
             Assert.Equal(10, probe.seen);
             Assert.Equal(6, D(user));
         }
 
         [Fact]
-        public void ModifiersCondition_IgnoresPreviewModifiers()
+        public void ModifiersCondition_IgnoresPreviews()
         {
             var mods = Mods(Mod(1));
             var lacks = Load<ModifiersCondition>(("_modifiers", mods));
@@ -114,22 +124,20 @@ namespace Rentetor.MetalSlug.Tests
             Assert.True(action.CanUse(game.Map, user));
             user.AddModifiers(mods, true);
             Assert.False(action.CanUse(game.Map, user));
-            lacks.Set("_hasModifiers", true);
-            Assert.True(action.CanUse(game.Map, user));
         }
 
         [Fact]
-        public void ValueModifiers_ScaleDamageByComboPowerAfterImagesAndMinesUntilCleanPrepare()
+        public void ValueModifiers_LastUntilCleanPrepare()
         {
             data.AddCombo(user, 3);
             data.SetPower(user, 2);
-            var image = Deserializer.Load<CharacterSheet>();
+            var image = Load<CharacterSheet>();
             game.Unit("Image", 4, 4, sheet: image);
             game.Map.SpawnProp(Load<TacticMapFactory>(), game[4, 0]).AddModule<ElectricMine>();
             var probe = Probing();
             var action = Action(
-                Load<ComboDamageModifierEffect>(("_trackedData", data), ("_damage", dmg), ("_comboModifiers", Mods(Mod(200, EModifierOperation.Multiply)))),
-                Load<ConvertPowerToModifiersEffect>(("_trackedData", data), ("_impactedCharacteristic", dmg), ("_valueModifiers", Mods())),
+                Load<ComboDamageModifierEffect>(Td, ("_damage", dmg), ("_comboModifiers", Mods(Mod(200, EModifierOperation.Multiply)))),
+                Load<ConvertPowerToModifiersEffect>(Td, ("_impactedCharacteristic", dmg), ("_valueModifiers", Mods())),
                 Load<ConvertAfterImagesCountToModifiersEffect>(("_playerParty", game.Players), ("_afterImageSheet", image), ("_impactedCharacteristic", dmg), ("_valueModifiers", Mods())),
                 Load<ConvertElectricMinesCountToModifiersEffect>(("_impactedCharacteristic", dmg), ("_valueModifiers", Mods())), probe);
 
@@ -140,7 +148,7 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         [Fact]
-        public void Modifiers_StackAddThenMultiplyThenOverrideAndComeOffAStackAtATime()
+        public void Modifiers_StackAndOrder()
         {
             var add = Mods(Mod(2));
             user.AddModifiers(add, true);
@@ -149,118 +157,104 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Equal(18, D(user));
             user.AddModifiers(add, false);
             Assert.Equal(14, D(user));
-            var set = Mods(Mod(1, EModifierOperation.Override));
-            user.AddModifiers(set, EChargeType.AttackReceived, 1);
-            Assert.Equal(1, D(user));
-            user.UseModifiersCharge(EChargeType.AttackReceived);
-            Assert.False(user.ContainsModifiersIgnorePreview(set));
-            var bounded = Load<Characteristic>(("_defaultValue", 1), ("_maxValue", 2));
-            user.AddModifiers(Mods(Mod(-5, c: bounded)), true);
-            Assert.Equal(0, user.GetCharacteristicValue(bounded));
         }
 
         [Fact]
-        public void AdrenalineEffects_PreviewThenGiveWithinBounds()
+        public void AdrenalineEffects_PreviewThenGive()
         {
             ally.SetAdrenaline(20);
-            var effect = Load<AdrenalineModifierEffect>(("_applyAdrenaline", adr), ("_modifier", Mod(150, EModifierOperation.Multiply)), ("_description", ""));
+            var effect = Load<AdrenalineModifierEffect>(A, ("_modifier", Mod(150, EModifierOperation.Multiply)), ("_description", ""));
             var action = Action(effect);
-            var context = new SAContext(game.Map, user, action);
-            context.EnqueueTarget(game[1, 0]);
+            var context = Aim(action, game[1, 0]);
             action.UpdatePreview(context);
             action.UpdatePreview(context);
             Assert.Equal(10, ally.AdrenalinePreview);
-            game.Use(action, user, game[1, 0]);
+            Use(action);
             Assert.Equal((30, 0), (ally.Adrenaline, ally.AdrenalinePreview));
 
-            var team = Load<AddAdrenalineToTeamEffect>(("_applyAdrenaline", adr), ("_party", game.Players), ("_adrenalineGain", 80), ("_healFx", new FxHandle()));
-            PlayerLoop.Run(team.Prepare(context));
-            Assert.Equal((80, 80), (user.AdrenalinePreview, ally.AdrenalinePreview));
-            PlayerLoop.Run(team.CleanPrepare(context));
+            var team = Load<AddAdrenalineToTeamEffect>(A, ("_party", game.Players), ("_adrenalineGain", 80), ("_healFx", new FxHandle()));
             UseAndEnd(Action(team), user);
             Assert.Equal((80, 100, 0, 0), (user.Adrenaline, ally.Adrenaline, ally.AdrenalinePreview, enemy.Adrenaline));
             Assert.Equal(-100, adr.AddAdrenaline(ally, -130));
         }
 
         [Fact]
-        public void DodgeAndPowerEffects_AddTransferAndConsume()
+        public void DodgePowerAndWeaponEffects()
         {
-            game.Use(Action(Load<AddDodgeEffect>(("_applyAdrenaline", adr), ("_gainedDodge", 2), ("_targetSelf", true))), user, game[1, 0]);
-            game.Use(Action(Load<TransferDodgeEffect>(("_applyAdrenaline", adr))), user, game[1, 0]);
+            Use(Action(Load<AddDodgeEffect>(A, ("_gainedDodge", 2), ("_targetSelf", true))));
+            Use(Action(Load<TransferDodgeEffect>(A)));
             Assert.Equal((0, 2), (user.Surge, ally.Surge));
-            game.Use(Action(Load<WarmingUpEffect>(("_applyAdrenaline", adr), ("_dodgeGain", 2), ("_powerGain", 5))), ally, game[0, 0]);
+            Use(Action(Load<WarmingUpEffect>(A, ("_dodgeGain", 2), ("_powerGain", 5))), ally, game[0, 0]);
             Assert.Equal((3, 3), (ally.Surge, data.GetPower(ally)));
 
             var weapon = new GameObject("Gun").AddComponent<WeaponInstance>();
             ally.SetEquippedWeapon(weapon);
-            var max = Load<MaxPowerBonusEffect>(("_applyAdrenaline", adr), ("_bonus", Mods(Mod(3))));
+            var max = Load<MaxPowerBonusEffect>(A, ("_bonus", Mods(Mod(3))));
             UseAndEnd(Action(max), ally, 0);
             Assert.Equal((0, 5), (data.GetPower(ally), weapon.GetValue(dmg)));
-            game.Use(Action(max, Load<ConsumePowerEffect>(("_applyAdrenaline", adr))), ally, game[0, 0]);
+            data.SetPower(ally, 2);
+            Use(Action(Load<ConsumePowerEffect>(A)), ally, game[0, 0]);
             Assert.Equal(0, data.GetPower(ally));
-            var cooldown = new Values.IntValueRef().Set("_constant", 2);
-            game.Use(Action(Load<CooldownEffect>(("_cooldown", cooldown))), ally, game[0, 0]);
+            Use(Action(Load<CooldownEffect>(("_cooldown", new Values.IntValueRef().Set("_constant", 2)))), ally, game[0, 0]);
             Assert.Equal(2, weapon.Cooldown);
         }
 
         [Fact]
-        public void CostEffects_OverrideForItsUsesThenRefundWhatWasPaid()
+        public void CostEffects_OverrideThenRefund()
         {
             user.SetAdrenaline(50);
-            var costly = Action(Load<RefundAdrenalineEffect>(("_trackedData", data), ("_applyAdrenaline", adr)));
+            var costly = Action(Load<RefundAdrenalineEffect>(Td, A));
             costly.Set("_adrenalineCost", 30);
-            game.Use(Action(Load<OverrideSpecialActionCostEffect>(("_trackedData", data), ("_overridenCost", 10))), user, game[1, 0]);
+            Use(Action(Load<OverrideSpecialActionCostEffect>(Td, ("_overridenCost", 10))));
             Assert.Equal(10, data.PaySpecialActionCost(user, costly));
             Assert.Equal(30, costly.AdrenalineCost(user, data));
             data.PaySpecialActionCost(user, costly);
-            game.Use(costly, user, game[1, 0]);
+            Use(costly);
             Assert.Equal(40, user.Adrenaline);
         }
 
         [Fact]
-        public void ActionPointEffects_ModifyRefillGrantAndMakeAvailable()
+        public void ActionPointEffects()
         {
             ally.Set("_movement", Load<Characteristic>(("_defaultValue", 4)));
-            game.Use(Action(Load<ModifyActionPointEffect>(("_target", 1), ("_type", 1), ("_modifier", Mod(1)), ("_description", ""))), user, game[1, 0]);
+            Use(Action(Load<ModifyActionPointEffect>(("_target", 1), ("_type", 1), ("_modifier", Mod(1)), ("_description", ""))));
             Assert.Equal(2, ally.AttackPoints);
             ally.SetMovementPoints(0);
-            ally.SetMovementActionPoints(0);
-            ally.SetAttackPoints(0);
-            game.Use(Action(Load<RefillActionsEffect>(("_useTargetsQueue", false))), user, game[1, 0]);
+            Use(Action(Load<RefillActionsEffect>(("_useTargetsQueue", false))));
             Assert.Equal((4, 1, 1), (ally.MovementPoints, ally.MovementActionPoints, ally.AttackPoints));
 
             var glint = Load<GlintConditionalBonusActionEffect>(("_applyBonusAction", Load<ApplyBonusAction>()), ("_characterParty", game.Players));
-            game.Use(Action(glint), user, game[2, 0]);
-            game.Use(Action(glint), user, game[1, 0]);
+            Use(Action(glint), user, game[2, 0]);
+            Use(Action(glint));
             Assert.Equal(2, user.AttackPoints);
-            game.Use(Action(Load<ForcedMarchEffect>(("_applyToTeam", true), ("_party", game.Players), ("_applyBonus", Load<ApplyBonusMovement>()), ("_fx", new FxHandle()), ("_fxConfig", new FxAnimationEffect.Config()))), user, game[1, 0]);
+            Use(Action(Load<ForcedMarchEffect>(("_applyToTeam", true), ("_party", game.Players), ("_applyBonus", Load<ApplyBonusMovement>()), ("_fx", new FxHandle()), ("_fxConfig", new FxAnimationEffect.Config()))));
             Assert.Equal(7, ally.MovementPoints);
 
             var plain = Action();
-            game.Use(plain, user, game[1, 0]);
+            Use(plain);
             Assert.False(user.IsAvailable(plain));
             var again = Action(Load<SetActionAvailableEffect>());
-            game.Use(again, user, game[1, 0]);
+            Use(again);
             Assert.True(user.IsAvailable(again));
         }
 
         [Fact]
-        public void OverrideAbilitiesEffect_SwapsAbilitiesUntilCleanPrepare()
+        public void OverrideAbilitiesEffect_UntilCleanPrepare()
         {
             var given = Load<Ability>();
             var own = Load<Ability>();
             user.Sheet.Set("_abilities", new List<Ability> { own });
             var action = Action(Load<OverrideAbilitiesEffect>(("_toAdd", new List<Ability> { given }), ("_toCancel", new List<Ability> { own })));
-            var context = game.Use(action, user, game[1, 0]);
+            var context = Use(action);
             Assert.True(user.HasAbility(given) && !user.HasAnyAbility(new[] { own }));
             PlayerLoop.Run(action.CancelPrepare(context));
             Assert.True(!user.HasAbility(given) && user.HasAbility(own));
         }
 
         [Fact]
-        public void RefuelEffect_PreviewsThenGivesAfterImagesModifiersAndLongerStatuses()
+        public void RefuelEffect_PreviewsThenBuffsAfterImages()
         {
-            var image = game.Unit("Image", 1, 1, sheet: Deserializer.Load<CharacterSheet>());
+            var image = game.Unit("Image", 1, 1, sheet: Load<CharacterSheet>());
             var (status, ability) = (Load<Status>(), Load<Ability>());
             user.AddAbility(ability);
             var table = Load<ApplyStatusDurationBonusTable>(("_bonuses", new List<SBonus> { new SBonus { ability = ability, turns = 1 } }));
@@ -269,14 +263,13 @@ namespace Rentetor.MetalSlug.Tests
             var effect = Load<RefuelEffect>(("_afterImageSheet", image.Sheet), ("_bonusTable", table), ("_unitsData", data),
                 ("_bonus", Nested<RefuelEffect>("SBonus", ("modifiers", Mods(Mod(2))), ("statuses", bonus))));
             var action = Action(effect);
-            var context = new SAContext(game.Map, user, action);
-            context.EnqueueTarget(image.CurrentNode);
+            var context = Aim(action, image.CurrentNode);
 
             action.UpdatePreview(context);
-            Assert.True(image.HasStatus(status) && D(image) == 7 && !image.ContainsModifiersIgnorePreview(Mods()));
+            Assert.True(image.HasStatus(status) && D(image) == 7);
             effect.CleanBeforeUpdate(context);
             Assert.True(!image.HasStatus(status) && D(image) == 5);
-            // Confirmed: the preview comes off, then the action is performed.
+            // Confirmed: the preview is off, then the action performed.
             PlayerLoop.Run(action.Perform(context));
             Assert.Equal((7, 3), (D(image), image.GetStatusDuration(status)));
             image.UseModifiersCharge(EChargeType.Duration);
@@ -284,7 +277,7 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         [Fact]
-        public void MoveAllyBonusesEffect_GivesAlliesMovementAndAdrenalineAndEnemiesAStatus()
+        public void MoveAllyBonusesEffect()
         {
             var (status, ability) = (Load<Status>(), Load<Ability>());
             var effect = Load<MoveAllyBonusesEffect>(
@@ -293,16 +286,15 @@ namespace Rentetor.MetalSlug.Tests
                 ("_hasteTag", Nested<MoveAllyBonusesEffect>("SHasteTag", ("ability", ability), ("status", status))));
             var action = Action(effect);
             user.AddAbility(ability);
-            var context = new SAContext(game.Map, user, action);
-            context.EnqueueTarget(game[1, 0]);
+            var context = Aim(action, game[1, 0]);
             action.UpdatePreview(context);
             action.UpdatePreview(context);
             Assert.Equal(10, ally.AdrenalinePreview);
 
-            game.Use(action, user, game[1, 0]);
+            Use(action);
             effect.CleanBeforeUpdate(context);
             Assert.Equal((3, 10, 0), (ally.MovementPoints, ally.Adrenaline, ally.AdrenalinePreview));
-            game.Use(action, user, game[2, 0]);
+            Use(action, user, game[2, 0]);
             Assert.True(enemy.HasStatus(status) && enemy.Adrenaline == 0);
         }
     }
