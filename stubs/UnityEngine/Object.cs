@@ -1,7 +1,9 @@
 // Stand-in for the Unity engine (UnityEngine): objects, assets and the scene's components, as far
 // as the game's files call them. Destroyed objects compare equal to null, as in the engine.
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -38,19 +40,68 @@ namespace UnityEngine
                 foreach (var component in go.Components) Destroy(component);
         }
 
+        /// <summary>
+        /// A copy as the engine makes it: a new object whose serialized fields (public or
+        /// [SerializeField]) hold the original's values, lists copied; a component is copied with
+        /// its whole GameObject, and references inside that GameObject point to the copies.
+        /// </summary>
         public static T Instantiate<T>(T original) where T : Object
         {
-            var copy = (T)original.MemberwiseClone();
-            copy._destroyed = false;
-            lock (s_live) s_live.Add(copy);
-            copy.name = original.name + "(Clone)";
-            if (copy is GameObject go) go.CloneComponents((GameObject)(Object)original);
-            return copy;
+            if (original is GameObject go) return (T)(Object)go.Clone();
+            if (original is Component component)
+            {
+                var clone = component.gameObject.Clone();
+                return (T)(Object)clone.Components[component.gameObject.Components.IndexOf(component)];
+            }
+            var remap = new Dictionary<object, object>();
+            var copy = CloneSerialized(original, remap);
+            CopySerializedFields(original, copy, remap);
+            return (T)copy;
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             lock (s_live) return s_live.FindAll(obj => obj is T && !obj._destroyed).ConvertAll(obj => (T)obj).ToArray();
+        }
+
+        internal static Object CloneSerialized(Object original, Dictionary<object, object> remap)
+        {
+            var copy = (Object)Activator.CreateInstance(original.GetType(), true);
+            copy.name = original.name + "(Clone)";
+            remap[original] = copy;
+            return copy;
+        }
+
+        internal static void CopySerializedFields(Object original, Object copy, Dictionary<object, object> remap)
+        {
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            for (var type = original.GetType(); type != null && type != typeof(Object); type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(flags))
+                {
+                    if (field.IsInitOnly || !(field.IsPublic || field.IsDefined(typeof(SerializeField), false))) continue;
+                    field.SetValue(copy, CopyValue(field.GetValue(original), remap));
+                }
+            }
+        }
+
+        static object CopyValue(object value, Dictionary<object, object> remap)
+        {
+            if (value == null) return null;
+            if (remap.TryGetValue(value, out var mapped)) return mapped;
+            if (value is Array array)
+            {
+                var copy = (Array)array.Clone();
+                for (int i = 0; i < copy.Length; i++) copy.SetValue(CopyValue(copy.GetValue(i), remap), i);
+                return copy;
+            }
+            if (value is IList list && value.GetType().IsGenericType)
+            {
+                var copy = (IList)Activator.CreateInstance(value.GetType());
+                foreach (var item in list) copy.Add(CopyValue(item, remap));
+                return copy;
+            }
+            return value;
         }
 
         public static T FindObjectOfType<T>() where T : Object
@@ -135,17 +186,21 @@ namespace UnityEngine
             return default;
         }
 
-        internal void CloneComponents(GameObject original)
+        internal GameObject Clone()
         {
-            var copies = new List<Component>();
-            foreach (var component in original.Components)
+            var copy = new GameObject(name + "(Clone)") { activeSelf = activeSelf };
+            copy.Components.Clear();
+            var remap = new Dictionary<object, object> { [this] = copy };
+            foreach (var component in Components)
             {
-                var copy = Instantiate(component);
-                copy.gameObject = this;
-                copies.Add(copy);
-                if (copy is Transform t) transform = t;
+                var clone = (Component)CloneSerialized(component, remap);
+                clone.gameObject = copy;
+                copy.Components.Add(clone);
             }
-            Components = copies;
+            for (int i = 0; i < Components.Count; i++) CopySerializedFields(Components[i], copy.Components[i], remap);
+            copy.transform = copy.GetComponent<Transform>();
+            copy.transform.position = transform.position;
+            return copy;
         }
     }
 
