@@ -9,6 +9,9 @@ namespace Rentetor.Tools
     {
         /// <summary>True with that chance out of 100: 0 never, 100 always.</summary>
         public static bool Roll100(int chance) => UnityEngine.Random.Range(0, 100) < chance;
+
+        /// <summary>A value from range.x to range.y, both included.</summary>
+        public static int RandomRange(UnityEngine.Vector2Int range) => UnityEngine.Random.Range(range.x, range.y + 1);
     }
 
     public static class StringJoinExtensions
