@@ -1,12 +1,16 @@
 using System.Collections.Generic;
 using System.Linq;
+using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.SpecialActions;
 using Rentetor.MetalSlug.TacticMap;
 using Rentetor.MetalSlug.TacticMap.Attack;
+using Rentetor.MetalSlug.TacticMap.Path;
 using Rentetor.MetalSlug.TacticMap.Props;
+using Rentetor.MetalSlug.Weapons;
+using Rentetor.Tools;
 using UnityEngine;
 using Xunit;
 using static Rentetor.MetalSlug.Tests.SpecialActionTests;
@@ -203,6 +207,82 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Equal("boom", gunbot.View.CurrentAnimation);
             Assert.False(game.Map.Entities.Contains(gunbot));
             Assert.DoesNotContain(gunbot, game.Players.AllInstances);
+        }
+
+        /// <summary>A map with one mine at (2, 2), laid by an ally, and the user on the given tile.</summary>
+        (Game, CharacterInstance) MinedMap(int x, int y)
+        {
+            var game = new Game();
+            var user = game.Unit("Eri", x, y);
+            PlayerLoop.Run(Hypertension().SpawnMine(game.Map, game.Unit("Fio", 4, 4), game[2, 2], false, false, null));
+            return (game, user);
+        }
+
+        [Fact]
+        public void Energize_GrantsActionsOnlyFromAMineArea()
+        {
+            var action = Action(Deserializer.Load<EnergizeEffect>(("_bonusActionPoints", 2), ("_aoeComputer", Deserializer.Load<AoeComputer>()), ("_applyBonusAction", Deserializer.Load<ApplyBonusAction>())), 1, 1);
+            var (game, inside) = MinedMap(2, 3);
+            int points = inside.AttackPoints;
+            game.Use(action, inside, game[1, 3]);
+            Assert.Equal(points + 2, inside.AttackPoints);
+
+            var (other, outside) = MinedMap(0, 0);
+            other.Use(action, outside, other[1, 0]);
+            Assert.Equal(points, outside.AttackPoints);
+        }
+
+        [Fact]
+        public void Dynamize_GrantsMovementOnlyFromAMineArea()
+        {
+            var action = Action(Deserializer.Load<DynamizeEffect>(("_bonusMovementPoints", 3), ("_aoeComputer", Deserializer.Load<AoeComputer>()), ("_applyBonusMovement", Deserializer.Load<ApplyBonusMovement>())), 1, 1);
+            var (game, inside) = MinedMap(2, 2);
+            int points = inside.MovementPoints;
+            game.Use(action, inside, game[1, 2]);
+            Assert.Equal(points + 3, inside.MovementPoints);
+
+            var (other, outside) = MinedMap(4, 0);
+            other.Use(action, outside, other[3, 0]);
+            Assert.Equal(points, outside.MovementPoints);
+        }
+
+        [Fact]
+        public void OverrideAoE_TheActionsAttacksHitTheOverridingArea()
+        {
+            var game = new Game();
+            var user = game.Unit("Tarma", 0, 0);
+            var target = game.Unit("Rebel", 2, 0, enemy: true);
+            var beside = game.Unit("Rebel", 2, 1, enemy: true);
+            var reference = Deserializer.Load<AoEPatronReference>();
+            var kit = new AttackTests.Kit();
+            kit.Factory.Set("_overrideAoe", reference);
+            var cross = Deserializer.Load<AoEPatron>(("_nodes", new List<Vector2Int> { Vector2Int.zero, Vector2Int.up, Vector2Int.right, Vector2Int.down, Vector2Int.left }));
+            var effect = Deserializer.Load<OverrideAoEEffect>(("_overridenAoe", cross), ("_overrideAoEReference", reference),
+                ("_aoeDescriptor", Deserializer.Load<AoEPatronDescriptor>()), ("_description", "Hits [AOE]"));
+            var action = SpecialActionTests.Action(new[] { Distance(1, 2) }, new SpecialActionEffect[] { effect, kit.Effect<OrientedAttackEffect>() });
+
+            Assert.Equal("Hits an area of 5 tiles", effect.GetDescription().description);
+            var context = game.Use(action, user, game[2, 0]);
+
+            Assert.Equal(new[] { 7, 7 }, new[] { target.HP, beside.HP });
+            PlayerLoop.Run(action.CancelPrepare(context));
+            Assert.False(reference.HasValue);
+        }
+
+        [Fact]
+        public void TriggerGuerillaPostProcess_GivesTheUserItsMovementAtOnce()
+        {
+            var game = new Game();
+            var user = game.Unit("Ralf", 0, 0);
+            var guerrilla = Deserializer.Load<Ability>(("_displayName", "Guerrilla"));
+            var postProcessor = Deserializer.Load<GuerrillaPostProcessor>(("_guerrilla", guerrilla), ("_bonusMovementPoints", 2), ("_applyBonusMovement", Deserializer.Load<ApplyBonusMovement>()));
+            var effect = Deserializer.Load<TriggerGuerillaPostProcessEffect>(("_guerillaPostProcessor", postProcessor), ("_guerrilla", guerrilla), ("_formatter", Deserializer.Load<Formatter>()));
+            int points = user.MovementPoints;
+
+            Assert.Equal("Trigger <style=\"Ability\">Guerrilla</style>", effect.GetDescription().description);
+            game.Use(Action(effect, 1, 1), user, game[1, 0]);
+
+            Assert.Equal(points + 2, user.MovementPoints);
         }
     }
 }

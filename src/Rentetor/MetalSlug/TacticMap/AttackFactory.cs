@@ -18,6 +18,8 @@ namespace Rentetor.MetalSlug.TacticMap
     {
         [SerializeField] private Characteristic _damage;
         [SerializeField] private AoEPatron _aoe;
+        /// <summary>Set, its pattern replaces _aoe (an effect overriding the action's area).</summary>
+        [SerializeField] private AoEPatronReference _overrideAoe;
         [SerializeField] private AoeComputer _aoeComputer;
         [SerializeField] private NodeListValue _overrideAoeNodes;
 
@@ -29,7 +31,7 @@ namespace Rentetor.MetalSlug.TacticMap
             var attack = StaticPooler<AttackContext>.Get();
             attack.TryReset(tacticMap, attacker, origin, target);
             attack.DamageCharacteristic = _damage;
-            attack.AoePatron = _aoe;
+            attack.AoePatron = _overrideAoe.IsNotNull() && _overrideAoe.HasValue ? _overrideAoe.Object : _aoe;
             attack.RangeContext.Nodes.AddNotNullNoDuplicate(target);
 
             if (_overrideAoeNodes.IsNotNull() && _overrideAoeNodes.GetValue.Count > 0)
