@@ -3,12 +3,17 @@ using System.Collections.Generic;
 using Rentetor.Helpers.Coroutines;
 using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Abilities.Descriptions;
+using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.SpecialActions;
 using Rentetor.MetalSlug.TacticMap;
 using Rentetor.MetalSlug.TacticMap.Characters;
+using Rentetor.Tools;
+using Rentetor.Tools.Localization;
 using Rentetor.Tools.Tables.Generic;
 using UnityEngine;
+using UnityEngine.Localization.SmartFormat;
+using UnityEngine.Localization.SmartFormat.Core.Extensions;
 using Xunit;
 
 namespace Rentetor.MetalSlug.Tests
@@ -77,6 +82,34 @@ namespace Rentetor.MetalSlug.Tests
             var other = Deserializer.Load<Ability>();
             Assert.False(descriptor.TryGetDescription(other, out _));
             Assert.False(descriptor.TryGetType(other, out _));
+        }
+
+        [Fact]
+        public void AbilityStatsTableSource_WritesTheAbilitysStatsInALocalizedText()
+        {
+            var damage = Deserializer.Load<Characteristic>(("_displayName", "damage"));
+            damage.name = "Damage";
+            var range = Deserializer.Load<Characteristic>();
+            range.name = "Range";
+            var stats = Deserializer.Load<Stats>(("_stats", new List<Stats.SStat> { new Stats.SStat { characteristic = damage, value = 5 }, new Stats.SStat { characteristic = range, value = 3 } }));
+            var ability = Deserializer.Load<Ability>();
+            var source = new AbilityStatsTableSource()
+                .Set("_table", Table<AbilityStatsTable, Ability, Stats>(ability, stats))
+                .Set("_selector", new LocalizeVariableDescription("stats"))
+                .Set("_characteristic", new LocalizeVariableDescription("characteristic"))
+                .Set("_characteristics", new SelectorProviderUnique<Characteristic>())
+                .Set("_format", new SFormat(true, null));
+            var formatter = Smart.CreateFormatter(new ISource[] { source }, new LocalizableFormatter());
+
+            // Each value is written in its characteristic's style; a following keyword names the characteristic.
+            Assert.Equal("Deals <style=\"Damage\">5</style> damage up to <style=\"Range\">03</style> tiles.",
+                formatter.Format("Deals {0.stats.Damage} {0.stats.Damage.characteristic} up to {0.stats.range:00} tiles.", ability));
+
+            // An ability without stats, or a characteristic its stats lack, resolves nothing.
+            Assert.Throws<SmartFormat.Core.Formatting.FormattingException>(() => formatter.Format("{0.stats.Damage}", Deserializer.Load<Ability>()));
+            var speed = Deserializer.Load<Characteristic>();
+            speed.name = "Speed";
+            Assert.Throws<SmartFormat.Core.Formatting.FormattingException>(() => formatter.Format("{0.stats.Speed}", ability));
         }
     }
 }

@@ -20,6 +20,13 @@ namespace Rentetor.Tools
         }
 
         public string Apply(string text) => _useStyle && !string.IsNullOrEmpty(_style) ? "<style=\"" + _style + "\">" + text + "</style>" : text;
+
+        /// <summary>
+        /// The value for a localized text, written in this format's style; a format that uses a
+        /// style but names none takes the key's (a characteristic's) name.
+        /// </summary>
+        public object WrappValue(object value, UnityEngine.Object key)
+            => new FormattedValue(value, !_useStyle ? null : !string.IsNullOrEmpty(_style) ? _style : key != null ? key.name : null);
     }
 
     /// <summary>Writes an object (an ability, a characteristic, a sheet...) by its name in a format.</summary>
