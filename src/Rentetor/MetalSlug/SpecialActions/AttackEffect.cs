@@ -73,7 +73,7 @@ namespace Rentetor.MetalSlug.SpecialActions
         /// <summary>A real special-action attack, built by the factory.</summary>
         protected virtual AttackContext CreateAttack(SAContext context, Node origin, Node target)
         {
-            var attack = _attackFactory.CreateSpecialActionAttack(context.tacticMap, context.user, origin, target);
+            var attack = context.CreateAttack(origin, target, _attackFactory);
             attack.SetIsDummy(false);
             return attack;
         }
