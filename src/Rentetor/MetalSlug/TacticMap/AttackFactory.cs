@@ -18,6 +18,8 @@ namespace Rentetor.MetalSlug.TacticMap
     {
         [SerializeField] private Characteristic _damage;
         [SerializeField] private AoEPatron _aoe;
+        /// <summary>Set, its pattern replaces _aoe (an effect overriding the action's area).</summary>
+        [SerializeField] private AoEPatronReference _overrideAoe;
         [SerializeField] private AoeComputer _aoeComputer;
         [SerializeField] private NodeListValue _overrideAoeNodes;
 
@@ -29,8 +31,10 @@ namespace Rentetor.MetalSlug.TacticMap
             var attack = StaticPooler<AttackContext>.Get();
             attack.TryReset(tacticMap, attacker, origin, target);
             attack.DamageCharacteristic = _damage;
-            // Without a patron of its own, the attack hits the area of the attacker's weapon.
-            attack.AoePatron = _aoe.IsNotNull() ? _aoe : attacker.IsNotNull() && attacker.EquippedWeapon.IsNotNull() ? attacker.EquippedWeapon.Aoe : null;
+            // An override set wins; without a patron of its own, the attack hits the area of the attacker's weapon.
+            attack.AoePatron = _overrideAoe.IsNotNull() && _overrideAoe.HasValue ? _overrideAoe.Object
+                : _aoe.IsNotNull() ? _aoe
+                : attacker.IsNotNull() && attacker.EquippedWeapon.IsNotNull() ? attacker.EquippedWeapon.Aoe : null;
             attack.RangeContext.Nodes.AddNotNullNoDuplicate(target);
 
             if (_overrideAoeNodes.IsNotNull() && _overrideAoeNodes.GetValue.Count > 0)
