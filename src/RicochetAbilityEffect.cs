@@ -60,14 +60,13 @@ namespace Rentetor.MetalSlug.SpecialActions
         }
 
         /// <summary>
-        /// Called "clear", yet it passes all three abilities to AddAbility without the flag
-        /// SetAbility uses.
+        /// Takes back the three abilities SetAbility may have given.
         /// </summary>
         private void ClearAbilities(CharacterInstance user)
         {
-            user.AddAbility(_ricochetForward);
-            user.AddAbility(_ricochetLeft);
-            user.AddAbility(_ricochetRight);
+            user.AddAbility(_ricochetForward, false);
+            user.AddAbility(_ricochetLeft, false);
+            user.AddAbility(_ricochetRight, false);
         }
 
         private void SetAbility(SAContext context)

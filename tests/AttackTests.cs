@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Rentetor.Helpers.Coroutines;
 using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Characteristics;
@@ -271,6 +272,86 @@ namespace Rentetor.MetalSlug.Tests
 
             Assert.Equal(new[] { game[0, 0], game[2, 0] }, directions);
             Assert.Equal(new[] { 7, 7 }, new[] { first.HP, second.HP });
+        }
+
+        [Fact]
+        public void EnemyChaserAttackEffect_HitsEveryQueuedTarget()
+        {
+            var game = new Game();
+            var kit = new Kit();
+            var user = game.Unit("Marco", 0, 0);
+            var first = game.Unit("A", 2, 0, enemy: true);
+            var second = game.Unit("B", 0, 2, enemy: true);
+            var between = game.Unit("C", 1, 1, enemy: true);
+            var fxs = new List<Fx.FxHandle> { new Fx.FxHandle() };
+            var chaser = kit.Effect<EnemyChaserAttackEffect>(("_overrideAoeNodes", kit.Override), ("_projectileFxs", fxs), ("_hitFxs", fxs),
+                ("_fxConfig", new FxAnimationEffect.Config()), ("_fxOnTargetConfig", new FxAnimationEffect.Config()));
+
+            game.Use(Action(new[] { Distance(2, 2), Distance(2, 2) }, new SpecialActionEffect[] { chaser }), user, game[2, 0], game[0, 2]);
+
+            Assert.Equal(new[] { 7, 7, 10 }, new[] { first.HP, second.HP, between.HP });
+            Assert.Empty(kit.Override.GetValue);
+        }
+
+        [Fact]
+        public void ChainedAttacksTargetting_ReachesAlongShotLinesFromTheFirstTarget()
+        {
+            var game = new Game();
+            var reach = Deserializer.Load<Characteristic>(("_defaultValue", 3));
+            var lines = Deserializer.Load<RangeComputer>(("_maxRange", reach));
+            ChainedAttacksTargetting Chain() => Deserializer.Load<ChainedAttacksTargetting>(("_rangeComputer", lines), ("_requiresTargetOnNode", true));
+            var user = game.Unit("Marco", 0, 0);
+            game.Unit("A", 2, 0, enemy: true);
+            game.Unit("B", 2, 3, enemy: true);
+            game.Unit("C", 1, 1, enemy: true);
+            var action = Action(new SpecialActionTargetting[] { Chain(), Chain() }, new SpecialActionEffect[0]);
+
+            var firstRange = game.Range(action, user);
+            Assert.Contains(game[2, 0], firstRange);
+            Assert.DoesNotContain(game[3, 0], firstRange);
+            Assert.DoesNotContain(game[1, 1], firstRange);
+            var second = game.Range(action, user, game[2, 0]);
+            Assert.Contains(game[2, 3], second);
+            Assert.DoesNotContain(game[1, 1], second);
+            Assert.NotNull(game.Use(action, user, game[2, 0], game[2, 3]));
+            Assert.Null(game.Use(action, user, game[2, 0], game[2, 2]));
+        }
+
+        [Fact]
+        public void Ricochet_BouncesOnThreeSidesAndGivesTheTurnsAbility()
+        {
+            var game = new Game();
+            var bounce = Deserializer.Load<Characteristic>(("_defaultValue", 2));
+            var ricochet = Deserializer.Load<RicochetTargetting>(("_rangeComputer", Deserializer.Load<RangeComputer>()), ("_ricochetRange", bounce));
+            var forward = ScriptableObject.CreateInstance<Ability>();
+            var left = ScriptableObject.CreateInstance<Ability>();
+            var right = ScriptableObject.CreateInstance<Ability>();
+            var turns = Deserializer.Load<RicochetAbilityEffect>(("_ricochetForward", forward), ("_ricochetLeft", left), ("_ricochetRight", right));
+            var user = game.Unit("Marco", 0, 2);
+            var action = Action(new SpecialActionTargetting[] { Distance(2, 2, ("_crossShape", true)), ricochet }, new SpecialActionEffect[] { turns });
+
+            var range = game.Range(action, user, game[2, 2]);
+            Assert.Equal(new[] { game[3, 2], game[4, 2], game[2, 3], game[2, 4], game[2, 1], game[2, 0] }.OrderBy(n => n.ToString()), range.OrderBy(n => n.ToString()));
+
+            game.Use(action, user, game[2, 2], game[2, 4]);
+            Assert.Equal(new[] { false, true, false }, new[] { user.HasAbility(forward), user.HasAbility(left), user.HasAbility(right) });
+            game.Use(action, user, game[2, 2], game[4, 2]);
+            Assert.Equal(new[] { true, false, false }, new[] { user.HasAbility(forward), user.HasAbility(left), user.HasAbility(right) });
+        }
+
+        [Fact]
+        public void SaContextExtensions_MarksTheAttacksOfAnActionThatMoves()
+        {
+            var game = new Game();
+            var kit = new Kit();
+            var user = game.Unit("Marco", 0, 0);
+            game.Unit("Rebel", 1, 0, enemy: true);
+
+            var plain = Hits(hit => hit.Attack.IsPathAndAttackSpecialAction, () => game.Use(Act(Distance(1, 1), kit.Effect<AttackEffect>()), user, game[1, 0]));
+            var moving = Hits(hit => hit.Attack.IsPathAndAttackSpecialAction, () => game.Use(Act(Distance(1, 1), ScriptableObject.CreateInstance<Dash>(), kit.Effect<AttackEffect>()), user, game[1, 0]));
+
+            Assert.Equal(new[] { false }, plain);
+            Assert.Equal(new[] { true }, moving);
         }
     }
 }
