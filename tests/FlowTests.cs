@@ -76,6 +76,35 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         [Fact]
+        public void InvokeAssistEffect_SpawnsTheAssistWithItsBonusesAndReplacesThePreviousOne()
+        {
+            var game = new Game();
+            var nadia = game.Unit("Nadia", 2, 2);
+            var botSheet = Deserializer.Load<Characters.CharacterSheet>(("_displayName", "Bot"), ("_maxHealth", 3));
+            var prefab = new GameObject("Bot").AddComponent<CharacterInstance>().Set("_sheet", botSheet);
+            var engineer = Deserializer.Load<Ability>();
+            var armor = Deserializer.Load<Ability>();
+            var invoke = Deserializer.Load<InvokeAssistEffect>(("_flow", game.Flow), ("_replacePreviousUnit", true),
+                ("_factory", Deserializer.Load<TacticMapFactory>(("_characterPrefabs", new List<CharacterInstance> { prefab }))),
+                ("_config", new CharacterMissionConfig { character = botSheet }),
+                ("_bonuses", Deserializer.Load<InvokedAssistBonusAbilities>(("_bonuses", new List<InvokedAssistBonusAbilities.SBonus> { new InvokedAssistBonusAbilities.SBonus { userAbility = engineer, assistAbility = armor } }))));
+            var action = SpecialActionTests.Action(new[] { SpecialActionTests.Distance(1, 2) }, new SpecialActionEffect[] { invoke });
+            nadia.AddAbility(engineer);
+
+            game.Use(action, nadia, game[2, 4]);
+            Assert.True(game.Map.TryFindCharacterOnNode(game[2, 4], out var first));
+            Assert.Equal(botSheet, first.Sheet);
+            Assert.Contains(first, game.Players.AllInstances);
+            Assert.True(first.HasAbility(armor));
+            Assert.Equal(Pathfinding.EDirection.Up, first.CurrentDirection);
+
+            game.Use(action, nadia, game[0, 2]);
+            Assert.True(game.Map.TryFindCharacterOnNode(game[0, 2], out var second));
+            Assert.False(first.Alive);
+            Assert.True(game.Map.TryGetCharacterBySheet(botSheet, out var alive) && alive == second);
+        }
+
+        [Fact]
         public void HasSpecialEffectTutorialCondition_FollowsTheSelectedActionOnceValidated()
         {
             var game = new Game();

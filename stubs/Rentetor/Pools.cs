@@ -57,6 +57,8 @@ namespace Rentetor.Tools
 
         public T value;
 
+        public static implicit operator T(PoolableWrapper<T> wrapper) => wrapper.value;
+
         public static PoolableWrapper<T> Pool() => s_free.Count > 0 ? s_free.Pop() : new PoolableWrapper<T>();
 
         public void Dispose()

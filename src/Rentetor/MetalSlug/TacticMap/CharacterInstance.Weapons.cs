@@ -8,6 +8,7 @@ namespace Rentetor.MetalSlug.TacticMap
     public partial class CharacterInstance
     {
         private WeaponInstance _overrideWeapon;
+        private bool _lockDirectionForTakeDamage;
 
         /// <summary>Raised when what the unit shows (health, previews) must be drawn again.</summary>
         public event Action onUpdate;
@@ -29,6 +30,15 @@ namespace Rentetor.MetalSlug.TacticMap
             if (!_weapons.Contains(weapon)) _weapons.Add(weapon);
             _equippedWeaponIndex = _weapons.IndexOf(weapon);
         }
+
+        /// <summary>Takes the weapon of that slot in hand.</summary>
+        public void EquipWeapon(int slot)
+        {
+            if (slot >= 0 && slot < _weapons.Count) _equippedWeaponIndex = slot;
+        }
+
+        /// <summary>A locked unit keeps facing its way when it is hit.</summary>
+        public void LockDirectionForTakeDamage(bool locked) => _lockDirectionForTakeDamage = locked;
 
         /// <summary>Holds the weapon over the unit's own; null gives back its own.</summary>
         public void SetOverrideWeapon(WeaponInstance weapon) => _overrideWeapon = weapon;

@@ -227,7 +227,8 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void LoopAnim(string anim, EDirection direction = EDirection.None) => View.PlayLoop(anim, direction);
 
-        public IEnumerator PlayHit(EDirection direction, string hitType = null) => View.PlayAnimRoutine("hit", direction, CharacterInstanceView.IdleAnimation);
+        public IEnumerator PlayHit(EDirection direction, string hitType = null)
+            => View.PlayAnimRoutine("hit", _lockDirectionForTakeDamage ? CurrentDirection : direction, CharacterInstanceView.IdleAnimation);
 
         public IEnumerator PlayDeath(EDirection direction, string hitType = null, ECanRevive canRevive = default) => View.PlayAnimRoutine("death", direction);
 

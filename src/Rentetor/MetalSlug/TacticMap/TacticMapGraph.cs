@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.MetalSlug.Pathfinding;
@@ -175,6 +176,29 @@ namespace Rentetor.MetalSlug.TacticMap
 
             character = null;
             return false;
+        }
+
+        /// <summary>A living unit of that sheet on the map.</summary>
+        public bool TryGetCharacterBySheet(MetalSlug.Characters.CharacterSheet sheet, out CharacterInstance character)
+        {
+            foreach (var candidate in _entities)
+            {
+                if (candidate is CharacterInstance unit && unit.Alive && unit.Sheet == sheet)
+                {
+                    character = unit;
+                    return true;
+                }
+            }
+
+            character = null;
+            return false;
+        }
+
+        /// <summary>Has the factory create the assist unit of the config on the node; the unit is handed out through the wrapper.</summary>
+        public IEnumerator SpawnAssist(TacticMapFactory factory, CharacterMissionConfig config, Node node, EDirection direction, PoolableWrapper<CharacterInstance> agent)
+        {
+            agent.value = factory.SpawnCharacter(this, config, node, direction);
+            yield break;
         }
 
         public bool TryFindVehicleOnNode(Node node, out VehicleInstance vehicle)
