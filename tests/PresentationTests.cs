@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Rentetor.MetalSlug.Abilities;
+using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.Fx;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.SpecialActions;
@@ -10,7 +12,12 @@ using Rentetor.MetalSlug.TacticMap;
 using Rentetor.MetalSlug.TacticMap.UI;
 using Rentetor.MetalSlug.Weapons;
 using Rentetor.MetalSlug.Weapons.UI;
+using Rentetor.Tools;
 using Rentetor.Tools.Audio;
+using Rentetor.Tools.Formattor;
+using Rentetor.Tools.Localization;
+using Rentetor.Tools.ValueTarget;
+using TMPro;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using Xunit;
@@ -154,24 +161,14 @@ namespace Rentetor.MetalSlug.Tests
             Assert.All(CharacterFeedback.Shown, f => Assert.Equal("Tired!", f.text));
         }
 
-        /// <summary>An effect whose area follows a pattern, as the nanites cloud's does.</summary>
-        class PatternEffect : SpecialActionEffect, IAoePatronProvider
-        {
-            public AoEPatron patron;
-            public override EffectDescription GetDescription() => null;
-            public override IEnumerator Run(SAContext context) { yield break; }
-            public override IEnumerator Clean(SAContext context) => null;
-            public AoEPatron GetAoEPatron(SpecialActionUiContext context) => patron;
-        }
-
         [Fact]
         public void SpecialActionAoeGridView_ShowsThePatternOfTheFirstEffectThatHasOne()
         {
             var game = new Game();
             var user = game.Unit("Marco", 0, 0);
             var cells = new List<Vector2Int> { Vector2Int.zero, Vector2Int.up, Vector2Int.right };
-            var pattern = ScriptableObject.CreateInstance<PatternEffect>();
-            pattern.patron = Deserializer.Load<AoEPatron>(("_nodes", cells));
+            var weapon = Deserializer.Load<WeaponSheet>(("_aoe", Deserializer.Load<AoEPatron>(("_nodes", cells))));
+            var pattern = Deserializer.Load<OverrideWeaponEffect>(("_weapon", weapon));
             var go = new GameObject("Grid");
             var grid = go.AddComponent<AoEPatronView>();
             var view = go.AddComponent<SpecialActionAoeGridView>().Set("_view", grid);
@@ -183,6 +180,67 @@ namespace Rentetor.MetalSlug.Tests
             view.Setup(new SpecialActionUiContext(Action(new[] { Distance(1, 2) }, new[] { Deserializer.Load<PlayAnimationEffect>() }), user));
             Assert.Empty(grid.LitCells);
             Assert.False(go.activeSelf);
+        }
+
+        static T Component<T>(GameObject go) where T : Component, new() => go.AddComponent<T>();
+
+        [Fact]
+        public void SpecialActionRangeView_ShowsTheRangeAndItsShape()
+        {
+            var game = new Game();
+            var user = game.Unit("Marco", 0, 0);
+            var go = new GameObject("Range");
+            var (text, min, max) = (Component<RentetorText>(go), Component<IntTarget>(go), Component<IntTarget>(go));
+            var (cross, circle, over) = (Component<BoolTarget>(go), Component<BoolTarget>(go), Component<BoolTarget>(go));
+            var view = go.AddComponent<SpecialActionRangeView>().Set("_formattor", Deserializer.Load<RangeFormattor>()).Set("_text", text)
+                .Set("_minRange", min).Set("_maxRange", max).Set("_rangeTypeCrossShape", cross).Set("_rangeTypeCircleShape", circle).Set("_rangeTypeOver", over);
+            var action = Action(new[] { Distance(1, 3) }, new SpecialActionEffect[0]).Set("_range", new Vector2Int(1, 3)).Set("_crossShape", true).Set("_checkAltitude", false);
+
+            view.Setup(new SpecialActionUiContext(action, user));
+
+            Assert.Equal("1-3", text.Text);
+            Assert.Equal((1, 3), (min.Value, max.Value));
+            Assert.Equal((true, false, true), (cross.Value, circle.Value, over.Value));
+        }
+
+        [Fact]
+        public void AbilitySpecialActionUpgradeView_StylesEachDeltaAsAnUpgradeADowngradeOrNoChange()
+        {
+            var ability = Deserializer.Load<Ability>();
+            var requirement = Deserializer.Load<Ability>();
+            SpecialActionProxy Sa(int cost, int max) => Action(new[] { Distance(1, max) }, new SpecialActionEffect[0]).Set("_adrenalineCost", cost).Set("_range", new Vector2Int(1, max));
+            var table = Deserializer.Load<AbilitySpecialActionsTable>(("_entries", new List<AbilitySpecialActionsTable.Entry>
+            {
+                new AbilitySpecialActionsTable.Entry { key = ability, value = Sa(2, 4) },
+                new AbilitySpecialActionsTable.Entry { key = requirement, value = Sa(3, 3) },
+            }));
+            var sheet = Deserializer.Load<TMP_StyleSheet>(("_styles", new List<TMP_Style> { new TMP_Style("up"), new TMP_Style("down"), new TMP_Style("same") }));
+            var go = new GameObject("Upgrade");
+            var targetType = typeof(AbilitySpecialActionUpgradeView).GetNestedType("UpgradeTarget", System.Reflection.BindingFlags.NonPublic);
+            (object target, TMP_Text text, LocalizeStringVariable variable, BoolTarget upgrade, BoolTarget downgrade, IntTarget delta) Target(bool lessIsMore)
+            {
+                var text = Component<TMP_Text>(go);
+                text.styleSheet = sheet;
+                var variable = Deserializer.Load<LocalizeStringVariable>();
+                var (upgrade, downgrade, delta) = (Component<BoolTarget>(go), Component<BoolTarget>(go), Component<IntTarget>(go));
+                var target = Activator.CreateInstance(targetType, true).Set("_lessIsMore", lessIsMore).Set("_tmp", text).Set("_variable", variable)
+                    .Set("_isUpgrade", upgrade).Set("_isDowngrade", downgrade).Set("_delta", delta);
+                return (target, text, variable, upgrade, downgrade, delta);
+            }
+            var (cost, minRange, maxRange) = (Target(true), Target(false), Target(false));
+            var view = go.AddComponent<AbilitySpecialActionUpgradeView>().Set("_specialActionTables", table)
+                .Set("_style", Deserializer.Load<CharacteristicUpgradeStyleDescriptor>(("_upgradeStyle", "up"), ("_downgradeStyle", "down"), ("_unmodifiedStyle", "same")))
+                .Set("_adrCost", cost.target).Set("_minRange", minRange.target).Set("_maxRange", maxRange.target);
+
+            view.Setup(new AbilityContext(ability, requirement));
+
+            // One adrenaline less is better; one more tile of reach too; the same minimum is no change.
+            Assert.Equal((-1, true, false, "up", "up"), (cost.delta.Value, cost.upgrade.Value, cost.downgrade.Value, cost.text.textStyle?.name, cost.variable.Style));
+            Assert.Equal((1, true, "up"), (maxRange.delta.Value, maxRange.upgrade.Value, maxRange.text.textStyle?.name));
+            Assert.Equal((0, false, false, "same"), (minRange.delta.Value, minRange.upgrade.Value, minRange.downgrade.Value, minRange.text.textStyle?.name));
+
+            view.Setup(new AbilityContext(ability, null));
+            Assert.Equal((0, "same"), (cost.delta.Value, cost.text.textStyle?.name));
         }
 
         static SpriteRenderer Flame() => UnityEngine.Object.FindObjectsOfType<SpriteRenderer>().LastOrDefault(r => r.gameObject?.name == "Chiro_Flame");
