@@ -100,8 +100,7 @@ namespace Rentetor.MetalSlug.Tests
             var nearOrigin = game.Unit("Rebel", 0, 1, enemy: true);
             var nearLanding = game.Unit("Grunt", 3, 1, enemy: true);
             var jump = Deserializer.Load<ExplosiveJumpEffect>(("_attackFactory", kit.Factory), ("_attackManager", kit.Manager),
-                ("_attackPostProcess", kit.PostProcess), ("_pathPostProcess", Deserializer.Load<PathPostProcess>()),
-                ("_explosion", new Fx.FxHandle()), ("_fxConfig", new FxAnimationEffect.Config()));
+                ("_attackPostProcess", kit.PostProcess), ("_pathPostProcess", Deserializer.Load<PathPostProcess>()));
 
             var context = game.Use(Action(jump, Distance(1, 3)), user, game[3, 0]);
 
@@ -111,6 +110,71 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Equal(7, nearOrigin.HP);
             Assert.Equal(7, nearLanding.HP);
             Assert.Equal(10, user.HP);
+        }
+
+        /// <summary>A unit picked next to the user, then a tile two steps from it.</summary>
+        static SpecialAction Throw(SpecialActionEffect effect)
+            => Action(effect, Distance(1, 1), SpecialActionTests.Distance(2, 2, ("_usePreviousTargetAsOrigin", true)));
+
+        [Fact]
+        public void MoveTargetEffect_SendsThePickedUnitToTheTile()
+        {
+            var game = new Game();
+            var user = game.Unit("Ralf", 0, 0);
+            var rebel = game.Unit("Rebel", 1, 0, enemy: true);
+            var move = Deserializer.Load<MoveTargetEffect>(("_pathPostProcess", Deserializer.Load<PathPostProcess>()));
+
+            var context = game.Use(Throw(move), user, game[1, 0], game[3, 0]);
+
+            Assert.Same(rebel, On(game, 3, 0));
+            Assert.Equal(game[3, 0].ElevatedPosition, rebel.transform.position);
+            Assert.Equal(game[3, 0], context.moved[rebel]);
+            Assert.Contains("hit", rebel.View.PlayedAnimations);
+            Assert.Same(user, On(game, 0, 0));
+
+            // With no unit on the first tile there is nothing to send.
+            game.Use(Throw(move), user, game[0, 1], game[0, 3]);
+            Assert.Null(On(game, 0, 3));
+        }
+
+        [Fact]
+        public void ClarkLiftMoveTargetEffect_LiftsTheFirstUnitOnTheLineTowardsThePickedTile()
+        {
+            var game = new Game();
+            var user = game.Unit("Clark", 0, 0);
+            var rebel = game.Unit("Rebel", 2, 0, enemy: true);
+            var lift = Deserializer.Load<ClarkLiftMoveTargetEffect>(("_pathPostProcess", Deserializer.Load<PathPostProcess>()));
+            var action = Action(lift, Distance(1, 3), SpecialActionTests.Distance(2, 2, ("_usePreviousTargetAsOrigin", true)))
+                .Set("_range", new Vector2Int(1, 3));
+
+            game.Use(action, user, game[3, 0], game[3, 2]);
+
+            Assert.Same(rebel, On(game, 3, 2));
+            Assert.Same(user, On(game, 0, 0));
+        }
+
+        [Theory]
+        [InlineData(typeof(SpecialActions.Move.ArgentineBackbreakerMove))]
+        [InlineData(typeof(SpecialActions.Move.CatapultMove))]
+        [InlineData(typeof(SpecialActions.Move.FlyingBladeMove))]
+        [InlineData(typeof(SpecialActions.Move.FlyingKamikazeMove))]
+        [InlineData(typeof(SpecialActions.Move.GiantKnuckleMove))]
+        public void MoveTargetStrategies_PlayTheThrowAndLandTheUnitOnTheTile(System.Type strategyType)
+        {
+            var game = new Game();
+            var user = game.Unit("Ralf", 0, 0);
+            var rebel = game.Unit("Rebel", 1, 0, enemy: true);
+            var load = typeof(Deserializer).GetMethod(nameof(Deserializer.Load)).MakeGenericMethod(strategyType);
+            var strategy = (SpecialActions.Move.MoveTargetStrategy)load.Invoke(null, new object[] { new (string, object)[0] });
+            strategy.Set("_anim", "throw").Set("_audioPlayer", Deserializer.Load<Rentetor.Tools.Audio.AudioPlayer>());
+            var move = Deserializer.Load<MoveTargetEffect>(("_moveStrategy", strategy), ("_pathPostProcess", Deserializer.Load<PathPostProcess>()));
+
+            game.Use(Throw(move), user, game[1, 0], game[3, 0]);
+
+            Assert.Same(rebel, On(game, 3, 0));
+            Assert.Equal(game[3, 0].ElevatedPosition, rebel.transform.position);
+            Assert.True(rebel.View.Visible);
+            Assert.Contains("throw", user.View.PlayedAnimations);
         }
 
         [Fact]

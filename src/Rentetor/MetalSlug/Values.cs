@@ -36,6 +36,10 @@ namespace Rentetor.MetalSlug
         public class IntValueRef : ValueRef<int, IntValue> { }
 
         [Serializable]
-        public class CurveValueRef : ValueRef<AnimationCurve, CurveValue> { }
+        public class CurveValueRef : ValueRef<AnimationCurve, CurveValue>
+        {
+            /// <summary>The curve, where the toolkit's tweens take one.</summary>
+            public static implicit operator AnimationCurve(CurveValueRef curve) => curve?.GetValue;
+        }
     }
 }
