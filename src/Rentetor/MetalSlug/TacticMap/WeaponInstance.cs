@@ -20,6 +20,8 @@ namespace Rentetor.MetalSlug.TacticMap
         private readonly ModifiersContainer _modifiers = new ModifiersContainer();
 
         public string Slot => _slot;
+        /// <summary>The area its attacks hit, from its sheet.</summary>
+        public AoEPatron Aoe => _sheet.IsNotNull() ? _sheet.Aoe : null;
         public WeaponSheet Sheet => _sheet;
         public WeaponSystem System => _system;
         /// <summary>Set, the weapon may fire whatever its ammo and cooldown.</summary>
