@@ -1,9 +1,16 @@
+using System.Collections;
 using System.Collections.Generic;
+using Rentetor.Helpers.Coroutines;
+using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Characteristics;
+using Rentetor.MetalSlug.Characters;
+using Rentetor.MetalSlug.Fx.Weapons;
 using Rentetor.MetalSlug.SpecialActions;
 using Rentetor.MetalSlug.TacticMap;
+using Rentetor.MetalSlug.TacticMap.Adrenaline;
 using Rentetor.MetalSlug.TacticMap.Attack;
 using Rentetor.MetalSlug.Weapons;
+using Rentetor.Tools.Audio;
 using UnityEngine;
 using Xunit;
 using static Rentetor.MetalSlug.Tests.SpecialActionTests;
@@ -12,21 +19,25 @@ namespace Rentetor.MetalSlug.Tests
 {
     public class AttackTests
     {
-        /// <summary>The attack assets as the engine loads them: damage read from a characteristic (3 by default), an optional area.</summary>
+        static readonly Vector2Int[] Line = { Vector2Int.zero, Vector2Int.left, Vector2Int.right };
+        static readonly Vector2Int[] Cross = { Vector2Int.zero, Vector2Int.left, Vector2Int.right, Vector2Int.up, Vector2Int.down };
+
+        /// <summary>The attack assets as the engine loads them: damage 3 read from a characteristic, an optional area.</summary>
         internal class Kit
         {
             public readonly Characteristic Damage = Deserializer.Load<Characteristic>(("_defaultValue", 3));
             public readonly AttackManager Manager = Deserializer.Load<AttackManager>();
             public readonly AttackPostProcess PostProcess = Deserializer.Load<AttackPostProcess>();
+            public readonly NodeListValue Override = Deserializer.Load<NodeListValue>();
             public readonly AttackFactory Factory;
 
             public Kit(params Vector2Int[] area)
             {
-                var patron = Deserializer.Load<AoEPatron>(("_nodes", new List<Vector2Int>(area)));
-                Factory = Deserializer.Load<AttackFactory>(("_damage", Damage), ("_aoe", patron), ("_aoeComputer", Deserializer.Load<AoeComputer>()));
+                var patron = area.Length > 0 ? Deserializer.Load<AoEPatron>(("_nodes", new List<Vector2Int>(area))) : null;
+                Factory = Deserializer.Load<AttackFactory>(("_damage", Damage), ("_aoe", patron), ("_aoeComputer", Deserializer.Load<AoeComputer>()), ("_overrideAoeNodes", Override));
             }
 
-            public T Effect<T>(params (string, object)[] fields) where T : AttackEffect
+            public T Effect<T>(params (string, object)[] fields) where T : SpecialActionEffect
             {
                 var effect = Deserializer.Load<T>(("_attackFactory", Factory), ("_attackManager", Manager), ("_attackPostProcess", PostProcess));
                 foreach (var (field, value) in fields) effect.Set(field, value);
@@ -34,23 +45,232 @@ namespace Rentetor.MetalSlug.Tests
             }
         }
 
+        class Record : SpecialActionEffect
+        {
+            public int runs;
+            public override EffectDescription GetDescription() => null;
+            public override IEnumerator Run(SAContext context) { runs++; return CoroutineHelper.NoWait; }
+            public override IEnumerator Clean(SAContext context) => CoroutineHelper.NoWait;
+        }
+
+        class Dash : Record, IPathEffect
+        {
+            public void FillMoved(SAContext context, List<CharacterInstance> targets) => targets.Add(context.user);
+        }
+
+        static SpecialAction Act(SpecialActionTargetting step, params SpecialActionEffect[] effects) => Action(new[] { step }, effects);
+
+        /// <summary>Listens to the hits while the action runs.</summary>
+        static List<T> Hits<T>(System.Func<HitContext, T> read, System.Action run)
+        {
+            var hits = new List<T>();
+            System.Action<HitContext> listener = hit => hits.Add(read(hit));
+            AttackManager.ListenOnHit(listener, true);
+            try { run(); }
+            finally { AttackManager.ListenOnHit(listener, false); }
+            return hits;
+        }
+
         [Fact]
-        public void OrientedAttackEffect_DamagesAndKillsInItsArea()
+        public void OrientedAttackEffect_DamagesAndKillsInItsArea_AsPreviewed()
         {
             var game = new Game();
-            var kit = new Kit(Vector2Int.zero, Vector2Int.left, Vector2Int.right);
+            var kit = new Kit(Line);
             var user = game.Unit("Marco", 2, 0);
             var hurt = game.Unit("Rebel", 2, 2, enemy: true, health: 5);
             var killed = game.Unit("Grunt", 1, 2, enemy: true, health: 3);
             var ally = game.Unit("Eri", 3, 2);
-            var action = Action(new[] { Distance(1, 2) }, new SpecialActionEffect[] { kit.Effect<OrientedAttackEffect>() });
 
-            game.Use(action, user, game[2, 2]);
+            var context = game.Use(Act(Distance(1, 2), kit.Effect<OrientedAttackEffect>()), user, game[2, 2]);
 
+            Assert.Equal(3, context.previewedDamages[hurt]);
+            Assert.True(context.IsPreviewedKilled(killed));
+            Assert.False(context.previewedDamages.ContainsKey(ally));
             Assert.Equal(2, hurt.HP);
             Assert.False(killed.Alive);
             Assert.False(game.Map.HasPotentialTarget(game[1, 2]));
             Assert.Equal(10, ally.HP);
+        }
+
+        [Fact]
+        public void AttackEffect_DealsNoDamageWithoutTarget_AndDummyAttacksOnlyShow()
+        {
+            var game = new Game();
+            var kit = new Kit();
+            var user = game.Unit("Marco", 0, 0);
+            var enemy = game.Unit("Rebel", 1, 0, enemy: true);
+            var dummy = kit.Factory.CreateAttack(game.Map, user, user.CurrentNode, enemy.CurrentNode);
+
+            PlayerLoop.Run(kit.Manager.SafeAttack(dummy));
+
+            Assert.Equal(10, enemy.HP);
+            Assert.Equal(0, dummy.CountTargetsKilledRecursive());
+            game.Use(Act(Distance(1, 1), kit.Effect<AttackEffect>()), user, game[0, 1]);
+            Assert.Equal(10, enemy.HP);
+        }
+
+        [Fact]
+        public void FinalCrashAttackEffect_RunsItsBonusFromEnoughUnitsHit()
+        {
+            var game = new Game();
+            var kit = new Kit(Line);
+            var user = game.Unit("Marco", 2, 0);
+            game.Unit("A", 1, 2, enemy: true);
+            game.Unit("B", 2, 2, enemy: true);
+            var bonus = ScriptableObject.CreateInstance<Record>();
+            var crash = kit.Effect<FinalCrashAttackEffect>(("_bonusEffects", new List<SpecialActionEffect> { bonus }), ("_minimumUnitsHitForBonus", 3));
+
+            game.Use(Act(Distance(1, 2), crash), user, game[2, 2]);
+            Assert.Equal(0, bonus.runs);
+
+            game.Unit("C", 3, 2, enemy: true);
+            game.Use(Act(Distance(1, 2), crash), user, game[2, 2]);
+            Assert.Equal(1, bonus.runs);
+        }
+
+        [Fact]
+        public void KillerPoseAttackEffect_GivesTheBurstDuringTheAttackWhenItKillsEnough()
+        {
+            var game = new Game();
+            var kit = new Kit(Line);
+            var user = game.Unit("Marco", 2, 0);
+            game.Unit("A", 1, 2, enemy: true, health: 3);
+            game.Unit("B", 2, 2, enemy: true, health: 9);
+            var burst = ScriptableObject.CreateInstance<Ability>();
+            var audio = ScriptableObject.CreateInstance<AudioPlayer>();
+            var sfx = ScriptableObject.CreateInstance<AudioEvent>();
+            var pose = kit.Effect<KillerPoseAttackEffect>(("_overrideBurst", burst), ("_minimumUnitsKilledForBonus", 1), ("_audioPlayer", audio), ("_bonusSfx", sfx));
+
+            var withBurst = Hits(hit => user.HasAbility(burst), () => game.Use(Act(Distance(1, 2), pose), user, game[2, 2]));
+
+            Assert.Equal(new[] { true }, withBurst);
+            Assert.Equal(new[] { sfx }, audio.Played);
+            Assert.False(user.HasAbility(burst));
+            pose.Set("_minimumUnitsKilledForBonus", 2);
+            game.Use(Act(Distance(1, 2), pose), user, game[2, 2]);
+            Assert.Single(audio.Played);
+        }
+
+        [Fact]
+        public void PunchingTimeAttackEffect_GivesDodgeForEachUnitHit()
+        {
+            var game = new Game();
+            var kit = new Kit(Line);
+            var user = game.Unit("Marco", 2, 0);
+            game.Unit("A", 1, 2, enemy: true);
+            game.Unit("B", 2, 2, enemy: true);
+            var adrenaline = Deserializer.Load<ApplyAdrenaline>(("_maxSurge", 10));
+
+            game.Use(Act(Distance(1, 2), kit.Effect<PunchingTimeAttackEffect>(("_applyAdrenaline", adrenaline), ("_dodgeGain", 2))), user, game[2, 2]);
+
+            Assert.Equal(4, user.Surge);
+        }
+
+        [Fact]
+        public void SelfDestructAttackEffect_KillsTheUserUnlessItKillsEnough()
+        {
+            var game = new Game();
+            var kit = new Kit(Cross);
+            var user = game.Unit("Bot", 2, 2);
+            game.Unit("A", 2, 3, enemy: true, health: 3);
+            var adrenaline = Deserializer.Load<ApplyAdrenaline>(("_maxSurge", 10));
+            var blast = kit.Effect<SelfDestructAttackEffect>(("_applyAdrenaline", adrenaline), ("_minimumUnitsKilledForBonus", 2));
+            var self = Distance(0, 0);
+
+            var context = game.Use(Act(self, blast), user, game[2, 2]);
+            Assert.True(context.IsPreviewedKilled(user));
+            Assert.False(user.Alive);
+            Assert.DoesNotContain(user, game.Map.Entities);
+
+            var survivor = game.Unit("Bot2", 0, 2);
+            game.Unit("B", 0, 3, enemy: true, health: 3);
+            game.Unit("C", 1, 2, enemy: true, health: 3);
+            game.Use(Act(self, blast), survivor, game[0, 2]);
+            Assert.True(survivor.Alive);
+            Assert.Equal(3, survivor.Surge);
+        }
+
+        [Fact]
+        public void OverrideEffects_GiveTheAttackTheirAnimationAndFxUntilClean()
+        {
+            var game = new Game();
+            var kit = new Kit();
+            var user = game.Unit("Marco", 0, 0);
+            game.Unit("Rebel", 1, 0, enemy: true);
+            var animOverride = ScriptableObject.CreateInstance<AttackAnimationOverrideContext>();
+            var fxOverride = ScriptableObject.CreateInstance<WeaponFxSheetReference>();
+            var fx = ScriptableObject.CreateInstance<WeaponFxSheet>();
+            kit.Manager.Set("_animationOverride", animOverride).Set("_fxOverride", fxOverride);
+            var action = Act(Distance(1, 1),
+                Deserializer.Load<OverrideAttackAnimEffect>(("_overridenAnim", "uppercut"), ("_overrideAnimReference", animOverride)),
+                Deserializer.Load<OverrideProjectileEffect>(("_overridenFx", fx), ("_overrideFxReference", fxOverride)),
+                kit.Effect<AttackEffect>());
+
+            var fired = Hits(hit => hit.Attack.Fx, () => game.Use(action, user, game[1, 0]));
+
+            Assert.Equal(new[] { fx }, fired);
+            Assert.Contains("uppercut", user.View.PlayedAnimations);
+            Assert.False(animOverride.TryGet(user, out _));
+            Assert.Null(fxOverride.Object);
+        }
+
+        [Fact]
+        public void PlayAnimationOnHitTargetEffect_PlaysOnEachHitOfTheAction()
+        {
+            var game = new Game();
+            var kit = new Kit();
+            var user = game.Unit("Marco", 0, 0);
+            game.Unit("Rebel", 1, 0, enemy: true);
+            var onHit = Deserializer.Load<PlayAnimationOnHitTargetEffect>(("_animation", "cheer"));
+
+            game.Use(Act(Distance(1, 1), onHit, kit.Effect<AttackEffect>()), user, game[1, 0]);
+            game.Use(Act(Distance(1, 1), kit.Effect<AttackEffect>()), user, game[1, 0]);
+
+            Assert.Single(user.View.PlayedAnimations.FindAll(a => a == "cheer"));
+        }
+
+        [Fact]
+        public void CoilBlastAttackEffect_BlastsAroundEveryLivingBot()
+        {
+            var game = new Game();
+            var kit = new Kit(Cross);
+            var bot = Deserializer.Load<CharacterSheet>(("_displayName", "Bot"), ("_maxHealth", 5));
+            var user = game.Unit("Marco", 0, 0);
+            game.Unit("Bot1", 2, 2, sheet: bot);
+            game.Unit("Bot2", 4, 0, sheet: bot);
+            var nearFirst = game.Unit("A", 2, 3, enemy: true);
+            var nearSecond = game.Unit("B", 4, 1, enemy: true);
+            var far = game.Unit("C", 0, 4, enemy: true);
+            var coil = kit.Effect<CoilBlastAttackEffect>(("_playerParty", (object)game.Players), ("_botSheets", new List<CharacterSheet> { bot }), ("_fx", new FxSortHandle { handle = new Fx.FxHandle(), config = new FxAnimationEffect.Config() }));
+
+            game.Use(Act(Distance(1, 1), coil), user, game[1, 0]);
+
+            Assert.Equal(new[] { 7, 7, 10 }, new[] { nearFirst.HP, nearSecond.HP, far.HP });
+        }
+
+        [Fact]
+        public void GrenadeJugglesEffect_ThrowsToTheFirstTargetThenFromItToTheSecond()
+        {
+            var game = new Game();
+            var kit = new Kit();
+            var user = game.Unit("Marco", 0, 0);
+            var first = game.Unit("A", 2, 0, enemy: true);
+            var second = game.Unit("B", 2, 2, enemy: true);
+            object Throw()
+            {
+                var type = typeof(GrenadeJugglesEffect).GetNestedType("SAttack", System.Reflection.BindingFlags.NonPublic);
+                var box = System.Activator.CreateInstance(type);
+                type.GetField("fx").SetValue(box, Deserializer.Load<FxAnimationEffect>(("_config", new FxAnimationEffect.Config()), ("_useFxHandle", true), ("_fxHandle", new Fx.FxHandle())));
+                type.GetField("anim").SetValue(box, Deserializer.Load<PlayAnimationOnHitTargetEffect>());
+                return box;
+            }
+            var juggle = kit.Effect<GrenadeJugglesEffect>(("_attack1", Throw()), ("_attack2", Throw()), ("_framesBeforeAttack2", 2));
+            var step = Distance(1, 2);
+
+            var directions = Hits(hit => hit.Attack.Origin, () => game.Use(Action(new[] { step, Distance(1, 2, ("_usePreviousTargetAsOrigin", true)) }, new SpecialActionEffect[] { juggle }), user, game[2, 0], game[2, 2]));
+
+            Assert.Equal(new[] { game[0, 0], game[2, 0] }, directions);
+            Assert.Equal(new[] { 7, 7 }, new[] { first.HP, second.HP });
         }
     }
 }
