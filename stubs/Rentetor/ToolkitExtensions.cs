@@ -12,6 +12,9 @@ namespace Rentetor.Tools
             if (item.IsNotNull() && !list.Contains(item)) list.Add(item);
         }
 
+        /// <summary>An item picked at random, or the default when the list is empty.</summary>
+        public static T Random<T>(this List<T> list) => list == null || list.Count == 0 ? default : list[UnityEngine.Random.Range(0, list.Count)];
+
         /// <summary>The last item, or the default when the list is empty.</summary>
         public static T Last<T>(this List<T> list) => list.Count > 0 ? list[list.Count - 1] : default;
 

@@ -25,7 +25,7 @@ namespace Rentetor.MetalSlug.Attacks
         public void Add(CharacterInstance character, int damage = AttackerDamage) => Add(new Target(character, character.CurrentNode), damage);
 
         /// <summary>A boss is hit through its module on the node.</summary>
-        public void Add(IEntity module, Node node, int damage = AttackerDamage) => Add(new Target(module, node), damage);
+        public void Add(BossModuleInstance module, Node node, int damage = AttackerDamage) => Add(new Target(module.Boss, node), damage);
 
         /// <summary>A target added again takes both fixed damages; the attacker's damage is not counted twice.</summary>
         public void Add(Target target, int damage)

@@ -8,11 +8,26 @@ namespace Rentetor.MetalSlug.TacticMap
     /// <summary>
     /// Gives a status to a unit from another: for the duration asked (or the status's own), plus
     /// the giver's bonus turns from the table, with the feedback over the unit. In preview mode the
-    /// status is given silently.
+    /// status is given silently. As an asset, it gives its status to an action's user (Run) and
+    /// takes it back (Clean).
     /// </summary>
-    public static class ApplyStatus
+    [CreateAssetMenu(fileName = "ApplyStatus", menuName = "MetalSlug/TacticMap/ApplyStatus")]
+    public class ApplyStatus : RentetorScriptableObject
     {
         private static int s_previewMode;
+
+        [SerializeField] private Status _status;
+        [SerializeField] private int _duration;
+        [SerializeField] private ApplyStatusDurationBonusTable _bonusTable;
+        [SerializeField] private string _feedback;
+
+        public IEnumerator Run(SAContext context) => Apply(context.user, _bonusTable, context.user, _status, _duration, _feedback, context.ability);
+
+        public IEnumerator Clean(SAContext context)
+        {
+            context.user.RemoveStatus(_status);
+            yield break;
+        }
 
         public static bool IsPreviewMode => s_previewMode > 0;
 

@@ -40,6 +40,8 @@ namespace Rentetor.MetalSlug.TacticMap
         public bool IsSpecialAction { get; set; }
         public bool IsPathAndAttackSpecialAction { get; set; }
         public bool Executed { get; private set; }
+        /// <summary>Set on a follow-up attack: the ally whose action triggered it.</summary>
+        public SPerpetualAction PerpetualAction { get; set; }
         /// <summary>The FX it was fired with.</summary>
         public WeaponFxSheet Fx { get; set; }
         /// <summary>Tiles over void the range reached.</summary>
@@ -191,6 +193,7 @@ namespace Rentetor.MetalSlug.TacticMap
             Direction = EDirection.None;
             AoePatron = null;
             Fx = null;
+            PerpetualAction = default;
             DamageCharacteristic = null;
             Cost = 0;
             IsDummy = true;

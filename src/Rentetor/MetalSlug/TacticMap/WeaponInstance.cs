@@ -35,7 +35,10 @@ namespace Rentetor.MetalSlug.TacticMap
         public int Cooldown => _cooldown;
 
         /// <summary>Not in cooldown, and enough ammo left for one attack.</summary>
-        public bool IsUseable => ForceCanFire || _cooldown <= 0 && (_ammoPerAttack <= 0 || CurrentAmmo >= _ammoPerAttack);
+        /// <summary>Set while the weapon is put away (DeactivateWeaponScope): it may not be used.</summary>
+        public bool Deactivated { get; set; }
+
+        public bool IsUseable => !Deactivated && (ForceCanFire || _cooldown <= 0 && (_ammoPerAttack <= 0 || CurrentAmmo >= _ammoPerAttack));
 
         /// <summary>Spends one attack's ammo, never below zero.</summary>
         public void ConsumeAmmo() => _currentAmmo = Mathf.Max(0, CurrentAmmo - Mathf.Max(0, _ammoPerAttack));
