@@ -27,7 +27,7 @@ namespace Rentetor.MetalSlug.Tests
         internal class Kit
         {
             public readonly Characteristic Damage = Deserializer.Load<Characteristic>(("_defaultValue", 3));
-            public readonly AttackManager Manager = Deserializer.Load<AttackManager>();
+            public readonly AttackManager Manager;
             public readonly AttackPostProcess PostProcess = Deserializer.Load<AttackPostProcess>();
             public readonly NodeListValue Override = Deserializer.Load<NodeListValue>();
             public readonly AttackFactory Factory;
@@ -35,6 +35,7 @@ namespace Rentetor.MetalSlug.Tests
             public Kit(params Vector2Int[] area)
             {
                 var patron = area.Length > 0 ? Deserializer.Load<AoEPatron>(("_nodes", new List<Vector2Int>(area))) : null;
+                Manager = Deserializer.Load<AttackManager>(("_damage", Damage));
                 Factory = Deserializer.Load<AttackFactory>(("_damage", Damage), ("_aoe", patron), ("_aoeComputer", Deserializer.Load<AoeComputer>()), ("_overrideAoeNodes", Override));
             }
 
@@ -60,6 +61,15 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         static SpecialAction Act(SpecialActionTargetting step, params SpecialActionEffect[] effects) => Action(new[] { step }, effects);
+
+        /// <summary>A private serialized struct of the effect, as the engine fills it.</summary>
+        static object Box<T>(string type, params (string, object)[] fields)
+        {
+            var nested = typeof(T).GetNestedType(type, System.Reflection.BindingFlags.NonPublic);
+            var box = System.Activator.CreateInstance(nested);
+            foreach (var (field, value) in fields) nested.GetField(field).SetValue(box, value);
+            return box;
+        }
 
         /// <summary>Listens to the hits while the action runs.</summary>
         static List<T> Hits<T>(System.Func<HitContext, T> read, System.Action run)
@@ -257,14 +267,8 @@ namespace Rentetor.MetalSlug.Tests
             var user = game.Unit("Marco", 0, 0);
             var first = game.Unit("A", 2, 0, enemy: true);
             var second = game.Unit("B", 2, 2, enemy: true);
-            object Throw()
-            {
-                var type = typeof(GrenadeJugglesEffect).GetNestedType("SAttack", System.Reflection.BindingFlags.NonPublic);
-                var box = System.Activator.CreateInstance(type);
-                type.GetField("fx").SetValue(box, Deserializer.Load<FxAnimationEffect>(("_config", new FxAnimationEffect.Config()), ("_useFxHandle", true), ("_fxHandle", new Fx.FxHandle())));
-                type.GetField("anim").SetValue(box, Deserializer.Load<PlayAnimationOnHitTargetEffect>());
-                return box;
-            }
+            object Throw() => Box<GrenadeJugglesEffect>("SAttack", ("fx", Deserializer.Load<FxAnimationEffect>(("_config", new FxAnimationEffect.Config()), ("_useFxHandle", true), ("_fxHandle", new Fx.FxHandle()))),
+                ("anim", Deserializer.Load<PlayAnimationOnHitTargetEffect>()));
             var juggle = kit.Effect<GrenadeJugglesEffect>(("_attack1", Throw()), ("_attack2", Throw()), ("_framesBeforeAttack2", 2));
             var step = Distance(1, 2);
 
@@ -352,6 +356,110 @@ namespace Rentetor.MetalSlug.Tests
 
             Assert.Equal(new[] { false }, plain);
             Assert.Equal(new[] { true }, moving);
+        }
+
+        [Fact]
+        public void OverkillEffect_LeavesAnAfterImageAndItsStatusesOnAKill()
+        {
+            var game = new Game();
+            var kit = new Kit();
+            var user = game.Unit("Leona", 0, 0);
+            game.Unit("A", 2, 0, enemy: true, health: 3);
+            var tough = game.Unit("B", 0, 2, enemy: true);
+            var image = Deserializer.Load<CharacterSheet>(("_displayName", "Image"));
+            var moon = ScriptableObject.CreateInstance<Status>();
+            var light = ScriptableObject.CreateInstance<Status>();
+            var overkill = kit.Effect<OverkillEffect>(("_afterImagePathPostProcessor", Deserializer.Load<AfterImagePathPostProcessor>(("_afterImageSheet", image))),
+                ("_applyMoondrop", Deserializer.Load<ApplyStatus>(("_status", moon))), ("_applySolidLight", Deserializer.Load<ApplyStatus>(("_status", light))));
+
+            game.Use(Act(Distance(2, 2), overkill), user, game[0, 2]);
+            Assert.Equal(7, tough.HP);
+            Assert.False(user.HasStatus(light));
+            game.Use(Act(Distance(2, 2), overkill), user, game[2, 0]);
+
+            Assert.True(game.Map.TryFindCharacterOnNode(game[2, 0], out var afterImage) && afterImage.Sheet == image);
+            Assert.Equal(game[0, 0], user.CurrentNode);
+            Assert.True(user.HasStatus(light));
+            Assert.False(user.HasStatus(moon));
+        }
+
+        [Fact]
+        public void FlareAttackEffect_StrikesAlongTheAfterImagesLinesThenItDiesUnlessEnoughDie()
+        {
+            var game = new Game();
+            var kit = new Kit();
+            var user = game.Unit("Leona", 0, 0);
+            var image = game.Unit("Image", 2, 2);
+            var a = game.Unit("A", 2, 4, enemy: true, health: 3);
+            var b = game.Unit("B", 4, 2, enemy: true, health: 3);
+            var lines = Deserializer.Load<RangeComputer>(("_maxRange", Deserializer.Load<Characteristic>(("_defaultValue", 2))));
+            var flare = kit.Effect<FlareAttackEffect>(("_range", lines), ("_overrideAoeNodes", kit.Override));
+
+            var context = game.Use(Act(Distance(4, 4), flare), user, game[2, 2]);
+
+            Assert.True(context.IsPreviewedKilled(image));
+            Assert.False(a.Alive || b.Alive || image.Alive);
+            Assert.DoesNotContain(image, game.Map.Entities);
+            Assert.Empty(kit.Override.GetValue);
+        }
+
+        [Fact]
+        public void GermiStyleEffect_HitsTheEnemiesTargetedWithItsAbilityOnly()
+        {
+            var game = new Game();
+            var kit = new Kit();
+            var germi = ScriptableObject.CreateInstance<Ability>();
+            var user = game.Unit("Marco", 0, 0);
+            var enemy = game.Unit("A", 1, 0, enemy: true);
+            var action = Act(Distance(1, 1), kit.Effect<GermiStyleEffect>(("_germiStyle", germi)));
+
+            var without = Hits(hit => hit.Targets.Count, () => game.Use(action, user, game[1, 0]));
+            user.AddAbility(germi);
+            var with = Hits(hit => hit.Targets[0], () => game.Use(action, user, game[1, 0]));
+
+            Assert.Empty(without);
+            Assert.Equal(new[] { enemy }, with);
+            Assert.Equal(10, enemy.HP);
+        }
+
+        [Fact]
+        public void PerpetualActionEffect_AttacksWhatTheTargetedAllyCanShoot()
+        {
+            var game = new Game();
+            var kit = new Kit();
+            var perpetual = ScriptableObject.CreateInstance<Ability>();
+            var user = game.Unit("Clark", 0, 0);
+            game.Unit("Ralf", 2, 0);
+            var near = game.Unit("A", 2, 2, enemy: true);
+            var far = game.Unit("B", 2, 4, enemy: true);
+            var lines = Deserializer.Load<RangeComputer>(("_maxRange", Deserializer.Load<Characteristic>(("_defaultValue", 4))), ("_overObstacle", true));
+            var action = Act(Distance(2, 2), kit.Effect<PerpetualActionEffect>(("_perpetualAction", perpetual), ("_playerParty", game.Players), ("_range", lines)));
+
+            game.Use(action, user, game[2, 0]);
+            Assert.Equal(10, near.HP);
+            user.AddAbility(perpetual);
+            game.Use(action, user, game[2, 0]);
+
+            Assert.Equal(new[] { 7, 10 }, new[] { near.HP, far.HP });
+        }
+
+        [Fact]
+        public void LightSpeedAttackEffect_StrikesWithItsAfterImagesThenEveryoneReturns()
+        {
+            var game = new Game();
+            var kit = new Kit();
+            var sheet = Deserializer.Load<CharacterSheet>(("_displayName", "Image"));
+            var user = game.Unit("Leona", 0, 0);
+            var image = game.Unit("Image", 4, 4, sheet: sheet);
+            var enemy = game.Unit("A", 2, 0, enemy: true);
+            object Anims(string name) => Box<LightSpeedAttackEffect>("SAnims", ("start", name + "Start"), ("attacks", new List<string> { name + "Hit" }), ("stop", name + "Stop"));
+            var speed = kit.Effect<LightSpeedAttackEffect>(("_leonaAnims", Anims("leona")), ("_afterImageAnims", Anims("image")), ("_playerParty", game.Players), ("_afterImage", sheet));
+
+            game.Use(Act(Distance(2, 2), speed), user, game[2, 0]);
+
+            Assert.Equal(7, enemy.HP);
+            Assert.Contains("imageHit", image.View.PlayedAnimations);
+            Assert.Equal(new[] { game[0, 0].ElevatedPosition, game[4, 4].ElevatedPosition }, new[] { user.transform.position, image.transform.position });
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.Fx.Weapons;
 using Rentetor.Tools;
 using UnityEngine;
@@ -17,6 +18,8 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
     public class AttackManager : RentetorScriptableObject
     {
         [SerializeField] private string _attackAnim = "attack";
+        /// <summary>The characteristic the damage of an attack built without a factory is read from.</summary>
+        [SerializeField] private Characteristic _damage;
         [SerializeField] private AttackAnimationOverrideContext _animationOverride;
         [SerializeField] private WeaponFxSheet _defaultFx;
         [SerializeField] private WeaponFxSheetReference _fxOverride;
@@ -41,6 +44,7 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
             var attacker = attack.Attacker;
             // The projectile FX are a stand-in: the attack only keeps the sheet it is fired with.
             attack.Fx = _fxOverride.SafeGetObject() ?? _defaultFx;
+            if (attack.DamageCharacteristic == null) attack.DamageCharacteristic = _damage;
             if (attacker.IsNotNull())
             {
                 attacker.SetDirection(attack.Direction);
