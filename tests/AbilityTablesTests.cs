@@ -11,6 +11,7 @@ using Rentetor.MetalSlug.TacticMap.Characters;
 using Rentetor.Tools;
 using Rentetor.Tools.Localization;
 using Rentetor.Tools.Tables.Generic;
+using Rentetor.Tools.ValueTarget;
 using UnityEngine;
 using UnityEngine.Localization.SmartFormat;
 using UnityEngine.Localization.SmartFormat.Core.Extensions;
@@ -110,6 +111,46 @@ namespace Rentetor.MetalSlug.Tests
             var speed = Deserializer.Load<Characteristic>();
             speed.name = "Speed";
             Assert.Throws<SmartFormat.Core.Formatting.FormattingException>(() => formatter.Format("{0.stats.Speed}", ability));
+        }
+
+        [Fact]
+        public void IsAttackAndIsPathBoolTargets_FollowTheSelectedActionUntilDestroyed()
+        {
+            var game = new Game();
+            var user = game.Unit("Marco", 0, 0);
+            var selected = Deserializer.Load<SpecialActionContextReference>();
+            // The engine wakes the scripts once their loaded object is active.
+            var go = new GameObject("Hud");
+            go.SetActive(false);
+            var isAttack = go.AddComponent<BoolTarget>();
+            var isPath = go.AddComponent<BoolTarget>();
+            var attackScript = go.AddComponent<IsAttackSpecialActionBoolTarget>().Set("_context", selected).Set("_target", isAttack);
+            go.AddComponent<IsPathSpecialActionBoolTarget>().Set("_context", selected).Set("_target", isPath);
+            go.SetActive(true);
+            Assert.False(isAttack.Value);
+
+            // The player picks an action, then its target: each change of the context sets the values.
+            SAContext Pick(SpecialActionProxy action)
+            {
+                var context = new SAContext(game.Map, user, action);
+                selected.SetObject(context);
+                context.EnqueueTarget(game[1, 0]);
+                return context;
+            }
+            var empty = new SpecialActionTargetting[0];
+            Pick(SpecialActionTests.Action(empty, new SpecialActionEffect[] { Deserializer.Load<AttackEffect>() }));
+            Assert.Equal((true, false), (isAttack.Value, isPath.Value));
+            Pick(SpecialActionTests.Action(empty, new SpecialActionEffect[] { Deserializer.Load<TeleportUserEffect>() }));
+            Assert.Equal((false, true), (isAttack.Value, isPath.Value));
+            // An action marked as an attack is one whatever its effects.
+            Pick(SpecialActionTests.Action(empty, new SpecialActionEffect[0]).Set("_isAttack", true));
+            Assert.Equal((true, false), (isAttack.Value, isPath.Value));
+
+            // Once destroyed, a script no longer follows the context.
+            Object.Destroy(attackScript);
+            Pick(SpecialActionTests.Action(empty, new SpecialActionEffect[0]));
+            Assert.Equal((true, false), (isAttack.Value, isPath.Value));
+            Object.Destroy(go);
         }
     }
 }

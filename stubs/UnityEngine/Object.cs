@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): objects, assets and the scene's components, as far
-// as the game's files call them. Destroyed objects compare equal to null, as in the engine.
+// as the game's files call them. Destroyed objects compare equal to null, as in the engine; a script gets
+// Awake once its object is active and OnDestroy when destroyed, as the engine sends them.
 using System;
 using System.Collections.Generic;
 
@@ -32,6 +33,7 @@ namespace UnityEngine
         public static void Destroy(Object obj)
         {
             if (ReferenceEquals(obj, null)) return;
+            if (obj is MonoBehaviour script && !obj._destroyed) script.SendDestroy();
             obj._destroyed = true;
             lock (s_live) s_live.Remove(obj);
             if (obj is GameObject go)
@@ -88,8 +90,38 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
     }
 
+    /// <summary>A script: the engine sends it Awake once its object is active, and OnDestroy when destroyed after that.</summary>
     public class MonoBehaviour : Behaviour
     {
+        bool _awoken;
+
+        internal void Wake()
+        {
+            if (_awoken) return;
+            _awoken = true;
+            SendMessage("Awake");
+        }
+
+        internal void SendDestroy()
+        {
+            if (_awoken) SendMessage("OnDestroy");
+        }
+
+        /// <summary>Calls the script's own method of that name without parameters, if it has one.</summary>
+        void SendMessage(string message)
+        {
+            for (var type = GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                var method = type.GetMethod(message, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                if (method != null)
+                {
+                    method.Invoke(this, null);
+                    return;
+                }
+            }
+        }
+
+        internal void ResetLifecycle() => _awoken = false;
     }
 
     public class Transform : Component
@@ -118,13 +150,24 @@ namespace UnityEngine
         public bool activeInHierarchy => activeSelf;
         public GameObject gameObject => this;
 
-        public void SetActive(bool value) => activeSelf = value;
+        public void SetActive(bool value)
+        {
+            activeSelf = value;
+            if (value) WakeScripts();
+        }
+
+        void WakeScripts()
+        {
+            foreach (var component in Components.ToArray())
+                if (component is MonoBehaviour script && component != null) script.Wake();
+        }
 
         public T AddComponent<T>() where T : Component, new()
         {
             var component = new T { gameObject = this };
             component.name = name;
             Components.Add(component);
+            if (activeSelf && component is MonoBehaviour script) script.Wake();
             return component;
         }
 
@@ -144,8 +187,10 @@ namespace UnityEngine
                 copy.gameObject = this;
                 copies.Add(copy);
                 if (copy is Transform t) transform = t;
+                if (copy is MonoBehaviour script) script.ResetLifecycle();
             }
             Components = copies;
+            if (activeSelf) WakeScripts();
         }
     }
 
