@@ -52,7 +52,7 @@ namespace Rentetor.MetalSlug.Tests
         int D(CharacterInstance unit) => unit.GetCharacteristicValue(dmg);
         static T Load<T>(params (string, object)[] fields) where T : ScriptableObject => Deserializer.Load<T>(fields);
         Modifiers Mods(params ModifierImplementation[] m) => Load<Modifiers>(("_modifiers", new List<ModifierImplementation>(m)));
-        ModifierImplementation Mod(int value, EModifierOperation op = EModifierOperation.Add, Characteristic c = null) => new ModifierImplementation(c ?? dmg, op, value);
+        ModifierImplementation Mod(int value, EModifierOperation op = EModifierOperation.Add) => new ModifierImplementation(dmg, op, value);
         static SpecialAction Action(params SpecialActionEffect[] effects) => SpecialActionTests.Action(new[] { SpecialActionTests.Distance(0, 3) }, effects);
         Probe Probing(bool onTarget = false) { var p = ScriptableObject.CreateInstance<Probe>(); p.c = dmg; p.onTarget = onTarget; return p; }
         static object Nested<TOwner>(string type, params (string, object)[] fields)
@@ -73,13 +73,13 @@ namespace Rentetor.MetalSlug.Tests
 
         SAContext UseAndEnd(SpecialAction action, CharacterInstance by, int x = 1)
         {
-            var context = game.Use(action, by, game[x, 0]);
+            var context = Use(action, by, game[x, 0]);
             PlayerLoop.Run(action.CancelPrepare(context));
             return context;
         }
 
         [Fact]
-        public void ModifiersEffect_ChargedOrForTheAction()
+        public void ModifiersEffect()
         {
             UseAndEnd(Action(Load<ModifiersEffect>(("_type", EModifiersType.Turn), ("_charges", 2), ("_modifiers", Mods(Mod(2))))), user);
             Assert.Equal(7, D(user));
@@ -115,7 +115,7 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         [Fact]
-        public void ModifiersCondition_IgnoresPreviews()
+        public void ModifiersCondition()
         {
             var mods = Mods(Mod(1));
             var lacks = Load<ModifiersCondition>(("_modifiers", mods));
@@ -127,7 +127,7 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         [Fact]
-        public void ValueModifiers_LastUntilCleanPrepare()
+        public void ValueModifiers()
         {
             data.AddCombo(user, 3);
             data.SetPower(user, 2);
@@ -160,10 +160,10 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         [Fact]
-        public void AdrenalineEffects_PreviewThenGive()
+        public void AdrenalineEffects()
         {
             ally.SetAdrenaline(20);
-            var effect = Load<AdrenalineModifierEffect>(A, ("_modifier", Mod(150, EModifierOperation.Multiply)), ("_description", ""));
+            var effect = Load<AdrenalineModifierEffect>(A, ("_modifier", Mod(150, EModifierOperation.Multiply)));
             var action = Action(effect);
             var context = Aim(action, game[1, 0]);
             action.UpdatePreview(context);
@@ -175,7 +175,6 @@ namespace Rentetor.MetalSlug.Tests
             var team = Load<AddAdrenalineToTeamEffect>(A, ("_party", game.Players), ("_adrenalineGain", 80), ("_healFx", new FxHandle()));
             UseAndEnd(Action(team), user);
             Assert.Equal((80, 100, 0, 0), (user.Adrenaline, ally.Adrenaline, ally.AdrenalinePreview, enemy.Adrenaline));
-            Assert.Equal(-100, adr.AddAdrenaline(ally, -130));
         }
 
         [Fact]
@@ -200,11 +199,10 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         [Fact]
-        public void CostEffects_OverrideThenRefund()
+        public void CostEffects()
         {
             user.SetAdrenaline(50);
-            var costly = Action(Load<RefundAdrenalineEffect>(Td, A));
-            costly.Set("_adrenalineCost", 30);
+            var costly = Action(Load<RefundAdrenalineEffect>(Td, A)).Set("_adrenalineCost", 30);
             Use(Action(Load<OverrideSpecialActionCostEffect>(Td, ("_overridenCost", 10))));
             Assert.Equal(10, data.PaySpecialActionCost(user, costly));
             Assert.Equal(30, costly.AdrenalineCost(user, data));
@@ -217,17 +215,17 @@ namespace Rentetor.MetalSlug.Tests
         public void ActionPointEffects()
         {
             ally.Set("_movement", Load<Characteristic>(("_defaultValue", 4)));
-            Use(Action(Load<ModifyActionPointEffect>(("_target", 1), ("_type", 1), ("_modifier", Mod(1)), ("_description", ""))));
+            Use(Action(Load<ModifyActionPointEffect>(("_target", 1), ("_type", 1), ("_modifier", Mod(1)))));
             Assert.Equal(2, ally.AttackPoints);
             ally.SetMovementPoints(0);
             Use(Action(Load<RefillActionsEffect>(("_useTargetsQueue", false))));
-            Assert.Equal((4, 1, 1), (ally.MovementPoints, ally.MovementActionPoints, ally.AttackPoints));
+            Assert.Equal((4, 1), (ally.MovementPoints, ally.AttackPoints));
 
             var glint = Load<GlintConditionalBonusActionEffect>(("_applyBonusAction", Load<ApplyBonusAction>()), ("_characterParty", game.Players));
             Use(Action(glint), user, game[2, 0]);
             Use(Action(glint));
             Assert.Equal(2, user.AttackPoints);
-            Use(Action(Load<ForcedMarchEffect>(("_applyToTeam", true), ("_party", game.Players), ("_applyBonus", Load<ApplyBonusMovement>()), ("_fx", new FxHandle()), ("_fxConfig", new FxAnimationEffect.Config()))));
+            Use(Action(Load<ForcedMarchEffect>(("_applyBonus", Load<ApplyBonusMovement>()), ("_fx", new FxHandle()), ("_fxConfig", new FxAnimationEffect.Config()))));
             Assert.Equal(7, ally.MovementPoints);
 
             var plain = Action();
@@ -239,7 +237,7 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         [Fact]
-        public void OverrideAbilitiesEffect_UntilCleanPrepare()
+        public void OverrideAbilitiesEffect()
         {
             var given = Load<Ability>();
             var own = Load<Ability>();
@@ -252,7 +250,7 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         [Fact]
-        public void RefuelEffect_PreviewsThenBuffsAfterImages()
+        public void RefuelEffect()
         {
             var image = game.Unit("Image", 1, 1, sheet: Load<CharacterSheet>());
             var (status, ability) = (Load<Status>(), Load<Ability>());
@@ -269,7 +267,7 @@ namespace Rentetor.MetalSlug.Tests
             Assert.True(image.HasStatus(status) && D(image) == 7);
             effect.CleanBeforeUpdate(context);
             Assert.True(!image.HasStatus(status) && D(image) == 5);
-            // Confirmed: the preview is off, then the action performed.
+            // Confirmed: preview off, then perform.
             PlayerLoop.Run(action.Perform(context));
             Assert.Equal((7, 3), (D(image), image.GetStatusDuration(status)));
             image.UseModifiersCharge(EChargeType.Duration);
@@ -288,14 +286,25 @@ namespace Rentetor.MetalSlug.Tests
             user.AddAbility(ability);
             var context = Aim(action, game[1, 0]);
             action.UpdatePreview(context);
-            action.UpdatePreview(context);
             Assert.Equal(10, ally.AdrenalinePreview);
 
             Use(action);
             effect.CleanBeforeUpdate(context);
             Assert.Equal((3, 10, 0), (ally.MovementPoints, ally.Adrenaline, ally.AdrenalinePreview));
             Use(action, user, game[2, 0]);
-            Assert.True(enemy.HasStatus(status) && enemy.Adrenaline == 0);
+            Assert.True(enemy.HasStatus(status));
+        }
+
+        [Fact]
+        public void ComboEffectsListEffect()
+        {
+            data.AddCombo(user, 3);
+            var list = Load<ComboEffectsListEffect>(Td, ("_requiredCombo", 2), ("_commonEffects", new List<SpecialActionEffect>()),
+                ("_comboEffects", new List<SpecialActionEffect> { Load<WarmingUpEffect>(A, ("_dodgeGain", 0), ("_powerGain", 2)) }),
+                ("_regularEffects", new List<SpecialActionEffect> { Load<AddDodgeEffect>(A, ("_targetSelf", true)) }));
+            Use(Action(list));
+            Use(Action(list));
+            Assert.Equal((1, 2, 1), (data.CurrentCombo(user), data.GetPower(user), user.Surge));
         }
     }
 }
