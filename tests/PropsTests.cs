@@ -284,5 +284,38 @@ namespace Rentetor.MetalSlug.Tests
 
             Assert.Equal(points + 2, user.MovementPoints);
         }
+
+        [Fact]
+        public void SpawnNanitesCloud_CoversTheAreaAndMindControlsTheEnemiesInIt()
+        {
+            var game = new Game();
+            var user = game.Unit("Nadia", 0, 0);
+            var ally = game.Unit("Fio", 2, 3);
+            var enemy = game.Unit("Rebel", 2, 2, enemy: true);
+            var outside = game.Unit("Rebel", 4, 4, enemy: true);
+            var existing = _table.SpawnNanites(game.Map.SpawnProp(_factory, game[3, 2]), 5);
+            var mindControl = Deserializer.Load<Status>(("_displayName", "Mind Control"), ("_defaultDuration", 2));
+            var cross = Deserializer.Load<AoEPatron>(("_nodes", new List<Vector2Int> { Vector2Int.zero, Vector2Int.up, Vector2Int.right, Vector2Int.down, Vector2Int.left }));
+            var effect = Deserializer.Load<SpawnNanitesCloudEffect>(("_factory", _factory), ("_propFactory", _table), ("_mindControl", mindControl), ("_aoe", cross), ("_durationInTurns", 1));
+            var action = SpecialActionTests.Action(new[] { Distance(1, 4) }, new SpecialActionEffect[] { effect, new AttackTests.Kit().Effect<OrientedAttackEffect>() });
+
+            var context = game.Use(action, user, game[2, 2]);
+
+            Assert.Equal(5, context.aoe.Count);
+            Assert.Equal(5, game.Map.CountPropModules<NanitesCloud>());
+            Assert.True(game.Map.TryFindPropModule(game[2, 3], out NanitesCloud spawned));
+            Assert.True(spawned.Instance.Revealed && spawned.Instance.Looping);
+            // The action attacks: every cloud of the area plays its attack, the one already there too.
+            Assert.Equal("attack", existing.Instance.CurrentAnimation);
+            Assert.True(enemy.HasStatus(mindControl));
+            Assert.Equal(user, enemy.GetStatusSource(mindControl));
+            Assert.False(ally.HasStatus(mindControl));
+            Assert.False(outside.HasStatus(mindControl));
+
+            // The new clouds last a turn; the older one stays.
+            game.Flow.NewTurn();
+            Assert.Equal(1, game.Map.CountPropModules<NanitesCloud>());
+            Assert.True(existing.Active);
+        }
     }
 }

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap.Attack;
 using Rentetor.MetalSlug.TacticMap.Props;
+using Rentetor.MetalSlug.Weapons;
 using Rentetor.Tools;
 using UnityEngine;
 
@@ -260,6 +262,17 @@ namespace Rentetor.MetalSlug.TacticMap
         {
             using (PoolPropModules(out List<T> modules))
                 return modules.Count;
+        }
+
+        /// <summary>Adds the map's tiles the pattern covers around the pivot, drawn facing Up and turned to the direction.</summary>
+        public void FillAoeNodes(AoEPatron patron, Node pivot, EDirection direction, List<Node> aoe)
+        {
+            if (pivot == null) return;
+            foreach (var cell in patron.Cells)
+            {
+                var offset = AoeComputer.Rotate(cell, direction);
+                aoe.AddNotNullNoDuplicate(GetNode(pivot.x + offset.x, pivot.y + offset.y, pivot.z));
+            }
         }
 
         public int CountActivableInteractibles()

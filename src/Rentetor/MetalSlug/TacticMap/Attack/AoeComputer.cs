@@ -34,7 +34,7 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
         }
 
         /// <summary>Turns an offset drawn facing Up to face the direction (any other direction keeps it).</summary>
-        private static Vector2Int Rotate(Vector2Int cell, EDirection direction) => direction switch
+        public static Vector2Int Rotate(Vector2Int cell, EDirection direction) => direction switch
         {
             EDirection.Right => new Vector2Int(cell.y, -cell.x),
             EDirection.Down => new Vector2Int(-cell.x, -cell.y),

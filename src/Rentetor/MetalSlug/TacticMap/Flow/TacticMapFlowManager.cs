@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Rentetor.MetalSlug.TacticMap.Characters;
 using Rentetor.MetalSlug.TacticMap.Path;
+using Rentetor.MetalSlug.TacticMap.Props;
 using Rentetor.MetalSlug.TacticMap.SpecialActions;
 using UnityEngine;
 
@@ -34,6 +35,10 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             _turns++;
             _tacticMap.ClearSpecialActionsUsedThisTurn();
             if (_rangeCache != null) _rangeCache.Clear();
+            using (_tacticMap.PoolPropModules(out List<NanitesCloud> clouds))
+            {
+                foreach (var cloud in clouds) cloud.NewTurn();
+            }
         }
 
         /// <summary>A unit joins the player's party and stands on the map at its node.</summary>

@@ -14,5 +14,12 @@ namespace Rentetor.MetalSlug.TacticMap.Props
         public override bool BlocksNode => false;
 
         public void SetDuration(int durationInTurns) => _durationInTurns = durationInTurns;
+
+        /// <summary>A turn has passed: the cloud has one turn less, and leaves the map when it has none left.</summary>
+        public void NewTurn()
+        {
+            _durationInTurns--;
+            if (_durationInTurns <= 0 && Active) Prop.TacticMap.DeactivateProp(Prop);
+        }
     }
 }
