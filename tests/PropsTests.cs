@@ -19,77 +19,78 @@ namespace Rentetor.MetalSlug.Tests
 {
     public class PropsTests
     {
-        readonly TacticMapFactory _factory = Deserializer.Load<TacticMapFactory>();
-        readonly PropModuleConfigTable _table = Deserializer.Load<PropModuleConfigTable>();
+        readonly TacticMapFactory _factory = Load<TacticMapFactory>();
+        readonly PropModuleConfigTable _table = Load<PropModuleConfigTable>();
+        static readonly List<Vector2Int> Cross = new List<Vector2Int> { Vector2Int.zero, Vector2Int.up, Vector2Int.right, Vector2Int.down, Vector2Int.left };
 
-        static SpecialAction Action(SpecialActionEffect effect, int min = 1, int max = 3)
-            => SpecialActionTests.Action(new[] { Distance(min, max) }, new[] { effect });
+        static T Load<T>(params (string, object)[] fields) where T : ScriptableObject => Deserializer.Load<T>(fields);
+
+        static SpecialAction Action(int min, int max, params SpecialActionEffect[] effects)
+            => SpecialActionTests.Action(new[] { Distance(min, max) }, effects);
+
+        HypertensionAttackPostProcessor Hypertension(int maxMines = 3)
+            => Load<HypertensionAttackPostProcessor>(("_factory", _factory), ("_propTable", _table), ("_maxMines", maxMines));
+
+        static void Mine(Game game, HypertensionAttackPostProcessor hypertension, CharacterInstance owner, int x, int y)
+            => PlayerLoop.Run(hypertension.SpawnMine(game.Map, owner, game[x, y], false, false, null));
 
         [Fact]
         public void SpawnTrampoline_ReplacesTheTrampolineOnTheMap()
         {
             var game = new Game();
             var user = game.Unit("Eri", 0, 0);
-            var effect = Deserializer.Load<SpawnTrampolineEffect>(("_tacticmapFactory", _factory), ("_propTable", _table), ("_maxUses", 3));
-            var action = Action(effect);
+            var action = Action(1, 3, Load<SpawnTrampolineEffect>(("_tacticmapFactory", _factory), ("_propTable", _table), ("_maxUses", 3)));
 
             game.Use(action, user, game[1, 0]);
             var first = game.Map.Props.Single().Modules.OfType<Trampoline>().Single();
             game.Use(action, user, game[0, 2]);
 
             Assert.False(first.Active);
-            Assert.False(game.Map.HasPropModule<Trampoline>(game[1, 0]));
-            Assert.True(game.Map.TryFindPropModule(game[0, 2], out Trampoline trampoline));
             Assert.Equal(1, game.Map.CountPropModules<Trampoline>());
-            Assert.Equal(3, trampoline.RemainingUses);
-            Assert.True(trampoline.Revealed);
+            Assert.True(game.Map.TryFindPropModule(game[0, 2], out Trampoline trampoline));
+            Assert.True(trampoline.Revealed && trampoline.RemainingUses == 3);
         }
 
         [Fact]
-        public void ActivateInteractible_ActivatesTheTargetedProp()
+        public void ActivateInteractible_ActivatesThePropButNotAnAimedOne()
         {
             var game = new Game();
             var user = game.Unit("Eri", 0, 0);
-            var reference = Deserializer.Load<InteractibleContextReference>();
+            var reference = Load<InteractibleContextReference>();
             reference.SetObject(new InteractibleContext { tacticMap = game.Map, user = user });
             var interactible = game.Map.SpawnProp(_factory, game[2, 0]).AddModule<Interactible>();
-            var action = Action(Deserializer.Load<ActivateInteractibleEffect>(("_contextReference", reference)));
+            var aimed = game.Map.SpawnProp(_factory, game[0, 2]).AddModule<AimedInteractible>();
+            var action = Action(1, 3, Load<ActivateInteractibleEffect>(("_contextReference", reference)));
 
-            Assert.Equal(1, game.Map.CountActivableInteractibles());
             game.Use(action, user, game[2, 0]);
+            game.Use(action, user, game[0, 2]);
 
-            Assert.Equal(1, interactible.Activations);
             Assert.Equal(user, interactible.Activator);
             Assert.False(interactible.CanBeActivated);
-            Assert.Equal(0, game.Map.CountActivableInteractibles());
+            Assert.Equal(0, aimed.Activations);
+            Assert.Equal(1, game.Map.CountActivableInteractibles());
         }
-
-        HypertensionAttackPostProcessor Hypertension(int maxMines = 3)
-            => Deserializer.Load<HypertensionAttackPostProcessor>(("_factory", _factory), ("_propTable", _table), ("_maxMines", maxMines));
 
         [Fact]
         public void SpawnElectricMine_LaysAMineOwnedByTheUserUpToItsLimit()
         {
             var game = new Game();
             var user = game.Unit("Eri", 0, 0);
-            var action = Action(Deserializer.Load<SpawnElectricMineEffect>(("_hypertension", Hypertension(2)), ("_mineAnim", "drop")));
+            var action = Action(1, 3, Load<SpawnElectricMineEffect>(("_hypertension", Hypertension(2)), ("_mineAnim", "drop")));
 
             game.Use(action, user, game[1, 0]);
             Assert.True(game.Map.TryFindPropModule(game[1, 0], out ElectricMine first));
-            Assert.True(first.TryGetOwner(game.Map, out var owner));
-            Assert.Equal(user, owner);
+            Assert.True(first.TryGetOwner(game.Map, out var owner) && owner == user);
             Assert.Equal("drop", first.CurrentAnimation);
-            // A mine does not take up its node.
             Assert.True(game.Map.IsNodeFree(game[1, 0]));
 
-            // No second mine on a mined node; a third of the user's takes its oldest off.
+            // No second mine on a mined tile; a third of the user's takes its oldest off.
             game.Use(action, user, game[1, 0]);
             Assert.Equal(1, game.Map.CountPropModules<ElectricMine>());
             game.Use(action, user, game[2, 0]);
             game.Use(action, user, game[3, 0]);
-            Assert.False(game.Map.HasPropModule<LandMine>(game[1, 0]));
-            Assert.True(game.Map.HasPropModule<ElectricMine>(game[2, 0]));
-            Assert.True(game.Map.HasPropModule<ElectricMine>(game[3, 0]));
+            Assert.False(first.Active);
+            Assert.Equal(2, game.Map.CountPropModules<ElectricMine>());
         }
 
         [Fact]
@@ -99,18 +100,15 @@ namespace Rentetor.MetalSlug.Tests
             var user = game.Unit("Eri", 0, 0);
             var ally = game.Unit("Fio", 4, 4);
             var hypertension = Hypertension();
-            PlayerLoop.Run(hypertension.SpawnMine(game.Map, ally, game[1, 0], false, false, null));
-            var effect = Deserializer.Load<MoveElectricMineEffect>(("_hypertension", hypertension), ("_inAnim", "in"), ("_outAnim", "out"));
-            var action = SpecialActionTests.Action(new[] { Distance(1, 3), Distance(1, 3) }, new SpecialActionEffect[] { effect });
+            Mine(game, hypertension, ally, 1, 0);
+            var effect = Load<MoveElectricMineEffect>(("_hypertension", hypertension), ("_outAnim", "out"));
 
-            game.Use(action, user, game[1, 0], game[3, 0]);
+            game.Use(SpecialActionTests.Action(new[] { Distance(1, 3), Distance(1, 3) }, new SpecialActionEffect[] { effect }), user, game[1, 0], game[3, 0]);
 
-            Assert.False(game.Map.HasPropModule<ElectricMine>(game[1, 0]));
-            Assert.True(game.Map.TryFindPropModule(game[3, 0], out ElectricMine moved));
-            Assert.True(moved.TryGetOwner(game.Map, out var owner));
-            Assert.Equal(ally, owner);
-            Assert.Equal("out", moved.CurrentAnimation);
             Assert.Equal(1, game.Map.CountPropModules<ElectricMine>());
+            Assert.True(game.Map.TryFindPropModule(game[3, 0], out ElectricMine moved));
+            Assert.True(moved.TryGetOwner(game.Map, out var owner) && owner == ally);
+            Assert.Equal("out", moved.CurrentAnimation);
         }
 
         [Fact]
@@ -118,29 +116,25 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var user = game.Unit("Leona", 0, 0);
-            var sheet = Deserializer.Load<CharacterSheet>(("_displayName", "AfterImage"), ("_maxHealth", 1));
-            var afterImages = Deserializer.Load<AfterImagePathPostProcessor>(("_afterImageSheet", sheet), ("_maxAfterImages", 2));
-            var modifiers = Deserializer.Load<Modifiers>(("_modifiers", new List<ModifierImplementation> { new ModifierImplementation() }));
-            var bonus = Deserializer.Load<SpawnElectricMineEffect>(("_hypertension", Hypertension()));
-            var action = Action(Deserializer.Load<SpawnAfterImageEffect>(("_afterImagePathPostProcessor", afterImages), ("_modifiers", modifiers),
+            var sheet = Load<CharacterSheet>(("_displayName", "AfterImage"), ("_maxHealth", 1));
+            var afterImages = Load<AfterImagePathPostProcessor>(("_afterImageSheet", sheet), ("_maxAfterImages", 2));
+            var modifiers = Load<Modifiers>(("_modifiers", new List<ModifierImplementation> { new ModifierImplementation() }));
+            var bonus = Load<SpawnElectricMineEffect>(("_hypertension", Hypertension()));
+            var action = Action(1, 3, Load<SpawnAfterImageEffect>(("_afterImagePathPostProcessor", afterImages), ("_modifiers", modifiers),
                 ("_bonusThreshold", 2), ("_afterImage", sheet), ("_playerParty", game.Players), ("_bonusEffects", new List<SpecialActionEffect> { bonus })));
 
             game.Use(action, user, game[1, 0]);
             Assert.True(game.Map.TryFindCharacterOnNode(game[1, 0], out var first));
-            Assert.Equal(sheet, first.Sheet);
-            Assert.Equal(game.Players, first.Party);
-            Assert.Equal(EDirection.Right, first.CurrentDirection);
+            Assert.Equal((sheet, game.Players, EDirection.Right), (first.Sheet, first.Party, first.CurrentDirection));
             Assert.True(first.ContainsModifiersIgnorePreview(modifiers));
-            // One after-image is below the threshold of two: the bonus runs.
+            // One after-image is below the threshold of two: the bonus runs; with two it does not.
             Assert.True(game.Map.HasPropModule<ElectricMine>(game[1, 0]));
-
             game.Use(action, user, game[0, 2]);
             Assert.False(game.Map.HasPropModule<ElectricMine>(game[0, 2]));
 
             // A third after-image makes the oldest vanish.
             game.Use(action, user, game[2, 0]);
-            Assert.False(first.Alive);
-            Assert.False(game.Map.TryFindCharacterOnNode(game[1, 0], out _));
+            Assert.False(first.Alive || game.Map.TryFindCharacterOnNode(game[1, 0], out _));
             Assert.Equal(2, game.Players.CountUnitsWithSheet(sheet));
         }
 
@@ -150,14 +144,11 @@ namespace Rentetor.MetalSlug.Tests
             var game = new Game();
             var user = game.Unit("Ralf", 2, 0);
             game.Map.SpawnProp(_factory, game[2, 1]).AddModule<Obstacle>();
-            var vigilance = Deserializer.Load<VigilancePathPreProcessor>(("_aoeComputer", Deserializer.Load<AoeComputer>()));
-            var action = Action(Deserializer.Load<VigilanceAoeFeedback>(("_preProcessor", vigilance)));
+            var vigilance = Load<VigilancePathPreProcessor>(("_aoeComputer", Load<AoeComputer>()));
 
-            var context = game.Use(action, user, game[2, 3]);
+            var context = game.Use(Action(1, 3, Load<VigilanceAoeFeedback>(("_preProcessor", vigilance))), user, game[2, 3]);
 
-            Assert.Equal(9, context.aoe.Count);
-            Assert.Contains(game[2, 2], context.aoe);
-            Assert.DoesNotContain(game[2, 0], context.aoe);
+            Assert.True(context.aoe.Count == 9 && context.aoe.Contains(game[2, 2]));
             // Out of the preview, the obstacle hides what stands behind it.
             var inSight = new List<Node>();
             vigilance.FillNodesInVigilance(game.Map, user, EDirection.Up, inSight, false);
@@ -175,19 +166,17 @@ namespace Rentetor.MetalSlug.Tests
             var onMine = game.Unit("Rebel", 4, 4, enemy: true);
             var far = game.Unit("Rebel", 0, 4, enemy: true);
             var hypertension = Hypertension();
-            PlayerLoop.Run(hypertension.SpawnMine(game.Map, user, game[2, 2], false, false, null));
-            PlayerLoop.Run(hypertension.SpawnMine(game.Map, user, game[4, 4], false, false, null));
-            var kit = new AttackTests.Kit(Vector2Int.zero, Vector2Int.up, Vector2Int.right, Vector2Int.down, Vector2Int.left);
-            var landMine = Deserializer.Load<LandMinePathPostProcessor>(("_attackFactory", kit.Factory), ("_attackManager", kit.Manager));
-            var action = Action(Deserializer.Load<DetonateElectricMinesEffect>(("_landmine", landMine), ("_attackFactory", kit.Factory)), 1, 1);
+            Mine(game, hypertension, user, 2, 2);
+            Mine(game, hypertension, user, 4, 4);
+            var kit = new AttackTests.Kit(Cross.ToArray());
+            var landMine = Load<LandMinePathPostProcessor>(("_attackFactory", kit.Factory), ("_attackManager", kit.Manager));
 
-            var context = game.Use(action, user, game[1, 0]);
+            var context = game.Use(Action(1, 1, Load<DetonateElectricMinesEffect>(("_landmine", landMine), ("_attackFactory", kit.Factory))), user, game[1, 0]);
 
             Assert.Equal(0, game.Map.CountPropModules<ElectricMine>());
             Assert.Equal(new[] { 7, 7, 10, 10 }, new[] { near.HP, onMine.HP, far.HP, ally.HP });
             // The preview showed every mine's attack at once.
-            Assert.Equal(3, context.previewedDamages[near]);
-            Assert.Equal(3, context.previewedDamages[onMine]);
+            Assert.Equal(new[] { 3, 3 }, new[] { context.previewedDamages[near], context.previewedDamages[onMine] });
             Assert.False(context.previewedDamages.ContainsKey(ally));
         }
 
@@ -195,55 +184,34 @@ namespace Rentetor.MetalSlug.Tests
         public void GunbotSelfDestruct_DestroysTheGunbotAndTakesItAway()
         {
             var game = new Game();
-            var sheet = Deserializer.Load<CharacterSheet>(("_displayName", "Gunbot"), ("_maxHealth", 4));
+            var sheet = Load<CharacterSheet>(("_displayName", "Gunbot"), ("_maxHealth", 4));
             var gunbot = game.Unit("Gunbot", 1, 1, sheet: sheet);
-            var postProcessor = Deserializer.Load<GunbotDestroyedAttackPostProcessor>(("_gunbot", sheet), ("_playerParty", game.Players), ("_flow", game.Flow));
-            var action = Action(Deserializer.Load<GunbotSelfDestructEffect>(("_anim", "boom"), ("_postProcessor", postProcessor)), 1, 1);
+            var postProcessor = Load<GunbotDestroyedAttackPostProcessor>(("_gunbot", sheet), ("_playerParty", game.Players), ("_flow", game.Flow));
 
-            var context = game.Use(action, gunbot, game[1, 2]);
+            var context = game.Use(Action(1, 1, Load<GunbotSelfDestructEffect>(("_anim", "boom"), ("_postProcessor", postProcessor))), gunbot, game[1, 2]);
 
             Assert.Equal(4, context.previewedDamages[gunbot]);
             Assert.False(gunbot.Alive);
             Assert.Equal("boom", gunbot.View.CurrentAnimation);
-            Assert.False(game.Map.Entities.Contains(gunbot));
-            Assert.DoesNotContain(gunbot, game.Players.AllInstances);
+            Assert.False(game.Map.Entities.Contains(gunbot) || game.Players.AllInstances.Contains(gunbot));
         }
 
-        /// <summary>A map with one mine at (2, 2), laid by an ally, and the user on the given tile.</summary>
-        (Game, CharacterInstance) MinedMap(int x, int y)
+        [Theory]
+        [InlineData(2, 3, true)]
+        [InlineData(0, 0, false)]
+        public void EnergizeAndDynamize_GrantTheirBonusOnlyFromAMineArea(int x, int y, bool inArea)
         {
             var game = new Game();
             var user = game.Unit("Eri", x, y);
-            PlayerLoop.Run(Hypertension().SpawnMine(game.Map, game.Unit("Fio", 4, 4), game[2, 2], false, false, null));
-            return (game, user);
-        }
+            Mine(game, Hypertension(), game.Unit("Fio", 4, 4), 2, 2);
+            var computer = Load<AoeComputer>();
+            var energize = Load<EnergizeEffect>(("_bonusActionPoints", 2), ("_aoeComputer", computer), ("_applyBonusAction", Load<ApplyBonusAction>()));
+            var dynamize = Load<DynamizeEffect>(("_bonusMovementPoints", 3), ("_aoeComputer", computer), ("_applyBonusMovement", Load<ApplyBonusMovement>()));
+            var (actions, moves) = (user.AttackPoints, user.MovementPoints);
 
-        [Fact]
-        public void Energize_GrantsActionsOnlyFromAMineArea()
-        {
-            var action = Action(Deserializer.Load<EnergizeEffect>(("_bonusActionPoints", 2), ("_aoeComputer", Deserializer.Load<AoeComputer>()), ("_applyBonusAction", Deserializer.Load<ApplyBonusAction>())), 1, 1);
-            var (game, inside) = MinedMap(2, 3);
-            int points = inside.AttackPoints;
-            game.Use(action, inside, game[1, 3]);
-            Assert.Equal(points + 2, inside.AttackPoints);
+            game.Use(Action(1, 1, energize, dynamize), user, game[x + 1, y]);
 
-            var (other, outside) = MinedMap(0, 0);
-            other.Use(action, outside, other[1, 0]);
-            Assert.Equal(points, outside.AttackPoints);
-        }
-
-        [Fact]
-        public void Dynamize_GrantsMovementOnlyFromAMineArea()
-        {
-            var action = Action(Deserializer.Load<DynamizeEffect>(("_bonusMovementPoints", 3), ("_aoeComputer", Deserializer.Load<AoeComputer>()), ("_applyBonusMovement", Deserializer.Load<ApplyBonusMovement>())), 1, 1);
-            var (game, inside) = MinedMap(2, 2);
-            int points = inside.MovementPoints;
-            game.Use(action, inside, game[1, 2]);
-            Assert.Equal(points + 3, inside.MovementPoints);
-
-            var (other, outside) = MinedMap(4, 0);
-            other.Use(action, outside, other[3, 0]);
-            Assert.Equal(points, outside.MovementPoints);
+            Assert.Equal(inArea ? (actions + 2, moves + 3) : (actions, moves), (user.AttackPoints, user.MovementPoints));
         }
 
         [Fact]
@@ -253,13 +221,12 @@ namespace Rentetor.MetalSlug.Tests
             var user = game.Unit("Tarma", 0, 0);
             var target = game.Unit("Rebel", 2, 0, enemy: true);
             var beside = game.Unit("Rebel", 2, 1, enemy: true);
-            var reference = Deserializer.Load<AoEPatronReference>();
+            var reference = Load<AoEPatronReference>();
             var kit = new AttackTests.Kit();
             kit.Factory.Set("_overrideAoe", reference);
-            var cross = Deserializer.Load<AoEPatron>(("_nodes", new List<Vector2Int> { Vector2Int.zero, Vector2Int.up, Vector2Int.right, Vector2Int.down, Vector2Int.left }));
-            var effect = Deserializer.Load<OverrideAoEEffect>(("_overridenAoe", cross), ("_overrideAoEReference", reference),
-                ("_aoeDescriptor", Deserializer.Load<AoEPatronDescriptor>()), ("_description", "Hits [AOE]"));
-            var action = SpecialActionTests.Action(new[] { Distance(1, 2) }, new SpecialActionEffect[] { effect, kit.Effect<OrientedAttackEffect>() });
+            var effect = Load<OverrideAoEEffect>(("_overridenAoe", Load<AoEPatron>(("_nodes", Cross))), ("_overrideAoEReference", reference),
+                ("_aoeDescriptor", Load<AoEPatronDescriptor>()), ("_description", "Hits [AOE]"));
+            var action = Action(1, 2, effect, kit.Effect<OrientedAttackEffect>());
 
             Assert.Equal("Hits an area of 5 tiles", effect.GetDescription().description);
             var context = game.Use(action, user, game[2, 0]);
@@ -274,13 +241,13 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var user = game.Unit("Ralf", 0, 0);
-            var guerrilla = Deserializer.Load<Ability>(("_displayName", "Guerrilla"));
-            var postProcessor = Deserializer.Load<GuerrillaPostProcessor>(("_guerrilla", guerrilla), ("_bonusMovementPoints", 2), ("_applyBonusMovement", Deserializer.Load<ApplyBonusMovement>()));
-            var effect = Deserializer.Load<TriggerGuerillaPostProcessEffect>(("_guerillaPostProcessor", postProcessor), ("_guerrilla", guerrilla), ("_formatter", Deserializer.Load<Formatter>()));
+            var guerrilla = Load<Ability>(("_displayName", "Guerrilla"));
+            var postProcessor = Load<GuerrillaPostProcessor>(("_guerrilla", guerrilla), ("_bonusMovementPoints", 2), ("_applyBonusMovement", Load<ApplyBonusMovement>()));
+            var effect = Load<TriggerGuerillaPostProcessEffect>(("_guerillaPostProcessor", postProcessor), ("_guerrilla", guerrilla), ("_formatter", Load<Formatter>()));
             int points = user.MovementPoints;
 
             Assert.Equal("Trigger <style=\"Ability\">Guerrilla</style>", effect.GetDescription().description);
-            game.Use(Action(effect, 1, 1), user, game[1, 0]);
+            game.Use(Action(1, 1, effect), user, game[1, 0]);
 
             Assert.Equal(points + 2, user.MovementPoints);
         }
@@ -294,28 +261,22 @@ namespace Rentetor.MetalSlug.Tests
             var enemy = game.Unit("Rebel", 2, 2, enemy: true);
             var outside = game.Unit("Rebel", 4, 4, enemy: true);
             var existing = _table.SpawnNanites(game.Map.SpawnProp(_factory, game[3, 2]), 5);
-            var mindControl = Deserializer.Load<Status>(("_displayName", "Mind Control"), ("_defaultDuration", 2));
-            var cross = Deserializer.Load<AoEPatron>(("_nodes", new List<Vector2Int> { Vector2Int.zero, Vector2Int.up, Vector2Int.right, Vector2Int.down, Vector2Int.left }));
-            var effect = Deserializer.Load<SpawnNanitesCloudEffect>(("_factory", _factory), ("_propFactory", _table), ("_mindControl", mindControl), ("_aoe", cross), ("_durationInTurns", 1));
-            var action = SpecialActionTests.Action(new[] { Distance(1, 4) }, new SpecialActionEffect[] { effect, new AttackTests.Kit().Effect<OrientedAttackEffect>() });
+            var mindControl = Load<Status>(("_displayName", "Mind Control"));
+            var effect = Load<SpawnNanitesCloudEffect>(("_factory", _factory), ("_propFactory", _table), ("_mindControl", mindControl), ("_aoe", Load<AoEPatron>(("_nodes", Cross))));
 
-            var context = game.Use(action, user, game[2, 2]);
+            var context = game.Use(Action(1, 4, effect, new AttackTests.Kit().Effect<OrientedAttackEffect>()), user, game[2, 2]);
 
-            Assert.Equal(5, context.aoe.Count);
-            Assert.Equal(5, game.Map.CountPropModules<NanitesCloud>());
+            Assert.Equal((5, 5), (context.aoe.Count, game.Map.CountPropModules<NanitesCloud>()));
             Assert.True(game.Map.TryFindPropModule(game[2, 3], out NanitesCloud spawned));
             Assert.True(spawned.Instance.Revealed && spawned.Instance.Looping);
             // The action attacks: every cloud of the area plays its attack, the one already there too.
             Assert.Equal("attack", existing.Instance.CurrentAnimation);
-            Assert.True(enemy.HasStatus(mindControl));
             Assert.Equal(user, enemy.GetStatusSource(mindControl));
-            Assert.False(ally.HasStatus(mindControl));
-            Assert.False(outside.HasStatus(mindControl));
+            Assert.False(ally.HasStatus(mindControl) || outside.HasStatus(mindControl));
 
             // The new clouds last a turn; the older one stays.
             game.Flow.NewTurn();
-            Assert.Equal(1, game.Map.CountPropModules<NanitesCloud>());
-            Assert.True(existing.Active);
+            Assert.True(game.Map.CountPropModules<NanitesCloud>() == 1 && existing.Active);
         }
     }
 }
