@@ -227,7 +227,13 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void LoopAnim(string anim, EDirection direction = EDirection.None) => View.PlayLoop(anim, direction);
 
-        public IEnumerator PlayHit(EDirection direction, string hitType = null) => View.PlayAnimRoutine("hit", direction, CharacterInstanceView.IdleAnimation);
+        public IEnumerator PlayHit(EDirection direction, string hitType = null) => OnPlayHit(direction);
+
+        /// <summary>How the unit shows a hit: its hit animation, then idle.</summary>
+        public virtual IEnumerator OnPlayHit(EDirection direction) => View.PlayAnimRoutine("hit", direction, CharacterInstanceView.IdleAnimation);
+
+        /// <summary>The unit's view; made when it has none yet only if create.</summary>
+        public CharacterInstanceView GetView(bool create) => create ? View : _view;
 
         public IEnumerator PlayDeath(EDirection direction, string hitType = null, ECanRevive canRevive = default) => View.PlayAnimRoutine("death", direction);
 

@@ -69,6 +69,9 @@ namespace Rentetor.MetalSlug.TacticMap
             SetAnimation(anim);
         }
 
+        /// <summary>Starts the loop again, even when it is already the one playing.</summary>
+        public void ForceLoop(string anim, EDirection direction) => PlayLoop(anim, direction);
+
         public void CancelLoop()
         {
             if (LoopAnimation == null) return;
