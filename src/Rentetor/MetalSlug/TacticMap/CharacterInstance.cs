@@ -227,7 +227,8 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void LoopAnim(string anim, EDirection direction = EDirection.None) => View.PlayLoop(anim, direction);
 
-        public IEnumerator PlayHit(EDirection direction, string hitType = null) => OnPlayHit(direction);
+        public IEnumerator PlayHit(EDirection direction, string hitType = null)
+            => OnPlayHit(_lockDirectionForTakeDamage ? CurrentDirection : direction);
 
         /// <summary>How the unit shows a hit: its hit animation, then idle.</summary>
         public virtual IEnumerator OnPlayHit(EDirection direction) => View.PlayAnimRoutine("hit", direction, CharacterInstanceView.IdleAnimation);

@@ -1,7 +1,10 @@
+using System.Collections;
 using System.Collections.Generic;
 using Rentetor.MetalSlug.LevelBuilding;
 using Rentetor.MetalSlug.Pathfinding;
+using Rentetor.MetalSlug.TacticMap.Attack;
 using Rentetor.MetalSlug.TacticMap.Props;
+using Rentetor.MetalSlug.Weapons;
 using Rentetor.Tools;
 using UnityEngine;
 
@@ -177,6 +180,29 @@ namespace Rentetor.MetalSlug.TacticMap
             return false;
         }
 
+        /// <summary>A living unit of that sheet on the map.</summary>
+        public bool TryGetCharacterBySheet(MetalSlug.Characters.CharacterSheet sheet, out CharacterInstance character)
+        {
+            foreach (var candidate in _entities)
+            {
+                if (candidate is CharacterInstance unit && unit.Alive && unit.Sheet == sheet)
+                {
+                    character = unit;
+                    return true;
+                }
+            }
+
+            character = null;
+            return false;
+        }
+
+        /// <summary>Has the factory create the assist unit of the config on the node; the unit is handed out through the wrapper.</summary>
+        public IEnumerator SpawnAssist(TacticMapFactory factory, CharacterMissionConfig config, Node node, EDirection direction, PoolableWrapper<CharacterInstance> agent)
+        {
+            agent.value = factory.SpawnCharacter(this, config, node, direction);
+            yield break;
+        }
+
         public bool TryFindVehicleOnNode(Node node, out VehicleInstance vehicle)
         {
             foreach (var candidate in _entities)
@@ -260,6 +286,17 @@ namespace Rentetor.MetalSlug.TacticMap
         {
             using (PoolPropModules(out List<T> modules))
                 return modules.Count;
+        }
+
+        /// <summary>Adds the map's tiles the pattern covers around the pivot, drawn facing Up and turned to the direction.</summary>
+        public void FillAoeNodes(AoEPatron patron, Node pivot, EDirection direction, List<Node> aoe)
+        {
+            if (pivot == null) return;
+            foreach (var cell in patron.Cells)
+            {
+                var offset = AoeComputer.Rotate(cell, direction);
+                aoe.AddNotNullNoDuplicate(GetNode(pivot.x + offset.x, pivot.y + offset.y, pivot.z));
+            }
         }
 
         public int CountActivableInteractibles()
