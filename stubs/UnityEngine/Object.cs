@@ -38,7 +38,19 @@ namespace UnityEngine
                 foreach (var component in go.Components) Destroy(component);
         }
 
+        /// <summary>A copy of the object; a component is copied with its whole game object, as in the engine.</summary>
         public static T Instantiate<T>(T original) where T : Object
+        {
+            if (original is Component component && component.gameObject != null)
+            {
+                var source = component.gameObject;
+                var clone = Instantiate(source);
+                return (T)(Object)clone.Components[source.Components.IndexOf(component)];
+            }
+            return Clone(original);
+        }
+
+        internal static T Clone<T>(T original) where T : Object
         {
             var copy = (T)original.MemberwiseClone();
             copy._destroyed = false;
@@ -140,7 +152,7 @@ namespace UnityEngine
             var copies = new List<Component>();
             foreach (var component in original.Components)
             {
-                var copy = Instantiate(component);
+                var copy = Clone(component);
                 copy.gameObject = this;
                 copies.Add(copy);
                 if (copy is Transform t) transform = t;

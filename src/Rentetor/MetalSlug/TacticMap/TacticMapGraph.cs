@@ -20,6 +20,9 @@ namespace Rentetor.MetalSlug.TacticMap
         readonly List<CharacterInstance> _specialActionUsersThisTurn = new List<CharacterInstance>();
         ExtendedGraph _extendGraph;
 
+        /// <summary>Raised when a new turn starts, for what waits some turns on the map.</summary>
+        public event System.Action onNewTurn;
+
         public IEnumerable<Node> Nodes => _nodes.Values;
         public ExtendedGraph ExtendGraph => _extendGraph ??= new ExtendedGraph(this);
         public IReadOnlyList<IEntity> Entities => _entities;
@@ -179,6 +182,8 @@ namespace Rentetor.MetalSlug.TacticMap
         public void RecordSpecialActionUse(CharacterInstance user) => _specialActionUsersThisTurn.Add(user);
 
         public bool HasUsedSpecialActionThisTurn(CharacterInstance user) => _specialActionUsersThisTurn.Contains(user);
+
+        public void CallNewTurn() => onNewTurn?.Invoke();
 
         public void ClearSpecialActionsUsedThisTurn() => _specialActionUsersThisTurn.Clear();
 

@@ -22,6 +22,8 @@ namespace Rentetor.MetalSlug.TacticMap
         public string Slot => _slot;
         public WeaponSheet Sheet => _sheet;
         public WeaponSystem System => _system;
+        /// <summary>The shape of the weapon's attack area, from its sheet.</summary>
+        public AoEPatron Aoe => _sheet != null ? _sheet.Aoe : null;
         /// <summary>Set, the weapon may fire whatever its ammo and cooldown.</summary>
         public bool ForceCanFire { get; set; }
         /// <summary>Ammo one attack spends; zero or less means the weapon uses no ammo.</summary>

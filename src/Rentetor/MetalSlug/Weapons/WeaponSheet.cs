@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Rentetor.MetalSlug.Weapons
 {
-    /// <summary>A kind of weapon: its system, its ammo, its characteristics and the abilities it gives.</summary>
+    /// <summary>A kind of weapon: its system, its ammo, its characteristics, the abilities it gives and its area.</summary>
     [CreateAssetMenu(fileName = "WeaponSheet", menuName = "MetalSlug/Weapons/WeaponSheet")]
     public class WeaponSheet : RentetorScriptableObject
     {
@@ -16,12 +16,15 @@ namespace Rentetor.MetalSlug.Weapons
         [SerializeField] private int _maxAmmo;
         [SerializeField] private List<CharacterSheet.SCharacteristicValue> _characteristics = new List<CharacterSheet.SCharacteristicValue>();
         [SerializeField] private List<Ability> _abilities = new List<Ability>();
+        [SerializeField] private AoEPatron _aoe;
 
         public string DisplayName => string.IsNullOrEmpty(_displayName) ? name : _displayName;
         public WeaponSystem System => _system;
         public int AmmoPerAttack => _ammoPerAttack;
         public int MaxAmmo => _maxAmmo;
         public IReadOnlyList<Ability> Abilities => _abilities;
+        /// <summary>The shape of the weapon's attack area.</summary>
+        public AoEPatron Aoe => _aoe;
 
         /// <summary>The sheet's base value of a characteristic, or the characteristic's default.</summary>
         public int GetBaseValue(Characteristic characteristic)

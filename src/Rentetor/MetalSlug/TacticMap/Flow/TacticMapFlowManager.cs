@@ -30,6 +30,7 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
         {
             _turns++;
             _tacticMap.ClearSpecialActionsUsedThisTurn();
+            _tacticMap.CallNewTurn();
         }
 
         /// <summary>A unit joins the player's party and stands on the map at its node.</summary>
