@@ -1,8 +1,13 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.Fx;
+using Rentetor.MetalSlug.Characters;
+using Rentetor.MetalSlug.LevelBuilding;
+using Rentetor.MetalSlug.TacticMap.Weapons;
+using Rentetor.Helpers.Coroutines;
 using Rentetor.MetalSlug.SpecialActions;
 using Rentetor.MetalSlug.TacticMap;
 using Rentetor.MetalSlug.TacticMap.Characters;
@@ -10,6 +15,7 @@ using Rentetor.MetalSlug.TacticMap.Heal;
 using Rentetor.MetalSlug.Vehicles;
 using Rentetor.MetalSlug.Weapons;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
 using Xunit;
 using static Rentetor.MetalSlug.Characteristics.ModifierImplementation;
 using static Rentetor.MetalSlug.Tests.SpecialActionTests;
@@ -23,7 +29,22 @@ namespace Rentetor.MetalSlug.Tests
 
         static CharacterInstance Armed(CharacterInstance unit, params WeaponInstance[] weapons) => unit.Set("_weapons", new List<WeaponInstance>(weapons));
 
-        static ModifierImplementation Modifier(EModifierOperation operation, int value) => new ModifierImplementation(null, operation, value);
+        /// <summary>An effect that records the weapon in the user's hands when it runs.</summary>
+        class WeaponProbe : SpecialActionEffect
+        {
+            public WeaponInstance held;
+            public bool couldFire;
+            public override EffectDescription GetDescription() => null;
+            public override IEnumerator Run(SAContext context)
+            {
+                held = context.user.EquippedWeapon;
+                couldFire = held.IsUseable;
+                yield break;
+            }
+            public override IEnumerator Clean(SAContext context) => CoroutineHelper.NoWait;
+        }
+
+                static ModifierImplementation Modifier(EModifierOperation operation, int value) => new ModifierImplementation(null, operation, value);
 
         static ReviveEffect Revive(Game game, UnitsTrackedData data, string source, ModifierImplementation modifier = null, int fixedHealth = 5, bool revertDeath = false)
         {
@@ -114,6 +135,95 @@ namespace Rentetor.MetalSlug.Tests
 
             game.Use(Action(new[] { Distance(1, 1) }, new[] { Repair(Modifier(EModifierOperation.Multiply, 300)) }), user, game[1, 0]);
             Assert.Equal(20, slug.CurrentArmor);
+        }
+
+        [Fact]
+        public void ConvertAdrenalineToHealth_HealsTheUserByItsConvertedAdrenaline()
+        {
+            var game = new Game();
+            var user = game.Unit("Marco", 0, 0);
+            user.SetHP(2);
+            user.SetAdrenaline(6);
+            var effect = Deserializer.Load<ConvertAdrenalineToHealthEffect>(("_healManager", Deserializer.Load<HealManager>()), ("_convertModifier", Modifier(EModifierOperation.Multiply, 50)));
+
+            Assert.NotNull(game.Use(Action(new[] { Distance(0, 0) }, new[] { effect }), user, game[0, 0]));
+
+            Assert.Equal(5, user.HP);
+            Assert.Equal(6, user.Adrenaline);
+        }
+
+        [Fact]
+        public void OverrideWeapon_LendsTheSheetsWeaponWhileAimed_AndGivesBackTheUsersOwn()
+        {
+            var game = new Game();
+            var own = Weapon("main");
+            var user = Armed(game.Unit("Marco", 0, 0), own);
+            var sheet = Deserializer.Load<WeaponSheet>(("_maxAmmo", 3));
+            var effect = Deserializer.Load<OverrideWeaponEffect>(("_weapon", sheet), ("_equipWeapon", Deserializer.Load<EquipWeapon>()),
+                ("_weaponPrefab", Weapon()), ("_overrideWeaponView", true));
+            var probe = ScriptableObject.CreateInstance<WeaponProbe>();
+            var action = Action(new[] { Distance(1, 1) }, new SpecialActionEffect[] { effect, probe });
+
+            var context = game.Use(action, user, game[1, 0]);
+
+            Assert.Same(sheet, probe.held.Sheet);
+            Assert.Equal(3, probe.held.CurrentAmmo);
+            Assert.Same(probe.held, user.View.ShownWeapon);
+            PlayerLoop.Run(action.CancelPrepare(context));
+            Assert.Same(own, user.EquippedWeapon);
+            Assert.Same(own, user.View.ShownWeapon);
+        }
+
+        [Fact]
+        public void GunbotOverrideWeapon_LendsNadiasHandgunForcedToFire_ElseItsOwnInstance()
+        {
+            var game = new Game();
+            var handgun = Deserializer.Load<WeaponSystem>();
+            var nadiaSheet = Deserializer.Load<CharacterSheet>(("_displayName", "Nadia"), ("_maxHealth", 10));
+            var user = Armed(game.Unit("Gunbot", 0, 0), Weapon("main"));
+            var empty = Weapon("main", handgun).Set("_ammoPerAttack", 1);
+            var nadia = Armed(game.Unit("Nadia", 4, 4, sheet: nadiaSheet), empty);
+            var fallback = Weapon();
+            var effect = Deserializer.Load<GunbotOverrideWeaponEffect>(("_handgun", handgun), ("_nadia", nadiaSheet), ("_playerParty", game.Players),
+                ("_equipWeapon", Deserializer.Load<EquipWeapon>()), ("_weaponPrefab", fallback), ("_weapon", Deserializer.Load<WeaponSheet>()));
+            var probe = ScriptableObject.CreateInstance<WeaponProbe>();
+            var action = Action(new[] { Distance(1, 1) }, new SpecialActionEffect[] { effect, probe });
+
+            var context = game.Use(action, user, game[1, 0]);
+            Assert.Same(empty, probe.held);
+            Assert.True(probe.couldFire);
+            PlayerLoop.Run(action.CancelPrepare(context));
+            Assert.False(empty.IsUseable);
+
+            nadia.KillImmediate();
+            game.Use(action, user, game[1, 0]);
+            Assert.NotSame(empty, probe.held);
+            Assert.NotSame(fallback, probe.held);
+        }
+
+        [Fact]
+        public void VehicleInvocation_LandsTheBiomesVehicleAfterTheDelay()
+        {
+            var game = new Game();
+            var desert = Deserializer.Load<BiomeSheet>();
+            game.Map.Set("_biome", desert);
+            var user = game.Unit("Marco", 0, 0);
+            VehicleSheet Sheet(string name) => Deserializer.Load<VehicleSheet>(("_displayName", name), ("_prefab", new GameObject(name).AddComponent<VehicleInstance>()));
+            var camel = Sheet("Camel");
+            var entry = new VehicleInvocationEffect.VehicleByBiome().Set("_biome", desert).Set("_vehicle", camel);
+            var marker = new GameObject("Flare");
+            marker.AddComponent<DelayedVehicleInvocation>();
+            var effect = Deserializer.Load<VehicleInvocationEffect>(("_delaysInTurn", 1), ("_vehicleByBiome", new List<VehicleInvocationEffect.VehicleByBiome> { entry }),
+                ("_defaultVehicle", Sheet("Slug")), ("_delayedInvocationPrefabRef", new AssetReferenceGameObject(marker)));
+
+            Assert.NotNull(game.Use(Action(new[] { Distance(1, 2) }, new[] { effect }), user, game[2, 0]));
+            Assert.False(game.Map.TryFindVehicleOnNode(game[2, 0], out _));
+
+            game.Flow.NewTurn();
+            Assert.True(game.Map.TryFindVehicleOnNode(game[2, 0], out var vehicle));
+            Assert.Same(camel, vehicle.Sheet);
+            game.Flow.NewTurn();
+            Assert.Single(game.Map.Entities, entity => entity is VehicleInstance);
         }
 
         [Fact]
