@@ -11,14 +11,24 @@ namespace Rentetor.Helpers.Coroutines
     public class WaitForRentetorCoroutine : CustomYieldInstruction
     {
         readonly Coroutine _coroutine;
+        readonly Queue<IEnumerator> _appended = new Queue<IEnumerator>();
 
-        public WaitForRentetorCoroutine(IEnumerator routine) => _coroutine = PlayerLoop.Start(routine);
+        public WaitForRentetorCoroutine(IEnumerator routine) => _coroutine = PlayerLoop.Start(RunThenAppended(routine));
 
         public bool IsRunning => !_coroutine.IsDone;
         public bool IsStopped => _coroutine.Stopped;
         public override bool keepWaiting => IsRunning;
 
         public void Stop() => PlayerLoop.Stop(_coroutine);
+
+        /// <summary>Runs the routine after this one (and the ones appended before it), as part of it.</summary>
+        public void Append(IEnumerator routine) => _appended.Enqueue(routine);
+
+        IEnumerator RunThenAppended(IEnumerator routine)
+        {
+            yield return routine;
+            while (_appended.Count > 0) yield return _appended.Dequeue();
+        }
     }
 
     public static class CoroutineHelper

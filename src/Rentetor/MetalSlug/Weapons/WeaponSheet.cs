@@ -23,7 +23,7 @@ namespace Rentetor.MetalSlug.Weapons
         public int AmmoPerAttack => _ammoPerAttack;
         public int MaxAmmo => _maxAmmo;
         public IReadOnlyList<Ability> Abilities => _abilities;
-        /// <summary>The shape of the weapon's attack area.</summary>
+        /// <summary>The area its attacks hit.</summary>
         public AoEPatron Aoe => _aoe;
 
         /// <summary>The sheet's base value of a characteristic, or the characteristic's default.</summary>

@@ -33,11 +33,8 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
         {
             _turns++;
             _tacticMap.ClearSpecialActionsUsedThisTurn();
-<<<<<<< HEAD
-            _tacticMap.CallNewTurn();
-=======
             if (_rangeCache != null) _rangeCache.Clear();
->>>>>>> main
+            _tacticMap.CallNewTurn();
         }
 
         /// <summary>A unit joins the player's party and stands on the map at its node.</summary>
