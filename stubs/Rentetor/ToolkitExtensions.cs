@@ -37,6 +37,9 @@ namespace Rentetor.Tools
         /// <summary>The item at the index, or the default value outside the list.</summary>
         public static T SafeGet<T>(this IList<T> list, int index) => list.TryGet(index, out T item) ? item : default;
 
+        /// <summary>Null, or an engine object already destroyed.</summary>
+        public static bool SafeIsUnityNull(this object obj) => obj.IsNull();
+
         public static Vector3 AddY(this Vector3 vector, float y) => new Vector3(vector.x, vector.y + y, vector.z);
     }
 }

@@ -14,6 +14,9 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public TObject Result { get; }
         public bool IsDone => true;
 
+        /// <summary>Blocks until the load is done (it is, at once) and hands back its result.</summary>
+        public TObject WaitForCompletion() => Result;
+
         object IEnumerator.Current => null;
         bool IEnumerator.MoveNext() => false;
         void IEnumerator.Reset() { }

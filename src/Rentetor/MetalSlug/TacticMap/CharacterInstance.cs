@@ -378,6 +378,8 @@ namespace Rentetor.MetalSlug.TacticMap
         public int GetCharacterValue(Characteristic characteristic) => GetCharacteristicValue(characteristic);
         #endregion
 
-        public override string ToString() => _sheet != null ? _sheet.DisplayName : name;
+        public string DisplayName => _sheet != null ? _sheet.DisplayName : name;
+
+        public override string ToString() => DisplayName;
     }
 }

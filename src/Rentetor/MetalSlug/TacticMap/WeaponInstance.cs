@@ -3,6 +3,8 @@ using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.Weapons;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace Rentetor.MetalSlug.TacticMap
 {
@@ -18,6 +20,7 @@ namespace Rentetor.MetalSlug.TacticMap
         private int _currentAmmo = -1;
         private int _cooldown;
         private readonly ModifiersContainer _modifiers = new ModifiersContainer();
+        private AsyncOperationHandle<GameObject>? _prefabInstantiateOperation;
 
         public string Slot => _slot;
         /// <summary>The area its attacks hit, from its sheet.</summary>
@@ -77,7 +80,15 @@ namespace Rentetor.MetalSlug.TacticMap
             return false;
         }
 
+        /// <summary>The load that made the weapon from its prefab: the weapon's instance is released with it.</summary>
+        public void SetPrefabInstantiateOperation(AsyncOperationHandle<GameObject> operation) => _prefabInstantiateOperation = operation;
+
         /// <summary>Takes the weapon off its unit for good: the unit no longer finds it.</summary>
-        public void Remove() => Destroy(this);
+        public void Remove()
+        {
+            if (_prefabInstantiateOperation.HasValue) Addressables.ReleaseInstance(_prefabInstantiateOperation.Value);
+            _prefabInstantiateOperation = null;
+            Destroy(this);
+        }
     }
 }
