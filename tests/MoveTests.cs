@@ -178,6 +178,67 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         [Fact]
+        public void MagneticRiftTeleportEffect_TeleportsThePickedUnit()
+        {
+            var game = new Game();
+            var user = game.Unit("Nadia", 0, 0);
+            var rebel = game.Unit("Rebel", 1, 0, enemy: true);
+
+            var context = game.Use(Throw(Deserializer.Load<MagneticRiftTeleportEffect>()), user, game[1, 0], game[3, 0]);
+
+            Assert.Same(rebel, On(game, 3, 0));
+            Assert.True(rebel.View.Visible);
+            Assert.Equal(game[3, 0], context.moved[rebel]);
+        }
+
+        [Fact]
+        public void GlintSwapEffect_SwapsTheUnitsAndHitsTheEnemyBroughtIn()
+        {
+            var game = new Game();
+            var kit = new AttackTests.Kit(Vector2Int.zero);
+            var user = game.Unit("Glint", 0, 0);
+            var ally = game.Unit("Eri", 1, 0);
+            var rebel = game.Unit("Rebel", 3, 0, enemy: true);
+            var preview = Deserializer.Load<PathContextReference>();
+            var shown = Rentetor.Tools.StaticPooler<PathContext>.Get();
+            shown.SetOwner(ally);
+            preview.SetObject(shown);
+            var swap = Deserializer.Load<GlintSwapEffect>(("_attackFactory", kit.Factory), ("_attackManager", kit.Manager),
+                ("_attackPostProcess", kit.PostProcess), ("_pathPreview", preview), ("_pathPostProcess", Deserializer.Load<PathPostProcess>()));
+
+            var context = game.Use(Throw(swap), user, game[1, 0], game[3, 0]);
+
+            Assert.Same(ally, On(game, 3, 0));
+            Assert.Same(rebel, On(game, 1, 0));
+            Assert.Equal(7, rebel.HP);
+            Assert.Equal(10, ally.HP);
+            Assert.Equal(game[1, 0], context.moved[rebel]);
+            Assert.False(preview.HasValue);
+        }
+
+        [Fact]
+        public void SpaceyKunaiEffect_DashesThroughAndHitsEachUnitPassed()
+        {
+            var game = new Game();
+            var kit = new AttackTests.Kit(Vector2Int.zero);
+            var user = game.Unit("Leona", 0, 0);
+            var first = game.Unit("Rebel", 1, 0, enemy: true);
+            var second = game.Unit("Grunt", 2, 0, enemy: true);
+            var fxType = typeof(SpaceyKunaiEffect).GetNestedType("SOrientedFx", System.Reflection.BindingFlags.NonPublic);
+            var fxs = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(fxType));
+            fxs.Add(System.Activator.CreateInstance(fxType).Set("front", new Fx.FxHandle()).Set("back", new Fx.FxHandle()));
+            var kunai = Deserializer.Load<SpaceyKunaiEffect>(("_attackFactory", kit.Factory), ("_attackManager", kit.Manager),
+                ("_attackPostProcess", kit.PostProcess), ("_targetCondition", Deserializer.Load<SpecialActions.Conditions.WildRideCanReachTargetCondition>()), ("_fxs", fxs));
+
+            var context = game.Use(Action(kunai, Distance(1, 4)), user, game[3, 0]);
+
+            Assert.Same(user, On(game, 3, 0));
+            Assert.Equal(game[3, 0], context.moved[user]);
+            Assert.Equal(7, first.HP);
+            Assert.Equal(7, second.HP);
+        }
+
+        [Fact]
         public void PathFactory_StopsShortOfBlockedTilesAndCrossesUnitsOnlyWhenAsked()
         {
             var game = new Game(3, 3);
