@@ -239,6 +239,32 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         [Fact]
+        public void WildRideEffect_RidesThroughHittingEachUnitWithTheLentWeapon()
+        {
+            var game = new Game();
+            var kit = new AttackTests.Kit(Vector2Int.zero);
+            var user = game.Unit("Marco", 0, 0);
+            var first = game.Unit("Rebel", 1, 0, enemy: true);
+            var second = game.Unit("Grunt", 2, 0, enemy: true);
+            var bike = new GameObject("Bike").AddComponent<WeaponInstance>();
+            var ride = Deserializer.Load<WildRideEffect>(("_attackFactory", kit.Factory), ("_attackManager", kit.Manager),
+                ("_attackPostProcess", kit.PostProcess), ("_targetCondition", Deserializer.Load<SpecialActions.Conditions.WildRideCanReachTargetCondition>()),
+                ("_weapon", Deserializer.Load<Weapons.WeaponSheet>()), ("_equipWeapon", Deserializer.Load<TacticMap.Weapons.EquipWeapon>()),
+                ("_weaponPrefabRef", new UnityEngine.AddressableAssets.AssetReferenceGameObject(bike.gameObject)),
+                ("_applyAdrenaline", Deserializer.Load<TacticMap.Adrenaline.ApplyAdrenaline>(("_maxSurge", 10))));
+
+            var context = game.Use(Action(ride, Distance(1, 4)), user, game[4, 0]);
+
+            Assert.Same(user, On(game, 4, 0));
+            Assert.Equal(game[4, 0], context.moved[user]);
+            Assert.Equal(7, first.HP);
+            Assert.Equal(7, second.HP);
+            Assert.Equal(2, user.Surge);
+            // The weapon was only lent for the ride.
+            Assert.Null(user.EquippedWeapon);
+        }
+
+        [Fact]
         public void PathFactory_StopsShortOfBlockedTilesAndCrossesUnitsOnlyWhenAsked()
         {
             var game = new Game(3, 3);
