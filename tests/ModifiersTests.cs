@@ -86,6 +86,7 @@ namespace Rentetor.MetalSlug.Tests
             user.UseModifiersCharge(EChargeType.AttackPerformed);
             user.UseModifiersCharge(EChargeType.EndMovement);
             Assert.Equal(7, D(user));
+            PlayerLoop.Run(user.NewTurn());
             user.UseModifiersCharge(EChargeType.EndMovement);
             Assert.Equal(5, D(user));
 
@@ -201,14 +202,14 @@ namespace Rentetor.MetalSlug.Tests
         [Fact]
         public void CostEffects()
         {
+            game.Flow.Set("_unitsData", data);
             user.SetAdrenaline(50);
             var costly = Action(Load<RefundAdrenalineEffect>(Td, A)).Set("_adrenalineCost", 30);
             Use(Action(Load<OverrideSpecialActionCostEffect>(Td, ("_overridenCost", 10))));
-            Assert.Equal(10, data.PaySpecialActionCost(user, costly));
-            Assert.Equal(30, costly.AdrenalineCost(user, data));
-            data.PaySpecialActionCost(user, costly);
             Use(costly);
-            Assert.Equal(40, user.Adrenaline);
+            Assert.Equal((50, 30), (user.Adrenaline, costly.AdrenalineCost(user, data)));
+            Use(Action().Set("_adrenalineCost", 30));
+            Assert.Equal(20, user.Adrenaline);
         }
 
         [Fact]
@@ -270,8 +271,8 @@ namespace Rentetor.MetalSlug.Tests
             // Confirmed: preview off, then perform.
             PlayerLoop.Run(action.Perform(context));
             Assert.Equal((7, 3), (D(image), image.GetStatusDuration(status)));
-            image.UseModifiersCharge(EChargeType.Duration);
-            Assert.Equal(5, D(image));
+            PlayerLoop.Run(image.NewTurn());
+            Assert.Equal((5, 2), (D(image), image.GetStatusDuration(status)));
         }
 
         [Fact]

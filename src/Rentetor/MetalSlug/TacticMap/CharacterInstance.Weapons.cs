@@ -15,11 +15,16 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public void CallUpdateCallback() => onUpdate?.Invoke();
 
-        /// <summary>The unit's turn starts: its action points are back and its special actions available again.</summary>
+        /// <summary>
+        /// The unit's turn starts: its action points are back and its special actions available
+        /// again; its statuses and turn-charged modifiers lose a turn.
+        /// </summary>
         public IEnumerator NewTurn()
         {
             RefillActionPoints();
             _usedSpecialActions.Clear();
+            UseModifiersCharge(EChargeType.Duration);
+            TickStatuses();
             yield break;
         }
 

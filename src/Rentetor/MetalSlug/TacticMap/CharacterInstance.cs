@@ -353,6 +353,16 @@ namespace Rentetor.MetalSlug.TacticMap
             _statusSources[status] = source;
         }
 
+        /// <summary>A turn passes: each status has one turn less, and goes at none.</summary>
+        public void TickStatuses()
+        {
+            foreach (var status in new List<Status>(_statuses.Keys))
+            {
+                if (_statuses[status] > 1) _statuses[status]--;
+                else RemoveStatus(status);
+            }
+        }
+
         public void RemoveStatus(Status status)
         {
             if (status == null) return;

@@ -19,7 +19,7 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
         [SerializeField] private CharacterParty _playerParty;
         [SerializeField] private List<SpecialActionPostProcessor> _specialActionPostProcessors = new List<SpecialActionPostProcessor>();
         [SerializeField] private List<FlowPostProcessor> _flowPostProcessors = new List<FlowPostProcessor>();
-        /// <summary>Where the turn each unit died on is recorded.</summary>
+        /// <summary>Where the turn each unit died on is recorded, and the special actions' cost overrides.</summary>
         [SerializeField] private UnitsTrackedData _unitsData;
         /// <summary>The units' walking ranges, cleared whenever units may have moved.</summary>
         [SerializeField] private UnitsRangeCache _rangeCache;
@@ -68,8 +68,8 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
         }
 
         /// <summary>
-        /// Runs a validated action: Prepare, the preview, Perform and Cleanup, then each post
-        /// processor in turn. The use is recorded for the turn only after the post processors.
+        /// Runs a validated action: Prepare, the preview, the user pays its adrenaline cost, Perform
+        /// and Cleanup, then each post processor in turn. The use is recorded for the turn only after the post processors.
         /// </summary>
         public IEnumerator PerformSpecialAction(SAContext context)
         {
@@ -77,6 +77,7 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             action.FillAoe(context);
             yield return action.Prepare(context);
             action.UpdatePreview(context);
+            if (_unitsData != null) _unitsData.PaySpecialActionCost(context.user, action);
             yield return action.Perform(context);
             yield return action.Cleanup(context);
 
