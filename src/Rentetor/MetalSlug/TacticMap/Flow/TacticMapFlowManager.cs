@@ -39,6 +39,7 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             {
                 foreach (var cloud in clouds) cloud.NewTurn();
             }
+            _tacticMap.CallNewTurn();
         }
 
         /// <summary>A unit joins the player's party and stands on the map at its node.</summary>
