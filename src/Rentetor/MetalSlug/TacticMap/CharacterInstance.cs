@@ -228,7 +228,13 @@ namespace Rentetor.MetalSlug.TacticMap
         public void LoopAnim(string anim, EDirection direction = EDirection.None) => View.PlayLoop(anim, direction);
 
         public IEnumerator PlayHit(EDirection direction, string hitType = null)
-            => View.PlayAnimRoutine("hit", _lockDirectionForTakeDamage ? CurrentDirection : direction, CharacterInstanceView.IdleAnimation);
+            => OnPlayHit(_lockDirectionForTakeDamage ? CurrentDirection : direction);
+
+        /// <summary>How the unit shows a hit: its hit animation, then idle.</summary>
+        public virtual IEnumerator OnPlayHit(EDirection direction) => View.PlayAnimRoutine("hit", direction, CharacterInstanceView.IdleAnimation);
+
+        /// <summary>The unit's view; made when it has none yet only if create.</summary>
+        public CharacterInstanceView GetView(bool create) => create ? View : _view;
 
         public IEnumerator PlayDeath(EDirection direction, string hitType = null, ECanRevive canRevive = default) => View.PlayAnimRoutine("death", direction);
 
@@ -351,6 +357,16 @@ namespace Rentetor.MetalSlug.TacticMap
             if (status == null || turns <= 0) return;
             AddStatus(status, turns);
             _statusSources[status] = source;
+        }
+
+        /// <summary>A turn passes: each status has one turn less, and goes at none.</summary>
+        public void TickStatuses()
+        {
+            foreach (var status in new List<Status>(_statuses.Keys))
+            {
+                if (_statuses[status] > 1) _statuses[status]--;
+                else RemoveStatus(status);
+            }
         }
 
         public void RemoveStatus(Status status)
