@@ -359,6 +359,16 @@ namespace Rentetor.MetalSlug.TacticMap
             _statusSources[status] = source;
         }
 
+        /// <summary>A turn passes: each status has one turn less, and goes at none.</summary>
+        public void TickStatuses()
+        {
+            foreach (var status in new List<Status>(_statuses.Keys))
+            {
+                if (_statuses[status] > 1) _statuses[status]--;
+                else RemoveStatus(status);
+            }
+        }
+
         public void RemoveStatus(Status status)
         {
             if (status == null) return;
@@ -385,6 +395,8 @@ namespace Rentetor.MetalSlug.TacticMap
         public int GetCharacterValue(Characteristic characteristic) => GetCharacteristicValue(characteristic);
         #endregion
 
-        public override string ToString() => _sheet != null ? _sheet.DisplayName : name;
+        public string DisplayName => _sheet != null ? _sheet.DisplayName : name;
+
+        public override string ToString() => DisplayName;
     }
 }
