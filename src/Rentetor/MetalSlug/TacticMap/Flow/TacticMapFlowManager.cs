@@ -19,7 +19,7 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
         [SerializeField] private CharacterParty _playerParty;
         [SerializeField] private List<SpecialActionPostProcessor> _specialActionPostProcessors = new List<SpecialActionPostProcessor>();
         [SerializeField] private List<FlowPostProcessor> _flowPostProcessors = new List<FlowPostProcessor>();
-        /// <summary>Where the turn each unit died on is recorded.</summary>
+        /// <summary>Where the turn each unit died on is recorded, and the special actions' cost overrides.</summary>
         [SerializeField] private UnitsTrackedData _unitsData;
         /// <summary>The units' walking ranges, cleared whenever units may have moved.</summary>
         [SerializeField] private UnitsRangeCache _rangeCache;
@@ -39,6 +39,7 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             {
                 foreach (var cloud in clouds) cloud.NewTurn();
             }
+            _tacticMap.CallNewTurn();
         }
 
         /// <summary>A unit joins the player's party and stands on the map at its node.</summary>
@@ -68,8 +69,8 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
         }
 
         /// <summary>
-        /// Runs a validated action: Prepare, the preview, Perform and Cleanup, then each post
-        /// processor in turn. The use is recorded for the turn only after the post processors.
+        /// Runs a validated action: Prepare, the preview, the user pays its adrenaline cost, Perform
+        /// and Cleanup, then each post processor in turn. The use is recorded for the turn only after the post processors.
         /// </summary>
         public IEnumerator PerformSpecialAction(SAContext context)
         {
@@ -77,6 +78,7 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             action.FillAoe(context);
             yield return action.Prepare(context);
             action.UpdatePreview(context);
+            if (_unitsData != null) _unitsData.PaySpecialActionCost(context.user, action);
             yield return action.Perform(context);
             yield return action.Cleanup(context);
 
