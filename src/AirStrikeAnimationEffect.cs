@@ -1,7 +1,6 @@
 using Rentetor.Extensions;
 using Rentetor.Helpers.Coroutines;
 using Rentetor.MetalSlug.Characters;
-using Rentetor.MetalSlug.Characters.Morphings;
 using Rentetor.MetalSlug.Fx;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap;

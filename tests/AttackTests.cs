@@ -461,5 +461,35 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Contains("imageHit", image.View.PlayedAnimations);
             Assert.Equal(new[] { game[0, 0].ElevatedPosition, game[4, 4].ElevatedPosition }, new[] { user.transform.position, image.transform.position });
         }
+
+        [Fact]
+        public void AirStrikeAnimationEffect_PlaysThroughItsViewAndHitsEachNodeOnce()
+        {
+            var game = new Game();
+            var kit = new Kit(Cross);
+            var user = game.Unit("Marco", 0, 0);
+            var effect = ScriptableObject.CreateInstance<AirStrikeAnimationEffect>();
+            var action = Act(Distance(2, 2), effect, kit.Effect<AttackEffect>());
+            Assert.NotNull(game.Use(action, user, game[2, 0]));
+
+            var curve = new Values.CurveValueRef().Set("_constant", new AnimationCurve());
+            var smallHits = (IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(typeof(AirStrikeAnimationView).GetNestedType("Fxs", System.Reflection.BindingFlags.NonPublic)));
+            smallHits.Add(Box<AirStrikeAnimationView>("Fxs", ("fxs", new List<Fx.FxHandle> { new Fx.FxHandle() })));
+            T Part<T>() where T : Component, new() => new GameObject().AddComponent<T>();
+            var scene = new GameObject("AirStrike");
+            scene.SetActive(false);
+            scene.AddComponent<AirStrikeAnimationView>().Set("_animationEffect", effect).Set("_attackFactory", kit.Factory).Set("_flow", game.Flow)
+                .Set("_animRoot", Part<Transform>()).Set("_bombRoot", Part<Transform>()).Set("_plane", Part<Fx.CharacterAnimPlayer>()).Set("_planeAnim", new Fx.FxHandle())
+                .Set("_trailFx", Part<Fx.CharacterAnimPlayer>()).Set("_trailAnim", new Fx.FxHandle()).Set("_bombRotationCurve", curve).Set("_bombHorizontalOffsetCurve", curve)
+                .Set("_bombMainHits", new List<Fx.FxHandle> { new Fx.FxHandle() }).Set("_randomizedBombSmallHits", smallHits).Set("_blackScreen", Part<SpriteRenderer>());
+            scene.SetActive(true);
+
+            game.Use(action, user, game[0, 2]);
+            Assert.Equal(game[0, 2].ElevatedPosition, game.Flow.Camera.Focus);
+            var hit = new List<Pathfinding.Node>();
+            PlayerLoop.Run(effect.Run(new List<Pathfinding.Node> { game[0, 0], game[1, 0], game[2, 0] }, hit.Add));
+            Assert.Equal(new[] { game[1, 0] }, hit.GetRange(0, 1));
+            Assert.Equal(3, hit.Distinct().Count());
+        }
     }
 }

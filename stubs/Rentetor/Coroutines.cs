@@ -31,6 +31,16 @@ namespace Rentetor.Helpers.Coroutines
         }
     }
 
+    /// <summary>Waits that many seconds of the player loop's frames.</summary>
+    public class RentetorWaitForSeconds : CustomYieldInstruction
+    {
+        readonly int _endFrame;
+
+        public RentetorWaitForSeconds(float seconds) => _endFrame = PlayerLoop.FrameCount + Mathf.CeilToInt(seconds / Time.deltaTime);
+
+        public override bool keepWaiting => PlayerLoop.FrameCount < _endFrame;
+    }
+
     public static class CoroutineHelper
     {
         /// <summary>A routine that ends at once.</summary>

@@ -11,6 +11,14 @@ namespace Rentetor.Tools
 
         public readonly List<T> List = new List<T>();
 
+        /// <summary>A pooled copy of the source, read through List.</summary>
+        public static PoolableList<T> Pool(IEnumerable<T> source)
+        {
+            var handle = Pool(out var list);
+            list.AddRange(source);
+            return handle;
+        }
+
         public static PoolableList<T> Pool(out List<T> list)
         {
             var handle = s_free.Count > 0 ? s_free.Pop() : new PoolableList<T>();

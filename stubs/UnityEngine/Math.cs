@@ -135,6 +135,14 @@ namespace UnityEngine
         public static float value => (float)s_random.NextDouble();
     }
 
+    /// <summary>The renderers' sorting layers: the stand-in has the default one.</summary>
+    public struct SortingLayer
+    {
+        public string name;
+
+        public static SortingLayer[] layers { get; } = { new SortingLayer { name = "Default" } };
+    }
+
     public static class Time
     {
         public static float deltaTime => 1f / 60f;

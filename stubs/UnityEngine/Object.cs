@@ -178,6 +178,7 @@ namespace UnityEngine
         public Vector3 position { get; set; }
         public Vector3 localPosition { get => position; set => position = value; }
         public Vector3 localScale { get; set; } = Vector3.one;
+        public Vector3 eulerAngles { get; set; }
         public Transform parent { get; set; }
         public void SetParent(Transform p) => parent = p;
     }

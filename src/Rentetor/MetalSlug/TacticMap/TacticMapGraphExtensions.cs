@@ -55,5 +55,26 @@ namespace Rentetor.MetalSlug.TacticMap
             }
             return handle;
         }
+
+        /// <summary>The mean of the nodes' elevated positions.</summary>
+        public static UnityEngine.Vector3 Barycentre(this List<Node> nodes)
+        {
+            var sum = UnityEngine.Vector3.zero;
+            foreach (var node in nodes) sum += node.ElevatedPosition;
+            return nodes.Count > 0 ? sum / nodes.Count : sum;
+        }
+
+        /// <summary>The node of the list nearest to their barycentre (the first of equals).</summary>
+        public static Node Barycentre(this TacticMapGraph graph, List<Node> nodes)
+        {
+            var centre = nodes.Barycentre();
+            Node nearest = null;
+            foreach (var node in nodes)
+            {
+                if (nearest == null || UnityEngine.Vector3.Distance(node.ElevatedPosition, centre) < UnityEngine.Vector3.Distance(nearest.ElevatedPosition, centre))
+                    nearest = node;
+            }
+            return nearest;
+        }
     }
 }

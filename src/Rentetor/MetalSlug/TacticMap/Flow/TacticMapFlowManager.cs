@@ -27,6 +27,7 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
         private int _turns = 1;
 
         public TacticMapGraph TacticMap => _tacticMap;
+        public TacticMapCamera Camera => gameObject.GetComponent<TacticMapCamera>() ?? gameObject.AddComponent<TacticMapCamera>();
         /// <summary>The current turn, from 1.</summary>
         public int Turns => _turns;
 
