@@ -10,7 +10,8 @@ namespace Rentetor.MetalSlug.TacticMap
     /// the giver's bonus turns from the table, with the feedback over the unit. In preview mode the
     /// status is given silently.
     /// </summary>
-    public static class ApplyStatus
+    [CreateAssetMenu(fileName = "ApplyStatus", menuName = "MetalSlug/TacticMap/ApplyStatus")]
+    public class ApplyStatus : RentetorScriptableObject
     {
         private static int s_previewMode;
 
