@@ -84,7 +84,9 @@ namespace Rentetor.MetalSlug.Tests
             var user = game.Unit("Marco", 0, 0);
             var ally = game.Unit("Eri", 2, 0);
             ally.KillImmediate();
+            ally.SetAttackPoints(0);
             data.RecordDeath(ally, game.Flow.Turns);
+            game.Flow.NewTurn();
 
             Assert.NotNull(game.Use(Action(new[] { Distance(1, 2) }, new[] { Revive(game, data, "FixedAmount", fixedHealth: 4) }), user, game[2, 0]));
 
@@ -92,10 +94,12 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Equal(4, ally.HP);
             Assert.Equal(10, user.HP);
             Assert.Contains(ally, game.Map.Entities);
+            // Dead since an earlier turn, it gets a fresh turn.
+            Assert.Equal(1, ally.AttackPoints);
         }
 
         [Fact]
-        public void Revive_TakingTheUsersHealth_TheUserPaysTheHealUnlessAtOneHealth()
+        public void Revive_TakingTheUsersHealth_TheUserPaysTheHealUnlessAtOneHealth_NoFreshTurnTheTurnOfDeath()
         {
             var game = new Game();
             var data = Deserializer.Load<UnitsTrackedData>();
@@ -104,11 +108,15 @@ namespace Rentetor.MetalSlug.Tests
             var other = game.Unit("Tarma", 0, 2);
             ally.KillImmediate();
             other.KillImmediate();
+            // Dead this turn: revived, it gets no fresh turn.
+            ally.SetAttackPoints(0);
+            data.RecordDeath(ally, game.Flow.Turns);
             var action = Action(new[] { Distance(1, 2) }, new[] { Revive(game, data, "TakeUserHealth", Modifier(EModifierOperation.Multiply, 50)) });
 
             game.Use(action, user, game[2, 0]);
             Assert.Equal(5, ally.HP);
             Assert.Equal(5, user.HP);
+            Assert.Equal(0, ally.AttackPoints);
 
             // At 1 HP the user heals at least 1 and pays nothing.
             user.SetHP(1);
