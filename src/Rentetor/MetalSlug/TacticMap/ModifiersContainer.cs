@@ -31,9 +31,8 @@ namespace Rentetor.MetalSlug.TacticMap
                 _entries.Add(new Entry { modifiers = modifiers, preview = preview, chargeType = EChargeType.None, charges = -1 });
                 return;
             }
-            // An uncharged stack goes first, so a toggle off never takes a charged one if it can help it.
+            // Only a toggled stack comes off: charged ones go with their charges.
             int index = _entries.FindIndex(e => e.modifiers == modifiers && e.preview == preview && e.charges < 0);
-            if (index < 0) index = _entries.FindIndex(e => e.modifiers == modifiers && e.preview == preview);
             if (index >= 0) _entries.RemoveAt(index);
         }
 
