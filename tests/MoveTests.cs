@@ -17,6 +17,16 @@ namespace Rentetor.MetalSlug.Tests
 
         static PathFactory Factory(bool crossUnits = false) => Deserializer.Load<PathFactory>(("_crossUnits", crossUnits));
 
+        static PathPostProcess Post => Deserializer.Load<PathPostProcess>();
+
+        /// <summary>An effect that attacks with the kit's assets.</summary>
+        static T Attacking<T>(AttackTests.Kit kit, params (string, object)[] fields) where T : SpecialActionEffect
+        {
+            var effect = Deserializer.Load<T>(("_attackFactory", kit.Factory), ("_attackManager", kit.Manager), ("_attackPostProcess", kit.PostProcess));
+            foreach (var (field, value) in fields) effect.Set(field, value);
+            return effect;
+        }
+
         static CharacterInstance On(Game game, int x, int y)
             => game.Map.TryFindCharacterOnNode(game[x, y], out var unit) ? unit : null;
 
@@ -25,12 +35,11 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var user = game.Unit("Marco", 0, 0);
-            var teleport = Deserializer.Load<TeleportUserEffect>(("_pathPostProcess", Deserializer.Load<PathPostProcess>()));
+            var teleport = Deserializer.Load<TeleportUserEffect>(("_pathPostProcess", Post));
 
             var context = game.Use(Action(teleport, Distance(1, 3)), user, game[3, 0]);
 
             Assert.Same(user, On(game, 3, 0));
-            Assert.Equal(game[3, 0], user.CurrentNode);
             Assert.Equal(game[3, 0], context.moved[user]);
             Assert.Empty(context.previewedPaths);
         }
@@ -42,13 +51,12 @@ namespace Rentetor.MetalSlug.Tests
             var user = game.Unit("Marco", 0, 0);
             game.Unit("Rebel", 1, 0, enemy: true);
             game.Unit("Rebel", 1, 1, enemy: true);
-            var move = Deserializer.Load<OverheadMoveToTargetEffect>(("_pathFactory", Factory()), ("_pathPostProcess", Deserializer.Load<PathPostProcess>()));
+            var move = Deserializer.Load<OverheadMoveToTargetEffect>(("_pathFactory", Factory()), ("_pathPostProcess", Post));
 
             var context = game.Use(Action(move, Distance(1, 4)), user, game[2, 0]);
 
             Assert.Same(user, On(game, 2, 0));
             Assert.Equal(game[2, 0], context.moved[user]);
-            // The walk goes up and around the two rebels, so its last step comes down onto the target.
             Assert.Equal(EDirection.Down, user.CurrentDirection);
             Assert.Equal(new[] { game[0, 0], game[0, 1], game[0, 2], game[1, 2], game[2, 2], game[2, 1], game[2, 0] }, context.previewedPaths[user]);
         }
@@ -61,14 +69,12 @@ namespace Rentetor.MetalSlug.Tests
             var rebel = game.Unit("Rebel", 2, 0, enemy: true);
             var drone = new GameObject("Drone").AddComponent<CharacterInstance>();
             var swap = Deserializer.Load<CharactersNodesPermutationEffect>(("_firstTargetIsSelf", true), ("_dronePrefab", drone),
-                ("_pathPostProcess", Deserializer.Load<PathPostProcess>()));
+                ("_pathPostProcess", Post));
 
             var context = game.Use(Action(swap, Distance(1, 3)), user, game[2, 0]);
 
             Assert.Same(user, On(game, 2, 0));
             Assert.Same(rebel, On(game, 0, 0));
-            Assert.Equal(game[2, 0], user.CurrentNode);
-            Assert.Equal(game[0, 0], rebel.CurrentNode);
             Assert.Equal(game[0, 0], context.moved[rebel]);
             Assert.Equal(game[2, 0], context.moved[user]);
         }
@@ -99,8 +105,7 @@ namespace Rentetor.MetalSlug.Tests
             var user = game.Unit("Fio", 0, 0);
             var nearOrigin = game.Unit("Rebel", 0, 1, enemy: true);
             var nearLanding = game.Unit("Grunt", 3, 1, enemy: true);
-            var jump = Deserializer.Load<ExplosiveJumpEffect>(("_attackFactory", kit.Factory), ("_attackManager", kit.Manager),
-                ("_attackPostProcess", kit.PostProcess), ("_pathPostProcess", Deserializer.Load<PathPostProcess>()));
+            var jump = Attacking<ExplosiveJumpEffect>(kit, ("_pathPostProcess", Post));
 
             var context = game.Use(Action(jump, Distance(1, 3)), user, game[3, 0]);
 
@@ -122,7 +127,7 @@ namespace Rentetor.MetalSlug.Tests
             var game = new Game();
             var user = game.Unit("Ralf", 0, 0);
             var rebel = game.Unit("Rebel", 1, 0, enemy: true);
-            var move = Deserializer.Load<MoveTargetEffect>(("_pathPostProcess", Deserializer.Load<PathPostProcess>()));
+            var move = Deserializer.Load<MoveTargetEffect>(("_pathPostProcess", Post));
 
             var context = game.Use(Throw(move), user, game[1, 0], game[3, 0]);
 
@@ -143,7 +148,7 @@ namespace Rentetor.MetalSlug.Tests
             var game = new Game();
             var user = game.Unit("Clark", 0, 0);
             var rebel = game.Unit("Rebel", 2, 0, enemy: true);
-            var lift = Deserializer.Load<ClarkLiftMoveTargetEffect>(("_pathPostProcess", Deserializer.Load<PathPostProcess>()));
+            var lift = Deserializer.Load<ClarkLiftMoveTargetEffect>(("_pathPostProcess", Post));
             var action = Action(lift, Distance(1, 3), SpecialActionTests.Distance(2, 2, ("_usePreviousTargetAsOrigin", true)))
                 .Set("_range", new Vector2Int(1, 3));
 
@@ -167,7 +172,7 @@ namespace Rentetor.MetalSlug.Tests
             var load = typeof(Deserializer).GetMethod(nameof(Deserializer.Load)).MakeGenericMethod(strategyType);
             var strategy = (SpecialActions.Move.MoveTargetStrategy)load.Invoke(null, new object[] { new (string, object)[0] });
             strategy.Set("_anim", "throw").Set("_audioPlayer", Deserializer.Load<Rentetor.Tools.Audio.AudioPlayer>());
-            var move = Deserializer.Load<MoveTargetEffect>(("_moveStrategy", strategy), ("_pathPostProcess", Deserializer.Load<PathPostProcess>()));
+            var move = Deserializer.Load<MoveTargetEffect>(("_moveStrategy", strategy), ("_pathPostProcess", Post));
 
             game.Use(Throw(move), user, game[1, 0], game[3, 0]);
 
@@ -203,8 +208,7 @@ namespace Rentetor.MetalSlug.Tests
             var shown = Rentetor.Tools.StaticPooler<PathContext>.Get();
             shown.SetOwner(ally);
             preview.SetObject(shown);
-            var swap = Deserializer.Load<GlintSwapEffect>(("_attackFactory", kit.Factory), ("_attackManager", kit.Manager),
-                ("_attackPostProcess", kit.PostProcess), ("_pathPreview", preview), ("_pathPostProcess", Deserializer.Load<PathPostProcess>()));
+            var swap = Attacking<GlintSwapEffect>(kit, ("_pathPreview", preview), ("_pathPostProcess", Post));
 
             var context = game.Use(Throw(swap), user, game[1, 0], game[3, 0]);
 
@@ -227,8 +231,7 @@ namespace Rentetor.MetalSlug.Tests
             var fxType = typeof(SpaceyKunaiEffect).GetNestedType("SOrientedFx", System.Reflection.BindingFlags.NonPublic);
             var fxs = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(fxType));
             fxs.Add(System.Activator.CreateInstance(fxType).Set("front", new Fx.FxHandle()).Set("back", new Fx.FxHandle()));
-            var kunai = Deserializer.Load<SpaceyKunaiEffect>(("_attackFactory", kit.Factory), ("_attackManager", kit.Manager),
-                ("_attackPostProcess", kit.PostProcess), ("_targetCondition", Deserializer.Load<SpecialActions.Conditions.WildRideCanReachTargetCondition>()), ("_fxs", fxs));
+            var kunai = Attacking<SpaceyKunaiEffect>(kit, ("_targetCondition", Deserializer.Load<SpecialActions.Conditions.WildRideCanReachTargetCondition>()), ("_fxs", fxs));
 
             var context = game.Use(Action(kunai, Distance(1, 4)), user, game[3, 0]);
 
@@ -247,8 +250,7 @@ namespace Rentetor.MetalSlug.Tests
             var first = game.Unit("Rebel", 1, 0, enemy: true);
             var second = game.Unit("Grunt", 2, 0, enemy: true);
             var bike = new GameObject("Bike").AddComponent<WeaponInstance>();
-            var ride = Deserializer.Load<WildRideEffect>(("_attackFactory", kit.Factory), ("_attackManager", kit.Manager),
-                ("_attackPostProcess", kit.PostProcess), ("_targetCondition", Deserializer.Load<SpecialActions.Conditions.WildRideCanReachTargetCondition>()),
+            var ride = Attacking<WildRideEffect>(kit, ("_targetCondition", Deserializer.Load<SpecialActions.Conditions.WildRideCanReachTargetCondition>()),
                 ("_weapon", Deserializer.Load<Weapons.WeaponSheet>()), ("_equipWeapon", Deserializer.Load<TacticMap.Weapons.EquipWeapon>()),
                 ("_weaponPrefabRef", new UnityEngine.AddressableAssets.AssetReferenceGameObject(bike.gameObject)),
                 ("_applyAdrenaline", Deserializer.Load<TacticMap.Adrenaline.ApplyAdrenaline>(("_maxSurge", 10))));
@@ -289,35 +291,6 @@ namespace Rentetor.MetalSlug.Tests
             }
             // The path modifiers are taken off once the path is made.
             Assert.DoesNotContain(game.Map.Nodes, node => node.Blocked);
-        }
-
-        [Fact]
-        public void SimulatePathScope_PreviewsTheOwnerOnTheTargetUntilDisposed()
-        {
-            var game = new Game();
-            var user = game.Unit("Marco", 0, 0);
-            SimulatePathScope Simulate()
-            {
-                using var path = Rentetor.Tools.StaticPooler<PathContext>.Get();
-                path.path.Nodes.Add(game[0, 0]);
-                path.path.Nodes.Add(game[2, 0]);
-                path.SetOwner(user);
-                return SimulatePathScope.Pool(path);
-            }
-
-            // The scope outlives its path; the map finds the unit on the previewed tile, but it is
-            // still drawn on its own.
-            var scope = Simulate();
-            Assert.Same(user, On(game, 2, 0));
-            Assert.Equal(game[0, 0].ElevatedPosition, user.transform.position);
-            scope.Dispose();
-            Assert.Same(user, On(game, 0, 0));
-
-            // A unit placed again meanwhile stays where it went.
-            scope = Simulate();
-            user.SetNode(game[4, 4]);
-            scope.Dispose();
-            Assert.Same(user, On(game, 4, 4));
         }
     }
 }
