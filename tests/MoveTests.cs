@@ -27,6 +27,11 @@ namespace Rentetor.MetalSlug.Tests
             return effect;
         }
 
+        /// <summary>The effect lends the user a weapon made from a prefab.</summary>
+        static T WithWeapon<T>(T effect) where T : SpecialActionEffect
+            => effect.Set("_weapon", Deserializer.Load<Weapons.WeaponSheet>()).Set("_equipWeapon", Deserializer.Load<TacticMap.Weapons.EquipWeapon>())
+                .Set("_weaponPrefabRef", new UnityEngine.AddressableAssets.AssetReferenceGameObject(new GameObject("Weapon").AddComponent<WeaponInstance>().gameObject));
+
         static CharacterInstance On(Game game, int x, int y)
             => game.Map.TryFindCharacterOnNode(game[x, y], out var unit) ? unit : null;
 
@@ -249,11 +254,8 @@ namespace Rentetor.MetalSlug.Tests
             var user = game.Unit("Marco", 0, 0);
             var first = game.Unit("Rebel", 1, 0, enemy: true);
             var second = game.Unit("Grunt", 2, 0, enemy: true);
-            var bike = new GameObject("Bike").AddComponent<WeaponInstance>();
-            var ride = Attacking<WildRideEffect>(kit, ("_targetCondition", Deserializer.Load<SpecialActions.Conditions.WildRideCanReachTargetCondition>()),
-                ("_weapon", Deserializer.Load<Weapons.WeaponSheet>()), ("_equipWeapon", Deserializer.Load<TacticMap.Weapons.EquipWeapon>()),
-                ("_weaponPrefabRef", new UnityEngine.AddressableAssets.AssetReferenceGameObject(bike.gameObject)),
-                ("_applyAdrenaline", Deserializer.Load<TacticMap.Adrenaline.ApplyAdrenaline>(("_maxSurge", 10))));
+            var ride = WithWeapon(Attacking<WildRideEffect>(kit, ("_targetCondition", Deserializer.Load<SpecialActions.Conditions.WildRideCanReachTargetCondition>()),
+                ("_applyAdrenaline", Deserializer.Load<TacticMap.Adrenaline.ApplyAdrenaline>(("_maxSurge", 10)))));
 
             var context = game.Use(Action(ride, Distance(1, 4)), user, game[4, 0]);
 
@@ -263,6 +265,23 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Equal(7, second.HP);
             Assert.Equal(2, user.Surge);
             // The weapon was only lent for the ride.
+            Assert.Null(user.EquippedWeapon);
+        }
+
+        [Fact]
+        public void BusterWrathEffect_DashesUpToTheFirstUnitAndHitsIt()
+        {
+            var game = new Game();
+            var kit = new AttackTests.Kit(Vector2Int.zero);
+            var user = game.Unit("Clark", 0, 0);
+            var rebel = game.Unit("Rebel", 3, 0, enemy: true);
+            var dash = WithWeapon(Attacking<BusterWrathEffect>(kit, ("_pathPostProcess", Post)));
+
+            var context = game.Use(Action(dash, Distance(1, 4)).Set("_range", new Vector2Int(1, 4)), user, game[3, 0]);
+
+            Assert.Same(user, On(game, 2, 0));
+            Assert.Equal(game[2, 0], context.moved[user]);
+            Assert.Equal(7, rebel.HP);
             Assert.Null(user.EquippedWeapon);
         }
 
