@@ -27,12 +27,12 @@ namespace Rentetor.MetalSlug.SpecialActions
 
         private SAContext _context;
         
-        public IEnumerator Play(TacticMapGraph graph, CharacterInstance agent, Node target, bool flip = false)
+        public IEnumerator Play(TacticMapGraph graph, CharacterInstance agent, Node target, bool reverse = false)
         {
             _context = _context ?? new SAContext();
             _context.tacticMap = graph;
             _context.SetUser(agent);
-            yield return FxAnimationEffect.Play(handle, config, _context, target, flip);
+            yield return FxAnimationEffect.Play(handle, config, _context, target, reverse);
         }
     }
     

@@ -4,6 +4,10 @@ using Rentetor.MetalSlug.SpecialActions;
 using Rentetor.MetalSlug.SpecialActions.Tutorials;
 using Rentetor.MetalSlug.TacticMap;
 using Rentetor.MetalSlug.TacticMap.Characters;
+using Rentetor.MetalSlug.TacticMap.Flow;
+using Rentetor.MetalSlug.TacticMap.Props;
+using Rentetor.MetalSlug.Vehicles;
+using UnityEngine.AddressableAssets;
 using Rentetor.MetalSlug.TacticMap.Path;
 using Rentetor.MetalSlug.TacticMap.SpecialActions;
 using UnityEngine;
@@ -102,6 +106,71 @@ namespace Rentetor.MetalSlug.Tests
             Assert.True(game.Map.TryFindCharacterOnNode(game[0, 2], out var second));
             Assert.False(first.Alive);
             Assert.True(game.Map.TryGetCharacterBySheet(botSheet, out var alive) && alive == second);
+        }
+
+        static AliceInvocation Alice(Game game, VehicleSheet slug, Status counter) => Deserializer.Load<AliceInvocation>(
+            ("_range", new Vector2Int(1, 3)), ("_slugs", new List<VehicleSheet> { slug }), ("_aliceCounter", counter), ("_flow", game.Flow),
+            ("_missionConfig", new CharacterMissionConfig()), ("_sheet", Deserializer.Load<Characters.CharacterSheet>(("_displayName", "Alice"), ("_maxHealth", 5))),
+            ("_prefabRef", new AssetReferenceGameObject(new GameObject("Alice").AddComponent<AliceInstance>().gameObject)),
+            ("_activationFx", new FxSortHandle { handle = new Fx.FxHandle(), config = new FxAnimationEffect.Config() }));
+
+        [Fact]
+        public void AliceInvocation_BoardsAnEmptySlugAndLeavesOnTheSecondNewTurn()
+        {
+            var game = new Game();
+            var marco = game.Unit("Marco", 0, 0);
+            var slugSheet = Deserializer.Load<VehicleSheet>(("_prefix", "metalSlug"));
+            var slug = new GameObject("Slug").AddComponent<VehicleInstance>();
+            slug.Init(slugSheet);
+            slug.SetNode(game[0, 2]);
+            game.Map.AddEntity(slug);
+            var counter = Deserializer.Load<Status>();
+            var invocation = Alice(game, slugSheet, counter);
+
+            game.Use(invocation, marco, game[0, 2]);
+            Assert.True(game.Map.TryFindCharacterOnNode(game[0, 2], out var alice) && invocation.IsInstance(alice));
+            Assert.Same(alice, slug.Occupant);
+            Assert.Contains(alice, game.Players.AllInstances);
+            Assert.True(alice.HasStatus(counter));
+            Assert.Equal(Color.white, alice.View.Renderer.color);
+            // Occupied, the slug is no longer a target, and no other kind of target is left.
+            Assert.False(invocation.CanUse(game.Map, marco));
+
+            game.Flow.NewTurn();
+            PlayerLoop.RunUntilIdle();
+            Assert.Equal(2, invocation.CurrentDurationInTurns);
+            Assert.Same(alice, slug.Occupant);
+
+            game.Flow.NewTurn();
+            PlayerLoop.RunUntilIdle();
+            Assert.False(slug.Occupied);
+            Assert.DoesNotContain(alice, game.Players.AllInstances);
+            Assert.Null(alice.CurrentNode);
+            Assert.True(invocation.CanUse(game.Map, marco));
+        }
+
+        [Fact]
+        public void AliceInvocation_RescuesPrisonersAndActivatesProps()
+        {
+            var game = new Game();
+            var marco = game.Unit("Marco", 0, 0);
+            new GameObject("Flow").AddComponent<BasePerformRescuePrisoner>();
+            new GameObject("Flow").AddComponent<PerformUseInteractible>();
+            var prisoner = new GameObject("Prisoner").AddComponent<PrisonerInstance>();
+            prisoner.SetNode(game[1, 0]);
+            game.Map.AddEntity(prisoner);
+            var interactible = game.Map.SpawnProp(Deserializer.Load<TacticMapFactory>(), game[0, 1]).AddModule<Interactible>();
+            var invocation = Alice(game, Deserializer.Load<VehicleSheet>(), Deserializer.Load<Status>());
+
+            Assert.Equal(1, game.Map.GetPrisonersToTRescuedCount());
+            game.Use(invocation, marco, game[1, 0]);
+            Assert.True(prisoner.Rescued);
+            Assert.Same(marco, prisoner.Rescuer);
+            Assert.Equal(0, game.Map.GetPrisonersToTRescuedCount());
+
+            game.Use(invocation, marco, game[0, 1]);
+            Assert.Same(marco, interactible.Activator);
+            Assert.False(invocation.CanUse(game.Map, marco));
         }
 
         [Fact]

@@ -16,7 +16,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public void CallUpdateCallback() => onUpdate?.Invoke();
 
         /// <summary>The unit's turn starts: its action points are back and its special actions available again.</summary>
-        public IEnumerator NewTurn()
+        public virtual IEnumerator NewTurn()
         {
             RefillActionPoints();
             _usedSpecialActions.Clear();

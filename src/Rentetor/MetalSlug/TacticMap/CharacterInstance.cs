@@ -25,6 +25,8 @@ namespace Rentetor.MetalSlug.TacticMap
         private int _placements;
         private EDirection _currentDirection = EDirection.Down;
         private int _hp = -1;
+        // The characteristic that holds the unit's maximum health, when it has one.
+        private Characteristic _healthCharacteristic;
         private VehicleInstance _vehicle;
 
         // Abilities given or cancelled on top of the sheet's, counted so overrides can nest.
@@ -59,7 +61,7 @@ namespace Rentetor.MetalSlug.TacticMap
             }
         }
 
-        public int MaxHP => _sheet != null ? _sheet.MaxHealth : 1;
+        public int MaxHP => _healthCharacteristic != null ? GetCharacteristicValue(_healthCharacteristic) : _sheet != null ? _sheet.MaxHealth : 1;
         /// <summary>Health left; a unit starts at its sheet's maximum.</summary>
         public int HP => _hp < 0 ? MaxHP : _hp;
         public bool Alive => HP > 0;
@@ -84,6 +86,23 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         public void SetGraph(TacticMapGraph graph) => _graph = graph;
+
+        /// <summary>
+        /// Makes the unit one of that sheet, with the mission's abilities, its maximum health read
+        /// from the health characteristic, at full health and facing the direction.
+        /// </summary>
+        public IEnumerator Init(CharacterMissionConfig config, CharacterSheet sheet, Characteristic health, EDirection direction)
+        {
+            _sheet = sheet;
+            _healthCharacteristic = health;
+            _hp = -1;
+            if (config != null)
+            {
+                foreach (var ability in config.abilities) AddAbility(ability);
+            }
+            SetDirection(direction);
+            yield break;
+        }
 
         /// <summary>Gives a unit spawned during the level its sheet.</summary>
         public void SetSheet(CharacterSheet sheet) => _sheet = sheet;
@@ -193,6 +212,34 @@ namespace Rentetor.MetalSlug.TacticMap
         /// <summary>The unit gets into the vehicle (null: out of any).</summary>
         public void EnterVehicle(VehicleInstance vehicle) => _vehicle = vehicle;
 
+        /// <summary>Boards the vehicle: the unit is its occupant and stands on its tile.</summary>
+        public IEnumerator Enter(VehicleInstance vehicle, bool fromSA = false)
+        {
+            EnterVehicle(vehicle);
+            vehicle.SetOccupant(this);
+            SetNode(vehicle.CurrentNode);
+            yield break;
+        }
+
+        /// <summary>Leaves the vehicle at once, shown again when asked.</summary>
+        public void ExitImmediate(VehicleInstance vehicle, bool show)
+        {
+            if (vehicle.IsNotNull() && vehicle.Occupant == this) vehicle.SetOccupant(null);
+            _vehicle = null;
+            if (show) View.Show();
+        }
+
+        public virtual bool CanExitVehicle() => true;
+
+        // What the occupant of a vehicle does when the vehicle is hit, attacks or is destroyed.
+        public virtual IEnumerator OnPlayHit(EDirection direction) { yield break; }
+        public virtual IEnumerator OnOccupantAttacked(EDirection direction) { yield break; }
+        public virtual IEnumerator OnOccupantKilled(EDirection direction)
+        {
+            ExitImmediate(_vehicle, show: true);
+            yield break;
+        }
+
         // Animation: the view is a stand-in whose routines end at once but keep what was asked.
 
         /// <summary>Plays the animation once, facing the direction (None keeps the facing).</summary>
@@ -222,6 +269,12 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public IEnumerator PlayAnimTowards(string anim, CharacterInstance target, string next = null, bool cancelIdle = true)
             => PlayAnimTowards(anim, target != null ? target.CurrentNode : null, next, cancelIdle);
+
+        public IEnumerator PlayAnimTowards(string anim, VehicleInstance target, string next = null, bool cancelIdle = true)
+            => PlayAnimTowards(anim, target != null ? target.CurrentNode : null, next, cancelIdle);
+
+        /// <summary>The unit's view; the flag asks for the view of the unit itself rather than of what it rides.</summary>
+        public CharacterInstanceView GetView(bool self) => View;
 
         public void PlayIdle(EDirection direction = EDirection.None) => View.ResetDirection(direction);
 

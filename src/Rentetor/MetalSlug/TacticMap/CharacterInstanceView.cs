@@ -99,11 +99,15 @@ namespace Rentetor.MetalSlug.TacticMap
             yield break;
         }
 
-        public void OverrideAnimation(string prefix, string overridePrefix, EDirection direction)
+        public IEnumerator OverrideAnimation(string prefix, string overridePrefix, EDirection direction)
         {
             AnimationPrefix = overridePrefix;
             ResetDirection(direction);
+            return Rentetor.Helpers.Coroutines.CoroutineHelper.NoWait;
         }
+
+        /// <summary>Loops the animation from its start, even when it is already looping.</summary>
+        public void ForceLoop(string anim, EDirection direction) => PlayLoop(anim, direction);
 
         public void ClearAnimationOverride(EDirection direction)
         {

@@ -286,6 +286,46 @@ namespace Rentetor.MetalSlug.TacticMap
                 return modules.Count;
         }
 
+        public bool TryFindPrisoner(Node node, out PrisonerInstance prisoner)
+        {
+            foreach (var candidate in _entities)
+            {
+                if (node != null && candidate is PrisonerInstance found && found.IsOnNode(node))
+                {
+                    prisoner = found;
+                    return true;
+                }
+            }
+
+            prisoner = null;
+            return false;
+        }
+
+        /// <summary>The prisoners on the map still waiting for a rescue.</summary>
+        public int GetPrisonersToTRescuedCount()
+        {
+            int count = 0;
+            foreach (var entity in _entities)
+                if (entity is PrisonerInstance prisoner && !prisoner.Rescued) count++;
+            return count;
+        }
+
+        /// <summary>An unoccupied vehicle on the map, of one of the sheets.</summary>
+        public bool TryFindEmptyVehicle(List<Vehicles.VehicleSheet> sheets, out VehicleInstance vehicle)
+        {
+            foreach (var entity in _entities)
+            {
+                if (entity is VehicleInstance candidate && !candidate.Occupied && sheets.Contains(candidate.Sheet))
+                {
+                    vehicle = candidate;
+                    return true;
+                }
+            }
+
+            vehicle = null;
+            return false;
+        }
+
         public int CountActivableInteractibles()
         {
             int count = 0;

@@ -20,6 +20,9 @@ namespace Rentetor.MetalSlug.TacticMap
         public event Action onUpdate;
 
         public VehicleSheet Sheet => _sheet;
+        /// <summary>The unit inside, or null.</summary>
+        public CharacterInstance Occupant { get; private set; }
+        public bool Occupied => Occupant.IsNotNull();
         public Node CurrentNode => _currentNode;
         public EDirection CurrentDirection => _currentDirection;
         public int MaxArmor => _sheet != null ? _sheet.MaxArmor : 1;
@@ -41,6 +44,8 @@ namespace Rentetor.MetalSlug.TacticMap
             _sheet = sheet;
             _armor = -1;
         }
+
+        public void SetOccupant(CharacterInstance occupant) => Occupant = occupant;
 
         public void CallUpdateCallback() => onUpdate?.Invoke();
 

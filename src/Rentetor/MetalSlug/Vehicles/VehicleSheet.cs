@@ -9,12 +9,15 @@ namespace Rentetor.MetalSlug.Vehicles
     {
         [SerializeField] private string _displayName;
         [SerializeField] private string _prefix;
+        [SerializeField] private string _suffix;
         [SerializeField] private int _maxArmor = 1;
         [SerializeField] private VehicleInstance _prefab;
         [SerializeField] private Abilities.AbilitiesContainer _abilities = new Abilities.AbilitiesContainer();
 
         public string DisplayName => string.IsNullOrEmpty(_displayName) ? name : _displayName;
         public string Prefix => _prefix;
+        /// <summary>The suffix of the vehicle's animation names; empty for most.</summary>
+        public string Suffix => _suffix;
         public int MaxArmor => _maxArmor;
         public VehicleInstance Prefab => _prefab;
         public Abilities.AbilitiesContainer Abilities => _abilities;

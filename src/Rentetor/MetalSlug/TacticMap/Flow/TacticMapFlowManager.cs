@@ -1,5 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
+using Rentetor.Helpers.Coroutines;
 using Rentetor.MetalSlug.TacticMap.Characters;
 using Rentetor.MetalSlug.TacticMap.Path;
 using Rentetor.MetalSlug.TacticMap.SpecialActions;
@@ -29,9 +31,14 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
         /// <summary>The current turn, from 1.</summary>
         public int Turns => _turns;
 
+        /// <summary>A new turn: each living unit of the player's party starts its own turn.</summary>
         public void NewTurn()
         {
             _turns++;
+            foreach (var unit in _playerParty.AllInstances.ToArray())
+            {
+                if (unit.Alive) CoroutineHelper.Start(unit.NewTurn());
+            }
             _tacticMap.ClearSpecialActionsUsedThisTurn();
             if (_rangeCache != null) _rangeCache.Clear();
         }
