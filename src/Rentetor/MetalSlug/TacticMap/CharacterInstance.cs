@@ -231,8 +231,7 @@ namespace Rentetor.MetalSlug.TacticMap
 
         public virtual bool CanExitVehicle() => true;
 
-        // What the occupant of a vehicle does when the vehicle is hit, attacks or is destroyed.
-        public virtual IEnumerator OnPlayHit(EDirection direction) { yield break; }
+        // What the occupant of a vehicle does when the vehicle attacks or is destroyed.
         public virtual IEnumerator OnOccupantAttacked(EDirection direction) { yield break; }
         public virtual IEnumerator OnOccupantKilled(EDirection direction)
         {
@@ -273,15 +272,18 @@ namespace Rentetor.MetalSlug.TacticMap
         public IEnumerator PlayAnimTowards(string anim, VehicleInstance target, string next = null, bool cancelIdle = true)
             => PlayAnimTowards(anim, target != null ? target.CurrentNode : null, next, cancelIdle);
 
-        /// <summary>The unit's view; the flag asks for the view of the unit itself rather than of what it rides.</summary>
-        public CharacterInstanceView GetView(bool self) => View;
-
         public void PlayIdle(EDirection direction = EDirection.None) => View.ResetDirection(direction);
 
         public void LoopAnim(string anim, EDirection direction = EDirection.None) => View.PlayLoop(anim, direction);
 
         public IEnumerator PlayHit(EDirection direction, string hitType = null)
-            => View.PlayAnimRoutine("hit", _lockDirectionForTakeDamage ? CurrentDirection : direction, CharacterInstanceView.IdleAnimation);
+            => OnPlayHit(_lockDirectionForTakeDamage ? CurrentDirection : direction);
+
+        /// <summary>How the unit shows a hit: its hit animation, then idle.</summary>
+        public virtual IEnumerator OnPlayHit(EDirection direction) => View.PlayAnimRoutine("hit", direction, CharacterInstanceView.IdleAnimation);
+
+        /// <summary>The unit's view; made when it has none yet only if create.</summary>
+        public CharacterInstanceView GetView(bool create) => create ? View : _view;
 
         public IEnumerator PlayDeath(EDirection direction, string hitType = null, ECanRevive canRevive = default) => View.PlayAnimRoutine("death", direction);
 

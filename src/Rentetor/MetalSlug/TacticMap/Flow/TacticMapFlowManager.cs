@@ -4,6 +4,7 @@ using System.Linq;
 using Rentetor.Helpers.Coroutines;
 using Rentetor.MetalSlug.TacticMap.Characters;
 using Rentetor.MetalSlug.TacticMap.Path;
+using Rentetor.MetalSlug.TacticMap.Props;
 using Rentetor.MetalSlug.TacticMap.SpecialActions;
 using UnityEngine;
 
@@ -35,12 +36,19 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
         public void NewTurn()
         {
             _turns++;
-            foreach (var unit in _playerParty.AllInstances.ToArray())
+            if (_playerParty != null)
             {
-                if (unit.Alive) CoroutineHelper.Start(unit.NewTurn());
+                foreach (var unit in _playerParty.AllInstances.ToArray())
+                {
+                    if (unit.Alive) CoroutineHelper.Start(unit.NewTurn());
+                }
             }
             _tacticMap.ClearSpecialActionsUsedThisTurn();
             if (_rangeCache != null) _rangeCache.Clear();
+            using (_tacticMap.PoolPropModules(out List<NanitesCloud> clouds))
+            {
+                foreach (var cloud in clouds) cloud.NewTurn();
+            }
         }
 
         /// <summary>A unit joins the player's party and stands on the map at its node.</summary>
