@@ -12,6 +12,9 @@ namespace Rentetor.Tools
             if (item.IsNotNull() && !list.Contains(item)) list.Add(item);
         }
 
+        /// <summary>An item picked at random, or the default when the list is empty.</summary>
+        public static T Random<T>(this List<T> list) => list == null || list.Count == 0 ? default : list[UnityEngine.Random.Range(0, list.Count)];
+
         /// <summary>The last item, or the default when the list is empty.</summary>
         public static T Last<T>(this List<T> list) => list.Count > 0 ? list[list.Count - 1] : default;
 
@@ -36,6 +39,9 @@ namespace Rentetor.Tools
 
         /// <summary>The item at the index, or the default value outside the list.</summary>
         public static T SafeGet<T>(this IList<T> list, int index) => list.TryGet(index, out T item) ? item : default;
+
+        /// <summary>Null, or an engine object already destroyed.</summary>
+        public static bool SafeIsUnityNull(this object obj) => obj.IsNull();
 
         public static Vector3 AddY(this Vector3 vector, float y) => new Vector3(vector.x, vector.y + y, vector.z);
     }

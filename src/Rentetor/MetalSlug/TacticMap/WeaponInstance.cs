@@ -3,6 +3,8 @@ using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.Weapons;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace Rentetor.MetalSlug.TacticMap
 {
@@ -18,6 +20,7 @@ namespace Rentetor.MetalSlug.TacticMap
         private int _currentAmmo = -1;
         private int _cooldown;
         private readonly ModifiersContainer _modifiers = new ModifiersContainer();
+        private AsyncOperationHandle<GameObject>? _prefabInstantiateOperation;
 
         public string Slot => _slot;
         /// <summary>The area its attacks hit, from its sheet.</summary>
@@ -35,7 +38,10 @@ namespace Rentetor.MetalSlug.TacticMap
         public int Cooldown => _cooldown;
 
         /// <summary>Not in cooldown, and enough ammo left for one attack.</summary>
-        public bool IsUseable => ForceCanFire || _cooldown <= 0 && (_ammoPerAttack <= 0 || CurrentAmmo >= _ammoPerAttack);
+        /// <summary>Set while the weapon is put away (DeactivateWeaponScope): it may not be used.</summary>
+        public bool Deactivated { get; set; }
+
+        public bool IsUseable => !Deactivated && (ForceCanFire || _cooldown <= 0 && (_ammoPerAttack <= 0 || CurrentAmmo >= _ammoPerAttack));
 
         /// <summary>Spends one attack's ammo, never below zero.</summary>
         public void ConsumeAmmo() => _currentAmmo = Mathf.Max(0, CurrentAmmo - Mathf.Max(0, _ammoPerAttack));
@@ -77,7 +83,15 @@ namespace Rentetor.MetalSlug.TacticMap
             return false;
         }
 
+        /// <summary>The load that made the weapon from its prefab: the weapon's instance is released with it.</summary>
+        public void SetPrefabInstantiateOperation(AsyncOperationHandle<GameObject> operation) => _prefabInstantiateOperation = operation;
+
         /// <summary>Takes the weapon off its unit for good: the unit no longer finds it.</summary>
-        public void Remove() => Destroy(this);
+        public void Remove()
+        {
+            if (_prefabInstantiateOperation.HasValue) Addressables.ReleaseInstance(_prefabInstantiateOperation.Value);
+            _prefabInstantiateOperation = null;
+            Destroy(this);
+        }
     }
 }

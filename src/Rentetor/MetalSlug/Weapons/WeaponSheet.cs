@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Rentetor.MetalSlug.Weapons
 {
-    /// <summary>A kind of weapon: its system, its ammo, its characteristics and the abilities it gives.</summary>
+    /// <summary>A kind of weapon: its system, its ammo, its characteristics, the abilities it gives and its area.</summary>
     [CreateAssetMenu(fileName = "WeaponSheet", menuName = "MetalSlug/Weapons/WeaponSheet")]
     public class WeaponSheet : RentetorScriptableObject
     {
