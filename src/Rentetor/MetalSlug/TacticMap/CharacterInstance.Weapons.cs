@@ -19,7 +19,7 @@ namespace Rentetor.MetalSlug.TacticMap
         /// The unit's turn starts: its action points are back and its special actions available
         /// again; its statuses and turn-charged modifiers lose a turn.
         /// </summary>
-        public IEnumerator NewTurn()
+        public virtual IEnumerator NewTurn()
         {
             RefillActionPoints();
             _usedSpecialActions.Clear();

@@ -102,11 +102,13 @@ namespace Rentetor.MetalSlug.TacticMap
             yield break;
         }
 
-        public void OverrideAnimation(string prefix, string overridePrefix, EDirection direction)
+        public IEnumerator OverrideAnimation(string prefix, string overridePrefix, EDirection direction)
         {
             AnimationPrefix = overridePrefix;
             ResetDirection(direction);
+            return Rentetor.Helpers.Coroutines.CoroutineHelper.NoWait;
         }
+
 
         public void ClearAnimationOverride(EDirection direction)
         {
