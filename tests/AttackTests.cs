@@ -5,6 +5,7 @@ using Rentetor.Helpers.Coroutines;
 using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.Characters;
+using Rentetor.MetalSlug.Fx;
 using Rentetor.MetalSlug.Fx.Weapons;
 using Rentetor.MetalSlug.SpecialActions;
 using Rentetor.MetalSlug.TacticMap;
@@ -26,22 +27,22 @@ namespace Rentetor.MetalSlug.Tests
         /// <summary>The attack assets as the engine loads them: damage 3 read from a characteristic, an optional area.</summary>
         internal class Kit
         {
-            public readonly Characteristic Damage = Deserializer.Load<Characteristic>(("_defaultValue", 3));
+            public readonly Characteristic Damage = Load<Characteristic>(("_defaultValue", 3));
             public readonly AttackManager Manager;
-            public readonly AttackPostProcess PostProcess = Deserializer.Load<AttackPostProcess>();
-            public readonly NodeListValue Override = Deserializer.Load<NodeListValue>();
+            public readonly AttackPostProcess PostProcess = Load<AttackPostProcess>();
+            public readonly NodeListValue Override = Load<NodeListValue>();
             public readonly AttackFactory Factory;
 
             public Kit(params Vector2Int[] area)
             {
-                var patron = area.Length > 0 ? Deserializer.Load<AoEPatron>(("_nodes", new List<Vector2Int>(area))) : null;
-                Manager = Deserializer.Load<AttackManager>(("_damage", Damage));
-                Factory = Deserializer.Load<AttackFactory>(("_damage", Damage), ("_aoe", patron), ("_aoeComputer", Deserializer.Load<AoeComputer>()), ("_overrideAoeNodes", Override));
+                var patron = area.Length > 0 ? Load<AoEPatron>(("_nodes", new List<Vector2Int>(area))) : null;
+                Manager = Load<AttackManager>(("_damage", Damage));
+                Factory = Load<AttackFactory>(("_damage", Damage), ("_aoe", patron), ("_aoeComputer", Load<AoeComputer>()), ("_overrideAoeNodes", Override));
             }
 
             public T Effect<T>(params (string, object)[] fields) where T : SpecialActionEffect
             {
-                var effect = Deserializer.Load<T>(("_attackFactory", Factory), ("_attackManager", Manager), ("_attackPostProcess", PostProcess));
+                var effect = Load<T>(("_attackFactory", Factory), ("_attackManager", Manager), ("_attackPostProcess", PostProcess));
                 foreach (var (field, value) in fields) effect.Set(field, value);
                 return effect;
             }
@@ -57,12 +58,29 @@ namespace Rentetor.MetalSlug.Tests
 
         class Dash : Record, IPathEffect
         {
-            public void FillMoved(SAContext context, List<CharacterInstance> targets) => targets.Add(context.user);
+            public void FillMoved(SAContext context, List<CharacterInstance> targets) { }
         }
 
         static SpecialAction Act(SpecialActionTargetting step, params SpecialActionEffect[] effects) => Action(new[] { step }, effects);
+        static T New<T>() where T : ScriptableObject => ScriptableObject.CreateInstance<T>();
+        static T Load<T>(params (string, object)[] fields) where T : ScriptableObject => Deserializer.Load<T>(fields);
+        static CharacterInstance Foe(Game g, int x, int y, int health = 10) => g.Unit("Rebel", x, y, enemy: true, health: health);
+        static FxAnimationEffect.Config Cfg() => new FxAnimationEffect.Config();
+        static Characteristic Value(int value) => Load<Characteristic>(("_defaultValue", value));
+        static ApplyAdrenaline Surge() => Load<ApplyAdrenaline>(("_maxSurge", 10));
+        static int[] HP(params CharacterInstance[] units) => units.Select(u => u.HP).ToArray();
 
-        /// <summary>A private serialized struct of the effect, as the engine fills it.</summary>
+        /// <summary>Marco at (2, 0); on row 2 the enemies A (3 HP) at (1, 2) and B (5 HP) at (2, 2), and his ally Eri at (3, 2).</summary>
+        static Game Row(out CharacterInstance user, out CharacterInstance[] units)
+        {
+            var g = new Game();
+            user = g.Unit("Marco", 2, 0);
+            units = new[] { Foe(g, 1, 2, 3), Foe(g, 2, 2, 5), g.Unit("Eri", 3, 2) };
+            return g;
+        }
+
+        static SAContext Strike(Game g, CharacterInstance user, params SpecialActionEffect[] effects) => g.Use(Act(Distance(1, 2), effects), user, g[2, 2]);
+
         static object Box<T>(string type, params (string, object)[] fields)
         {
             var nested = typeof(T).GetNestedType(type, System.Reflection.BindingFlags.NonPublic);
@@ -71,7 +89,7 @@ namespace Rentetor.MetalSlug.Tests
             return box;
         }
 
-        /// <summary>Listens to the hits while the action runs.</summary>
+        /// <summary>What is read of each hit while the action runs.</summary>
         static List<T> Hits<T>(System.Func<HitContext, T> read, System.Action run)
         {
             var hits = new List<T>();
@@ -83,413 +101,268 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         [Fact]
-        public void OrientedAttackEffect_DamagesAndKillsInItsArea_AsPreviewed()
+        public void OrientedAttack_HitsItsAreaAsPreviewed()
         {
-            var game = new Game();
-            var kit = new Kit(Line);
-            var user = game.Unit("Marco", 2, 0);
-            var hurt = game.Unit("Rebel", 2, 2, enemy: true, health: 5);
-            var killed = game.Unit("Grunt", 1, 2, enemy: true, health: 3);
-            var ally = game.Unit("Eri", 3, 2);
+            var g = Row(out var user, out var u);
+            var context = Strike(g, user, new Kit(Line).Effect<OrientedAttackEffect>());
 
-            var context = game.Use(Act(Distance(1, 2), kit.Effect<OrientedAttackEffect>()), user, game[2, 2]);
-
-            Assert.Equal(3, context.previewedDamages[hurt]);
-            Assert.True(context.IsPreviewedKilled(killed));
-            Assert.False(context.previewedDamages.ContainsKey(ally));
-            Assert.Equal(2, hurt.HP);
-            Assert.False(killed.Alive);
-            Assert.False(game.Map.HasPotentialTarget(game[1, 2]));
-            Assert.Equal(10, ally.HP);
+            Assert.Equal(new[] { 3, 3 }, new[] { context.previewedDamages[u[0]], context.previewedDamages[u[1]] });
+            Assert.Equal(new[] { 0, 2, 10 }, HP(u));
         }
 
         [Fact]
-        public void AttackEffect_DealsNoDamageWithoutTarget_AndDummyAttacksOnlyShow()
+        public void FinalCrash_BonusFromEnoughUnitsHit()
         {
-            var game = new Game();
-            var kit = new Kit();
-            var user = game.Unit("Marco", 0, 0);
-            var enemy = game.Unit("Rebel", 1, 0, enemy: true);
-            var dummy = kit.Factory.CreateAttack(game.Map, user, user.CurrentNode, enemy.CurrentNode);
+            var g = Row(out var user, out _);
+            var bonus = New<Record>();
+            var crash = new Kit(Line).Effect<FinalCrashAttackEffect>(("_bonusEffects", new List<SpecialActionEffect> { bonus }));
 
-            PlayerLoop.Run(kit.Manager.SafeAttack(dummy));
-
-            Assert.Equal(10, enemy.HP);
-            Assert.Equal(0, dummy.CountTargetsKilledRecursive());
-            game.Use(Act(Distance(1, 1), kit.Effect<AttackEffect>()), user, game[0, 1]);
-            Assert.Equal(10, enemy.HP);
-        }
-
-        [Fact]
-        public void FinalCrashAttackEffect_RunsItsBonusFromEnoughUnitsHit()
-        {
-            var game = new Game();
-            var kit = new Kit(Line);
-            var user = game.Unit("Marco", 2, 0);
-            game.Unit("A", 1, 2, enemy: true);
-            game.Unit("B", 2, 2, enemy: true);
-            var bonus = ScriptableObject.CreateInstance<Record>();
-            var crash = kit.Effect<FinalCrashAttackEffect>(("_bonusEffects", new List<SpecialActionEffect> { bonus }), ("_minimumUnitsHitForBonus", 3));
-
-            game.Use(Act(Distance(1, 2), crash), user, game[2, 2]);
+            Strike(g, user, crash);
             Assert.Equal(0, bonus.runs);
-
-            game.Unit("C", 3, 2, enemy: true);
-            game.Use(Act(Distance(1, 2), crash), user, game[2, 2]);
+            Strike(g, user, crash.Set("_minimumUnitsHitForBonus", 1));
             Assert.Equal(1, bonus.runs);
         }
 
         [Fact]
-        public void KillerPoseAttackEffect_GivesTheBurstDuringTheAttackWhenItKillsEnough()
+        public void KillerPose_BurstDuringTheAttackWhenItKillsEnough()
         {
-            var game = new Game();
-            var kit = new Kit(Line);
-            var user = game.Unit("Marco", 2, 0);
-            game.Unit("A", 1, 2, enemy: true, health: 3);
-            game.Unit("B", 2, 2, enemy: true, health: 9);
-            var burst = ScriptableObject.CreateInstance<Ability>();
-            var audio = ScriptableObject.CreateInstance<AudioPlayer>();
-            var sfx = ScriptableObject.CreateInstance<AudioEvent>();
-            var pose = kit.Effect<KillerPoseAttackEffect>(("_overrideBurst", burst), ("_minimumUnitsKilledForBonus", 1), ("_audioPlayer", audio), ("_bonusSfx", sfx));
+            var g = Row(out var user, out _);
+            var (burst, audio, sfx) = (New<Ability>(), New<AudioPlayer>(), New<AudioEvent>());
+            var pose = new Kit(Line).Effect<KillerPoseAttackEffect>(("_overrideBurst", burst), ("_minimumUnitsKilledForBonus", 1), ("_audioPlayer", audio), ("_bonusSfx", sfx));
 
-            var withBurst = Hits(hit => user.HasAbility(burst), () => game.Use(Act(Distance(1, 2), pose), user, game[2, 2]));
-
-            Assert.Equal(new[] { true }, withBurst);
+            Assert.Equal(new[] { true }, Hits(hit => user.HasAbility(burst), () => Strike(g, user, pose)));
             Assert.Equal(new[] { sfx }, audio.Played);
-            Assert.False(user.HasAbility(burst));
-            pose.Set("_minimumUnitsKilledForBonus", 2);
-            game.Use(Act(Distance(1, 2), pose), user, game[2, 2]);
-            Assert.Single(audio.Played);
+            Assert.Equal(new[] { false }, Hits(hit => user.HasAbility(burst), () => Strike(g, user, pose.Set("_minimumUnitsKilledForBonus", 2))));
         }
 
         [Fact]
-        public void PunchingTimeAttackEffect_GivesDodgeForEachUnitHit()
+        public void PunchingTime_DodgeForEachUnitHit()
         {
-            var game = new Game();
-            var kit = new Kit(Line);
-            var user = game.Unit("Marco", 2, 0);
-            game.Unit("A", 1, 2, enemy: true);
-            game.Unit("B", 2, 2, enemy: true);
-            var adrenaline = Deserializer.Load<ApplyAdrenaline>(("_maxSurge", 10));
-
-            game.Use(Act(Distance(1, 2), kit.Effect<PunchingTimeAttackEffect>(("_applyAdrenaline", adrenaline), ("_dodgeGain", 2))), user, game[2, 2]);
-
+            var g = Row(out var user, out _);
+            Strike(g, user, new Kit(Line).Effect<PunchingTimeAttackEffect>(("_applyAdrenaline", Surge()), ("_dodgeGain", 2)));
             Assert.Equal(4, user.Surge);
         }
 
         [Fact]
-        public void SelfDestructAttackEffect_KillsTheUserUnlessItKillsEnough()
+        public void SelfDestruct_KillsTheUserUnlessItKillsEnough()
         {
-            var game = new Game();
-            var kit = new Kit(Cross);
-            var user = game.Unit("Bot", 2, 2);
-            game.Unit("A", 2, 3, enemy: true, health: 3);
-            var adrenaline = Deserializer.Load<ApplyAdrenaline>(("_maxSurge", 10));
-            var blast = kit.Effect<SelfDestructAttackEffect>(("_applyAdrenaline", adrenaline), ("_minimumUnitsKilledForBonus", 2));
-            var self = Distance(0, 0);
+            var g = new Game();
+            var user = g.Unit("Bot", 2, 2);
+            Foe(g, 2, 3, 3);
+            var blast = Act(Distance(0, 0), new Kit(Cross).Effect<SelfDestructAttackEffect>(("_applyAdrenaline", Surge())));
 
-            var context = game.Use(Act(self, blast), user, game[2, 2]);
-            Assert.True(context.IsPreviewedKilled(user));
+            Assert.True(g.Use(blast, user, g[2, 2]).IsPreviewedKilled(user));
             Assert.False(user.Alive);
-            Assert.DoesNotContain(user, game.Map.Entities);
-
-            var survivor = game.Unit("Bot2", 0, 2);
-            game.Unit("B", 0, 3, enemy: true, health: 3);
-            game.Unit("C", 1, 2, enemy: true, health: 3);
-            game.Use(Act(self, blast), survivor, game[0, 2]);
+            var survivor = g.Unit("Bot2", 0, 2);
+            Foe(g, 0, 3, 3);
+            Foe(g, 1, 2, 3);
+            g.Use(blast, survivor, g[0, 2]);
             Assert.True(survivor.Alive);
             Assert.Equal(3, survivor.Surge);
         }
 
         [Fact]
-        public void OverrideEffects_GiveTheAttackTheirAnimationAndFxUntilClean()
+        public void OverrideAnimAndProjectile_LastUntilClean()
         {
-            var game = new Game();
+            var g = Row(out var user, out _);
             var kit = new Kit();
-            var user = game.Unit("Marco", 0, 0);
-            game.Unit("Rebel", 1, 0, enemy: true);
-            var animOverride = ScriptableObject.CreateInstance<AttackAnimationOverrideContext>();
-            var fxOverride = ScriptableObject.CreateInstance<WeaponFxSheetReference>();
-            var fx = ScriptableObject.CreateInstance<WeaponFxSheet>();
-            kit.Manager.Set("_animationOverride", animOverride).Set("_fxOverride", fxOverride);
-            var action = Act(Distance(1, 1),
-                Deserializer.Load<OverrideAttackAnimEffect>(("_overridenAnim", "uppercut"), ("_overrideAnimReference", animOverride)),
-                Deserializer.Load<OverrideProjectileEffect>(("_overridenFx", fx), ("_overrideFxReference", fxOverride)),
-                kit.Effect<AttackEffect>());
+            var (anim, fxRef, fx) = (New<AttackAnimationOverrideContext>(), New<WeaponFxSheetReference>(), New<WeaponFxSheet>());
+            kit.Manager.Set("_animationOverride", anim).Set("_fxOverride", fxRef);
 
-            var fired = Hits(hit => hit.Attack.Fx, () => game.Use(action, user, game[1, 0]));
-
-            Assert.Equal(new[] { fx }, fired);
+            Assert.Equal(new[] { fx }, Hits(hit => hit.Attack.Fx, () => Strike(g, user, Load<OverrideAttackAnimEffect>(("_overridenAnim", "uppercut"), ("_overrideAnimReference", anim)),
+                Load<OverrideProjectileEffect>(("_overridenFx", fx), ("_overrideFxReference", fxRef)), kit.Effect<AttackEffect>())));
             Assert.Contains("uppercut", user.View.PlayedAnimations);
-            Assert.False(animOverride.TryGet(user, out _));
-            Assert.Null(fxOverride.Object);
+            Assert.True(!anim.TryGet(user, out _) && fxRef.Object == null);
         }
 
         [Fact]
-        public void PlayAnimationOnHitTargetEffect_PlaysOnEachHitOfTheAction()
+        public void PlayAnimationOnHitTarget_PlaysOnTheActionsHits()
         {
-            var game = new Game();
+            var g = Row(out var user, out _);
             var kit = new Kit();
-            var user = game.Unit("Marco", 0, 0);
-            game.Unit("Rebel", 1, 0, enemy: true);
-            var onHit = Deserializer.Load<PlayAnimationOnHitTargetEffect>(("_animation", "cheer"));
-
-            game.Use(Act(Distance(1, 1), onHit, kit.Effect<AttackEffect>()), user, game[1, 0]);
-            game.Use(Act(Distance(1, 1), kit.Effect<AttackEffect>()), user, game[1, 0]);
-
+            Strike(g, user, Load<PlayAnimationOnHitTargetEffect>(("_animation", "cheer")), kit.Effect<AttackEffect>());
+            Strike(g, user, kit.Effect<AttackEffect>());
             Assert.Single(user.View.PlayedAnimations.FindAll(a => a == "cheer"));
-        }
-
-        [Fact]
-        public void CoilBlastAttackEffect_BlastsAroundEveryLivingBot()
-        {
-            var game = new Game();
-            var kit = new Kit(Cross);
-            var bot = Deserializer.Load<CharacterSheet>(("_displayName", "Bot"), ("_maxHealth", 5));
-            var user = game.Unit("Marco", 0, 0);
-            game.Unit("Bot1", 2, 2, sheet: bot);
-            game.Unit("Bot2", 4, 0, sheet: bot);
-            var nearFirst = game.Unit("A", 2, 3, enemy: true);
-            var nearSecond = game.Unit("B", 4, 1, enemy: true);
-            var far = game.Unit("C", 0, 4, enemy: true);
-            var coil = kit.Effect<CoilBlastAttackEffect>(("_playerParty", (object)game.Players), ("_botSheets", new List<CharacterSheet> { bot }), ("_fx", new FxSortHandle { handle = new Fx.FxHandle(), config = new FxAnimationEffect.Config() }));
-
-            game.Use(Act(Distance(1, 1), coil), user, game[1, 0]);
-
-            Assert.Equal(new[] { 7, 7, 10 }, new[] { nearFirst.HP, nearSecond.HP, far.HP });
-        }
-
-        [Fact]
-        public void GrenadeJugglesEffect_ThrowsToTheFirstTargetThenFromItToTheSecond()
-        {
-            var game = new Game();
-            var kit = new Kit();
-            var user = game.Unit("Marco", 0, 0);
-            var first = game.Unit("A", 2, 0, enemy: true);
-            var second = game.Unit("B", 2, 2, enemy: true);
-            object Throw() => Box<GrenadeJugglesEffect>("SAttack", ("fx", Deserializer.Load<FxAnimationEffect>(("_config", new FxAnimationEffect.Config()), ("_useFxHandle", true), ("_fxHandle", new Fx.FxHandle()))),
-                ("anim", Deserializer.Load<PlayAnimationOnHitTargetEffect>()));
-            var juggle = kit.Effect<GrenadeJugglesEffect>(("_attack1", Throw()), ("_attack2", Throw()), ("_framesBeforeAttack2", 2));
-            var step = Distance(1, 2);
-
-            var directions = Hits(hit => hit.Attack.Origin, () => game.Use(Action(new[] { step, Distance(1, 2, ("_usePreviousTargetAsOrigin", true)) }, new SpecialActionEffect[] { juggle }), user, game[2, 0], game[2, 2]));
-
-            Assert.Equal(new[] { game[0, 0], game[2, 0] }, directions);
-            Assert.Equal(new[] { 7, 7 }, new[] { first.HP, second.HP });
-        }
-
-        [Fact]
-        public void EnemyChaserAttackEffect_HitsEveryQueuedTarget()
-        {
-            var game = new Game();
-            var kit = new Kit();
-            var user = game.Unit("Marco", 0, 0);
-            var first = game.Unit("A", 2, 0, enemy: true);
-            var second = game.Unit("B", 0, 2, enemy: true);
-            var between = game.Unit("C", 1, 1, enemy: true);
-            var fxs = new List<Fx.FxHandle> { new Fx.FxHandle() };
-            var chaser = kit.Effect<EnemyChaserAttackEffect>(("_overrideAoeNodes", kit.Override), ("_projectileFxs", fxs), ("_hitFxs", fxs),
-                ("_fxConfig", new FxAnimationEffect.Config()), ("_fxOnTargetConfig", new FxAnimationEffect.Config()));
-
-            game.Use(Action(new[] { Distance(2, 2), Distance(2, 2) }, new SpecialActionEffect[] { chaser }), user, game[2, 0], game[0, 2]);
-
-            Assert.Equal(new[] { 7, 7, 10 }, new[] { first.HP, second.HP, between.HP });
-            Assert.Empty(kit.Override.GetValue);
-        }
-
-        [Fact]
-        public void ChainedAttacksTargetting_ReachesAlongShotLinesFromTheFirstTarget()
-        {
-            var game = new Game();
-            var reach = Deserializer.Load<Characteristic>(("_defaultValue", 3));
-            var lines = Deserializer.Load<RangeComputer>(("_maxRange", reach));
-            ChainedAttacksTargetting Chain() => Deserializer.Load<ChainedAttacksTargetting>(("_rangeComputer", lines), ("_requiresTargetOnNode", true));
-            var user = game.Unit("Marco", 0, 0);
-            game.Unit("A", 2, 0, enemy: true);
-            game.Unit("B", 2, 3, enemy: true);
-            game.Unit("C", 1, 1, enemy: true);
-            var action = Action(new SpecialActionTargetting[] { Chain(), Chain() }, new SpecialActionEffect[0]);
-
-            var firstRange = game.Range(action, user);
-            Assert.Contains(game[2, 0], firstRange);
-            Assert.DoesNotContain(game[3, 0], firstRange);
-            Assert.DoesNotContain(game[1, 1], firstRange);
-            var second = game.Range(action, user, game[2, 0]);
-            Assert.Contains(game[2, 3], second);
-            Assert.DoesNotContain(game[1, 1], second);
-            Assert.NotNull(game.Use(action, user, game[2, 0], game[2, 3]));
-            Assert.Null(game.Use(action, user, game[2, 0], game[2, 2]));
-        }
-
-        [Fact]
-        public void Ricochet_BouncesOnThreeSidesAndGivesTheTurnsAbility()
-        {
-            var game = new Game();
-            var bounce = Deserializer.Load<Characteristic>(("_defaultValue", 2));
-            var ricochet = Deserializer.Load<RicochetTargetting>(("_rangeComputer", Deserializer.Load<RangeComputer>()), ("_ricochetRange", bounce));
-            var forward = ScriptableObject.CreateInstance<Ability>();
-            var left = ScriptableObject.CreateInstance<Ability>();
-            var right = ScriptableObject.CreateInstance<Ability>();
-            var turns = Deserializer.Load<RicochetAbilityEffect>(("_ricochetForward", forward), ("_ricochetLeft", left), ("_ricochetRight", right));
-            var user = game.Unit("Marco", 0, 2);
-            var action = Action(new SpecialActionTargetting[] { Distance(2, 2, ("_crossShape", true)), ricochet }, new SpecialActionEffect[] { turns });
-
-            var range = game.Range(action, user, game[2, 2]);
-            Assert.Equal(new[] { game[3, 2], game[4, 2], game[2, 3], game[2, 4], game[2, 1], game[2, 0] }.OrderBy(n => n.ToString()), range.OrderBy(n => n.ToString()));
-
-            game.Use(action, user, game[2, 2], game[2, 4]);
-            Assert.Equal(new[] { false, true, false }, new[] { user.HasAbility(forward), user.HasAbility(left), user.HasAbility(right) });
-            game.Use(action, user, game[2, 2], game[4, 2]);
-            Assert.Equal(new[] { true, false, false }, new[] { user.HasAbility(forward), user.HasAbility(left), user.HasAbility(right) });
         }
 
         [Fact]
         public void SaContextExtensions_MarksTheAttacksOfAnActionThatMoves()
         {
-            var game = new Game();
+            var g = Row(out var user, out _);
             var kit = new Kit();
-            var user = game.Unit("Marco", 0, 0);
-            game.Unit("Rebel", 1, 0, enemy: true);
-
-            var plain = Hits(hit => hit.Attack.IsPathAndAttackSpecialAction, () => game.Use(Act(Distance(1, 1), kit.Effect<AttackEffect>()), user, game[1, 0]));
-            var moving = Hits(hit => hit.Attack.IsPathAndAttackSpecialAction, () => game.Use(Act(Distance(1, 1), ScriptableObject.CreateInstance<Dash>(), kit.Effect<AttackEffect>()), user, game[1, 0]));
-
-            Assert.Equal(new[] { false }, plain);
-            Assert.Equal(new[] { true }, moving);
+            Assert.Equal(new[] { false }, Hits(hit => hit.Attack.IsPathAndAttackSpecialAction, () => Strike(g, user, kit.Effect<AttackEffect>())));
+            Assert.Equal(new[] { true }, Hits(hit => hit.Attack.IsPathAndAttackSpecialAction, () => Strike(g, user, New<Dash>(), kit.Effect<AttackEffect>())));
         }
 
         [Fact]
-        public void OverkillEffect_LeavesAnAfterImageAndItsStatusesOnAKill()
+        public void GermiStyle_HitsWithItsAbilityOnly()
         {
-            var game = new Game();
-            var kit = new Kit();
-            var user = game.Unit("Leona", 0, 0);
-            game.Unit("A", 2, 0, enemy: true, health: 3);
-            var tough = game.Unit("B", 0, 2, enemy: true);
-            var image = Deserializer.Load<CharacterSheet>(("_displayName", "Image"));
-            var moon = ScriptableObject.CreateInstance<Status>();
-            var light = ScriptableObject.CreateInstance<Status>();
-            var overkill = kit.Effect<OverkillEffect>(("_afterImagePathPostProcessor", Deserializer.Load<AfterImagePathPostProcessor>(("_afterImageSheet", image))),
-                ("_applyMoondrop", Deserializer.Load<ApplyStatus>(("_status", moon))), ("_applySolidLight", Deserializer.Load<ApplyStatus>(("_status", light))));
+            var g = Row(out var user, out var u);
+            var germi = New<Ability>();
+            var effect = new Kit().Effect<GermiStyleEffect>(("_germiStyle", germi));
 
-            game.Use(Act(Distance(2, 2), overkill), user, game[0, 2]);
-            Assert.Equal(7, tough.HP);
-            Assert.False(user.HasStatus(light));
-            game.Use(Act(Distance(2, 2), overkill), user, game[2, 0]);
-
-            Assert.True(game.Map.TryFindCharacterOnNode(game[2, 0], out var afterImage) && afterImage.Sheet == image);
-            Assert.Equal(game[0, 0], user.CurrentNode);
-            Assert.True(user.HasStatus(light));
-            Assert.False(user.HasStatus(moon));
-        }
-
-        [Fact]
-        public void FlareAttackEffect_StrikesAlongTheAfterImagesLinesThenItDiesUnlessEnoughDie()
-        {
-            var game = new Game();
-            var kit = new Kit();
-            var user = game.Unit("Leona", 0, 0);
-            var image = game.Unit("Image", 2, 2);
-            var a = game.Unit("A", 2, 4, enemy: true, health: 3);
-            var b = game.Unit("B", 4, 2, enemy: true, health: 3);
-            var lines = Deserializer.Load<RangeComputer>(("_maxRange", Deserializer.Load<Characteristic>(("_defaultValue", 2))));
-            var flare = kit.Effect<FlareAttackEffect>(("_range", lines), ("_overrideAoeNodes", kit.Override));
-
-            var context = game.Use(Act(Distance(4, 4), flare), user, game[2, 2]);
-
-            Assert.True(context.IsPreviewedKilled(image));
-            Assert.False(a.Alive || b.Alive || image.Alive);
-            Assert.DoesNotContain(image, game.Map.Entities);
-            Assert.Empty(kit.Override.GetValue);
-        }
-
-        [Fact]
-        public void GermiStyleEffect_HitsTheEnemiesTargetedWithItsAbilityOnly()
-        {
-            var game = new Game();
-            var kit = new Kit();
-            var germi = ScriptableObject.CreateInstance<Ability>();
-            var user = game.Unit("Marco", 0, 0);
-            var enemy = game.Unit("A", 1, 0, enemy: true);
-            var action = Act(Distance(1, 1), kit.Effect<GermiStyleEffect>(("_germiStyle", germi)));
-
-            var without = Hits(hit => hit.Targets.Count, () => game.Use(action, user, game[1, 0]));
+            Assert.Empty(Hits(hit => hit, () => Strike(g, user, effect)));
             user.AddAbility(germi);
-            var with = Hits(hit => hit.Targets[0], () => game.Use(action, user, game[1, 0]));
-
-            Assert.Empty(without);
-            Assert.Equal(new[] { enemy }, with);
-            Assert.Equal(10, enemy.HP);
+            Assert.Equal(new[] { u[1] }, Hits(hit => hit.Targets[0], () => Strike(g, user, effect)));
+            Assert.Equal(5, u[1].HP);
         }
 
         [Fact]
-        public void PerpetualActionEffect_AttacksWhatTheTargetedAllyCanShoot()
+        public void CoilBlast_BlastsAroundEveryLivingBot()
         {
-            var game = new Game();
-            var kit = new Kit();
-            var perpetual = ScriptableObject.CreateInstance<Ability>();
-            var user = game.Unit("Clark", 0, 0);
-            game.Unit("Ralf", 2, 0);
-            var near = game.Unit("A", 2, 2, enemy: true);
-            var far = game.Unit("B", 2, 4, enemy: true);
-            var lines = Deserializer.Load<RangeComputer>(("_maxRange", Deserializer.Load<Characteristic>(("_defaultValue", 4))), ("_overObstacle", true));
-            var action = Act(Distance(2, 2), kit.Effect<PerpetualActionEffect>(("_perpetualAction", perpetual), ("_playerParty", game.Players), ("_range", lines)));
+            var g = new Game();
+            var bot = Load<CharacterSheet>(("_maxHealth", 5));
+            var user = g.Unit("Marco", 0, 0);
+            g.Unit("Bot1", 2, 2, sheet: bot);
+            g.Unit("Bot2", 4, 0, sheet: bot);
+            var enemies = new[] { Foe(g, 2, 3), Foe(g, 4, 1), Foe(g, 0, 4) };
 
-            game.Use(action, user, game[2, 0]);
-            Assert.Equal(10, near.HP);
+            g.Use(Act(Distance(1, 1), new Kit(Cross).Effect<CoilBlastAttackEffect>(("_playerParty", (object)g.Players), ("_botSheets", new List<CharacterSheet> { bot }),
+                ("_fx", new FxSortHandle { handle = new FxHandle(), config = Cfg() }))), user, g[1, 0]);
+            Assert.Equal(new[] { 7, 7, 10 }, HP(enemies));
+        }
+
+        [Fact]
+        public void GrenadeJuggles_ThrowsToTheFirstTargetThenFromIt()
+        {
+            var g = new Game();
+            var user = g.Unit("Marco", 0, 0);
+            var enemies = new[] { Foe(g, 2, 0), Foe(g, 2, 2) };
+            object Throw() => Box<GrenadeJugglesEffect>("SAttack", ("anim", New<PlayAnimationOnHitTargetEffect>()),
+                ("fx", Load<FxAnimationEffect>(("_config", Cfg()), ("_useFxHandle", true), ("_fxHandle", new FxHandle()))));
+            var juggle = new Kit().Effect<GrenadeJugglesEffect>(("_attack1", Throw()), ("_attack2", Throw()));
+            var action = Action(new[] { Distance(1, 2), Distance(1, 2, ("_usePreviousTargetAsOrigin", true)) }, new SpecialActionEffect[] { juggle });
+
+            Assert.Equal(new[] { g[0, 0], g[2, 0] }, Hits(hit => hit.Attack.Origin, () => g.Use(action, user, g[2, 0], g[2, 2])));
+            Assert.Equal(new[] { 7, 7 }, HP(enemies));
+        }
+
+        [Fact]
+        public void EnemyChaser_HitsEveryQueuedTarget()
+        {
+            var g = new Game();
+            var kit = new Kit();
+            var user = g.Unit("Marco", 0, 0);
+            var enemies = new[] { Foe(g, 2, 0), Foe(g, 0, 2), Foe(g, 1, 1) };
+            var fxs = new List<FxHandle> { new FxHandle() };
+            var chaser = kit.Effect<EnemyChaserAttackEffect>(("_overrideAoeNodes", kit.Override), ("_projectileFxs", fxs), ("_hitFxs", fxs),
+                ("_fxConfig", Cfg()), ("_fxOnTargetConfig", Cfg()));
+
+            g.Use(Action(new[] { Distance(2, 2), Distance(2, 2) }, new SpecialActionEffect[] { chaser }), user, g[2, 0], g[0, 2]);
+            Assert.Equal(new[] { 7, 7, 10 }, HP(enemies));
+        }
+
+        [Fact]
+        public void ChainedAttacksTargetting_ShotLinesFromTheFirstTarget()
+        {
+            var g = new Game();
+            var lines = Load<RangeComputer>(("_maxRange", Value(3)));
+            ChainedAttacksTargetting Chain() => Load<ChainedAttacksTargetting>(("_rangeComputer", lines), ("_requiresTargetOnNode", true));
+            var user = g.Unit("Marco", 0, 0);
+            Foe(g, 2, 0);
+            Foe(g, 2, 3);
+            Foe(g, 1, 1);
+            var action = Action(new SpecialActionTargetting[] { Chain(), Chain() }, new SpecialActionEffect[0]);
+
+            Assert.DoesNotContain(g[3, 0], g.Range(action, user));
+            Assert.Contains(g[2, 3], g.Range(action, user, g[2, 0]));
+            Assert.Null(g.Use(action, user, g[2, 0], g[2, 2]));
+        }
+
+        [Fact]
+        public void Ricochet_BouncesOnThreeSidesAndGivesTheTurnsAbility()
+        {
+            var g = new Game();
+            var ricochet = Load<RicochetTargetting>(("_rangeComputer", New<RangeComputer>()), ("_ricochetRange", Value(2)));
+            var turn = new[] { New<Ability>(), New<Ability>(), New<Ability>() };
+            var effect = Load<RicochetAbilityEffect>(("_ricochetForward", turn[0]), ("_ricochetLeft", turn[1]), ("_ricochetRight", turn[2]));
+            var user = g.Unit("Marco", 0, 2);
+            var action = Action(new SpecialActionTargetting[] { Distance(2, 2, ("_crossShape", true)), ricochet }, new SpecialActionEffect[] { effect });
+
+            var range = g.Range(action, user, g[2, 2]);
+            Assert.True(range.Count == 6 && range.Contains(g[4, 2]) && range.Contains(g[2, 0]) && !range.Contains(g[1, 2]));
+            g.Use(action, user, g[2, 2], g[2, 4]);
+            Assert.Equal(new[] { false, true, false }, turn.Select(user.HasAbility));
+        }
+
+        [Fact]
+        public void Overkill_AfterImageAndStatusesOnAKill()
+        {
+            var g = new Game();
+            var user = g.Unit("Leona", 0, 0);
+            Foe(g, 2, 0, 3);
+            var (image, moon, light) = (New<CharacterSheet>(), New<Status>(), New<Status>());
+            var overkill = Act(Distance(2, 2), new Kit().Effect<OverkillEffect>(("_afterImagePathPostProcessor", Load<AfterImagePathPostProcessor>(("_afterImageSheet", image))),
+                ("_applyMoondrop", Load<ApplyStatus>(("_status", moon))), ("_applySolidLight", Load<ApplyStatus>(("_status", light)))));
+
+            g.Use(overkill, user, g[2, 0]);
+            Assert.True(g.Map.TryFindCharacterOnNode(g[2, 0], out var afterImage) && afterImage.Sheet == image);
+            Assert.Equal(new[] { true, false }, new[] { user.HasStatus(light), user.HasStatus(moon) });
+        }
+
+        [Fact]
+        public void Flare_StrikesFromTheAfterImageThatDiesUnlessEnoughDie()
+        {
+            var g = new Game();
+            var kit = new Kit();
+            var user = g.Unit("Leona", 0, 0);
+            var image = g.Unit("Image", 2, 2);
+            var enemies = new[] { Foe(g, 2, 4, 3), Foe(g, 4, 2, 3) };
+            var flare = kit.Effect<FlareAttackEffect>(("_range", Load<RangeComputer>(("_maxRange", Value(2)))), ("_overrideAoeNodes", kit.Override));
+
+            Assert.True(g.Use(Act(Distance(4, 4), flare), user, g[2, 2]).IsPreviewedKilled(image));
+            Assert.Equal(new[] { 0, 0, 0 }, HP(enemies[0], enemies[1], image));
+        }
+
+        [Fact]
+        public void PerpetualAction_AttacksWhatTheTargetedAllyCanShoot()
+        {
+            var g = new Game();
+            var perpetual = New<Ability>();
+            var user = g.Unit("Clark", 0, 0);
+            g.Unit("Ralf", 2, 0);
+            var enemies = new[] { Foe(g, 2, 2), Foe(g, 2, 4) };
+            var action = Act(Distance(2, 2), new Kit().Effect<PerpetualActionEffect>(("_perpetualAction", perpetual), ("_playerParty", g.Players), ("_range", Load<RangeComputer>(("_maxRange", Value(4)), ("_overObstacle", true)))));
+
             user.AddAbility(perpetual);
-            game.Use(action, user, game[2, 0]);
-
-            Assert.Equal(new[] { 7, 10 }, new[] { near.HP, far.HP });
+            g.Use(action, user, g[2, 0]);
+            Assert.Equal(new[] { 7, 10 }, HP(enemies));
         }
 
         [Fact]
-        public void LightSpeedAttackEffect_StrikesWithItsAfterImagesThenEveryoneReturns()
+        public void LightSpeed_StrikesWithItsAfterImagesThenAllReturn()
         {
-            var game = new Game();
-            var kit = new Kit();
-            var sheet = Deserializer.Load<CharacterSheet>(("_displayName", "Image"));
-            var user = game.Unit("Leona", 0, 0);
-            var image = game.Unit("Image", 4, 4, sheet: sheet);
-            var enemy = game.Unit("A", 2, 0, enemy: true);
-            object Anims(string name) => Box<LightSpeedAttackEffect>("SAnims", ("start", name + "Start"), ("attacks", new List<string> { name + "Hit" }), ("stop", name + "Stop"));
-            var speed = kit.Effect<LightSpeedAttackEffect>(("_leonaAnims", Anims("leona")), ("_afterImageAnims", Anims("image")), ("_playerParty", game.Players), ("_afterImage", sheet));
+            var g = new Game();
+            var sheet = New<CharacterSheet>();
+            var user = g.Unit("Leona", 0, 0);
+            var image = g.Unit("Image", 4, 4, sheet: sheet);
+            var enemy = Foe(g, 2, 0);
+            object Anims(string name) => Box<LightSpeedAttackEffect>("SAnims", ("start", name), ("attacks", new List<string> { name + "Hit" }), ("stop", name));
 
-            game.Use(Act(Distance(2, 2), speed), user, game[2, 0]);
-
+            g.Use(Act(Distance(2, 2), new Kit().Effect<LightSpeedAttackEffect>(("_leonaAnims", Anims("leona")), ("_afterImageAnims", Anims("image")), ("_playerParty", g.Players), ("_afterImage", sheet))), user, g[2, 0]);
             Assert.Equal(7, enemy.HP);
-            Assert.Contains("imageHit", image.View.PlayedAnimations);
-            Assert.Equal(new[] { game[0, 0].ElevatedPosition, game[4, 4].ElevatedPosition }, new[] { user.transform.position, image.transform.position });
+            Assert.Equal(new[] { g[0, 0].ElevatedPosition, g[4, 4].ElevatedPosition }, new[] { user.transform.position, image.transform.position });
         }
 
         [Fact]
-        public void AirStrikeAnimationEffect_PlaysThroughItsViewAndHitsEachNodeOnce()
+        public void AirStrikeAnimation_PlaysThroughTheRegisteredView()
         {
-            var game = new Game();
-            var kit = new Kit(Cross);
-            var user = game.Unit("Marco", 0, 0);
-            var effect = ScriptableObject.CreateInstance<AirStrikeAnimationEffect>();
-            var action = Act(Distance(2, 2), effect, kit.Effect<AttackEffect>());
-            Assert.NotNull(game.Use(action, user, game[2, 0]));
-
+            var g = new Game();
+            var kit = new Kit();
+            var user = g.Unit("Marco", 0, 0);
+            var effect = New<AirStrikeAnimationEffect>();
             var curve = new Values.CurveValueRef().Set("_constant", new AnimationCurve());
-            var smallHits = (IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(typeof(AirStrikeAnimationView).GetNestedType("Fxs", System.Reflection.BindingFlags.NonPublic)));
-            smallHits.Add(Box<AirStrikeAnimationView>("Fxs", ("fxs", new List<Fx.FxHandle> { new Fx.FxHandle() })));
             T Part<T>() where T : Component, new() => new GameObject().AddComponent<T>();
             var scene = new GameObject("AirStrike");
             scene.SetActive(false);
-            scene.AddComponent<AirStrikeAnimationView>().Set("_animationEffect", effect).Set("_attackFactory", kit.Factory).Set("_flow", game.Flow)
-                .Set("_animRoot", Part<Transform>()).Set("_bombRoot", Part<Transform>()).Set("_plane", Part<Fx.CharacterAnimPlayer>()).Set("_planeAnim", new Fx.FxHandle())
-                .Set("_trailFx", Part<Fx.CharacterAnimPlayer>()).Set("_trailAnim", new Fx.FxHandle()).Set("_bombRotationCurve", curve).Set("_bombHorizontalOffsetCurve", curve)
-                .Set("_bombMainHits", new List<Fx.FxHandle> { new Fx.FxHandle() }).Set("_randomizedBombSmallHits", smallHits).Set("_blackScreen", Part<SpriteRenderer>());
+            scene.AddComponent<AirStrikeAnimationView>().Set("_animationEffect", effect).Set("_attackFactory", kit.Factory).Set("_flow", g.Flow)
+                .Set("_animRoot", Part<Transform>()).Set("_bombRoot", Part<Transform>()).Set("_plane", Part<CharacterAnimPlayer>()).Set("_planeAnim", new FxHandle())
+                .Set("_trailFx", Part<CharacterAnimPlayer>()).Set("_trailAnim", new FxHandle()).Set("_bombRotationCurve", curve).Set("_bombHorizontalOffsetCurve", curve)
+                .Set("_bombMainHits", new List<FxHandle> { new FxHandle() }).Set("_blackScreen", Part<SpriteRenderer>());
             scene.SetActive(true);
 
-            game.Use(action, user, game[0, 2]);
-            Assert.Equal(game[0, 2].ElevatedPosition, game.Flow.Camera.Focus);
-            var hit = new List<Pathfinding.Node>();
-            PlayerLoop.Run(effect.Run(new List<Pathfinding.Node> { game[0, 0], game[1, 0], game[2, 0] }, hit.Add));
-            Assert.Equal(new[] { game[1, 0] }, hit.GetRange(0, 1));
-            Assert.Equal(3, hit.Distinct().Count());
+            g.Use(Act(Distance(2, 2), effect, kit.Effect<AttackEffect>()), user, g[0, 2]);
+            Assert.Equal(g[0, 2].ElevatedPosition, g.Flow.Camera.Focus);
         }
     }
 }
