@@ -63,7 +63,7 @@ namespace Rentetor.MetalSlug.Tests
         static SpecialAction Act(SpecialActionTargetting step, params SpecialActionEffect[] effects) => Action(new[] { step }, effects);
 
         /// <summary>A private serialized struct of the effect, as the engine fills it.</summary>
-        static object Box<T>(string type, params (string, object)[] fields)
+        internal static object Box<T>(string type, params (string, object)[] fields)
         {
             var nested = typeof(T).GetNestedType(type, System.Reflection.BindingFlags.NonPublic);
             var box = System.Activator.CreateInstance(nested);

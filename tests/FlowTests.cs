@@ -3,6 +3,7 @@ using Rentetor.MetalSlug.Abilities;
 using Rentetor.MetalSlug.SpecialActions;
 using Rentetor.MetalSlug.SpecialActions.Tutorials;
 using Rentetor.MetalSlug.TacticMap;
+using Rentetor.MetalSlug.TacticMap.Attack;
 using Rentetor.MetalSlug.TacticMap.Characters;
 using Rentetor.MetalSlug.TacticMap.Flow;
 using Rentetor.MetalSlug.TacticMap.Props;
@@ -171,6 +172,97 @@ namespace Rentetor.MetalSlug.Tests
             game.Use(invocation, marco, game[0, 1]);
             Assert.Same(marco, interactible.Activator);
             Assert.False(invocation.CanUse(game.Map, marco));
+        }
+
+        [Fact]
+        public void MultitaskSaPostProcessor_GivesAnActionForTheFirstActionOfTheTurn()
+        {
+            var game = new Game();
+            var user = game.Unit("Eri", 0, 0);
+            var multitask = Deserializer.Load<Ability>();
+            var maxitask = Deserializer.Load<Ability>();
+            PostProcessors(game, Deserializer.Load<MultitaskSaPostProcessor>(("_multitask", multitask), ("_maxitask", maxitask), ("_applyBonusAction", Deserializer.Load<ApplyBonusAction>())));
+            var plain = SpecialActionTests.Action(new[] { SpecialActionTests.Distance(1, 1) }, new SpecialActionEffect[0]);
+            var attack = SpecialActionTests.Action(new[] { SpecialActionTests.Distance(1, 1) }, new SpecialActionEffect[] { new AttackTests.Kit().Effect<OrientedAttackEffect>() });
+            user.AddAbility(multitask);
+
+            game.Use(plain, user, game[1, 0]);
+            Assert.Equal(2, user.AttackPoints);
+            game.Use(plain, user, game[1, 0]);
+            Assert.Equal(2, user.AttackPoints);
+
+            game.Flow.NewTurn();
+            PlayerLoop.RunUntilIdle();
+            game.Use(attack, user, game[1, 0]);
+            Assert.Equal(1, user.AttackPoints);
+
+            game.Flow.NewTurn();
+            PlayerLoop.RunUntilIdle();
+            user.AddAbility(maxitask);
+            game.Use(attack, user, game[1, 0]);
+            Assert.Equal(2, user.AttackPoints);
+        }
+
+        [Fact]
+        public void ElectricMinesSaPostProcessor_GivesItsBonusesInsideAMineArea()
+        {
+            var game = new Game();
+            var user = game.Unit("Nadia", 0, 0);
+            var energize = Deserializer.Load<Ability>();
+            var dynamize = Deserializer.Load<Ability>();
+            var uses = Deserializer.Load<AbilityUsesCount>(("_flow", game.Flow));
+            PostProcessors(game, Deserializer.Load<ElectricMinesSaPostProcessor>(("_abilityUsesCount", uses), ("_aoeComputer", Deserializer.Load<AoeComputer>()),
+                ("_energize", energize), ("_applyBonusAction", Deserializer.Load<ApplyBonusAction>()), ("_dynamize", dynamize), ("_applyBonusMovement", Deserializer.Load<ApplyBonusMovement>())));
+            var action = SpecialActionTests.Action(new[] { SpecialActionTests.Distance(1, 1) }, new SpecialActionEffect[0]);
+            user.AddAbility(energize);
+            user.AddAbility(dynamize);
+            game.Map.SpawnProp(Deserializer.Load<TacticMapFactory>(), game[3, 3]).AddModule<ElectricMine>();
+
+            game.Use(action, user, game[1, 0]);
+            Assert.Equal(1, user.AttackPoints);
+            Assert.Equal(0, user.MovementPoints);
+
+            game.Map.SpawnProp(Deserializer.Load<TacticMapFactory>(), game[0, 1]).AddModule<ElectricMine>();
+            game.Use(action, user, game[1, 0]);
+            Assert.Equal(2, user.AttackPoints);
+            Assert.Equal(3, user.MovementPoints);
+            Assert.Equal(1, uses.GetAbilityUsedCount(user, energize));
+            Assert.Equal(1, uses.GetAbilityUsedCount(user, dynamize));
+        }
+
+        [Fact]
+        public void KillAssistsFlowPostProcessor_RemovesTheAssistsWhoseUnitIsGone()
+        {
+            var game = new Game();
+            var fio = game.Unit("Fio", 0, 0);
+            Characters.CharacterSheet Sheet(string name) => Deserializer.Load<Characters.CharacterSheet>(("_displayName", name), ("_maxHealth", 3));
+            var (nadia, bot, gunbot, marco) = (Sheet("Nadia"), Sheet("Bot"), Sheet("Gunbot"), Sheet("Marco"));
+            var slugSheet = Deserializer.Load<VehicleSheet>();
+            var slug = new GameObject("Slug").AddComponent<VehicleInstance>();
+            slug.Init(slugSheet);
+            slug.SetNode(game[0, 2]);
+            game.Map.AddEntity(slug);
+            var invocation = Alice(game, slugSheet, Deserializer.Load<Status>());
+            game.Use(invocation, fio, game[0, 2]);
+            game.Map.TryFindCharacterOnNode(game[0, 2], out var alice);
+            var bots = new[] { game.Unit("Bot", 1, 0, sheet: bot), game.Unit("Gunbot", 2, 0, sheet: gunbot), game.Unit("Bot", 3, 0, sheet: bot) };
+            bots[2].KillImmediate();
+            var kill = Deserializer.Load<KillAssistsFlowPostProcessor>(("_flow", game.Flow), ("_playerParty", game.Players),
+                ("_alice", AttackTests.Box<KillAssistsFlowPostProcessor>("SAlice", ("marco", marco), ("alice", alice.Sheet))),
+                ("_bots", AttackTests.Box<KillAssistsFlowPostProcessor>("SBots", ("nadia", nadia), ("bots", new List<Characters.CharacterSheet> { bot }),
+                    ("gunbot", Deserializer.Load<GunbotDestroyedAttackPostProcessor>(("_gunbot", gunbot), ("_playerParty", game.Players), ("_flow", game.Flow))))));
+            game.Flow.Set("_flowPostProcessors", new List<FlowPostProcessor> { kill });
+
+            var nadiaUnit = game.Unit("Nadia", 4, 4, sheet: nadia);
+            PlayerLoop.Run(game.Flow.EndLevel());
+            Assert.Equal(new[] { fio, bots[0], bots[1], nadiaUnit }, game.Players.AllInstances);
+            Assert.Null(slug.Occupant);
+
+            nadiaUnit.KillImmediate();
+            PlayerLoop.Run(game.Flow.EndLevel());
+            PlayerLoop.RunUntilIdle();
+            Assert.Equal(new[] { fio, nadiaUnit }, game.Players.AllInstances);
+            Assert.False(bots[1].Alive);
         }
 
         [Fact]

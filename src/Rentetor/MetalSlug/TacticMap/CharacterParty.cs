@@ -78,5 +78,14 @@ namespace Rentetor.MetalSlug.TacticMap
             unit = _instances.Find(instance => instance.Alive && instance.Sheet == sheet);
             return unit != null;
         }
+
+        public bool TryGetUnitAlive(CharacterSheet sheet, out CharacterInstance unit) => TryGetUnit(sheet, out unit);
+
+        /// <summary>The first dead unit of the party made from that sheet.</summary>
+        public bool TryGetUnitDead(CharacterSheet sheet, out CharacterInstance unit)
+        {
+            unit = _instances.Find(instance => !instance.Alive && instance.Sheet == sheet);
+            return unit != null;
+        }
     }
 }
