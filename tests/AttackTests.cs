@@ -81,7 +81,7 @@ namespace Rentetor.MetalSlug.Tests
 
         static SAContext Strike(Game g, CharacterInstance user, params SpecialActionEffect[] effects) => g.Use(Act(Distance(1, 2), effects), user, g[2, 2]);
 
-        static object Box<T>(string type, params (string, object)[] fields)
+        internal static object Box<T>(string type, params (string, object)[] fields)
         {
             var nested = typeof(T).GetNestedType(type, System.Reflection.BindingFlags.NonPublic);
             var box = System.Activator.CreateInstance(nested);
