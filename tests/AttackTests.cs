@@ -364,5 +364,23 @@ namespace Rentetor.MetalSlug.Tests
             g.Use(Act(Distance(2, 2), effect, kit.Effect<AttackEffect>()), user, g[0, 2]);
             Assert.Equal(g[0, 2].ElevatedPosition, g.Flow.Camera.Focus);
         }
+
+        [Fact]
+        public void MoveAndAttackWithBonuses_BonusFromTheUnitsHitAtTheLanding()
+        {
+            var g = new Game();
+            var user = g.Unit("Clark", 0, 0);
+            var thrown = Foe(g, 1, 0);
+            var landing = new[] { Foe(g, 3, 1), Foe(g, 4, 0, 3) };
+            var bonus = New<Record>();
+            var throwAction = Action(new[] { Distance(1, 1), Distance(2, 2, ("_usePreviousTargetAsOrigin", true)) }, new SpecialActionEffect[] { new Kit(Cross).Effect<MoveAndAttackWithBonusesEffect>(
+                ("_pathPostProcess", New<PathPostProcess>()), ("_applyDamage", New<TacticMap.Damage.ApplyDamage>()), ("_bonusEffects", new List<SpecialActionEffect> { bonus }), ("_requiresKillsForBonus", true), ("_minimumUnitsHitForBonus", 1)) });
+
+            g.Use(throwAction, user, g[1, 0], g[3, 0]);
+
+            Assert.Equal(g[3, 0], thrown.CurrentNode);
+            Assert.Equal(new[] { 7, 0 }, HP(landing));
+            Assert.Equal(1, bonus.runs);
+        }
     }
 }
