@@ -166,8 +166,6 @@ namespace Rentetor.MetalSlug.TacticMap
         #region Attacks
         /// <summary>The damage the attacks shown as preview deal to each unit.</summary>
         public readonly Dictionary<CharacterInstance, int> previewedDamages = new Dictionary<CharacterInstance, int>();
-        /// <summary>The pivots of the attacks shown as preview.</summary>
-        public readonly List<Node> previewedAttackPivots = new List<Node>();
 
         private ExtendedGraph _extendGraph;
 
@@ -183,7 +181,6 @@ namespace Rentetor.MetalSlug.TacticMap
         {
             previewedPaths.Clear();
             previewedDamages.Clear();
-            previewedAttackPivots.Clear();
         }
     }
 }

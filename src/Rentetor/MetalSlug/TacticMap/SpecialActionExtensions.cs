@@ -9,11 +9,10 @@ namespace Rentetor.MetalSlug.TacticMap
         /// <summary>Waits that many frames.</summary>
         public static IEnumerator WaitForFrames(this int frames) => Tick.WaitForFrames(frames);
 
-        /// <summary>Shows the attack from its pivot: the damage each unit would take, added to what is shown already.</summary>
+        /// <summary>Shows the attack: the damage each unit would take, added to what is shown already.</summary>
         public static void ShowAttack(this SAContext context, Pathfinding.Node pivot, AttackContext attack)
         {
             if (attack == null) return;
-            if (pivot != null) context.previewedAttackPivots.Add(pivot);
             var targets = attack.TargetsContext.Targets;
             for (int i = 0; i < targets.Count; i++)
             {
