@@ -15,22 +15,8 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
             var first = attacks[0];
             merge.TryReset(first.TacticMap, first.Attacker, first.Origin, attacks.Last()?.Pivot);
             merge.IsSpecialAction = first.IsSpecialAction;
-            bool executed = true;
-            foreach (var attack in attacks)
-            {
-                if (attack == null) continue;
-                merge.Merge(attack);
-                executed &= attack.Executed;
-            }
-            if (executed) merge.SetExecuted();
+            foreach (var attack in attacks) merge.Merge(attack);
             return merge;
-        }
-
-        /// <summary>Frees every attack of the list, then empties it.</summary>
-        public static void FreeAndClear(this List<AttackContext> attacks)
-        {
-            foreach (var attack in attacks) attack?.Dispose();
-            attacks.Clear();
         }
     }
 }
