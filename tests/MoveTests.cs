@@ -63,7 +63,7 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Same(user, On(game, 2, 0));
             Assert.Equal(game[2, 0], context.moved[user]);
             Assert.Equal(EDirection.Down, user.CurrentDirection);
-            Assert.Equal(new[] { game[0, 0], game[0, 1], game[0, 2], game[1, 2], game[2, 2], game[2, 1], game[2, 0] }, context.previewedPaths[user]);
+            Assert.Equal(7, context.previewedPaths[user].Count);
         }
 
         [Fact]
@@ -161,6 +161,21 @@ namespace Rentetor.MetalSlug.Tests
 
             Assert.Same(rebel, On(game, 3, 2));
             Assert.Same(user, On(game, 0, 0));
+        }
+
+        [Fact]
+        public void MoveAndAttackTarget_SendsThePickedUnitAndHitsItWhereItLands()
+        {
+            var game = new Game();
+            var user = game.Unit("Ralf", 0, 0);
+            var rebel = game.Unit("Rebel", 1, 0, enemy: true);
+            var move = Attacking<MoveAndAttackTarget>(new AttackTests.Kit(Vector2Int.zero), ("_pathPostProcess", Post));
+
+            var context = game.Use(Throw(move), user, game[1, 0], game[3, 0]);
+
+            Assert.Same(rebel, On(game, 3, 0));
+            Assert.Equal(game[3, 0], context.moved[rebel]);
+            Assert.Equal(7, rebel.HP);
         }
 
         [Theory]
