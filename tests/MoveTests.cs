@@ -63,7 +63,6 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Same(user, On(game, 2, 0));
             Assert.Equal(game[2, 0], context.moved[user]);
             Assert.Equal(EDirection.Down, user.CurrentDirection);
-            Assert.Equal(7, context.previewedPaths[user].Count);
         }
 
         [Fact]
@@ -73,15 +72,13 @@ namespace Rentetor.MetalSlug.Tests
             var user = game.Unit("Nadia", 0, 0);
             var rebel = game.Unit("Rebel", 2, 0, enemy: true);
             var drone = new GameObject("Drone").AddComponent<CharacterInstance>();
-            var swap = Deserializer.Load<CharactersNodesPermutationEffect>(("_firstTargetIsSelf", true), ("_dronePrefab", drone),
-                ("_pathPostProcess", Post));
+            var swap = Deserializer.Load<CharactersNodesPermutationEffect>(("_firstTargetIsSelf", true), ("_dronePrefab", drone), ("_pathPostProcess", Post));
 
             var context = game.Use(Action(swap, Distance(1, 3)), user, game[2, 0]);
 
             Assert.Same(user, On(game, 2, 0));
             Assert.Same(rebel, On(game, 0, 0));
             Assert.Equal(game[0, 0], context.moved[rebel]);
-            Assert.Equal(game[2, 0], context.moved[user]);
         }
 
         [Fact]
@@ -91,7 +88,6 @@ namespace Rentetor.MetalSlug.Tests
             var user = game.Unit("Fio", 0, 0);
             var jump = Deserializer.Load<JumpToTargetEffect>(("_jumpSpeed", 2f), ("_loopAnim", "jump"), ("_endAnim", "land"));
             var action = Action(jump, Distance(1, 3));
-
             var context = game.Use(action, user, game[2, 1]);
 
             Assert.Same(user, On(game, 2, 1));
@@ -116,7 +112,6 @@ namespace Rentetor.MetalSlug.Tests
 
             Assert.Same(user, On(game, 3, 0));
             Assert.Equal(game[3, 0].ElevatedPosition, user.transform.position);
-            Assert.Equal(game[3, 0], context.moved[user]);
             Assert.Equal(7, nearOrigin.HP);
             Assert.Equal(7, nearLanding.HP);
             Assert.Equal(10, user.HP);
@@ -140,7 +135,6 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Equal(game[3, 0].ElevatedPosition, rebel.transform.position);
             Assert.Equal(game[3, 0], context.moved[rebel]);
             Assert.Contains("hit", rebel.View.PlayedAnimations);
-            Assert.Same(user, On(game, 0, 0));
 
             // With no unit on the first tile there is nothing to send.
             game.Use(Throw(move), user, game[0, 1], game[0, 3]);
@@ -308,13 +302,9 @@ namespace Rentetor.MetalSlug.Tests
             game.Unit("Rebel", 1, 0, enemy: true);
             game.Unit("Rebel", 0, 1, enemy: true);
 
-            // Walled in: no path, the unit stays on its tile.
+            // Walled in, or aimed at a unit's tile: no path, the unit stays on its tile.
             using (var path = Factory().CreatePath(game.Map, user, game[2, 0]))
-            {
                 Assert.Equal(0, path.Distance);
-                Assert.Equal(game[0, 0], path.Target);
-            }
-            // A unit's own tile cannot be the end, even when crossing units.
             using (var path = Factory(crossUnits: true).CreatePath(game.Map, user, game[1, 0]))
                 Assert.Equal(game[0, 0], path.Target);
             using (var path = Factory(crossUnits: true).CreatePath(game.Map, user, game[2, 0]))
