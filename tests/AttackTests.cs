@@ -70,6 +70,14 @@ namespace Rentetor.MetalSlug.Tests
         static ApplyAdrenaline Surge() => Load<ApplyAdrenaline>(("_maxSurge", 10));
         static int[] HP(params CharacterInstance[] units) => units.Select(u => u.HP).ToArray();
 
+        /// <summary>Arms the unit with a weapon of 5 ammo that spends 2 an attack.</summary>
+        static WeaponInstance Gun(CharacterInstance unit)
+        {
+            var gun = new GameObject("Gun").AddComponent<WeaponInstance>().Set("_maxAmmo", 5).Set("_ammoPerAttack", 2);
+            unit.Set("_weapons", new List<WeaponInstance> { gun });
+            return gun;
+        }
+
         /// <summary>Marco at (2, 0); on row 2 the enemies A (3 HP) at (1, 2) and B (5 HP) at (2, 2), and his ally Eri at (3, 2).</summary>
         static Game Row(out CharacterInstance user, out CharacterInstance[] units)
         {
@@ -104,10 +112,12 @@ namespace Rentetor.MetalSlug.Tests
         public void OrientedAttack_HitsItsAreaAsPreviewed()
         {
             var g = Row(out var user, out var u);
+            var gun = Gun(user);
             var context = Strike(g, user, new Kit(Line).Effect<OrientedAttackEffect>());
 
             Assert.Equal(new[] { 3, 3 }, new[] { context.previewedDamages[u[0]], context.previewedDamages[u[1]] });
             Assert.Equal(new[] { 0, 2, 10 }, HP(u));
+            Assert.Equal(3, gun.CurrentAmmo);
         }
 
         [Fact]
@@ -370,6 +380,7 @@ namespace Rentetor.MetalSlug.Tests
         {
             var g = new Game();
             var user = g.Unit("Clark", 0, 0);
+            var gun = Gun(user);
             var thrown = Foe(g, 1, 0);
             var landing = new[] { Foe(g, 3, 1), Foe(g, 4, 0, 3) };
             var bonus = New<Record>();
@@ -381,6 +392,7 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Equal(g[3, 0], thrown.CurrentNode);
             Assert.Equal(new[] { 7, 0 }, HP(landing));
             Assert.Equal(1, bonus.runs);
+            Assert.Equal(5, gun.CurrentAmmo);
         }
     }
 }

@@ -31,6 +31,8 @@ namespace Rentetor.MetalSlug.TacticMap
             var attack = StaticPooler<AttackContext>.Get();
             attack.TryReset(tacticMap, attacker, origin, target);
             attack.DamageCharacteristic = _damage;
+            // An attack spends the ammo of the attacker's weapon unless its user makes it free.
+            attack.SetCost(attacker.IsNotNull() && attacker.EquippedWeapon.IsNotNull() ? attacker.EquippedWeapon.AmmoPerAttack : 0);
             // An override set wins; without a patron of its own, the attack hits the area of the attacker's weapon.
             attack.AoePatron = _overrideAoe.IsNotNull() && _overrideAoe.HasValue ? _overrideAoe.Object
                 : _aoe.IsNotNull() ? _aoe

@@ -10,9 +10,10 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
 {
     /// <summary>
     /// Runs attacks: the attacker turns to the pivot and plays its attack animation (an override
-    /// set for it wins) and fires its FX (the override's, when set), then, unless the attack is a dummy, each living target takes its damage;
-    /// the hit is reported to the listeners, and the targets play their hit, or die at zero health
-    /// and leave the map. The attack is then marked as run.
+    /// set for it wins) and fires its FX (the override's, when set). Unless the attack is a dummy,
+    /// the attacker's weapon spends its ammo (when the attack costs any) and each living target
+    /// takes its damage; the hit is reported to the listeners, and the targets play their hit, or
+    /// die at zero health and leave the map. The attack is then marked as run.
     /// </summary>
     [CreateAssetMenu(fileName = "AttackManager", menuName = "MetalSlug/TacticMap/Attack/AttackManager")]
     public class AttackManager : RentetorScriptableObject
@@ -53,6 +54,8 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
 
             if (!attack.IsDummy)
             {
+                if (attack.Cost > 0 && attacker.IsNotNull() && attacker.EquippedWeapon.IsNotNull()) attacker.EquippedWeapon.ConsumeAmmo();
+
                 using (PoolableList<CharacterInstance>.Pool(out List<CharacterInstance> hits))
                 {
                     var targets = attack.TargetsContext.Targets;
