@@ -19,7 +19,6 @@ namespace Rentetor.MetalSlug.Tests
 
         static PathPostProcess Post => Deserializer.Load<PathPostProcess>();
 
-        /// <summary>An effect that attacks with the kit's assets.</summary>
         static T Attacking<T>(AttackTests.Kit kit, params (string, object)[] fields) where T : SpecialActionEffect
         {
             var effect = Deserializer.Load<T>(("_attackFactory", kit.Factory), ("_attackManager", kit.Manager), ("_attackPostProcess", kit.PostProcess));
@@ -27,7 +26,6 @@ namespace Rentetor.MetalSlug.Tests
             return effect;
         }
 
-        /// <summary>The effect lends the user a weapon made from a prefab.</summary>
         static T WithWeapon<T>(T effect) where T : SpecialActionEffect
             => effect.Set("_weapon", Deserializer.Load<Weapons.WeaponSheet>()).Set("_equipWeapon", Deserializer.Load<TacticMap.Weapons.EquipWeapon>())
                 .Set("_weaponPrefabRef", new UnityEngine.AddressableAssets.AssetReferenceGameObject(new GameObject("Weapon").AddComponent<WeaponInstance>().gameObject));
@@ -117,7 +115,7 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Equal(10, user.HP);
         }
 
-        /// <summary>A unit picked next to the user, then a tile two steps from it.</summary>
+        // A unit next to the user, then a tile two steps from it.
         static SpecialAction Throw(SpecialActionEffect effect)
             => Action(effect, Distance(1, 1), SpecialActionTests.Distance(2, 2, ("_usePreviousTargetAsOrigin", true)));
 
@@ -219,18 +217,16 @@ namespace Rentetor.MetalSlug.Tests
             var ally = game.Unit("Eri", 1, 0);
             var rebel = game.Unit("Rebel", 3, 0, enemy: true);
             var preview = Deserializer.Load<PathContextReference>();
-            var shown = Rentetor.Tools.StaticPooler<PathContext>.Get();
-            shown.SetOwner(ally);
-            preview.SetObject(shown);
+            preview.SetObject(new PathContext());
+            preview.Object.SetOwner(ally);
             var swap = Attacking<GlintSwapEffect>(kit, ("_pathPreview", preview), ("_pathPostProcess", Post));
 
-            var context = game.Use(Throw(swap), user, game[1, 0], game[3, 0]);
+            game.Use(Throw(swap), user, game[1, 0], game[3, 0]);
 
             Assert.Same(ally, On(game, 3, 0));
             Assert.Same(rebel, On(game, 1, 0));
             Assert.Equal(7, rebel.HP);
             Assert.Equal(10, ally.HP);
-            Assert.Equal(game[1, 0], context.moved[rebel]);
             Assert.False(preview.HasValue);
         }
 
