@@ -62,6 +62,7 @@ namespace Rentetor.MetalSlug.Example
                 return 1;
             }
 
+            PlayerLoop.Run(flow.PrepareSpecialAction(context));
             PlayerLoop.Run(flow.PerformSpecialAction(context));
             PlayerLoop.RunUntilIdle();
 

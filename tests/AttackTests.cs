@@ -113,9 +113,11 @@ namespace Rentetor.MetalSlug.Tests
         {
             var g = Row(out var user, out var u);
             var gun = Gun(user);
-            var context = Strike(g, user, new Kit(Line).Effect<OrientedAttackEffect>());
+            var context = g.Aim(Act(Distance(1, 2), new Kit(Line).Effect<OrientedAttackEffect>()), user, g[2, 2]);
 
             Assert.Equal(new[] { 3, 3 }, new[] { context.previewedDamages[u[0]], context.previewedDamages[u[1]] });
+            Assert.Equal(new[] { 3, 5, 10 }, HP(u));
+            PlayerLoop.Run(g.Flow.PerformSpecialAction(context));
             Assert.Equal(new[] { 0, 2, 10 }, HP(u));
             Assert.Equal(3, gun.CurrentAmmo);
         }
@@ -161,7 +163,9 @@ namespace Rentetor.MetalSlug.Tests
             Foe(g, 2, 3, 3);
             var blast = Act(Distance(0, 0), new Kit(Cross).Effect<SelfDestructAttackEffect>(("_applyAdrenaline", Surge())));
 
-            Assert.True(g.Use(blast, user, g[2, 2]).IsPreviewedKilled(user));
+            var context = g.Aim(blast, user, g[2, 2]);
+            Assert.True(context.IsPreviewedKilled(user));
+            PlayerLoop.Run(g.Flow.PerformSpecialAction(context));
             Assert.False(user.Alive);
             var survivor = g.Unit("Bot2", 0, 2);
             Foe(g, 0, 3, 3);
@@ -291,8 +295,10 @@ namespace Rentetor.MetalSlug.Tests
 
             var range = g.Range(action, user, g[2, 2]);
             Assert.True(range.Count == 6 && range.Contains(g[4, 2]) && range.Contains(g[2, 0]) && !range.Contains(g[1, 2]));
-            g.Use(action, user, g[2, 2], g[2, 4]);
+            var context = g.Aim(action, user, g[2, 2], g[2, 4]);
             Assert.Equal(new[] { false, true, false }, turn.Select(user.HasAbility));
+            PlayerLoop.Run(g.Flow.PerformSpecialAction(context));
+            Assert.DoesNotContain(true, turn.Select(user.HasAbility));
         }
 
         [Fact]
@@ -320,7 +326,9 @@ namespace Rentetor.MetalSlug.Tests
             var enemies = new[] { Foe(g, 2, 4, 3), Foe(g, 4, 2, 3) };
             var flare = kit.Effect<FlareAttackEffect>(("_range", Load<RangeComputer>(("_maxRange", Value(2)))), ("_overrideAoeNodes", kit.Override));
 
-            Assert.True(g.Use(Act(Distance(4, 4), flare), user, g[2, 2]).IsPreviewedKilled(image));
+            var context = g.Aim(Act(Distance(4, 4), flare), user, g[2, 2]);
+            Assert.True(context.IsPreviewedKilled(image));
+            PlayerLoop.Run(g.Flow.PerformSpecialAction(context));
             Assert.Equal(new[] { 0, 0, 0 }, HP(enemies[0], enemies[1], image));
         }
 

@@ -66,6 +66,7 @@ namespace Rentetor.MetalSlug.Tests
             if (!action.CanUse(game.Map, user)) return false;
             action.FillRange(context);
             action.TryValidateTarget(context, game[user.CurrentNode.x + 1, user.CurrentNode.y]);
+            PlayerLoop.Run(flow.PrepareSpecialAction(context));
             PlayerLoop.Run(flow.PerformSpecialAction(context));
             return true;
         }

@@ -42,12 +42,25 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         /// <summary>
-        /// Uses the action as the game's flow does: checks that the unit can use it, picks each
-        /// target in turn (refilling the range before each), then has the flow perform it.
-        /// Returns null where the flow stops: the unit cannot use the action, or a target is out
-        /// of range or refused.
+        /// Uses the action as the game's flow does: aims it, then has the flow perform it.
+        /// Returns null where the flow stops.
         /// </summary>
         public SAContext Use(SpecialActionProxy action, CharacterInstance user, params Node[] targets)
+        {
+            var context = Aim(action, user, targets);
+            if (context == null) return null;
+            PlayerLoop.Run(Flow.PerformSpecialAction(context));
+            PlayerLoop.RunUntilIdle();
+            return context;
+        }
+
+        /// <summary>
+        /// Aims the action as the game's flow does: checks that the unit can use it, picks each
+        /// target in turn (refilling the range before each), then has the flow prepare it and show
+        /// its preview. Returns null where the flow stops: the unit cannot use the action, or a
+        /// target is out of range or refused.
+        /// </summary>
+        public SAContext Aim(SpecialActionProxy action, CharacterInstance user, params Node[] targets)
         {
             var context = new SAContext(Map, user, action);
             if (!action.CanUse(Map, user)) return null;
@@ -60,8 +73,7 @@ namespace Rentetor.MetalSlug.Tests
             }
             if (!context.validated) return null;
 
-            PlayerLoop.Run(Flow.PerformSpecialAction(context));
-            PlayerLoop.RunUntilIdle();
+            PlayerLoop.Run(Flow.PrepareSpecialAction(context));
             return context;
         }
 

@@ -172,12 +172,13 @@ namespace Rentetor.MetalSlug.Tests
             var probe = ScriptableObject.CreateInstance<WeaponProbe>();
             var action = Action(new[] { Distance(1, 1) }, new SpecialActionEffect[] { effect, probe });
 
-            var context = game.Use(action, user, game[1, 0]);
+            var context = game.Aim(action, user, game[1, 0]);
+            Assert.Same(sheet, user.EquippedWeapon.Sheet);
+            Assert.Same(user.EquippedWeapon, user.View.ShownWeapon);
+            PlayerLoop.Run(game.Flow.PerformSpecialAction(context));
 
             Assert.Same(sheet, probe.held.Sheet);
             Assert.Equal(3, probe.held.CurrentAmmo);
-            Assert.Same(probe.held, user.View.ShownWeapon);
-            PlayerLoop.Run(action.CancelPrepare(context));
             Assert.Same(own, user.EquippedWeapon);
             Assert.Same(own, user.View.ShownWeapon);
         }
@@ -197,10 +198,9 @@ namespace Rentetor.MetalSlug.Tests
             var probe = ScriptableObject.CreateInstance<WeaponProbe>();
             var action = Action(new[] { Distance(1, 1) }, new SpecialActionEffect[] { effect, probe });
 
-            var context = game.Use(action, user, game[1, 0]);
+            game.Use(action, user, game[1, 0]);
             Assert.Same(empty, probe.held);
             Assert.True(probe.couldFire);
-            PlayerLoop.Run(action.CancelPrepare(context));
             Assert.False(empty.IsUseable);
 
             nadia.KillImmediate();

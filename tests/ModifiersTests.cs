@@ -71,17 +71,10 @@ namespace Rentetor.MetalSlug.Tests
 
         SAContext Use(SpecialAction action, CharacterInstance by = null, Node target = null) => game.Use(action, by ?? user, target ?? game[1, 0]);
 
-        SAContext UseAndEnd(SpecialAction action, CharacterInstance by, int x = 1)
-        {
-            var context = Use(action, by, game[x, 0]);
-            PlayerLoop.Run(action.CancelPrepare(context));
-            return context;
-        }
-
         [Fact]
         public void ModifiersEffect()
         {
-            UseAndEnd(Action(Load<ModifiersEffect>(("_type", EModifiersType.Turn), ("_charges", 2), ("_modifiers", Mods(Mod(2))))), user);
+            Use(Action(Load<ModifiersEffect>(("_type", EModifiersType.Turn), ("_charges", 2), ("_modifiers", Mods(Mod(2))))), user);
             Assert.Equal(7, D(user));
             user.UseModifiersCharge(EChargeType.AttackPerformed);
             user.UseModifiersCharge(EChargeType.EndMovement);
@@ -142,7 +135,7 @@ namespace Rentetor.MetalSlug.Tests
                 Load<ConvertAfterImagesCountToModifiersEffect>(("_playerParty", game.Players), ("_afterImageSheet", image), ("_impactedCharacteristic", dmg), ("_valueModifiers", Mods())),
                 Load<ConvertElectricMinesCountToModifiersEffect>(("_impactedCharacteristic", dmg), ("_valueModifiers", Mods())), probe);
 
-            UseAndEnd(action, user);
+            Use(action, user);
             Assert.Equal(5 + 6 + 2 + 1 + 1, probe.seen);
             Assert.Equal(5, D(user));
             Assert.Equal((0, 2), (data.CurrentCombo(user), data.GetPower(user)));
@@ -174,7 +167,7 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Equal((30, 0), (ally.Adrenaline, ally.AdrenalinePreview));
 
             var team = Load<AddAdrenalineToTeamEffect>(A, ("_party", game.Players), ("_adrenalineGain", 80), ("_healFx", new FxHandle()));
-            UseAndEnd(Action(team), user);
+            Use(Action(team), user);
             Assert.Equal((80, 100, 0, 0), (user.Adrenaline, ally.Adrenaline, ally.AdrenalinePreview, enemy.Adrenaline));
         }
 
@@ -190,7 +183,7 @@ namespace Rentetor.MetalSlug.Tests
             var weapon = new GameObject("Gun").AddComponent<WeaponInstance>();
             ally.SetEquippedWeapon(weapon);
             var max = Load<MaxPowerBonusEffect>(A, ("_bonus", Mods(Mod(3))));
-            UseAndEnd(Action(max), ally, 0);
+            Use(Action(max), ally, game[0, 0]);
             Assert.Equal((0, 5), (data.GetPower(ally), weapon.GetValue(dmg)));
             data.SetPower(ally, 2);
             Use(Action(Load<ConsumePowerEffect>(A)), ally, game[0, 0]);
@@ -244,9 +237,9 @@ namespace Rentetor.MetalSlug.Tests
             var own = Load<Ability>();
             user.Sheet.Set("_abilities", new List<Ability> { own });
             var action = Action(Load<OverrideAbilitiesEffect>(("_toAdd", new List<Ability> { given }), ("_toCancel", new List<Ability> { own })));
-            var context = Use(action);
+            var context = game.Aim(action, user, game[1, 0]);
             Assert.True(user.HasAbility(given) && !user.HasAnyAbility(new[] { own }));
-            PlayerLoop.Run(action.CancelPrepare(context));
+            PlayerLoop.Run(game.Flow.PerformSpecialAction(context));
             Assert.True(!user.HasAbility(given) && user.HasAbility(own));
         }
 

@@ -86,13 +86,12 @@ namespace Rentetor.MetalSlug.Tests
             var user = game.Unit("Fio", 0, 0);
             var jump = Deserializer.Load<JumpToTargetEffect>(("_jumpSpeed", 2f), ("_loopAnim", "jump"), ("_endAnim", "land"));
             var action = Action(jump, Distance(1, 3));
-            var context = game.Use(action, user, game[2, 1]);
+            game.Use(action, user, game[2, 1]);
 
             Assert.Same(user, On(game, 2, 1));
             Assert.Equal(game[2, 1].ElevatedPosition, user.transform.position);
             Assert.Contains("land", user.View.PlayedAnimations);
             // The preview's simulation, freed after the jump, does not take the user back.
-            PlayerLoop.Run(action.CancelPrepare(context));
             Assert.Equal(game[2, 1], user.CurrentNode);
         }
 

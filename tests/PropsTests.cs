@@ -229,10 +229,9 @@ namespace Rentetor.MetalSlug.Tests
             var action = Action(1, 2, effect, kit.Effect<OrientedAttackEffect>());
 
             Assert.Equal("Hits an area of 5 tiles", effect.GetDescription().description);
-            var context = game.Use(action, user, game[2, 0]);
+            game.Use(action, user, game[2, 0]);
 
             Assert.Equal(new[] { 7, 7 }, new[] { target.HP, beside.HP });
-            PlayerLoop.Run(action.CancelPrepare(context));
             Assert.False(reference.HasValue);
         }
 

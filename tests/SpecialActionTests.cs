@@ -32,6 +32,7 @@ namespace Rentetor.MetalSlug.Tests
             public override void UpdateEffect(SAContext context) => phases.Add("preview");
             public override IEnumerator Run(SAContext context) { phases.Add("run " + context.targetNode); yield return null; }
             public override IEnumerator Clean(SAContext context) { phases.Add("clean"); return CoroutineHelper.NoWait; }
+            public override IEnumerator CleanPrepare(SAContext context) { phases.Add("undo prepare, run: " + context.hasBeenRun); return CoroutineHelper.NoWait; }
         }
 
         internal static DistanceTargetting Distance(int min, int max, params (string, object)[] fields)
@@ -55,7 +56,7 @@ namespace Rentetor.MetalSlug.Tests
             var context = game.Use(action, user, game[2, 0]);
 
             Assert.NotNull(context);
-            Assert.Equal(new[] { "prepare", "clean-preview", "preview", "run (2, 0)", "clean" }, trace.phases);
+            Assert.Equal(new[] { "prepare", "clean-preview", "preview", "run (2, 0)", "clean", "undo prepare, run: True" }, trace.phases);
             Assert.True(context.hasBeenRun);
         }
 

@@ -79,19 +79,30 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             yield break;
         }
 
-        /// <summary>
-        /// Runs a validated action: Prepare, the preview, the user pays its adrenaline cost, Perform
-        /// and Cleanup, then each post processor in turn. The use is recorded for the turn only after the post processors.
-        /// </summary>
-        public IEnumerator PerformSpecialAction(SAContext context)
+        /// <summary>Aims a validated action: its area, Prepare and the preview shown until the player confirms or cancels.</summary>
+        public IEnumerator PrepareSpecialAction(SAContext context)
         {
             var action = context.selectedSpecialAction;
             action.FillAoe(context);
             yield return action.Prepare(context);
             action.UpdatePreview(context);
+        }
+
+        /// <summary>Drops an aimed action: what Prepare did is undone.</summary>
+        public IEnumerator CancelSpecialAction(SAContext context) => context.selectedSpecialAction.CancelPrepare(context);
+
+        /// <summary>
+        /// Runs an aimed action once confirmed: the user pays its adrenaline cost, Perform and
+        /// Cleanup, then what Prepare did is undone (the effects know it has run), then each post
+        /// processor in turn. The use is recorded for the turn only after the post processors.
+        /// </summary>
+        public IEnumerator PerformSpecialAction(SAContext context)
+        {
+            var action = context.selectedSpecialAction;
             if (_unitsData != null) _unitsData.PaySpecialActionCost(context.user, action);
             yield return action.Perform(context);
             yield return action.Cleanup(context);
+            yield return action.CancelPrepare(context);
 
             foreach (var postProcessor in _specialActionPostProcessors)
             {
