@@ -287,6 +287,11 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Equal(game[2, 0], context.moved[user]);
             Assert.Equal(7, rebel.HP);
             Assert.Null(user.EquippedWeapon);
+
+            // Set to fill the queue itself, its preview queues the path's end, then the unit hit.
+            var aimed = game.Aim(Action(dash.Set("_setupTargets", true), Distance(1, 4)).Set("_range", new Vector2Int(1, 4)), user, game[3, 0]);
+            Assert.Equal(new[] { game[2, 0], game[3, 0] }, new[] { aimed.GetQueuedTarget(0), aimed.GetQueuedTarget(1) });
+            PlayerLoop.Run(game.Flow.CancelSpecialAction(aimed));
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace Rentetor.MetalSlug.Tests
             public override IEnumerator Prepare(SAContext context) { phases.Add("prepare"); yield return null; }
             public override void CleanBeforeUpdate(SAContext context) => phases.Add("clean-preview");
             public override void UpdateEffect(SAContext context) => phases.Add("preview");
-            public override IEnumerator Run(SAContext context) { phases.Add("run " + context.targetNode); yield return null; }
+            public override IEnumerator Run(SAContext context) { phases.Add("run " + context.LastQueued); yield return null; }
             public override IEnumerator Clean(SAContext context) { phases.Add("clean"); return CoroutineHelper.NoWait; }
             public override IEnumerator CleanPrepare(SAContext context) { phases.Add("undo prepare, run: " + context.hasBeenRun); return CoroutineHelper.NoWait; }
         }

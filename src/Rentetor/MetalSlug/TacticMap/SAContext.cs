@@ -21,7 +21,7 @@ namespace Rentetor.MetalSlug.TacticMap
         /// <summary>The ability the action comes from, if any: its feedbacks name it.</summary>
         public Ability ability;
 
-        /// <summary>The tile the action is aimed at: the last target picked.</summary>
+        /// <summary>The tile the action is aimed at: the last one hovered or picked.</summary>
         public Node targetNode;
         /// <summary>The unit on targetNode, if any.</summary>
         public CharacterInstance characterTarget;
@@ -74,26 +74,27 @@ namespace Rentetor.MetalSlug.TacticMap
             onValueChanged?.Invoke();
         }
 
-        public void EnqueueTarget(Node target)
+        /// <summary>Aims at the tile: it becomes targetNode, with the unit and the vehicle on it.</summary>
+        public void SetTarget(Node target)
         {
-            _targetsQueue.Add(target);
             targetNode = target;
             tacticMap.TryFindCharacterOnNode(target, out characterTarget);
             tacticMap.TryFindVehicleOnNode(target, out vehicleTarget);
             onValueChanged?.Invoke();
         }
 
-        /// <summary>Removes the last target; targetNode falls back to the one before it.</summary>
+        public void EnqueueTarget(Node target)
+        {
+            _targetsQueue.Add(target);
+            onValueChanged?.Invoke();
+        }
+
+        /// <summary>Removes the last target picked.</summary>
         public Node PopTarget()
         {
             if (EmptyQueue) return null;
             var last = LastQueued;
             _targetsQueue.RemoveAt(_targetsQueue.Count - 1);
-            targetNode = LastQueued;
-            characterTarget = null;
-            vehicleTarget = null;
-            if (targetNode != null) tacticMap.TryFindCharacterOnNode(targetNode, out characterTarget);
-            if (targetNode != null) tacticMap.TryFindVehicleOnNode(targetNode, out vehicleTarget);
             onValueChanged?.Invoke();
             return last;
         }
@@ -101,9 +102,6 @@ namespace Rentetor.MetalSlug.TacticMap
         public void ClearQueue()
         {
             _targetsQueue.Clear();
-            targetNode = null;
-            characterTarget = null;
-            vehicleTarget = null;
             onValueChanged?.Invoke();
         }
 

@@ -80,6 +80,7 @@ namespace Rentetor.MetalSlug.TacticMap
         /// </summary>
         public bool TryValidateTarget(SAContext context, Node target)
         {
+            context.SetTarget(target);
             bool complete;
             if (UseOldTargettingSystem())
             {
