@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
+using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.SpecialActions;
+using Rentetor.MetalSlug.SpecialActions.Conditions;
 using Rentetor.MetalSlug.TacticMap;
+using Rentetor.MetalSlug.TacticMap.Attack;
 using Rentetor.MetalSlug.TacticMap.Flow;
+using Rentetor.MetalSlug.Weapons;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.Example
@@ -33,15 +37,23 @@ namespace Rentetor.MetalSlug.Example
                 Spawn(map, "Rebel Sniper", enemies, 4, map.GetNode(3, 1)),
             };
 
-            // The action: one target at distance 1 to 3 in a straight line, then face it.
+            // The action: one unit at distance 1 to 3 in a straight line; face it, then shoot it
+            // for the damage characteristic's value.
+            var damage = Deserializer.Load<Characteristic>(("_defaultValue", 4));
+            var shot = Deserializer.Load<OrientedAttackEffect>(
+                ("_attackFactory", Deserializer.Load<AttackFactory>(("_damage", damage), ("_aoeComputer", Deserializer.Load<AoeComputer>()),
+                    ("_aoe", Deserializer.Load<AoEPatron>(("_nodes", new List<Vector2Int> { Vector2Int.zero }))),
+                    ("_overrideAoeNodes", Deserializer.Load<NodeListValue>()))),
+                ("_attackManager", Deserializer.Load<AttackManager>(("_damage", damage))),
+                ("_attackPostProcess", Deserializer.Load<AttackPostProcess>()));
             var action = Deserializer.Load<SpecialAction>(
                 ("_targettings", new List<SpecialActionTargetting>
                 {
                     Deserializer.Load<DistanceTargetting>(("_range", new Vector2Int(1, 3)), ("_crossShape", true),
                         ("_conditions", new List<SpecialActionCondition>())),
                 }),
-                ("_conditions", new List<SpecialActionCondition>()),
-                ("_effects", new List<SpecialActionEffect> { ScriptableObject.CreateInstance<SetDirectionEffect>() }));
+                ("_conditions", new List<SpecialActionCondition> { ScriptableObject.CreateInstance<HasTargetCondition>() }),
+                ("_effects", new List<SpecialActionEffect> { ScriptableObject.CreateInstance<SetDirectionEffect>(), shot }));
 
             var user = units[0];
             var target = units[1].CurrentNode;
