@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using Rentetor.MetalSlug.LevelBuilding;
@@ -67,13 +68,16 @@ namespace Rentetor.MetalSlug.TacticMap
             foreach (var node in ExtendGraph.Nodes) node.Blocked = false;
         }
 
-        public bool TryGetEntityOnNode(Node node, out IEntity entity)
+        public bool TryGetEntityOnNode(Node node, out IEntity entity) => TryFindEntity(candidate => node != null && candidate.IsOnNode(node), out entity);
+
+        /// <summary>The first entity of the type that matches.</summary>
+        private bool TryFindEntity<T>(Predicate<T> match, out T entity) where T : class
         {
             foreach (var candidate in _entities)
             {
-                if (node != null && candidate.IsOnNode(node))
+                if (candidate is T found && match(found))
                 {
-                    entity = candidate;
+                    entity = found;
                     return true;
                 }
             }
@@ -103,20 +107,7 @@ namespace Rentetor.MetalSlug.TacticMap
         /// <summary>A hole the level was built with: the node's tile is a hole.</summary>
         public bool HasLevelDesignHole(Node node) => node != null && node.Tile != null && node.Tile.IsHole;
 
-        public bool TryGetBossOnNode(Node node, out BossInstance boss)
-        {
-            foreach (var candidate in _entities)
-            {
-                if (candidate is BossInstance found && found.IsOnNode(node))
-                {
-                    boss = found;
-                    return true;
-                }
-            }
-
-            boss = null;
-            return false;
-        }
+        public bool TryGetBossOnNode(Node node, out BossInstance boss) => TryFindEntity(candidate => candidate.IsOnNode(node), out boss);
 
         public bool TryFindBossModuleOnNode(Node node, out BossModuleInstance module)
         {
@@ -169,35 +160,11 @@ namespace Rentetor.MetalSlug.TacticMap
         public bool HasKillableEntity(Node node) => HasPotentialTarget(node) || TryGetBossOnNode(node, out _);
 
         public bool TryFindCharacterOnNode(Node node, out CharacterInstance character)
-        {
-            foreach (var candidate in _entities)
-            {
-                if (node != null && candidate is CharacterInstance unit && unit.IsOnNode(node))
-                {
-                    character = unit;
-                    return true;
-                }
-            }
-
-            character = null;
-            return false;
-        }
+            => TryFindEntity(candidate => node != null && candidate.IsOnNode(node), out character);
 
         /// <summary>A living unit of that sheet on the map.</summary>
         public bool TryGetCharacterBySheet(MetalSlug.Characters.CharacterSheet sheet, out CharacterInstance character)
-        {
-            foreach (var candidate in _entities)
-            {
-                if (candidate is CharacterInstance unit && unit.Alive && unit.Sheet == sheet)
-                {
-                    character = unit;
-                    return true;
-                }
-            }
-
-            character = null;
-            return false;
-        }
+            => TryFindEntity(candidate => candidate.Alive && candidate.Sheet == sheet, out character);
 
         /// <summary>Has the factory create the assist unit of the config on the node; the unit is handed out through the wrapper.</summary>
         public IEnumerator SpawnAssist(TacticMapFactory factory, CharacterMissionConfig config, Node node, EDirection direction, PoolableWrapper<CharacterInstance> agent)
@@ -207,19 +174,7 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         public bool TryFindVehicleOnNode(Node node, out VehicleInstance vehicle)
-        {
-            foreach (var candidate in _entities)
-            {
-                if (node != null && candidate is VehicleInstance found && found.IsOnNode(node))
-                {
-                    vehicle = found;
-                    return true;
-                }
-            }
-
-            vehicle = null;
-            return false;
-        }
+            => TryFindEntity(candidate => node != null && candidate.IsOnNode(node), out vehicle);
 
         /// <summary>The biome the level is set in, when it has one.</summary>
         public bool TryGetBiome(ref BiomeSheet biome)
@@ -294,19 +249,7 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         public bool TryFindPrisoner(Node node, out PrisonerInstance prisoner)
-        {
-            foreach (var candidate in _entities)
-            {
-                if (node != null && candidate is PrisonerInstance found && found.IsOnNode(node))
-                {
-                    prisoner = found;
-                    return true;
-                }
-            }
-
-            prisoner = null;
-            return false;
-        }
+            => TryFindEntity(candidate => node != null && candidate.IsOnNode(node), out prisoner);
 
         /// <summary>The prisoners on the map still waiting for a rescue.</summary>
         public int GetPrisonersToTRescuedCount()
@@ -319,19 +262,7 @@ namespace Rentetor.MetalSlug.TacticMap
 
         /// <summary>An unoccupied vehicle on the map, of one of the sheets.</summary>
         public bool TryFindEmptyVehicle(List<Vehicles.VehicleSheet> sheets, out VehicleInstance vehicle)
-        {
-            foreach (var entity in _entities)
-            {
-                if (entity is VehicleInstance candidate && !candidate.Occupied && sheets.Contains(candidate.Sheet))
-                {
-                    vehicle = candidate;
-                    return true;
-                }
-            }
-
-            vehicle = null;
-            return false;
-        }
+            => TryFindEntity(candidate => !candidate.Occupied && sheets.Contains(candidate.Sheet), out vehicle);
 
         /// <summary>Adds the map's tiles the pattern covers around the pivot, drawn facing Up and turned to the direction.</summary>
         public void FillAoeNodes(AoEPatron patron, Node pivot, EDirection direction, List<Node> aoe)
