@@ -89,13 +89,6 @@ namespace Rentetor.MetalSlug.Tests
 
         static SAContext Strike(Game g, CharacterInstance user, params SpecialActionEffect[] effects) => g.Use(Act(Distance(1, 2), effects), user, g[2, 2]);
 
-        internal static object Box<T>(string type, params (string, object)[] fields)
-        {
-            var nested = typeof(T).GetNestedType(type, System.Reflection.BindingFlags.NonPublic);
-            var box = System.Activator.CreateInstance(nested);
-            foreach (var (field, value) in fields) nested.GetField(field).SetValue(box, value);
-            return box;
-        }
 
         /// <summary>What is read of each hit while the action runs.</summary>
         static List<T> Hits<T>(System.Func<HitContext, T> read, System.Action run)
@@ -242,7 +235,7 @@ namespace Rentetor.MetalSlug.Tests
             var g = new Game();
             var user = g.Unit("Marco", 0, 0);
             var enemies = new[] { Foe(g, 2, 0), Foe(g, 2, 2) };
-            object Throw() => Box<GrenadeJugglesEffect>("SAttack", ("anim", New<PlayAnimationOnHitTargetEffect>()),
+            object Throw() => Game.Nested<GrenadeJugglesEffect>("SAttack", ("anim", New<PlayAnimationOnHitTargetEffect>()),
                 ("fx", Load<FxAnimationEffect>(("_config", Cfg()), ("_useFxHandle", true), ("_fxHandle", new FxHandle()))));
             var juggle = new Kit().Effect<GrenadeJugglesEffect>(("_attack1", Throw()), ("_attack2", Throw()));
             var action = Action(new[] { Distance(1, 2), Distance(1, 2, ("_usePreviousTargetAsOrigin", true)) }, new SpecialActionEffect[] { juggle });
@@ -355,7 +348,7 @@ namespace Rentetor.MetalSlug.Tests
             var user = g.Unit("Leona", 0, 0);
             var image = g.Unit("Image", 4, 4, sheet: sheet);
             var enemy = Foe(g, 2, 0);
-            object Anims(string name) => Box<LightSpeedAttackEffect>("SAnims", ("start", name), ("attacks", new List<string> { name + "Hit" }), ("stop", name));
+            object Anims(string name) => Game.Nested<LightSpeedAttackEffect>("SAnims", ("start", name), ("attacks", new List<string> { name + "Hit" }), ("stop", name));
 
             g.Use(Act(Distance(2, 2), new Kit().Effect<LightSpeedAttackEffect>(("_leonaAnims", Anims("leona")), ("_afterImageAnims", Anims("image")), ("_playerParty", g.Players), ("_afterImage", sheet))), user, g[2, 0]);
             Assert.Equal(7, enemy.HP);

@@ -248,8 +248,8 @@ namespace Rentetor.MetalSlug.Tests
             var bots = new[] { game.Unit("Bot", 1, 0, sheet: bot), game.Unit("Gunbot", 2, 0, sheet: gunbot), game.Unit("Bot", 3, 0, sheet: bot) };
             bots[2].KillImmediate();
             var kill = Deserializer.Load<KillAssistsFlowPostProcessor>(("_flow", game.Flow), ("_playerParty", game.Players),
-                ("_alice", AttackTests.Box<KillAssistsFlowPostProcessor>("SAlice", ("marco", marco), ("alice", alice.Sheet))),
-                ("_bots", AttackTests.Box<KillAssistsFlowPostProcessor>("SBots", ("nadia", nadia), ("bots", new List<Characters.CharacterSheet> { bot }),
+                ("_alice", Game.Nested<KillAssistsFlowPostProcessor>("SAlice", ("marco", marco), ("alice", alice.Sheet))),
+                ("_bots", Game.Nested<KillAssistsFlowPostProcessor>("SBots", ("nadia", nadia), ("bots", new List<Characters.CharacterSheet> { bot }),
                     ("gunbot", Deserializer.Load<GunbotDestroyedAttackPostProcessor>(("_gunbot", gunbot), ("_playerParty", game.Players), ("_flow", game.Flow))))));
             game.Flow.Set("_flowPostProcessors", new List<FlowPostProcessor> { kill });
 

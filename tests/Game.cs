@@ -77,6 +77,15 @@ namespace Rentetor.MetalSlug.Tests
             return context;
         }
 
+        /// <summary>A private serialized struct or class of an asset, as the engine fills it.</summary>
+        internal static object Nested<T>(string type, params (string, object)[] fields)
+        {
+            var nested = typeof(T).GetNestedType(type, System.Reflection.BindingFlags.NonPublic);
+            var value = System.Activator.CreateInstance(nested);
+            foreach (var (field, fieldValue) in fields) nested.GetField(field).SetValue(value, fieldValue);
+            return value;
+        }
+
         /// <summary>The tiles in range for the action's next target, after the targets already picked.</summary>
         public List<Node> Range(SpecialActionProxy action, CharacterInstance user, params Node[] picked)
         {

@@ -55,12 +55,6 @@ namespace Rentetor.MetalSlug.Tests
         ModifierImplementation Mod(int value, EModifierOperation op = EModifierOperation.Add) => new ModifierImplementation(dmg, op, value);
         static SpecialAction Action(params SpecialActionEffect[] effects) => SpecialActionTests.Action(new[] { SpecialActionTests.Distance(0, 3) }, effects);
         Probe Probing(bool onTarget = false) { var p = ScriptableObject.CreateInstance<Probe>(); p.c = dmg; p.onTarget = onTarget; return p; }
-        static object Nested<TOwner>(string type, params (string, object)[] fields)
-        {
-            var value = Activator.CreateInstance(typeof(TOwner).GetNestedType(type, BindingFlags.NonPublic));
-            foreach (var (field, v) in fields) value.GetType().GetField(field).SetValue(value, v);
-            return value;
-        }
 
         SAContext Aim(SpecialAction action, Node target)
         {
@@ -252,9 +246,9 @@ namespace Rentetor.MetalSlug.Tests
             user.AddAbility(ability);
             var table = Load<ApplyStatusDurationBonusTable>(("_bonuses", new List<SBonus> { new SBonus { ability = ability, turns = 1 } }));
             var bonus = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(typeof(RefuelEffect).GetNestedType("BonusStatuses", BindingFlags.NonPublic)));
-            bonus.Add(Nested<RefuelEffect>("BonusStatuses", ("status", status), ("duration", 2)));
+            bonus.Add(Game.Nested<RefuelEffect>("BonusStatuses", ("status", status), ("duration", 2)));
             var effect = Load<RefuelEffect>(("_afterImageSheet", image.Sheet), ("_bonusTable", table), ("_unitsData", data),
-                ("_bonus", Nested<RefuelEffect>("SBonus", ("modifiers", Mods(Mod(2))), ("statuses", bonus))));
+                ("_bonus", Game.Nested<RefuelEffect>("SBonus", ("modifiers", Mods(Mod(2))), ("statuses", bonus))));
             var action = Action(effect);
             var context = Aim(action, image.CurrentNode);
 
@@ -274,9 +268,9 @@ namespace Rentetor.MetalSlug.Tests
         {
             var (status, ability) = (Load<Status>(), Load<Ability>());
             var effect = Load<MoveAllyBonusesEffect>(
-                ("_helpingHand", Nested<MoveAllyBonusesEffect>("SHelpingHand", ("ability", ability), ("bonusMovement", Load<ApplyBonusMovement>()))),
-                ("_remotivate", Nested<MoveAllyBonusesEffect>("SRemotivate", ("ability", ability), ("adrenalineBonus", 10), ("applyAdrenaline", adr))),
-                ("_hasteTag", Nested<MoveAllyBonusesEffect>("SHasteTag", ("ability", ability), ("status", status))));
+                ("_helpingHand", Game.Nested<MoveAllyBonusesEffect>("SHelpingHand", ("ability", ability), ("bonusMovement", Load<ApplyBonusMovement>()))),
+                ("_remotivate", Game.Nested<MoveAllyBonusesEffect>("SRemotivate", ("ability", ability), ("adrenalineBonus", 10), ("applyAdrenaline", adr))),
+                ("_hasteTag", Game.Nested<MoveAllyBonusesEffect>("SHasteTag", ("ability", ability), ("status", status))));
             var action = Action(effect);
             user.AddAbility(ability);
             var context = Aim(action, game[1, 0]);
