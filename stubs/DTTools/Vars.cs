@@ -8,6 +8,5 @@ namespace DTTools.Tools.SerializableReferences.ScriptableObjects.Vars
     /// <summary>An int shared as an asset.</summary>
     public class IntVar : ScriptableObject
     {
-        public int Value;
     }
 }

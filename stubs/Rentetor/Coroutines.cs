@@ -16,7 +16,6 @@ namespace Rentetor.Helpers.Coroutines
         public WaitForRentetorCoroutine(IEnumerator routine) => _coroutine = PlayerLoop.Start(RunThenAppended(routine));
 
         public bool IsRunning => !_coroutine.IsDone;
-        public bool IsStopped => _coroutine.Stopped;
         public override bool keepWaiting => IsRunning;
 
         public void Stop() => PlayerLoop.Stop(_coroutine);

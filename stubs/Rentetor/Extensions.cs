@@ -19,7 +19,6 @@ namespace Rentetor
         public static bool IsNullOrWhitespace(this string text) => string.IsNullOrWhiteSpace(text);
 
         public static string ToCulture(this int value) => value.ToString(CultureInfo.CurrentCulture);
-        public static string ToCulture(this float value) => value.ToString(CultureInfo.CurrentCulture);
 
         /// <summary>Inclusive on both ends: x is the minimum, y the maximum.</summary>
         public static bool IsInRange(this Vector2Int range, int value) => value >= range.x && value <= range.y;

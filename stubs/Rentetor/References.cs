@@ -1,7 +1,5 @@
 // Stand-in for the studio's toolkit (Rentetor.Tools.References): an asset that points at one
 // runtime object, shared by every component that holds the asset.
-using System;
-
 namespace Rentetor.Tools.References
 {
     public abstract class ObjectReference<T> : RentetorScriptableObject
@@ -10,13 +8,7 @@ namespace Rentetor.Tools.References
 
         public T Object => _object;
         public bool HasValue => _object.IsNotNull();
-        public event Action onValueChanged;
-
-        public void SetObject(T value)
-        {
-            _object = value;
-            onValueChanged?.Invoke();
-        }
+        public void SetObject(T value) => _object = value;
     }
 }
 

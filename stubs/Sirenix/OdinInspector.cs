@@ -7,13 +7,11 @@ namespace Sirenix.OdinInspector
     public class ShowIfAttribute : Attribute
     {
         public ShowIfAttribute(string condition) { }
-        public ShowIfAttribute(string condition, object value) { }
     }
 
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
     public class HideIfAttribute : Attribute
     {
         public HideIfAttribute(string condition) { }
-        public HideIfAttribute(string condition, object value) { }
     }
 }

@@ -26,7 +26,6 @@ namespace TMPro
 
     public class TMP_Text : MonoBehaviour
     {
-        public string text { get; set; }
         public TMP_Style textStyle { get; set; }
         public TMP_StyleSheet styleSheet { get; set; }
     }

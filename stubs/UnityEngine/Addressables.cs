@@ -12,7 +12,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public AsyncOperationHandle(TObject result) => Result = result;
 
         public TObject Result { get; }
-        public bool IsDone => true;
 
         /// <summary>Blocks until the load is done (it is, at once) and hands back its result.</summary>
         public TObject WaitForCompletion() => Result;

@@ -35,17 +35,18 @@ namespace UnityEngine
         public static void Destroy(Object obj)
         {
             if (ReferenceEquals(obj, null)) return;
+            if (obj is GameObject go)
+                foreach (var component in go.Components) Destroy(component);
             if (obj is MonoBehaviour script && !obj._destroyed) script.SendDestroy();
             obj._destroyed = true;
             lock (s_live) s_live.Remove(obj);
-            if (obj is GameObject go)
-                foreach (var component in go.Components) Destroy(component);
         }
 
         /// <summary>
         /// A copy as the engine makes it: a new object whose serialized fields (public or
-        /// [SerializeField]) hold the original's values, lists copied; a component is copied with
-        /// its whole GameObject, and references inside that GameObject point to the copies.
+        /// [SerializeField], and all of the engine's own components' state) hold the original's
+        /// values, lists and [Serializable] objects copied; a component is copied with its whole
+        /// GameObject, and references inside that GameObject point to the copies.
         /// </summary>
         public static T Instantiate<T>(T original) where T : Object
         {
@@ -53,7 +54,7 @@ namespace UnityEngine
             if (original is Component component)
             {
                 var clone = component.gameObject.Clone();
-                return (T)(Object)clone.Components[component.gameObject.Components.IndexOf(component)];
+                return (T)(Object)clone.Components[component.gameObject.Components.FindAll(c => c != null).IndexOf(component)];
             }
             var remap = new Dictionary<object, object>();
             var copy = CloneSerialized(original, remap);
@@ -74,14 +75,15 @@ namespace UnityEngine
             return copy;
         }
 
-        internal static void CopySerializedFields(Object original, Object copy, Dictionary<object, object> remap)
+        internal static void CopySerializedFields(object original, object copy, Dictionary<object, object> remap)
         {
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-            for (var type = original.GetType(); type != null && type != typeof(Object); type = type.BaseType)
+            for (var type = original.GetType(); type != null && type != typeof(Object) && type != typeof(object); type = type.BaseType)
             {
                 foreach (var field in type.GetFields(flags))
                 {
-                    if (field.IsInitOnly || !(field.IsPublic || field.IsDefined(typeof(SerializeField), false))) continue;
+                    if (field.IsInitOnly || field.IsNotSerialized) continue;
+                    if (!(field.IsPublic || field.IsDefined(typeof(SerializeField), false) || type.Namespace == nameof(UnityEngine))) continue;
                     field.SetValue(copy, CopyValue(field.GetValue(original), remap));
                 }
             }
@@ -101,6 +103,14 @@ namespace UnityEngine
             {
                 var copy = (IList)Activator.CreateInstance(value.GetType());
                 foreach (var item in list) copy.Add(CopyValue(item, remap));
+                return copy;
+            }
+            var type = value.GetType();
+            if (type.IsClass && !(value is Object) && type.IsDefined(typeof(SerializableAttribute), false))
+            {
+                var copy = Activator.CreateInstance(type, true);
+                remap[value] = copy;
+                CopySerializedFields(value, copy, remap);
                 return copy;
             }
             return value;
@@ -133,18 +143,16 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject?.transform;
-        public T GetComponent<T>() => gameObject != null ? gameObject.GetComponent<T>() : default;
     }
 
     public class Behaviour : Component
     {
-        public bool enabled { get; set; } = true;
     }
 
     /// <summary>A script: the engine sends it Awake once its object is active, and OnDestroy when destroyed after that.</summary>
     public class MonoBehaviour : Behaviour
     {
-        bool _awoken;
+        [NonSerialized] bool _awoken;
 
         internal void Wake()
         {
@@ -176,11 +184,7 @@ namespace UnityEngine
     public class Transform : Component
     {
         public Vector3 position { get; set; }
-        public Vector3 localPosition { get => position; set => position = value; }
-        public Vector3 localScale { get; set; } = Vector3.one;
         public Vector3 eulerAngles { get; set; }
-        public Transform parent { get; set; }
-        public void SetParent(Transform p) => parent = p;
     }
 
     public sealed class GameObject : Object
@@ -197,8 +201,6 @@ namespace UnityEngine
 
         public Transform transform { get; private set; }
         public bool activeSelf { get; private set; } = true;
-        public bool activeInHierarchy => activeSelf;
-        public GameObject gameObject => this;
 
         public void SetActive(bool value)
         {
@@ -231,17 +233,18 @@ namespace UnityEngine
         internal GameObject Clone()
         {
             var copy = new GameObject(name + "(Clone)") { activeSelf = activeSelf };
+            Destroy(copy.transform);
             copy.Components.Clear();
             var remap = new Dictionary<object, object> { [this] = copy };
-            foreach (var component in Components)
+            var originals = Components.FindAll(component => component != null);
+            foreach (var component in originals)
             {
                 var clone = (Component)CloneSerialized(component, remap);
                 clone.gameObject = copy;
                 copy.Components.Add(clone);
             }
-            for (int i = 0; i < Components.Count; i++) CopySerializedFields(Components[i], copy.Components[i], remap);
+            for (int i = 0; i < originals.Count; i++) CopySerializedFields(originals[i], copy.Components[i], remap);
             copy.transform = copy.GetComponent<Transform>();
-            copy.transform.position = transform.position;
             if (copy.activeSelf) copy.WakeScripts();
             return copy;
         }
@@ -251,14 +254,12 @@ namespace UnityEngine
     {
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; }
-        public bool enabled { get; set; } = true;
     }
 
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
     }
 
     public class Sprite : Object

@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         internal readonly Stack<IEnumerator> Stack = new Stack<IEnumerator>();
         public bool IsDone { get; internal set; }
-        public bool Stopped { get; internal set; }
     }
 
     public static class PlayerLoop
@@ -38,7 +37,6 @@ namespace UnityEngine
         public static void Stop(Coroutine coroutine)
         {
             if (coroutine == null || coroutine.IsDone) return;
-            coroutine.Stopped = true;
             coroutine.IsDone = true;
             s_running.Remove(coroutine);
         }
