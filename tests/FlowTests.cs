@@ -46,6 +46,24 @@ namespace Rentetor.MetalSlug.Tests
         });
 
         [Fact]
+        public void TheFlowRecordsTheTurnOfADeath_AndTheDeadLieOnTheirTile()
+        {
+            var game = new Game();
+            var user = game.Unit("Marco", 2, 0);
+            var foe = game.Unit("Rebel", 2, 2, enemy: true, health: 3);
+            var data = ScriptableObject.CreateInstance<UnitsTrackedData>();
+            game.Flow.Set("_unitsData", data);
+            game.Flow.NewTurn();
+
+            game.Use(SpecialActionTests.Action(new[] { SpecialActionTests.Distance(1, 2) }, new SpecialActionEffect[] { new AttackTests.Kit(Vector2Int.zero).Effect<OrientedAttackEffect>() }), user, game[2, 2]);
+
+            Assert.False(foe.Alive);
+            Assert.Equal(2, data.TurnOfDeath(foe));
+            Assert.True(game.Map.TryFindCharacterOnNode(game[2, 2], out var lying) && lying == foe);
+            Assert.True(game.Map.IsNodeFree(game[2, 2]));
+        }
+
+        [Fact]
         public void CaffeinSaPostProcessor_GivesMovementOnlyToUnitsWithCaffein()
         {
             var game = new Game();

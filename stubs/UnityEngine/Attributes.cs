@@ -25,7 +25,6 @@ namespace UnityEngine
 
     [AttributeUsage(AttributeTargets.Field)]
     public class MinAttribute : Attribute { public MinAttribute(float min) { } }
-
 }
 
 namespace UnityEngine.Serialization

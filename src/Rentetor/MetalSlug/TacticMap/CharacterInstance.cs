@@ -184,14 +184,10 @@ namespace Rentetor.MetalSlug.TacticMap
             if (removeFromMap) _graph?.RemoveEntity(this);
         }
 
-        /// <summary>Health drops to zero; Die then plays the death and takes the unit off the map.</summary>
+        /// <summary>Health drops to zero; Die then plays the death, and the unit lies on its tile.</summary>
         public void Kill(bool force) => KillImmediate();
 
-        public IEnumerator Die(EDirection direction = EDirection.None)
-        {
-            yield return PlayDeath(direction);
-            _graph?.RemoveEntity(this);
-        }
+        public IEnumerator Die(EDirection direction = EDirection.None) => PlayDeath(direction);
 
         /// <summary>An attack on the unit that takes all its health: its death, as a preview shows it.</summary>
         public AttackContext GetOneShotAttack(TacticMapGraph tacticMap) => this.GetAttackOnEntity(tacticMap, HP);

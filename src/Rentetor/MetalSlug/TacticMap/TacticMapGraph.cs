@@ -159,8 +159,10 @@ namespace Rentetor.MetalSlug.TacticMap
         /// <summary>A living unit or a boss stands on the node.</summary>
         public bool HasKillableEntity(Node node) => HasPotentialTarget(node) || TryGetBossOnNode(node, out _);
 
+        /// <summary>The unit on the node: a living one, else one lying dead there.</summary>
         public bool TryFindCharacterOnNode(Node node, out CharacterInstance character)
-            => TryFindEntity(candidate => node != null && candidate.IsOnNode(node), out character);
+            => TryFindEntity(candidate => node != null && candidate.IsOnNode(node) && candidate.Alive, out character)
+               || TryFindEntity(candidate => node != null && candidate.IsOnNode(node), out character);
 
         /// <summary>A living unit of that sheet on the map.</summary>
         public bool TryGetCharacterBySheet(MetalSlug.Characters.CharacterSheet sheet, out CharacterInstance character)

@@ -13,7 +13,7 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
     /// set for it wins) and fires its FX (the override's, when set). Unless the attack is a dummy,
     /// the attacker's weapon spends its ammo (when the attack costs any) and each living target
     /// takes its damage; the hit is reported to the listeners, and the targets play their hit, or
-    /// die at zero health and leave the map. The attack is then marked as run.
+    /// die at zero health and lie on their tile. The attack is then marked as run.
     /// </summary>
     [CreateAssetMenu(fileName = "AttackManager", menuName = "MetalSlug/TacticMap/Attack/AttackManager")]
     public class AttackManager : RentetorScriptableObject
