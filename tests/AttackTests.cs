@@ -71,7 +71,7 @@ namespace Rentetor.MetalSlug.Tests
         static int[] HP(params CharacterInstance[] units) => units.Select(u => u.HP).ToArray();
 
         /// <summary>Arms the unit with a weapon of 5 ammo that spends 2 an attack.</summary>
-        static WeaponInstance Gun(CharacterInstance unit)
+        internal static WeaponInstance Gun(CharacterInstance unit)
         {
             var gun = new GameObject("Gun").AddComponent<WeaponInstance>().Set("_maxAmmo", 5).Set("_ammoPerAttack", 2);
             unit.Set("_weapons", new List<WeaponInstance> { gun });

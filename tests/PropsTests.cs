@@ -161,6 +161,7 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var user = game.Unit("Eri", 0, 0);
+            var gun = AttackTests.Gun(user);
             var ally = game.Unit("Fio", 1, 2);
             var near = game.Unit("Rebel", 2, 3, enemy: true);
             var onMine = game.Unit("Rebel", 4, 4, enemy: true);
@@ -175,6 +176,8 @@ namespace Rentetor.MetalSlug.Tests
 
             Assert.Equal(0, game.Map.CountPropModules<ElectricMine>());
             Assert.Equal(new[] { 7, 7, 10, 10 }, new[] { near.HP, onMine.HP, far.HP, ally.HP });
+            // The mines' owner spends no ammo on them.
+            Assert.Equal(5, gun.CurrentAmmo);
             // The preview showed every mine's attack at once.
             Assert.Equal(new[] { 3, 3 }, new[] { context.previewedDamages[near], context.previewedDamages[onMine] });
             Assert.False(context.previewedDamages.ContainsKey(ally));

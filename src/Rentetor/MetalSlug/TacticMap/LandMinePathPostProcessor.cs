@@ -42,9 +42,9 @@ namespace Rentetor.MetalSlug.TacticMap
             using (attack)
             {
                 attack.SetIsDummy(false, false);
+                attack.SetCost(0);
                 yield return _attackManager.SafeAttack(attack);
-                if (_attackPostProcess != null)
-                    yield return _attackPostProcess.SafePostProcess(attack);
+                yield return _attackPostProcess.SafePostProcess(attack);
             }
         }
 

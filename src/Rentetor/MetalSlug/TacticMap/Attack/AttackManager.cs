@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using Rentetor.Helpers.Coroutines;
 using System.Collections.Generic;
 using Rentetor.MetalSlug.Characteristics;
 using Rentetor.MetalSlug.Fx.Weapons;
@@ -33,14 +34,7 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
             else s_onHit -= listener;
         }
 
-        /// <summary>Runs the attack; a null attack does nothing.</summary>
-        public IEnumerator SafeAttack(AttackContext attack)
-        {
-            if (attack == null) yield break;
-            yield return Attack(attack);
-        }
-
-        private IEnumerator Attack(AttackContext attack)
+        internal IEnumerator Attack(AttackContext attack)
         {
             var attacker = attack.Attacker;
             // The projectile FX are a stand-in: the attack only keeps the sheet it is fired with.
@@ -84,5 +78,12 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
 
         private string GetAttackAnim(CharacterInstance attacker)
             => _animationOverride.IsNotNull() && _animationOverride.TryGet(attacker, out var anim) ? anim : _attackAnim;
+    }
+
+    public static class AttackManagerExtensions
+    {
+        /// <summary>Runs the attack; a null attack, or no manager, does nothing.</summary>
+        public static IEnumerator SafeAttack(this AttackManager manager, AttackContext attack)
+            => manager != null && attack != null ? manager.Attack(attack) : CoroutineHelper.NoWait;
     }
 }

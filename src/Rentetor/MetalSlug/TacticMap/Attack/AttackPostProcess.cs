@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using Rentetor.Helpers.Coroutines;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap.Attack
@@ -10,14 +11,20 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
     {
         [SerializeField] private List<AttackPostProcessor> _postProcessors = new List<AttackPostProcessor>();
 
-        /// <summary>Post processes the attack; a null attack does nothing.</summary>
-        public IEnumerator SafePostProcess(AttackContext attack)
+        /// <summary>Each post processor in turn.</summary>
+        public IEnumerator PostProcess(AttackContext attack)
         {
-            if (attack == null) yield break;
             foreach (var postProcessor in _postProcessors)
             {
                 if (postProcessor.IsNotNull()) yield return postProcessor.PostProcess(attack);
             }
         }
+    }
+
+    public static class AttackPostProcessExtensions
+    {
+        /// <summary>Post processes the attack; a null attack, or no post process, does nothing.</summary>
+        public static IEnumerator SafePostProcess(this AttackPostProcess postProcess, AttackContext attack)
+            => postProcess != null && attack != null ? postProcess.PostProcess(attack) : CoroutineHelper.NoWait;
     }
 }
