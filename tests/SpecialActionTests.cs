@@ -89,6 +89,9 @@ namespace Rentetor.MetalSlug.Tests
 
             Assert.Null(game.Use(action, user, game[1, 0]));
             Assert.NotNull(game.Use(action, user, game[0, 1]));
+            var context = new SAContext(game.Map, user, action);
+            action.FillRange(context);
+            Assert.False(action.TryValidateTarget(context, game[1, 0]));
 
             condition.minimumHealth = 5;
             Assert.False(action.CanUse(game.Map, user));

@@ -89,7 +89,7 @@ namespace Rentetor.MetalSlug.TacticMap
             }
             else
             {
-                complete = context.range.Contains(target) && DoTryValidateTarget(context, target);
+                complete = context.range.Contains(target) && CanValidateTarget(context, target) && DoTryValidateTarget(context, target);
             }
 
             context.validated = complete;
