@@ -315,6 +315,13 @@ namespace Rentetor.MetalSlug.Tests
             }
             // The path modifiers are taken off once the path is made.
             Assert.DoesNotContain(game.Map.Nodes, node => node.Blocked);
+
+            // Crossing units crosses nothing else.
+            var line = new Game(3, 1);
+            var walker = line.Unit("Marco", 0, 0);
+            line.Map.SpawnProp(Deserializer.Load<TacticMapFactory>(), line[1, 0]).AddModule<TacticMap.Props.Obstacle>();
+            using (var path = Factory(crossUnits: true).CreatePath(line.Map, walker, line[2, 0]))
+                Assert.Equal(0, path.Distance);
         }
     }
 }

@@ -77,12 +77,17 @@ namespace Rentetor.MetalSlug.TacticMap
                     Vector2Int offset = direction.ToVector();
                     Node next = graph.GetNode(node.x + offset.x, node.y + offset.y, node.z);
                     if (next == null || previous.ContainsKey(next)) continue;
-                    if (next.Blocked && !_crossUnits) continue;
+                    if (next.Blocked && !(_crossUnits && BlockedByUnitsOnly(graph, next))) continue;
                     previous[next] = node;
                     open.Enqueue(next);
                 }
             }
         }
+
+        /// <summary>No hole, and nothing but units stands in the way on the node.</summary>
+        private static bool BlockedByUnitsOnly(TacticMapGraph graph, Node node)
+            => !graph.HasLevelDesignHole(node) && !graph.HasVirtualHole(node)
+               && graph.IsNodeFree(node, ENodeFreeRequestBlockingEntities.All & ~ENodeFreeRequestBlockingEntities.Characters);
 
         /// <summary>One line for each straight run of steps.</summary>
         private static void AddLines(PathContext path)
