@@ -48,7 +48,7 @@ namespace Rentetor.MetalSlug.Tests
             Assert.False(first.Active);
             Assert.Equal(1, game.Map.CountPropModules<Trampoline>());
             Assert.True(game.Map.TryFindPropModule(game[0, 2], out Trampoline trampoline));
-            Assert.True(trampoline.Revealed && trampoline.RemainingUses == 3);
+            Assert.True(trampoline.Revealed && trampoline.MaxUses == 3);
         }
 
         [Fact]

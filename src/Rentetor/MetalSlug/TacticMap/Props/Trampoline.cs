@@ -8,10 +8,7 @@ namespace Rentetor.MetalSlug.TacticMap.Props
     {
         [SerializeField] private int _maxUses = 2;
 
-        private int _uses;
-
         public int MaxUses => _maxUses;
-        public int RemainingUses => Mathf.Max(0, _maxUses - _uses);
         public bool Revealed { get; private set; }
         public override bool BlocksNode => false;
 
