@@ -30,7 +30,7 @@ namespace Rentetor.MetalSlug.Pathfinding
         public MsTile Tile { get; set; }
 
         /// <summary>World position of the tile's floor, on an isometric grid.</summary>
-        public Vector3 Position => new Vector3((x - y) * 0.5f, (x + y) * 0.25f + z * TileHeight);
+        public Vector3 Position => new Vector3((x + y) * 0.5f, (y - x) * 0.25f + z * TileHeight);
         /// <summary>World position where a unit standing on the tile is drawn.</summary>
         public Vector3 ElevatedPosition => Position + Vector3.up * (Altitude * TileHeight);
 
