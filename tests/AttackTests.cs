@@ -274,6 +274,12 @@ namespace Rentetor.MetalSlug.Tests
             Assert.DoesNotContain(g[3, 0], g.Range(action, user));
             Assert.Contains(g[2, 3], g.Range(action, user, g[2, 0]));
             Assert.Null(g.Use(action, user, g[2, 0], g[2, 2]));
+
+            // With a weapon that hits a wider area, a tile is valid when that area hits a unit.
+            SpecialAction Wide() => Action(new SpecialActionTargetting[] { Chain().Set("_aoeComputer", New<AoeComputer>()) }, new SpecialActionEffect[0]);
+            Assert.Null(g.Use(Wide(), user, g[0, 1]));
+            Gun(user).Set("_sheet", Load<WeaponSheet>(("_aoe", Load<AoEPatron>(("_nodes", new List<Vector2Int>(Cross))))));
+            Assert.NotNull(g.Use(Wide(), user, g[0, 1]));
         }
 
         [Fact]

@@ -56,6 +56,8 @@ namespace Rentetor.MetalSlug.TacticMap
             Clear();
             TacticMap = tacticMap;
             Attacker = attacker;
+            // The attack hits the area of the attacker's weapon until it is given another.
+            AoePatron = attacker.IsNotNull() && attacker.EquippedWeapon.IsNotNull() ? attacker.EquippedWeapon.Aoe : null;
             Origin = origin;
             RangeContext.Origin = origin;
             AoeContext.Origin = origin;

@@ -33,10 +33,9 @@ namespace Rentetor.MetalSlug.TacticMap
             attack.DamageCharacteristic = _damage;
             // An attack spends the ammo of the attacker's weapon unless its user makes it free.
             attack.SetCost(attacker.IsNotNull() && attacker.EquippedWeapon.IsNotNull() ? attacker.EquippedWeapon.AmmoPerAttack : 0);
-            // An override set wins; without a patron of its own, the attack hits the area of the attacker's weapon.
-            attack.AoePatron = _overrideAoe.IsNotNull() && _overrideAoe.HasValue ? _overrideAoe.Object
-                : _aoe.IsNotNull() ? _aoe
-                : attacker.IsNotNull() && attacker.EquippedWeapon.IsNotNull() ? attacker.EquippedWeapon.Aoe : null;
+            // An override set wins; without a patron of its own, the attack keeps the area of the attacker's weapon.
+            if (_overrideAoe.IsNotNull() && _overrideAoe.HasValue) attack.AoePatron = _overrideAoe.Object;
+            else if (_aoe.IsNotNull()) attack.AoePatron = _aoe;
             attack.RangeContext.Nodes.AddNotNullNoDuplicate(target);
 
             if (_overrideAoeNodes.IsNotNull() && _overrideAoeNodes.GetValue.Count > 0)
