@@ -15,16 +15,16 @@ namespace Rentetor.MetalSlug.TacticMap.SpecialActions
         [SerializeField] private AbilityUsesCount _abilityUsesCount;
         [SerializeField] private AbilitySpecialActionsTable _abilitySpecialActionsTable;
 
+        /// <summary>Counts the use at once; there is nothing to play, so no routine is handed out.</summary>
         protected override bool PostProcess(SAContext context, out IEnumerator postProcess)
         {
             postProcess = null;
-            if (!_abilitySpecialActionsTable.TryGetFirstKey(context.selectedSpecialAction, out Ability ability))
+            if (_abilitySpecialActionsTable.TryGetFirstKey(context.selectedSpecialAction, out Ability ability))
             {
-                return false;
+                _abilityUsesCount.IncrementUses(context.user, ability);
             }
 
-            _abilityUsesCount.IncrementUses(context.user, ability);
-            return true;
+            return false;
         }
     }
 }
