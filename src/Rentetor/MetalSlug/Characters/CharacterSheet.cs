@@ -34,12 +34,6 @@ namespace Rentetor.MetalSlug.Characters
         {
             public Characteristic characteristic;
             public int value;
-
-            public SCharacteristicValue(Characteristic characteristic, int value)
-            {
-                this.characteristic = characteristic;
-                this.value = value;
-            }
         }
     }
 }

@@ -1,7 +1,7 @@
 namespace Rentetor.MetalSlug.Pathfinding
 {
     /// <summary>
-    /// The four grid directions (Up/NE is +y, Right/SE is +x, Down/SW is -y, Left/NW is -x), and
+    /// The four grid directions (Up/NE is +y, Right/SE is +x, Down is -y, Left is -x), and
     /// the special values that ask for no, any or all directions.
     /// </summary>
     public enum EDirection
@@ -15,8 +15,6 @@ namespace Rentetor.MetalSlug.Pathfinding
         Left = 4,
         NE = Up,
         SE = Right,
-        SW = Down,
-        NW = Left,
         ANY = 5,
         ALL = 6,
         ALL_DIRECTIONS = ALL,

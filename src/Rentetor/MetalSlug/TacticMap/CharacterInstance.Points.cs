@@ -22,7 +22,6 @@ namespace Rentetor.MetalSlug.TacticMap
         private int _attackPoints = -1;
 
         #region Modifiers
-        public ModifiersContainer Modifiers => _modifiers;
 
         /// <summary>Gives the modifiers until they are taken off (toggle), or takes one stack off (!toggle).</summary>
         public void AddModifiers(IModifiers modifiers, bool toggle) => _modifiers.Toggle(modifiers, toggle);

@@ -262,9 +262,6 @@ namespace Rentetor.MetalSlug.TacticMap
         public IEnumerator PlayAnimTowards(string anim, Node target, string next = null, bool cancelIdle = true)
             => PlayAnim(anim, _currentNode != null && target != null ? _currentNode.DirectionToNotAligned(target) : EDirection.None, next, cancelIdle);
 
-        public IEnumerator PlayAnimTowards(string anim, CharacterInstance target, string next = null, bool cancelIdle = true)
-            => PlayAnimTowards(anim, target != null ? target.CurrentNode : null, next, cancelIdle);
-
         public IEnumerator PlayAnimTowards(string anim, VehicleInstance target, string next = null, bool cancelIdle = true)
             => PlayAnimTowards(anim, target != null ? target.CurrentNode : null, next, cancelIdle);
 

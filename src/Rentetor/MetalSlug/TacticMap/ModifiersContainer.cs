@@ -20,7 +20,6 @@ namespace Rentetor.MetalSlug.TacticMap
 
         private readonly List<Entry> _entries = new List<Entry>();
 
-        public int Count => _entries.Count;
 
         /// <summary>Adds a stack (toggle) or takes one stack off (!toggle).</summary>
         public void Toggle(IModifiers modifiers, bool toggle, bool preview = false)
@@ -53,15 +52,6 @@ namespace Rentetor.MetalSlug.TacticMap
                 if (entry.charges < 0 || entry.chargeType != type) continue;
                 if (--entry.charges <= 0) _entries.RemoveAt(i);
             }
-        }
-
-        /// <summary>Charges left on the stacks of those modifiers (the most of them), 0 when none is charged.</summary>
-        public int GetCharges(IModifiers modifiers)
-        {
-            int charges = 0;
-            foreach (var entry in _entries)
-                if (entry.modifiers == modifiers && entry.charges > charges) charges = entry.charges;
-            return charges;
         }
 
         public void Clear() => _entries.Clear();

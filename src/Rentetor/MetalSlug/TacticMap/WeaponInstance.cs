@@ -31,7 +31,6 @@ namespace Rentetor.MetalSlug.TacticMap
         public bool ForceCanFire { get; set; }
         /// <summary>Ammo one attack spends; zero or less means the weapon uses no ammo.</summary>
         public int AmmoPerAttack => _ammoPerAttack;
-        public int MaxAmmo => _maxAmmo;
         /// <summary>Ammo left; a weapon starts full.</summary>
         public int CurrentAmmo => _currentAmmo < 0 ? _maxAmmo : _currentAmmo;
         /// <summary>Turns left before the weapon may be used again.</summary>
@@ -59,7 +58,6 @@ namespace Rentetor.MetalSlug.TacticMap
             _cooldown = 0;
         }
 
-        public ModifiersContainer Modifiers => _modifiers;
 
         /// <summary>The weapon's value of the characteristic: its sheet's, changed by its modifiers, within the characteristic's bounds.</summary>
         public int GetValue(Characteristic characteristic)

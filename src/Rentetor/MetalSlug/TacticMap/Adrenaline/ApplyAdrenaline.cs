@@ -22,8 +22,6 @@ namespace Rentetor.MetalSlug.TacticMap.Adrenaline
         [SerializeField] private string _surgeFeedback = "[AMOUNT] Dodge";
         [SerializeField] private string _powerFeedback = "[AMOUNT] PWR";
 
-        public int MaxAdrenaline => _maxAdrenaline;
-        public int MaxSurge => _maxSurge;
         public int MaxPower => _maxPower;
 
         #region Adrenaline

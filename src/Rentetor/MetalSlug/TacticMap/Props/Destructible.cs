@@ -7,9 +7,6 @@ namespace Rentetor.MetalSlug.TacticMap.Props
     {
         [SerializeField] private int _elevation;
 
-        /// <summary>Layers above its tile the prop stands at.</summary>
-        public int Elevation => _elevation;
-
         /// <summary>Brings the prop down onto its tile.</summary>
         public void SetGroundElevation()
         {

@@ -14,8 +14,6 @@ namespace Rentetor.MetalSlug.TacticMap.Props
 
         public override bool BlocksNode => false;
 
-        public void SetAoe(List<Vector2Int> aoe) => _aoe = aoe;
-
         /// <summary>The tiles of the map the mine's area covers, laid by the computer around the mine.</summary>
         public PoolableList<Node> PoolAoeNodes(TacticMapGraph tacticMap, AoeComputer aoeComputer, out List<Node> nodes)
         {
