@@ -27,7 +27,7 @@ namespace Rentetor.MetalSlug.Attacks
         /// <summary>A boss is hit through its module on the node.</summary>
         public void Add(BossModuleInstance module, Node node, int damage = AttackerDamage) => Add(new Target(module.Boss, node), damage);
 
-        /// <summary>A target added again takes both fixed damages; the attacker's damage is not counted twice.</summary>
+        /// <summary>A target added again takes both fixed damages; once the attacker's damage is one of them, the target keeps its first.</summary>
         public void Add(Target target, int damage)
         {
             int index = _targets.IndexOf(target);

@@ -147,7 +147,7 @@ namespace Rentetor.MetalSlug.TacticMap
             return handle;
         }
 
-        /// <summary>The units this attack is predicted to kill, whether or not it has run.</summary>
+        /// <summary>The units this attack is predicted to kill, from their health before it runs.</summary>
         public PoolableList<CharacterInstance> Predictive_PoolUnitsKilledRecursive(out List<CharacterInstance> units)
         {
             var handle = PoolableList<CharacterInstance>.Pool(out units);

@@ -4,7 +4,7 @@ namespace Rentetor.MetalSlug.TacticMap
     public enum EChargeType
     {
         None,
-        /// <summary>A turn of the unit's ends.</summary>
+        /// <summary>A new turn of the unit's starts.</summary>
         Duration,
         /// <summary>The unit ends a movement.</summary>
         EndMovement,

@@ -36,10 +36,10 @@ namespace Rentetor.MetalSlug.TacticMap
         /// <summary>Turns left before the weapon may be used again.</summary>
         public int Cooldown => _cooldown;
 
-        /// <summary>Not in cooldown, and enough ammo left for one attack.</summary>
         /// <summary>Set while the weapon is put away (DeactivateWeaponScope): it may not be used.</summary>
         public bool Deactivated { get; set; }
 
+        /// <summary>Not put away, and forced to fire, or else not in cooldown with enough ammo left for one attack.</summary>
         public bool IsUseable => !Deactivated && (ForceCanFire || _cooldown <= 0 && (_ammoPerAttack <= 0 || CurrentAmmo >= _ammoPerAttack));
 
         /// <summary>Spends one attack's ammo, never below zero.</summary>

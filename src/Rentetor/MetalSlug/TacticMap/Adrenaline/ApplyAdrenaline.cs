@@ -32,7 +32,7 @@ namespace Rentetor.MetalSlug.TacticMap.Adrenaline
             unit.SetAdrenalinePreview(unit.AdrenalinePreview + (toggle ? amount : -amount));
         }
 
-        /// <summary>Adds (or takes, when negative) adrenaline, between 0 and the maximum; returns the change made.</summary>
+        /// <summary>Adds (or takes, when negative) adrenaline, never below 0 nor past the maximum (a unit already past it keeps what it has); returns the change made.</summary>
         public int AddAdrenaline(CharacterInstance unit, int amount)
         {
             int before = unit.Adrenaline;
@@ -48,7 +48,7 @@ namespace Rentetor.MetalSlug.TacticMap.Adrenaline
         #endregion
 
         #region Surge
-        /// <summary>Adds (or takes, when negative) dodge, between 0 and the maximum; returns the change made.</summary>
+        /// <summary>Adds (or takes, when negative) dodge, never below 0 nor past the maximum (a unit already past it keeps what it has); returns the change made.</summary>
         public int AddSurge(CharacterInstance unit, int amount)
         {
             int before = unit.Surge;
