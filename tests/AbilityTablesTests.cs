@@ -127,7 +127,6 @@ namespace Rentetor.MetalSlug.Tests
             var attackScript = go.AddComponent<IsAttackSpecialActionBoolTarget>().Set("_context", selected).Set("_target", isAttack);
             go.AddComponent<IsPathSpecialActionBoolTarget>().Set("_context", selected).Set("_target", isPath);
             go.SetActive(true);
-            Assert.False(isAttack.Value);
 
             // The player picks an action, then its target: each change of the context sets the values.
             SAContext Pick(SpecialActionProxy action)

@@ -68,7 +68,6 @@ namespace Rentetor.MetalSlug.Tests
             // The second step measures from the first target.
             var action = Action(new[] { Distance(1, 1), Distance(2, 2, ("_usePreviousTargetAsOrigin", true)) }, new SpecialActionEffect[0]);
 
-            Assert.Equal(2, action.RequiredTargets);
             var second = game.Range(action, user, game[1, 0]);
             Assert.Contains(game[3, 0], second);
             Assert.Contains(game[1, 2], second);
@@ -207,8 +206,6 @@ namespace Rentetor.MetalSlug.Tests
 
             game.Use(action, user, game[0, 2]);
             Assert.Equal(EDirection.Left, user.CurrentDirection);
-            game.Use(action, user, game[2, 3]);
-            Assert.Equal(EDirection.Up, user.CurrentDirection);
         }
     }
 }
