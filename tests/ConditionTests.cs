@@ -24,9 +24,6 @@ namespace Rentetor.MetalSlug.Tests
     public class ConditionTests
     {
         readonly Game game = new Game(5, 3);
-        readonly TacticMapFlowManager flow;
-
-        public ConditionTests() => flow = new GameObject("Flow").AddComponent<TacticMapFlowManager>().Set("_tacticMap", game.Map);
 
         static SpecialAction With(params SpecialActionCondition[] conditions) => Action(new[] { Distance(1, 4) }, new SpecialActionEffect[0], conditions);
 
@@ -34,8 +31,6 @@ namespace Rentetor.MetalSlug.Tests
 
         static WeaponInstance Weapon(WeaponSystem system, int ammo = 0, int perAttack = 0)
             => new GameObject("Weapon").AddComponent<WeaponInstance>().Set("_system", system).Set("_maxAmmo", ammo).Set("_ammoPerAttack", perAttack);
-
-        static CharacterInstance Armed(CharacterInstance unit, params WeaponInstance[] weapons) => unit.Set("_weapons", new List<WeaponInstance>(weapons));
 
         BossInstance Boss(BossSheet sheet, int x, int y)
         {
@@ -50,26 +45,17 @@ namespace Rentetor.MetalSlug.Tests
         /// <summary>An ability's action whose condition reads the uses the flow records.</summary>
         SpecialAction Counted<T>(string field, int value) where T : SpecialActionCondition
         {
-            var uses = Load<AbilityUsesCount>(("_flow", flow));
+            var uses = Load<AbilityUsesCount>(("_flow", game.Flow));
             var table = Load<AbilitySpecialActionsTable>();
-            flow.Set("_specialActionPostProcessors", new List<SpecialActionPostProcessor> { Load<RecordAbilityUsesSaPostProcessor>(("_abilityUsesCount", uses), ("_abilitySpecialActionsTable", table)) });
-            var condition = Load<T>(("_flow", flow), ("_abilityUsesCountTable", uses), ("_abilitySpecialActionsTable", table));
+            game.Flow.Set("_specialActionPostProcessors", new List<SpecialActionPostProcessor> { Load<RecordAbilityUsesSaPostProcessor>(("_abilityUsesCount", uses), ("_abilitySpecialActionsTable", table)) });
+            var condition = Load<T>(("_flow", game.Flow), ("_abilityUsesCountTable", uses), ("_abilitySpecialActionsTable", table));
             if (field != null) condition.Set(field, value);
             var action = With(condition);
             table.Set("_entries", new List<Entry> { new Entry { key = Load<Ability>(), value = action } });
             return action;
         }
 
-        bool Use(SpecialActionProxy action, CharacterInstance user)
-        {
-            var context = new SAContext(game.Map, user, action);
-            if (!action.CanUse(game.Map, user)) return false;
-            action.FillRange(context);
-            action.TryValidateTarget(context, game[user.CurrentNode.x + 1, user.CurrentNode.y]);
-            PlayerLoop.Run(flow.PrepareSpecialAction(context));
-            PlayerLoop.Run(flow.PerformSpecialAction(context));
-            return true;
-        }
+        bool Use(SpecialActionProxy action, CharacterInstance user) => Can(action, user, user.CurrentNode.x + 1, user.CurrentNode.y);
 
         [Fact]
         public void CooldownCondition_BlocksTurnsAfterAUse()
@@ -79,9 +65,9 @@ namespace Rentetor.MetalSlug.Tests
 
             Assert.True(Use(action, user));
             Assert.False(Use(action, user));
-            flow.NewTurn();
+            game.Flow.NewTurn();
             Assert.False(Use(action, user));
-            flow.NewTurn();
+            game.Flow.NewTurn();
             Assert.True(Use(action, user));
 
             game.Map.RemoveEntity(user);
@@ -97,9 +83,9 @@ namespace Rentetor.MetalSlug.Tests
             var action = Counted<LimitedUseCondition>("_maxUses", 2);
 
             Assert.True(Use(action, user));
-            flow.NewTurn();
+            game.Flow.NewTurn();
             Assert.True(Use(action, user));
-            flow.NewTurn();
+            game.Flow.NewTurn();
             Assert.False(Use(action, user));
             action.Conditions[0].Set("_abilitySpecialActionsTable", Load<AbilitySpecialActionsTable>());
             Assert.False(action.CanUse(game.Map, game.Unit("Fio", 0, 1)));
@@ -113,7 +99,7 @@ namespace Rentetor.MetalSlug.Tests
 
             Assert.True(Use(action, user));
             Assert.False(Use(action, user));
-            flow.NewTurn();
+            game.Flow.NewTurn();
             Assert.True(Use(action, user));
         }
 
@@ -121,20 +107,20 @@ namespace Rentetor.MetalSlug.Tests
         public void AllyDiedCondition_AimsAtAnAllyDeadLately()
         {
             var data = Load<UnitsTrackedData>();
-            flow.Set("_unitsData", data);
+            game.Flow.Set("_unitsData", data);
             var user = game.Unit("Marco", 0, 0);
             var ally = game.Unit("Fio", 1, 0);
             game.Unit("Rebel", 0, 1, enemy: true).KillImmediate();
-            var action = With(Load<AllyDiedCondition>(("_flow", flow), ("_playerParty", game.Players), ("_unitsData", data), ("_turns", 1)));
+            var action = With(Load<AllyDiedCondition>(("_flow", game.Flow), ("_playerParty", game.Players), ("_unitsData", data), ("_turns", 1)));
 
             Assert.False(action.CanUse(game.Map, user));
             ally.KillImmediate();
             Assert.True(Use(With(), user));
-            flow.NewTurn();
+            game.Flow.NewTurn();
             Assert.True(Can(action, user, 1, 0));
             Assert.False(Can(action, user, 0, 1));
             Assert.False(action.CanUse(game.Map, ally));
-            flow.NewTurn();
+            game.Flow.NewTurn();
             Assert.False(action.CanUse(game.Map, user));
         }
 
@@ -244,7 +230,7 @@ namespace Rentetor.MetalSlug.Tests
             var rebel = game.Unit("Rebel", 1, 1, enemy: true);
             var factory = Load<PathFactory>();
             var cache = Load<UnitsRangeCache>(("_pathFactory", factory));
-            flow.Set("_rangeCache", cache);
+            game.Flow.Set("_rangeCache", cache);
             var condition = Load<OverheadCanReachTargetCondition>(("_rangeCache", cache), ("_pathFactory", factory));
             var action = With(condition);
 
@@ -253,7 +239,7 @@ namespace Rentetor.MetalSlug.Tests
             var context = new SAContext(game.Map, user, action) { targetNode = game[4, 2] };
             Assert.True(condition.CanValidate(context, game[4, 2]));
             rebel.SetNode(game[2, 0]);
-            flow.NewTurn();
+            game.Flow.NewTurn();
             Assert.False(Can(action, user, 2, 0));
         }
 
@@ -303,15 +289,15 @@ namespace Rentetor.MetalSlug.Tests
         public void AmmoCondition_NeedsAmmoForEveryAttack()
         {
             var gun = Weapon(Load<WeaponSystem>(), ammo: 6, perAttack: 2);
-            var user = Armed(game.Unit("Marco", 0, 0), gun);
+            var user = Game.Armed(game.Unit("Marco", 0, 0), gun);
             var action = With(Load<AmmoCondition>(("_attacksCount", 3)));
 
             Assert.True(Can(action, user, 1, 0));
             gun.ConsumeAmmo();
             Assert.False(Can(action, user, 1, 0));
-            Armed(user, Weapon(Load<WeaponSystem>()));
+            Game.Armed(user, Weapon(Load<WeaponSystem>()));
             Assert.True(Can(action, user, 1, 0));
-            Armed(user);
+            Game.Armed(user);
             Assert.False(Can(action, user, 1, 0));
         }
 
@@ -321,7 +307,7 @@ namespace Rentetor.MetalSlug.Tests
             var shotguns = new List<WeaponSystem> { Load<WeaponSystem>() };
             var gun = Weapon(Load<WeaponSystem>());
             var spare = Weapon(shotguns[0], ammo: 1, perAttack: 1);
-            var user = Armed(game.Unit("Marco", 0, 0), gun, spare);
+            var user = Game.Armed(game.Unit("Marco", 0, 0), gun, spare);
             var only = With(Load<WeaponSystemCondition>(("_validSystems", shotguns)));
             var not = With(Load<NotWeaponSystemCondition>(("_forbiddenSystems", shotguns)));
 

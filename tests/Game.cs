@@ -77,6 +77,9 @@ namespace Rentetor.MetalSlug.Tests
             return context;
         }
 
+        /// <summary>Gives the unit its weapons, the first in hand.</summary>
+        internal static CharacterInstance Armed(CharacterInstance unit, params WeaponInstance[] weapons) => unit.Set("_weapons", new List<WeaponInstance>(weapons));
+
         /// <summary>A private serialized struct or class of an asset, as the engine fills it.</summary>
         internal static object Nested<T>(string type, params (string, object)[] fields)
         {

@@ -27,8 +27,6 @@ namespace Rentetor.MetalSlug.Tests
         static WeaponInstance Weapon(string slot = null, WeaponSystem system = null)
             => new GameObject("Weapon").AddComponent<WeaponInstance>().Set("_slot", slot).Set("_system", system);
 
-        static CharacterInstance Armed(CharacterInstance unit, params WeaponInstance[] weapons) => unit.Set("_weapons", new List<WeaponInstance>(weapons));
-
         /// <summary>An effect that records the weapon in the user's hands when it runs.</summary>
         class WeaponProbe : SpecialActionEffect
         {
@@ -165,7 +163,7 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var own = Weapon("main");
-            var user = Armed(game.Unit("Marco", 0, 0), own);
+            var user = Game.Armed(game.Unit("Marco", 0, 0), own);
             var sheet = Deserializer.Load<WeaponSheet>(("_maxAmmo", 3));
             var effect = Deserializer.Load<OverrideWeaponEffect>(("_weapon", sheet), ("_equipWeapon", Deserializer.Load<EquipWeapon>()),
                 ("_weaponPrefab", Weapon()), ("_overrideWeaponView", true));
@@ -189,9 +187,9 @@ namespace Rentetor.MetalSlug.Tests
             var game = new Game();
             var handgun = Deserializer.Load<WeaponSystem>();
             var nadiaSheet = Deserializer.Load<CharacterSheet>(("_displayName", "Nadia"), ("_maxHealth", 10));
-            var user = Armed(game.Unit("Gunbot", 0, 0), Weapon("main"));
+            var user = Game.Armed(game.Unit("Gunbot", 0, 0), Weapon("main"));
             var empty = Weapon("main", handgun).Set("_ammoPerAttack", 1);
-            var nadia = Armed(game.Unit("Nadia", 4, 4, sheet: nadiaSheet), empty);
+            var nadia = Game.Armed(game.Unit("Nadia", 4, 4, sheet: nadiaSheet), empty);
             var fallback = Weapon();
             var effect = Deserializer.Load<GunbotOverrideWeaponEffect>(("_handgun", handgun), ("_nadia", nadiaSheet), ("_playerParty", game.Players),
                 ("_equipWeapon", Deserializer.Load<EquipWeapon>()), ("_weaponPrefab", fallback), ("_weapon", Deserializer.Load<WeaponSheet>()));
@@ -240,7 +238,7 @@ namespace Rentetor.MetalSlug.Tests
             var game = new Game();
             var gun = Weapon("main");
             var lent = Weapon("assist");
-            var user = Armed(game.Unit("Marco", 0, 0), gun, lent);
+            var user = Game.Armed(game.Unit("Marco", 0, 0), gun, lent);
             var effect = Deserializer.Load<DeactivateWeaponEffect>(("_weaponToGiveToAssist", "assist"));
 
             Assert.NotNull(game.Use(Action(new[] { Distance(1, 1) }, new[] { effect }), user, game[1, 0]));
