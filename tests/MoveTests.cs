@@ -19,13 +19,6 @@ namespace Rentetor.MetalSlug.Tests
 
         static PathPostProcess Post => Deserializer.Load<PathPostProcess>();
 
-        static T Attacking<T>(AttackTests.Kit kit, params (string, object)[] fields) where T : SpecialActionEffect
-        {
-            var effect = Deserializer.Load<T>(("_attackFactory", kit.Factory), ("_attackManager", kit.Manager), ("_attackPostProcess", kit.PostProcess));
-            foreach (var (field, value) in fields) effect.Set(field, value);
-            return effect;
-        }
-
         static T WithWeapon<T>(T effect) where T : SpecialActionEffect
             => effect.Set("_weapon", Deserializer.Load<Weapons.WeaponSheet>()).Set("_equipWeapon", Deserializer.Load<TacticMap.Weapons.EquipWeapon>())
                 .Set("_weaponPrefabRef", new UnityEngine.AddressableAssets.AssetReferenceGameObject(new GameObject("Weapon").AddComponent<WeaponInstance>().gameObject));
@@ -103,7 +96,7 @@ namespace Rentetor.MetalSlug.Tests
             var user = game.Unit("Fio", 0, 0);
             var nearOrigin = game.Unit("Rebel", 0, 1, enemy: true);
             var nearLanding = game.Unit("Grunt", 3, 1, enemy: true);
-            var jump = Attacking<ExplosiveJumpEffect>(kit, ("_pathPostProcess", Post));
+            var jump = kit.Effect<ExplosiveJumpEffect>(("_pathPostProcess", Post));
 
             var context = game.Use(Action(jump, Distance(1, 3)), user, game[3, 0]);
 
@@ -160,7 +153,7 @@ namespace Rentetor.MetalSlug.Tests
             var game = new Game();
             var user = game.Unit("Ralf", 0, 0);
             var rebel = game.Unit("Rebel", 1, 0, enemy: true);
-            var move = Attacking<MoveAndAttackTarget>(new AttackTests.Kit(Vector2Int.zero), ("_pathPostProcess", Post));
+            var move = new AttackTests.Kit(Vector2Int.zero).Effect<MoveAndAttackTarget>(("_pathPostProcess", Post));
 
             var context = game.Use(Throw(move), user, game[1, 0], game[3, 0]);
 
@@ -218,7 +211,7 @@ namespace Rentetor.MetalSlug.Tests
             var preview = Deserializer.Load<PathContextReference>();
             preview.SetObject(new PathContext());
             preview.Object.SetOwner(ally);
-            var swap = Attacking<GlintSwapEffect>(kit, ("_pathPreview", preview), ("_pathPostProcess", Post));
+            var swap = kit.Effect<GlintSwapEffect>(("_pathPreview", preview), ("_pathPostProcess", Post));
 
             game.Use(Throw(swap), user, game[1, 0], game[3, 0]);
 
@@ -240,7 +233,7 @@ namespace Rentetor.MetalSlug.Tests
             var fxType = typeof(SpaceyKunaiEffect).GetNestedType("SOrientedFx", System.Reflection.BindingFlags.NonPublic);
             var fxs = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(fxType));
             fxs.Add(System.Activator.CreateInstance(fxType).Set("front", new Fx.FxHandle()).Set("back", new Fx.FxHandle()));
-            var kunai = Attacking<SpaceyKunaiEffect>(kit, ("_targetCondition", Deserializer.Load<SpecialActions.Conditions.WildRideCanReachTargetCondition>()), ("_fxs", fxs));
+            var kunai = kit.Effect<SpaceyKunaiEffect>(("_targetCondition", Deserializer.Load<SpecialActions.Conditions.WildRideCanReachTargetCondition>()), ("_fxs", fxs));
 
             var context = game.Use(Action(kunai, Distance(1, 4)), user, game[3, 0]);
 
@@ -258,7 +251,7 @@ namespace Rentetor.MetalSlug.Tests
             var user = game.Unit("Marco", 0, 0);
             var first = game.Unit("Rebel", 1, 0, enemy: true);
             var second = game.Unit("Grunt", 2, 0, enemy: true);
-            var ride = WithWeapon(Attacking<WildRideEffect>(kit, ("_targetCondition", Deserializer.Load<SpecialActions.Conditions.WildRideCanReachTargetCondition>()),
+            var ride = WithWeapon(kit.Effect<WildRideEffect>(("_targetCondition", Deserializer.Load<SpecialActions.Conditions.WildRideCanReachTargetCondition>()),
                 ("_applyAdrenaline", Deserializer.Load<TacticMap.Adrenaline.ApplyAdrenaline>(("_maxSurge", 10)))));
 
             var context = game.Use(Action(ride, Distance(1, 4)), user, game[4, 0]);
@@ -279,7 +272,7 @@ namespace Rentetor.MetalSlug.Tests
             var kit = new AttackTests.Kit(Vector2Int.zero);
             var user = game.Unit("Clark", 0, 0);
             var rebel = game.Unit("Rebel", 3, 0, enemy: true);
-            var dash = WithWeapon(Attacking<BusterWrathEffect>(kit, ("_pathPostProcess", Post)));
+            var dash = WithWeapon(kit.Effect<BusterWrathEffect>(("_pathPostProcess", Post)));
 
             var context = game.Use(Action(dash, Distance(1, 4)).Set("_range", new Vector2Int(1, 4)), user, game[3, 0]);
 
