@@ -103,9 +103,6 @@ namespace Rentetor.MetalSlug.SpecialActions
 		/// </summary>
 		public override IEnumerator Run(SAContext context)
 		{
-			// The preview's simulated positions are freed first, so the units are found on their
-			// real nodes.
-			Simulations.FreeAndClear();
 			GetTargets(context, out Node firstNode, out CharacterInstance firstCharacter, out Node secondNode, out CharacterInstance secondCharacter);
 			if (firstCharacter.IsNull() && secondCharacter.IsNull())
 				yield break;

@@ -254,10 +254,8 @@ namespace Rentetor.MetalSlug.Tests
 
             action.UpdatePreview(context);
             Assert.True(image.HasStatus(status) && D(image) == 7);
-            effect.CleanBeforeUpdate(context);
-            Assert.True(!image.HasStatus(status) && D(image) == 5);
-            // Confirmed: preview off, then perform.
-            PlayerLoop.Run(action.Perform(context));
+            // Confirmed: the flow takes the preview off, then performs.
+            PlayerLoop.Run(game.Flow.PerformSpecialAction(context));
             Assert.Equal((7, 3), (D(image), image.GetStatusDuration(status)));
             PlayerLoop.Run(image.NewTurn());
             Assert.Equal((5, 2), (D(image), image.GetStatusDuration(status)));

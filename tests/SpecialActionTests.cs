@@ -56,7 +56,7 @@ namespace Rentetor.MetalSlug.Tests
             var context = game.Use(action, user, game[2, 0]);
 
             Assert.NotNull(context);
-            Assert.Equal(new[] { "prepare", "clean-preview", "preview", "run (2, 0)", "clean", "undo prepare, run: True" }, trace.phases);
+            Assert.Equal(new[] { "prepare", "clean-preview", "preview", "clean-preview", "run (2, 0)", "clean", "undo prepare, run: True" }, trace.phases);
             Assert.True(context.hasBeenRun);
         }
 

@@ -111,6 +111,9 @@ namespace Rentetor.MetalSlug.TacticMap
             DoUpdate(context);
         }
 
+        /// <summary>Takes the last preview off.</summary>
+        public void ClearPreview(SAContext context) => CleanBeforeUpdate(context);
+
         public IEnumerator Perform(SAContext context)
         {
             context.isRunning = true;

@@ -88,17 +88,23 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             action.UpdatePreview(context);
         }
 
-        /// <summary>Drops an aimed action: what Prepare did is undone.</summary>
-        public IEnumerator CancelSpecialAction(SAContext context) => context.selectedSpecialAction.CancelPrepare(context);
+        /// <summary>Drops an aimed action: its preview is taken down and what Prepare did is undone.</summary>
+        public IEnumerator CancelSpecialAction(SAContext context)
+        {
+            context.selectedSpecialAction.ClearPreview(context);
+            return context.selectedSpecialAction.CancelPrepare(context);
+        }
 
         /// <summary>
-        /// Runs an aimed action once confirmed: the user pays its adrenaline cost, Perform and
-        /// Cleanup, then what Prepare did is undone (the effects know it has run), then each post
-        /// processor in turn. The use is recorded for the turn only after the post processors.
+        /// Runs an aimed action once confirmed: its preview is taken down, the user pays its
+        /// adrenaline cost, Perform and Cleanup, then what Prepare did is undone (the effects know
+        /// it has run), then each post processor in turn. The use is recorded for the turn only
+        /// after the post processors.
         /// </summary>
         public IEnumerator PerformSpecialAction(SAContext context)
         {
             var action = context.selectedSpecialAction;
+            action.ClearPreview(context);
             if (_unitsData != null) _unitsData.PaySpecialActionCost(context.user, action);
             yield return action.Perform(context);
             yield return action.Cleanup(context);
