@@ -185,6 +185,8 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Equal(0, data.GetPower(ally));
             Use(Action(Load<CooldownEffect>(("_cooldown", new Values.IntValueRef().Set("_constant", 2)))), ally, game[0, 0]);
             Assert.Equal(2, weapon.Cooldown);
+            PlayerLoop.Run(ally.NewTurn());
+            Assert.Equal(1, weapon.Cooldown);
         }
 
         [Fact]

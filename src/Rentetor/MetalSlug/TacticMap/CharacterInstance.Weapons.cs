@@ -17,12 +17,16 @@ namespace Rentetor.MetalSlug.TacticMap
 
         /// <summary>
         /// The unit's turn starts: its action points are back and its special actions available
-        /// again; its statuses and turn-charged modifiers lose a turn.
+        /// again; its statuses, turn-charged modifiers and weapon cooldowns lose a turn.
         /// </summary>
         public virtual IEnumerator NewTurn()
         {
             RefillActionPoints();
             _usedSpecialActions.Clear();
+            foreach (var weapon in _weapons)
+            {
+                if (weapon.IsNotNull()) weapon.SetCooldown(weapon.Cooldown - 1);
+            }
             UseModifiersCharge(EChargeType.Duration);
             TickStatuses();
             yield break;
