@@ -55,12 +55,20 @@ namespace Rentetor.MetalSlug.Tests
             game.Flow.Set("_unitsData", data);
             game.Flow.NewTurn();
 
-            game.Use(SpecialActionTests.Action(new[] { SpecialActionTests.Distance(1, 2) }, new SpecialActionEffect[] { new AttackTests.Kit(Vector2Int.zero).Effect<OrientedAttackEffect>() }), user, game[2, 2]);
+            var shot = SpecialActionTests.Action(new[] { SpecialActionTests.Distance(1, 2) }, new SpecialActionEffect[] { new AttackTests.Kit(Vector2Int.zero).Effect<OrientedAttackEffect>() });
+            game.Use(shot, user, game[2, 2]);
 
             Assert.False(foe.Alive);
             Assert.Equal(2, data.TurnOfDeath(foe));
             Assert.True(game.Map.TryFindCharacterOnNode(game[2, 2], out var lying) && lying == foe);
             Assert.True(game.Map.IsNodeFree(game[2, 2]));
+
+            // Brought back, then killed again a turn later: the new death is the one recorded.
+            foe.SetHP(3);
+            game.Use(SpecialActionTests.Action(new[] { SpecialActionTests.Distance(1, 1) }, new SpecialActionEffect[0]), user, game[2, 1]);
+            game.Flow.NewTurn();
+            game.Use(shot, user, game[2, 2]);
+            Assert.Equal(3, data.TurnOfDeath(foe));
         }
 
         [Fact]

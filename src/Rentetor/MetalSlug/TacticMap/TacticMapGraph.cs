@@ -68,7 +68,10 @@ namespace Rentetor.MetalSlug.TacticMap
             foreach (var node in ExtendGraph.Nodes) node.Blocked = false;
         }
 
-        public bool TryGetEntityOnNode(Node node, out IEntity entity) => TryFindEntity(candidate => node != null && candidate.IsOnNode(node), out entity);
+        /// <summary>The entity on the node: one that stands in the way, else one lying or laid there.</summary>
+        public bool TryGetEntityOnNode(Node node, out IEntity entity)
+            => TryFindEntity(candidate => node != null && candidate.IsOnNode(node) && candidate.BlocksNode, out entity)
+               || TryFindEntity(candidate => node != null && candidate.IsOnNode(node), out entity);
 
         /// <summary>The first entity of the type that matches.</summary>
         private bool TryFindEntity<T>(Predicate<T> match, out T entity) where T : class

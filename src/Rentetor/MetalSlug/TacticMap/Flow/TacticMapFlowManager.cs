@@ -120,14 +120,16 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             if (_rangeCache != null) _rangeCache.Clear();
         }
 
-        /// <summary>Records the current turn for each unit of the map that has died and has no death recorded yet.</summary>
+        /// <summary>Records the current turn for each unit of the map that has died since it was last seen alive.</summary>
         private void RecordDeaths()
         {
             if (_unitsData == null) return;
             foreach (var entity in _tacticMap.Entities)
             {
-                if (entity is CharacterInstance unit && !unit.Alive && _unitsData.TurnOfDeath(unit) < 0)
-                    _unitsData.RecordDeath(unit, _turns);
+                if (entity is not CharacterInstance unit) continue;
+                // A unit back alive has its death forgotten, so its next one is recorded anew.
+                if (unit.Alive) _unitsData.RecordDeath(unit, -1);
+                else if (_unitsData.TurnOfDeath(unit) < 0) _unitsData.RecordDeath(unit, _turns);
             }
         }
 
