@@ -102,6 +102,23 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         [Fact]
+        public void Attacks_UseUpTheChargesOfAttackAndHitModifiers()
+        {
+            var g = new Game();
+            var kit = new Kit(Vector2Int.zero);
+            var user = g.Unit("Marco", 2, 0);
+            var foe = Foe(g, 2, 2, 20);
+            Modifiers Plus(int value) => Load<Modifiers>(("_modifiers", new List<ModifierImplementation> { new ModifierImplementation(kit.Damage, ModifierImplementation.EModifierOperation.Add, value) }));
+            user.AddModifiers(Plus(1), EChargeType.AttackPerformed);
+            foe.AddModifiers(Plus(5), EChargeType.AttackReceived);
+
+            Strike(g, user, kit.Effect<OrientedAttackEffect>());
+            Strike(g, user, kit.Effect<OrientedAttackEffect>());
+            Assert.Equal(20 - 4 - 3, foe.HP);
+            Assert.Equal(3, foe.GetCharacteristicValue(kit.Damage));
+        }
+
+        [Fact]
         public void OrientedAttack_HitsItsAreaAsPreviewed()
         {
             var g = Row(out var user, out var u);

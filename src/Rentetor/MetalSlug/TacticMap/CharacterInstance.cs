@@ -159,6 +159,7 @@ namespace Rentetor.MetalSlug.TacticMap
             }
             SetNode(path.Target);
             SetDirection(path.GetFinalDirection());
+            UseModifiersCharge(EChargeType.EndMovement);
             yield return OnAfterMovement(path);
         }
 

@@ -60,6 +60,10 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
                         unit.TakeDamage(attack.GetDamage(i));
                         hits.Add(unit);
                     }
+                    // Dealt: from here on the attack's kills are the units it left dead.
+                    attack.SetExecuted();
+                    if (attacker.IsNotNull()) attacker.UseModifiersCharge(EChargeType.AttackPerformed);
+                    foreach (var unit in hits) unit.UseModifiersCharge(EChargeType.AttackReceived);
 
                     var hit = new HitContext(attack);
                     hit.Targets.AddRange(hits);
