@@ -102,7 +102,7 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         [Fact]
-        public void Attacks_UseUpTheChargesOfAttackAndHitModifiers()
+        public void Attacks_TakeTheModifiersOfTheAttackerAndItsWeapon_AndUseUpTheirCharges()
         {
             var g = new Game();
             var kit = new Kit(Vector2Int.zero);
@@ -116,6 +116,11 @@ namespace Rentetor.MetalSlug.Tests
             Strike(g, user, kit.Effect<OrientedAttackEffect>());
             Assert.Equal(20 - 4 - 3, foe.HP);
             Assert.Equal(3, foe.GetCharacteristicValue(kit.Damage));
+
+            // What the weapon in hand is given adds to the attack too.
+            Gun(user).AddModifiers(Plus(2), true);
+            Strike(g, user, kit.Effect<OrientedAttackEffect>());
+            Assert.Equal(20 - 4 - 3 - 5, foe.HP);
         }
 
         [Fact]

@@ -47,8 +47,10 @@ namespace Rentetor.MetalSlug.TacticMap
         /// <summary>Tiles over void the range reached.</summary>
         public ExtendedGraph ExtendGraph => _extendGraph ??= new ExtendedGraph(TacticMap);
 
-        /// <summary>The attacker's damage now, from its damage characteristic.</summary>
-        public int Damage => Attacker != null && DamageCharacteristic != null ? Math.Max(0, Attacker.GetCharacteristicValue(DamageCharacteristic)) : 0;
+        /// <summary>The attacker's damage now, from its damage characteristic, with what its weapon's modifiers add.</summary>
+        public int Damage => Attacker != null && DamageCharacteristic != null
+            ? Math.Max(0, Attacker.GetCharacteristicValue(DamageCharacteristic) + (Attacker.EquippedWeapon.IsNotNull() ? Attacker.EquippedWeapon.GetModifiersBonus(DamageCharacteristic) : 0))
+            : 0;
 
         /// <summary>Clears the attack and sets who attacks from where towards which pivot. False without a map.</summary>
         public bool TryReset(TacticMapGraph tacticMap, CharacterInstance attacker, Node origin, Node pivot)

@@ -63,9 +63,13 @@ namespace Rentetor.MetalSlug.TacticMap
         public int GetValue(Characteristic characteristic)
         {
             if (characteristic == null) return 0;
-            int value = _sheet != null ? _sheet.GetBaseValue(characteristic) : characteristic.DefaultValue;
-            return characteristic.Clamp(_modifiers.GetModifiedValue(characteristic, value));
+            return characteristic.Clamp(_modifiers.GetModifiedValue(characteristic, GetBaseValue(characteristic)));
         }
+
+        /// <summary>What the weapon's modifiers add to its value of the characteristic.</summary>
+        public int GetModifiersBonus(Characteristic characteristic) => characteristic == null ? 0 : GetValue(characteristic) - GetBaseValue(characteristic);
+
+        private int GetBaseValue(Characteristic characteristic) => _sheet != null ? _sheet.GetBaseValue(characteristic) : characteristic.DefaultValue;
 
         /// <summary>Gives the weapon the modifiers until they are taken off (toggle), or takes one stack off (!toggle).</summary>
         public void AddModifiers(IModifiers modifiers, bool toggle) => _modifiers.Toggle(modifiers, toggle);
