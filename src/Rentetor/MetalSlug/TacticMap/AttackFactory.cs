@@ -23,8 +23,10 @@ namespace Rentetor.MetalSlug.TacticMap
         [SerializeField] private AoeComputer _aoeComputer;
         [SerializeField] private NodeListValue _overrideAoeNodes;
 
-        /// <summary>The last attack built.</summary>
-        public AttackContext CurrentAttack { get; private set; }
+        private readonly AttackContext _currentAttack = new AttackContext();
+
+        /// <summary>The area of the last attack built, kept after that attack is disposed.</summary>
+        public AttackContext CurrentAttack => _currentAttack;
 
         public AttackContext CreateAttack(TacticMapGraph tacticMap, CharacterInstance attacker, Node origin, Node target)
         {
@@ -52,7 +54,8 @@ namespace Rentetor.MetalSlug.TacticMap
                 attack.AoeContext.Nodes.AddNotNullNoDuplicate(target);
                 attack.FillTargetsInAoe();
             }
-            CurrentAttack = attack;
+            _currentAttack.AoeContext.Nodes.Clear();
+            _currentAttack.AoeContext.Nodes.AddRange(attack.AoeContext.Nodes);
             return attack;
         }
 
