@@ -284,7 +284,11 @@ namespace Rentetor.MetalSlug.Tests
             // Set to fill the queue itself, its preview queues the path's end, then the unit hit.
             var aimed = game.Aim(Action(dash.Set("_setupTargets", true), Distance(1, 4)).Set("_range", new Vector2Int(1, 4)), user, game[3, 0]);
             Assert.Equal(new[] { game[2, 0], game[3, 0] }, new[] { aimed.GetQueuedTarget(0), aimed.GetQueuedTarget(1) });
+            Assert.NotNull(user.EquippedWeapon);
+            // Cancelled, the preview's queue and the lent weapon are taken back.
             PlayerLoop.Run(game.Flow.CancelSpecialAction(aimed));
+            Assert.True(aimed.EmptyQueue);
+            Assert.Null(user.EquippedWeapon);
         }
 
         [Fact]
