@@ -32,10 +32,11 @@ namespace Rentetor.MetalSlug.Tests
 
         public Node this[int x, int y] => Map.GetNode(x, y);
 
-        public CharacterInstance Unit(string name, int x, int y, bool enemy = false, int health = 10, CharacterSheet sheet = null)
+        /// <summary>A unit of either party on the tile; it may make so many actions a turn.</summary>
+        public CharacterInstance Unit(string name, int x, int y, bool enemy = false, int health = 10, CharacterSheet sheet = null, int actions = 1)
         {
             sheet ??= Deserializer.Load<CharacterSheet>(("_displayName", name), ("_maxHealth", health));
-            var unit = new GameObject(name).AddComponent<CharacterInstance>().Set("_sheet", sheet);
+            var unit = new GameObject(name).AddComponent<CharacterInstance>().Set("_sheet", sheet).Set("_attackPointsPerTurn", actions);
             unit.SetParty(enemy ? Enemies : Players);
             Map.AddCharacter(unit, this[x, y]);
             return unit;

@@ -205,26 +205,30 @@ namespace Rentetor.MetalSlug.Tests
         [Fact]
         public void ActionPointEffects()
         {
+            // A special action takes one of its user's actions; these give actions back.
             ally.Set("_movement", Load<Characteristic>(("_defaultValue", 4)));
-            Use(Action(Load<ModifyActionPointEffect>(("_target", 1), ("_type", 1), ("_modifier", Mod(1)))));
-            Assert.Equal(2, ally.AttackPoints);
+            Use(Action(Load<ModifyActionPointEffect>(("_target", 1), ("_type", 1), ("_modifier", Mod(1)))), ally, game[1, 0]);
+            Assert.Equal(1, ally.AttackPoints);
             ally.SetMovementPoints(0);
-            Use(Action(Load<RefillActionsEffect>(("_useTargetsQueue", false))));
+            Use(Action(Load<RefillActionsEffect>(("_useTargetsQueue", false))), ally, game[1, 0]);
             Assert.Equal((4, 1), (ally.MovementPoints, ally.AttackPoints));
 
+            user.Set("_attackPointsPerTurn", 3);
             var glint = Load<GlintConditionalBonusActionEffect>(("_applyBonusAction", Load<ApplyBonusAction>()), ("_characterParty", game.Players));
-            Use(Action(glint), user, game[2, 0]);
             Use(Action(glint));
+            Assert.Equal(3, user.AttackPoints);
+            Use(Action(glint), user, game[2, 0]);
             Assert.Equal(2, user.AttackPoints);
             Use(Action(Load<ForcedMarchEffect>(("_applyBonus", Load<ApplyBonusMovement>()), ("_fx", new FxHandle()), ("_fxConfig", new FxAnimationEffect.Config()))));
             Assert.Equal(7, ally.MovementPoints);
 
-            var plain = Action();
-            Use(plain);
-            Assert.False(user.IsAvailable(plain));
+            // Made available again, an action can be used again the same turn; a plain one can't.
             var again = Action(Load<SetActionAvailableEffect>());
             Use(again);
-            Assert.True(user.IsAvailable(again));
+            Assert.NotNull(Use(again));
+            var plain = Action();
+            Assert.NotNull(Use(plain));
+            Assert.Null(Use(plain));
         }
 
         [Fact]

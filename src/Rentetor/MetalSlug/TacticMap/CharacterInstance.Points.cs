@@ -1,10 +1,9 @@
-using System.Collections.Generic;
 using Rentetor.MetalSlug.Characteristics;
 using UnityEngine;
 
 namespace Rentetor.MetalSlug.TacticMap
 {
-    /// <summary>The unit's modifiers, adrenaline and dodge (surge), action points and special actions' availability.</summary>
+    /// <summary>The unit's modifiers, adrenaline and dodge (surge) and action points.</summary>
     public partial class CharacterInstance
     {
         /// <summary>The characteristic that gives the tiles the unit may move a turn.</summary>
@@ -13,7 +12,6 @@ namespace Rentetor.MetalSlug.TacticMap
         [SerializeField] private int _movementActionPointsPerTurn = 1;
 
         private readonly ModifiersContainer _modifiers = new ModifiersContainer();
-        private readonly HashSet<SpecialActionProxy> _usedSpecialActions = new HashSet<SpecialActionProxy>();
         private int _adrenaline;
         private int _adrenalinePreview;
         private int _surge;
@@ -67,10 +65,9 @@ namespace Rentetor.MetalSlug.TacticMap
         public void SetMovementActionPoints(int points) => _movementActionPoints = Mathf.Max(0, points);
         public void SetAttackPoints(int points) => _attackPoints = Mathf.Max(0, points);
 
-        /// <summary>Back to a new turn's points: full movement, one move, the attacks of a turn and every special action.</summary>
+        /// <summary>Back to a new turn's points: full movement, one move and the attacks of a turn.</summary>
         public void RefillActionPoints()
         {
-            _usedSpecialActions.Clear();
             _movementPoints = MaxMovementPoints;
             _movementActionPoints = _movementActionPointsPerTurn;
             _attackPoints = _attackPointsPerTurn;
@@ -78,17 +75,11 @@ namespace Rentetor.MetalSlug.TacticMap
         #endregion
 
         #region Special actions
-        /// <summary>Whether the unit may use the special action again this turn.</summary>
-        public bool IsAvailable(SpecialActionProxy specialAction) => !_usedSpecialActions.Contains(specialAction);
+        /// <summary>The unit uses the special action: it takes one of the unit's actions.</summary>
+        public void SetUsed(SpecialActionProxy specialAction) => SetAttackPoints(AttackPoints - 1);
 
-        /// <summary>The unit has used the special action: it is no longer available this turn.</summary>
-        public void SetUsed(SpecialActionProxy specialAction)
-        {
-            if (specialAction != null) _usedSpecialActions.Add(specialAction);
-        }
-
-        /// <summary>Makes the special action available again at once.</summary>
-        public void ForceAvailable(SpecialActionProxy specialAction) => _usedSpecialActions.Remove(specialAction);
+        /// <summary>Gives back the action that the special action took.</summary>
+        public void ForceAvailable(SpecialActionProxy specialAction) => SetAttackPoints(AttackPoints + 1);
         #endregion
     }
 }

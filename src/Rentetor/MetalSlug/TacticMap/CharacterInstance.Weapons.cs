@@ -16,13 +16,11 @@ namespace Rentetor.MetalSlug.TacticMap
         public void CallUpdateCallback() => onUpdate?.Invoke();
 
         /// <summary>
-        /// The unit's turn starts: its action points are back and its special actions available
-        /// again; its statuses, turn-charged modifiers and weapon cooldowns lose a turn.
+        /// The unit's turn starts: its action points are back; its statuses, turn-charged modifiers and weapon cooldowns lose a turn.
         /// </summary>
         public virtual IEnumerator NewTurn()
         {
             RefillActionPoints();
-            _usedSpecialActions.Clear();
             foreach (var weapon in _weapons)
             {
                 if (weapon.IsNotNull()) weapon.SetCooldown(weapon.Cooldown - 1);

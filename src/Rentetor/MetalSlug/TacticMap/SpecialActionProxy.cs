@@ -53,7 +53,7 @@ namespace Rentetor.MetalSlug.TacticMap
         public bool IsAttack() => _isAttack;
 
         public bool CanUse(TacticMapGraph tacticMap, CharacterInstance character)
-            => character.IsNotNull() && character.Alive && AdditionalCanUseCheck(tacticMap, character);
+            => character.IsNotNull() && character.Alive && character.AttackPoints > 0 && AdditionalCanUseCheck(tacticMap, character);
 
         public virtual bool CanUse(WeaponSystem weaponSystem) => true;
 
@@ -117,7 +117,6 @@ namespace Rentetor.MetalSlug.TacticMap
         public IEnumerator Perform(SAContext context)
         {
             context.isRunning = true;
-            context.user?.SetUsed(this);
             yield return Run(context);
             context.isRunning = false;
             context.hasBeenRun = true;

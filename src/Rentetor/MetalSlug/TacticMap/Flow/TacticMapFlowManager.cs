@@ -97,7 +97,7 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
 
         /// <summary>
         /// Runs an aimed action once confirmed: its preview is taken down, the user pays its
-        /// adrenaline cost, Perform and Cleanup, then what Prepare did is undone (the effects know
+        /// adrenaline cost and one of its actions, Perform and Cleanup, then what Prepare did is undone (the effects know
         /// it has run), then each post processor in turn. The use is recorded for the turn only
         /// after the post processors.
         /// </summary>
@@ -106,6 +106,7 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             var action = context.selectedSpecialAction;
             action.ClearPreview(context);
             if (_unitsData != null) _unitsData.PaySpecialActionCost(context.user, action);
+            context.user.SetUsed(action);
             yield return action.Perform(context);
             yield return action.Cleanup(context);
             yield return action.CancelPrepare(context);
