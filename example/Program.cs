@@ -59,13 +59,13 @@ namespace Rentetor.MetalSlug.Example
             var target = units[1].CurrentNode;
             Print("before", units);
 
-            var context = new SAContext(map, user, action);
             if (!action.CanUse(map, user))
             {
                 Console.WriteLine($"{user} cannot use the action.");
                 return 1;
             }
 
+            var context = flow.SelectSpecialAction(user, action);
             action.FillRange(context);
             Console.WriteLine($"{user} aims at {target}: {context.validTargets.Count} valid tiles in range.");
             if (!context.validTargets.Contains(target) || !action.TryValidateTarget(context, target))

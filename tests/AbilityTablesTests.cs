@@ -60,11 +60,9 @@ namespace Rentetor.MetalSlug.Tests
             var action = SpecialActionTests.Action(new SpecialActionTargetting[0],
                 new SpecialActionEffect[] { Effect(shared), Effect(null), Effect(shared), Effect(new EffectDescription("Heals")) }, condition);
             action.Set("_adrenalineCost", 3);
-            var selected = Deserializer.Load<CharacterInstanceReference>();
-            selected.SetObject(user);
             var data = Deserializer.Load<UnitsTrackedData>();
             var descriptor = Deserializer.Load<AbilitySpecialActionsDescriptor>(("_table", Table<AbilitySpecialActionsTable, Ability, SpecialActionProxy>(ability, action)),
-                ("_selectedUnit", selected), ("_trackedData", data));
+                ("_selectedUnit", game.SelectedUnit), ("_trackedData", data));
 
             Assert.True(descriptor.TryGetDescription(ability, out AbilityDescription description));
             Assert.Equal("Special Action!\nConditions:\n- Has ammo\nEffects:\n- Shoots\n- Heals", description.Description);
@@ -72,7 +70,7 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Equal(("[SpecialAction]", "<link=\"Adrenaline\">3</link>"), (type.Full, type.Short));
 
             // The selected unit's overridden cost is the one shown; an action that takes all shows "All".
-            data.OverrideSpecialActionCost(new SAContext(game.Map, user, action), 1, 1);
+            data.OverrideSpecialActionCost(game.Flow.SelectSpecialAction(user, action), 1, 1);
             Assert.True(descriptor.TryGetType(ability, out type));
             Assert.Equal("<link=\"Adrenaline\">1</link>", type.Short);
             action.Set("_consumeAllAdrenaline", true);
@@ -118,7 +116,7 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var user = game.Unit("Marco", 0, 0);
-            var selected = Deserializer.Load<SpecialActionContextReference>();
+            var selected = game.SelectedContext;
             // The engine wakes the scripts once their loaded object is active.
             var go = new GameObject("Hud");
             go.SetActive(false);
@@ -131,8 +129,7 @@ namespace Rentetor.MetalSlug.Tests
             // The player picks an action, then its target: each change of the context sets the values.
             SAContext Pick(SpecialActionProxy action)
             {
-                var context = new SAContext(game.Map, user, action);
-                selected.SetObject(context);
+                var context = game.Flow.SelectSpecialAction(user, action);
                 context.EnqueueTarget(game[1, 0]);
                 return context;
             }

@@ -236,7 +236,8 @@ namespace Rentetor.MetalSlug.Tests
 
             Assert.True(Can(action, user, 2, 0));
             Assert.False(Can(action, user, 1, 1));
-            var context = new SAContext(game.Map, user, action) { targetNode = game[4, 2] };
+            var context = game.Flow.SelectSpecialAction(user, action);
+            context.targetNode = game[4, 2];
             Assert.True(condition.CanValidate(context, game[4, 2]));
             rebel.SetNode(game[2, 0]);
             game.Flow.NewTurn();

@@ -298,22 +298,21 @@ namespace Rentetor.MetalSlug.Tests
             var user = game.Unit("Marco", 0, 0);
             var turn = ScriptableObject.CreateInstance<SetDirectionEffect>();
             var action = SpecialActionTests.Action(new[] { SpecialActionTests.Distance(1, 1) }, new SpecialActionEffect[] { turn });
-            var selected = ScriptableObject.CreateInstance<CharacterInstanceReference>();
-            var selectedAction = ScriptableObject.CreateInstance<SpecialActionProxyReference>();
-            var context = ScriptableObject.CreateInstance<SpecialActionContextReference>();
-            var condition = Deserializer.Load<HasSpecialEffectTutorialCondition>(("_selectedCharacter", selected), ("_selectedAction", selectedAction),
-                ("_context", context), ("_effects", new List<SpecialActionEffect> { turn }), ("_ignoreIfNoSpecialAction", false));
-            selectedAction.SetObject(action);
+            var condition = Deserializer.Load<HasSpecialEffectTutorialCondition>(("_selectedCharacter", game.SelectedUnit), ("_selectedAction", game.SelectedAction),
+                ("_context", game.SelectedContext), ("_effects", new List<SpecialActionEffect> { turn }), ("_ignoreIfNoSpecialAction", false));
 
             Assert.False(condition.IsMet());
-            selected.SetObject(user);
-            context.SetObject(game.Use(action, user, game[1, 0]));
+            var context = game.Aim(action, user, game[1, 0]);
             Assert.True(condition.IsMet());
 
-            context.Object.validated = false;
+            context.validated = false;
             Assert.False(condition.IsMet());
-            context.Object.validated = true;
+            context.validated = true;
             condition.Set("_effects", new List<SpecialActionEffect> { ScriptableObject.CreateInstance<PopTargetEffect>() });
+            Assert.False(condition.IsMet());
+            // Once the action has run, the flow no longer points at it.
+            condition.Set("_effects", new List<SpecialActionEffect> { turn });
+            PlayerLoop.Run(game.Flow.PerformSpecialAction(context));
             Assert.False(condition.IsMet());
         }
     }

@@ -3,6 +3,7 @@ using Rentetor.MetalSlug.Characters;
 using Rentetor.MetalSlug.Pathfinding;
 using Rentetor.MetalSlug.TacticMap;
 using Rentetor.MetalSlug.TacticMap.Flow;
+using Rentetor.MetalSlug.TacticMap.Props;
 using UnityEngine;
 using Xunit;
 
@@ -20,6 +21,11 @@ namespace Rentetor.MetalSlug.Tests
         public readonly CharacterParty Players = Deserializer.Load<CharacterParty>();
         public readonly CharacterParty Enemies = Deserializer.Load<CharacterParty>(("_isEnemy", true));
         public readonly TacticMapFlowManager Flow;
+        /// <summary>The level's references that the flow keeps while an action is aimed.</summary>
+        public readonly CharacterInstanceReference SelectedUnit = Deserializer.Load<CharacterInstanceReference>();
+        public readonly SpecialActionProxyReference SelectedAction = Deserializer.Load<SpecialActionProxyReference>();
+        public readonly SpecialActionContextReference SelectedContext = Deserializer.Load<SpecialActionContextReference>();
+        public readonly InteractibleContextReference InteractibleContext = Deserializer.Load<InteractibleContextReference>();
 
         /// <summary>A width x height ground map; altitudes[y][x], when given, raises tiles.</summary>
         public Game(int width = 5, int height = 5, int[][] altitudes = null)
@@ -27,7 +33,8 @@ namespace Rentetor.MetalSlug.Tests
             for (int y = 0; y < height; y++)
                 for (int x = 0; x < width; x++)
                     Map.AddNode(x, y, altitudes?[y][x] ?? 0);
-            Flow = new GameObject("Flow").AddComponent<TacticMapFlowManager>().Set("_tacticMap", Map).Set("_playerParty", Players);
+            Flow = new GameObject("Flow").AddComponent<TacticMapFlowManager>().Set("_tacticMap", Map).Set("_playerParty", Players)
+                .Set("_selectedUnit", SelectedUnit).Set("_selectedAction", SelectedAction).Set("_selectedContext", SelectedContext).Set("_interactibleContext", InteractibleContext);
         }
 
         public Node this[int x, int y] => Map.GetNode(x, y);
@@ -56,15 +63,15 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         /// <summary>
-        /// Aims the action as the game's flow does: checks that the unit can use it, picks each
+        /// Aims the action as the game's flow does: checks that the unit can use it, picks it, picks each
         /// target in turn (refilling the range before each), then has the flow prepare it and show
         /// its preview. Returns null where the flow stops: the unit cannot use the action, or a
         /// target is out of range or refused.
         /// </summary>
         public SAContext Aim(SpecialActionProxy action, CharacterInstance user, params Node[] targets)
         {
-            var context = new SAContext(Map, user, action);
             if (!action.CanUse(Map, user)) return null;
+            var context = Flow.SelectSpecialAction(user, action);
 
             foreach (var target in targets)
             {
@@ -93,7 +100,7 @@ namespace Rentetor.MetalSlug.Tests
         /// <summary>The tiles in range for the action's next target, after the targets already picked.</summary>
         public List<Node> Range(SpecialActionProxy action, CharacterInstance user, params Node[] picked)
         {
-            var context = new SAContext(Map, user, action);
+            var context = Flow.SelectSpecialAction(user, action);
             foreach (var target in picked)
             {
                 action.FillRange(context);

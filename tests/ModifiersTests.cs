@@ -58,7 +58,7 @@ namespace Rentetor.MetalSlug.Tests
 
         SAContext Aim(SpecialAction action, Node target)
         {
-            var context = new SAContext(game.Map, user, action);
+            var context = game.Flow.SelectSpecialAction(user, action);
             context.SetTarget(target);
             context.EnqueueTarget(target);
             return context;

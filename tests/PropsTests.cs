@@ -55,12 +55,10 @@ namespace Rentetor.MetalSlug.Tests
         public void ActivateInteractible_ActivatesThePropButNotAnAimedOne()
         {
             var game = new Game();
-            var user = game.Unit("Eri", 0, 0);
-            var reference = Load<InteractibleContextReference>();
-            reference.SetObject(new InteractibleContext { tacticMap = game.Map, user = user });
+            var user = game.Unit("Eri", 0, 0, actions: 2);
             var interactible = game.Map.SpawnProp(_factory, game[2, 0]).AddModule<Interactible>();
             var aimed = game.Map.SpawnProp(_factory, game[0, 2]).AddModule<AimedInteractible>();
-            var action = Action(1, 3, Load<ActivateInteractibleEffect>(("_contextReference", reference)));
+            var action = Action(1, 3, Load<ActivateInteractibleEffect>(("_contextReference", game.InteractibleContext)));
 
             game.Use(action, user, game[2, 0]);
             game.Use(action, user, game[0, 2]);

@@ -88,7 +88,7 @@ namespace Rentetor.MetalSlug.Tests
 
             Assert.Null(game.Use(action, user, game[1, 0]));
             Assert.NotNull(game.Use(action, user, game[0, 1]));
-            var context = new SAContext(game.Map, user, action);
+            var context = game.Flow.SelectSpecialAction(user, action);
             action.FillRange(context);
             Assert.False(action.TryValidateTarget(context, game[1, 0]));
 
@@ -104,7 +104,7 @@ namespace Rentetor.MetalSlug.Tests
             var auto = Distance(1, 2, ("_allowAutovalidate", true), ("_minimumTargetsInQueueForAutovalidate", 1), ("_forbidTargetReuse", true));
             var action = Action(new[] { Distance(1, 2, ("_forbidTargetReuse", true)), auto }, new SpecialActionEffect[0]);
 
-            var context = new SAContext(game.Map, user, action);
+            var context = game.Flow.SelectSpecialAction(user, action);
             action.FillRange(context);
             // Two tiles were valid and one is queued: the second step cannot complete on its own.
             Assert.False(action.TryValidateTarget(context, game[1, 0]));
@@ -112,12 +112,12 @@ namespace Rentetor.MetalSlug.Tests
             Assert.True(action.TryValidateTarget(context, game[2, 0]));
             Assert.True(context.validated);
 
-            var single = new SAContext(new Game(2, 1).Map, user, action);
-            single.tacticMap.AddCharacter(user, single.tacticMap.GetNode(0, 0));
-            single.SetUser(user);
+            var other = new Game(2, 1);
+            other.Map.AddCharacter(user, other[0, 0]);
+            var single = other.Flow.SelectSpecialAction(user, action);
             action.FillRange(single);
             // Its only valid tile is queued by the first step: the second validates itself.
-            Assert.True(action.TryValidateTarget(single, single.tacticMap.GetNode(1, 0)));
+            Assert.True(action.TryValidateTarget(single, other[1, 0]));
         }
 
         [Fact]

@@ -26,7 +26,7 @@ namespace Rentetor.MetalSlug.Tests
         /// <summary>The tiles the next step may validate, after the targets already picked.</summary>
         static List<Node> Valid(Game game, SpecialActionProxy action, CharacterInstance user, params Node[] picked)
         {
-            var context = new SAContext(game.Map, user, action);
+            var context = game.Flow.SelectSpecialAction(user, action);
             foreach (var target in picked)
             {
                 action.FillRange(context);

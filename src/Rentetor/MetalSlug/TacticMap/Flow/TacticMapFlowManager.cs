@@ -25,6 +25,11 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
         [SerializeField] private UnitsTrackedData _unitsData;
         /// <summary>The units' walking ranges, cleared whenever units may have moved.</summary>
         [SerializeField] private UnitsRangeCache _rangeCache;
+        /// <summary>The level's references to the unit whose special action is aimed, that action, its context and the interactible context, kept from the pick until the action has run or is cancelled.</summary>
+        [SerializeField] private CharacterInstanceReference _selectedUnit;
+        [SerializeField] private SpecialActionProxyReference _selectedAction;
+        [SerializeField] private SpecialActionContextReference _selectedContext;
+        [SerializeField] private InteractibleContextReference _interactibleContext;
 
         private int _turns = 1;
 
@@ -79,6 +84,23 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             yield break;
         }
 
+        /// <summary>The unit's special action is picked to aim: its context, shared with the level through its references.</summary>
+        public SAContext SelectSpecialAction(CharacterInstance unit, SpecialActionProxy action)
+        {
+            var context = new SAContext(_tacticMap, unit, action);
+            Select(unit, action, context);
+            return context;
+        }
+
+        /// <summary>Sets the level's references to the aimed action, or clears them (null).</summary>
+        private void Select(CharacterInstance unit, SpecialActionProxy action, SAContext context)
+        {
+            if (_selectedUnit != null) _selectedUnit.SetObject(unit);
+            if (_selectedAction != null) _selectedAction.SetObject(action);
+            if (_selectedContext != null) _selectedContext.SetObject(context);
+            if (_interactibleContext != null) _interactibleContext.SetObject(context == null ? null : new InteractibleContext { tacticMap = _tacticMap, user = unit });
+        }
+
         /// <summary>Aims a validated action: its area, Prepare and the preview shown until the player confirms or cancels.</summary>
         public IEnumerator PrepareSpecialAction(SAContext context)
         {
@@ -88,18 +110,20 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             action.UpdatePreview(context);
         }
 
-        /// <summary>Drops an aimed action: its preview is taken down and what Prepare did is undone.</summary>
+        /// <summary>Drops an aimed action: its preview is taken down, the level's references cleared and what Prepare did is undone.</summary>
         public IEnumerator CancelSpecialAction(SAContext context)
         {
             context.selectedSpecialAction.ClearPreview(context);
+            Select(null, null, null);
             return context.selectedSpecialAction.CancelPrepare(context);
         }
 
         /// <summary>
         /// Runs an aimed action once confirmed: its preview is taken down, the user pays its
-        /// adrenaline cost and one of its actions, Perform and Cleanup, then what Prepare did is undone (the effects know
-        /// it has run), then each post processor in turn. The use is recorded for the turn only
-        /// after the post processors.
+        /// adrenaline cost and one of its actions, Perform and Cleanup, then what Prepare did is
+        /// undone (the effects know it has run), then each post processor in turn. The use is
+        /// recorded for the turn only after the post processors; the level's references are then
+        /// cleared.
         /// </summary>
         public IEnumerator PerformSpecialAction(SAContext context)
         {
@@ -117,6 +141,7 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             }
 
             _tacticMap.RecordSpecialActionUse(context.user);
+            Select(null, null, null);
             RecordDeaths();
             if (_rangeCache != null) _rangeCache.Clear();
         }
