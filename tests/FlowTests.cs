@@ -138,7 +138,8 @@ namespace Rentetor.MetalSlug.Tests
         static AliceInvocation Alice(Game game, VehicleSheet slug, Status counter) => Deserializer.Load<AliceInvocation>(
             ("_range", new Vector2Int(1, 3)), ("_slugs", new List<VehicleSheet> { slug }), ("_aliceCounter", counter), ("_flow", game.Flow),
             ("_missionConfig", new CharacterMissionConfig()), ("_sheet", Deserializer.Load<Characters.CharacterSheet>(("_displayName", "Alice"), ("_maxHealth", 5))),
-            ("_prefabRef", new AssetReferenceGameObject(new GameObject("Alice").AddComponent<AliceInstance>().gameObject)),
+            ("_prefabRef", new AssetReferenceGameObject(new GameObject("Alice").AddComponent<AliceInstance>().Set("_appearAnimation", "appear").Set("_disappearAnimation", "disappear")
+                .Set("_idleAnimation", "idle").Set("_moveAnimation", "move").Set("_moveEndAnimation", "moveEnd").Set("_deathAnimation", "death").gameObject)),
             ("_activationFx", new FxSortHandle { handle = new Fx.FxHandle(), config = new FxAnimationEffect.Config() }));
 
         [Fact]
@@ -174,6 +175,22 @@ namespace Rentetor.MetalSlug.Tests
             Assert.DoesNotContain(alice, game.Players.AllInstances);
             Assert.Null(alice.CurrentNode);
             Assert.True(invocation.CanUse(game.Map, marco));
+        }
+
+        [Fact]
+        public void AliceInvocation_AliceFollowsHerSlugOnceAFrameIsTicked()
+        {
+            var game = new Game();
+            var slugSheet = Deserializer.Load<VehicleSheet>();
+            var slug = new GameObject("Slug").AddComponent<VehicleInstance>();
+            slug.Init(slugSheet);
+            slug.SetNode(game[0, 2]);
+            game.Map.AddEntity(slug);
+            game.Use(Alice(game, slugSheet, Deserializer.Load<Status>()), game.Unit("Marco", 0, 0), game[0, 2]);
+
+            slug.SetNode(game[1, 2]);
+            PlayerLoop.Tick();
+            Assert.Equal(game[1, 2].ElevatedPosition, slug.Occupant.transform.position);
         }
 
         [Fact]

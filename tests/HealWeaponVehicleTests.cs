@@ -166,7 +166,7 @@ namespace Rentetor.MetalSlug.Tests
             var user = Game.Armed(game.Unit("Marco", 0, 0), own);
             var sheet = Deserializer.Load<WeaponSheet>(("_maxAmmo", 3));
             var effect = Deserializer.Load<OverrideWeaponEffect>(("_weapon", sheet), ("_equipWeapon", Deserializer.Load<EquipWeapon>()),
-                ("_weaponPrefab", Weapon()), ("_overrideWeaponView", true));
+                ("_weaponPrefab", Weapon("main")), ("_overrideWeaponView", true));
             var probe = ScriptableObject.CreateInstance<WeaponProbe>();
             var action = Action(new[] { Distance(1, 1) }, new SpecialActionEffect[] { effect, probe });
 
@@ -190,7 +190,7 @@ namespace Rentetor.MetalSlug.Tests
             var user = Game.Armed(game.Unit("Gunbot", 0, 0), Weapon("main"));
             var empty = Weapon("main", handgun).Set("_ammoPerAttack", 1);
             var nadia = Game.Armed(game.Unit("Nadia", 4, 4, sheet: nadiaSheet), empty);
-            var fallback = Weapon();
+            var fallback = Weapon("main");
             var effect = Deserializer.Load<GunbotOverrideWeaponEffect>(("_handgun", handgun), ("_nadia", nadiaSheet), ("_playerParty", game.Players),
                 ("_equipWeapon", Deserializer.Load<EquipWeapon>()), ("_weaponPrefab", fallback), ("_weapon", Deserializer.Load<WeaponSheet>()));
             var probe = ScriptableObject.CreateInstance<WeaponProbe>();
@@ -214,7 +214,12 @@ namespace Rentetor.MetalSlug.Tests
             var desert = Deserializer.Load<BiomeSheet>();
             game.Map.Set("_biome", desert);
             var user = game.Unit("Marco", 0, 0);
-            VehicleSheet Sheet(string name) => Deserializer.Load<VehicleSheet>(("_displayName", name), ("_prefab", new GameObject(name).AddComponent<VehicleInstance>()));
+            VehicleSheet Sheet(string name)
+            {
+                var prefab = new GameObject(name).AddComponent<VehicleInstance>();
+                prefab.View.Renderer.sortingLayerName = "Units";
+                return Deserializer.Load<VehicleSheet>(("_displayName", name), ("_prefab", prefab));
+            }
             var camel = Sheet("Camel");
             var entry = new VehicleInvocationEffect.VehicleByBiome().Set("_biome", desert).Set("_vehicle", camel);
             var marker = new GameObject("Flare");

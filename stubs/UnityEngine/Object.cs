@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): objects, assets and the scene's components, as far
 // as the game's files call them. Destroyed objects compare equal to null, as in the engine; a script gets
-// Awake once its object is active and OnDestroy when destroyed, as the engine sends them.
+// Awake once its object is active, Update once a frame while it is, and OnDestroy when destroyed, as
+// the engine sends them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -91,7 +92,7 @@ namespace UnityEngine
 
         static object CopyValue(object value, Dictionary<object, object> remap)
         {
-            if (value == null) return null;
+            if (value == null || value is string) return value;
             if (remap.TryGetValue(value, out var mapped)) return mapped;
             if (value is Array array)
             {
@@ -149,7 +150,7 @@ namespace UnityEngine
     {
     }
 
-    /// <summary>A script: the engine sends it Awake once its object is active, and OnDestroy when destroyed after that.</summary>
+    /// <summary>A script: the engine sends it Awake once its object is active, Update once a frame while it is, and OnDestroy when destroyed after that.</summary>
     public class MonoBehaviour : Behaviour
     {
         [NonSerialized] bool _awoken;
@@ -159,6 +160,11 @@ namespace UnityEngine
             if (_awoken) return;
             _awoken = true;
             SendMessage("Awake");
+        }
+
+        internal void SendUpdate()
+        {
+            if (_awoken && this != null && gameObject.activeSelf) SendMessage("Update");
         }
 
         internal void SendDestroy()

@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine's player loop: coroutines advance one step a frame when the host
-// ticks it. A yielded IEnumerator runs nested until it ends; null or any other value waits a frame.
+// Stand-in for the Unity engine's player loop: when the host ticks it, active scripts get Update and
+// coroutines advance one step a frame. A yielded IEnumerator runs nested until it ends; null or any
+// other value waits a frame.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -41,10 +42,11 @@ namespace UnityEngine
             s_running.Remove(coroutine);
         }
 
-        /// <summary>One frame: every routine started before it advances one step.</summary>
+        /// <summary>One frame: every active script gets Update, then every routine started before it advances one step.</summary>
         public static void Tick()
         {
             FrameCount++;
+            foreach (var script in Object.FindObjectsOfType<MonoBehaviour>()) script.SendUpdate();
             foreach (var coroutine in s_running.ToArray())
             {
                 if (coroutine.IsDone) continue;
