@@ -244,7 +244,7 @@ namespace Rentetor.MetalSlug.SpecialActions
 
 		void GetTargets(SAContext context, out Node firstNode, out CharacterInstance firstUnit, out Node secondNode, out CharacterInstance secondUnit)
 		{
-			firstNode = _firstTargetIsSelf ? context.user.CurrentNode : context.GetQueuedTarget(_firstTargetIndex);
+			firstNode = _firstTargetIsSelf ? context.Origin : context.GetQueuedTarget(_firstTargetIndex);
 			secondNode = context.GetQueuedTarget(_secondTargetIndex);
 
 			// Before running, the hovered node stands in for the second target while it is not yet

@@ -130,7 +130,7 @@ namespace Rentetor.MetalSlug.SpecialActions
 
             // The second unit now stands on the first node, so the attack aims at its new
             // position.
-            if (secondCharacter.IsEnemy())
+            if (secondCharacter.IsNotNull() && secondCharacter.IsEnemy())
             {
                 using (var attack = GetAttack(context, secondCharacter.CurrentNode))
                 {
@@ -222,6 +222,8 @@ namespace Rentetor.MetalSlug.SpecialActions
 
         private IEnumerator SendToNode(SAContext context, CharacterInstance unit, Node target, int index)
         {
+            if (unit.IsNull())
+                yield break;
             // The move is recorded only when a path post process will later consume it.
             if(_pathPostProcess.IsNotNull())
             {

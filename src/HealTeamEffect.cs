@@ -39,10 +39,11 @@ namespace Rentetor.MetalSlug.SpecialActions
             // Cleared first so heals from an earlier Prepare never carry over into this one.
             Heals.Clear();
             
-            // Every instance in the party gets a heal entry; the code does not filter out dead
-            // units here.
+            // Every living unit of the party gets a heal entry; bringing back the dead is left to
+            // revives.
             foreach (CharacterInstance ally in _playerParty.Instances)
             {
+                if (!ally.Alive) continue;
                 var heal = new HealContext();
                 heal.Reset(ally, _toHeal);
                 Heals.Add(heal);

@@ -52,8 +52,8 @@ namespace Rentetor.MetalSlug.SpecialActions
 
         public override IEnumerator CleanPrepare(SAContext context)
         {
-            // The bonus is removed here only when the action has already run.
-            if (ApplyBonus && context.hasBeenRun)
+            // After a run Clean has already removed the bonus; after a cancel it is removed here.
+            if (ApplyBonus)
             {
                 SetBonus(context, false);
             }

@@ -93,7 +93,7 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var user = game.Unit("Nadia", 0, 0);
-            game.Unit("Rebel", 2, 0, enemy: true);
+            var rebel = game.Unit("Rebel", 2, 0, enemy: true);
             var anticipation = Deserializer.Load<Ability>();
             var weapons = Deserializer.Load<Status>();
             PostProcessors(game, Deserializer.Load<AnticipationSaPostProcessor>(("_anticipation", anticipation), ("_anticipationWeapons", weapons)));
@@ -102,8 +102,10 @@ namespace Rentetor.MetalSlug.Tests
             Assert.False(user.HasStatus(weapons));
 
             user.AddAbility(anticipation);
+            rebel.AddAbility(anticipation);
             game.Use(Swap(), user, game[0, 0]);
             Assert.True(user.HasStatus(weapons));
+            Assert.True(rebel.HasStatus(weapons));
         }
 
         [Fact]

@@ -60,6 +60,8 @@ namespace Rentetor.MetalSlug.Tests
             var hurt = game.Unit("Eri", 2, 0);
             var scratched = game.Unit("Tarma", 0, 2);
             var enemy = game.Unit("Rebel", 4, 4, enemy: true);
+            var dead = game.Unit("Fio", 4, 0);
+            dead.KillImmediate();
             hurt.SetHP(3);
             scratched.SetHP(8);
             enemy.SetHP(3);
@@ -71,6 +73,7 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Equal(10, scratched.HP);
             Assert.Equal(10, user.HP);
             Assert.Equal(3, enemy.HP);
+            Assert.False(dead.Alive);
             Assert.Equal(Color.white, hurt.View.Renderer.color);
         }
 

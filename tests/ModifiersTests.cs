@@ -178,6 +178,9 @@ namespace Rentetor.MetalSlug.Tests
             var weapon = new GameObject("Gun").AddComponent<WeaponInstance>();
             ally.SetEquippedWeapon(weapon);
             var max = Load<MaxPowerBonusEffect>(A, ("_bonus", Mods(Mod(3))));
+            var aimed = game.Aim(Action(max), ally, game[0, 0]);
+            PlayerLoop.Run(game.Flow.CancelSpecialAction(aimed));
+            Assert.Equal(5, weapon.GetValue(dmg));
             Use(Action(max), ally, game[0, 0]);
             Assert.Equal((0, 5), (data.GetPower(ally), weapon.GetValue(dmg)));
             data.SetPower(ally, 2);

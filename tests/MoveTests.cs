@@ -220,6 +220,9 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Equal(7, rebel.HP);
             Assert.Equal(10, ally.HP);
             Assert.False(preview.HasValue);
+
+            game.Use(Throw(swap), user, game[1, 0], game[1, 2]);
+            Assert.Same(rebel, On(game, 1, 2));
         }
 
         [Fact]
