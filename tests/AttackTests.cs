@@ -233,7 +233,7 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Empty(Hits(hit => hit, () => Strike(g, user, effect)));
             user.AddAbility(germi);
             Assert.Equal(new[] { u[1] }, Hits(hit => hit.Targets[0], () => Strike(g, user, effect)));
-            Assert.Equal(5, u[1].HP);
+            Assert.Equal(2, u[1].HP);
         }
 
         [Fact]
@@ -364,7 +364,9 @@ namespace Rentetor.MetalSlug.Tests
             var action = Act(Distance(2, 2), new Kit().Effect<PerpetualActionEffect>(("_perpetualAction", perpetual), ("_playerParty", g.Players), ("_range", Load<RangeComputer>(("_maxRange", Value(4)), ("_overObstacle", true)))));
 
             user.AddAbility(perpetual);
-            g.Use(action, user, g[2, 0]);
+            var context = g.Aim(action, user, g[2, 0]);
+            Assert.Equal(3, context.previewedDamages[enemies[0]]);
+            PlayerLoop.Run(g.Flow.PerformSpecialAction(context));
             Assert.Equal(new[] { 7, 10 }, HP(enemies));
         }
 

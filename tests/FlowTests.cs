@@ -126,6 +126,7 @@ namespace Rentetor.MetalSlug.Tests
             Assert.True(game.Map.TryFindCharacterOnNode(game[2, 4], out var first));
             Assert.Equal(botSheet, first.Sheet);
             Assert.Contains(first, game.Players.AllInstances);
+            Assert.True(game.Players.IsAssist(first));
             Assert.True(first.HasAbility(armor));
             Assert.Equal(Pathfinding.EDirection.Up, first.CurrentDirection);
 

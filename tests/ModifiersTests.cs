@@ -244,6 +244,7 @@ namespace Rentetor.MetalSlug.Tests
         public void RefuelEffect()
         {
             var image = game.Unit("Image", 1, 1, sheet: Load<CharacterSheet>());
+            PlayerLoop.Run(image.Init(null, image.Sheet, dmg, EDirection.Down));
             var (status, ability) = (Load<Status>(), Load<Ability>());
             user.AddAbility(ability);
             var table = Load<ApplyStatusDurationBonusTable>(("_bonuses", new List<SBonus> { new SBonus { ability = ability, turns = 1 } }));
@@ -259,8 +260,9 @@ namespace Rentetor.MetalSlug.Tests
             // Confirmed: the flow takes the preview off, then performs.
             PlayerLoop.Run(game.Flow.PerformSpecialAction(context));
             Assert.Equal((7, 3), (D(image), image.GetStatusDuration(status)));
+            image.SetHP(7);
             PlayerLoop.Run(image.NewTurn());
-            Assert.Equal((5, 2), (D(image), image.GetStatusDuration(status)));
+            Assert.Equal((5, 2, 5), (D(image), image.GetStatusDuration(status), image.HP));
         }
 
         [Fact]

@@ -34,7 +34,11 @@ namespace Rentetor.MetalSlug.SpecialActions
 
             PrepareAttack(context, origin, target);
             using (var attack = CreateAttack(context, origin, target))
+            {
+                // The preview reads the damage as the run does.
+                if (_attackManager != null) _attackManager.SetDamage(attack);
                 Preview(context, target, attack);
+            }
         }
 
         public override IEnumerator Run(SAContext context)

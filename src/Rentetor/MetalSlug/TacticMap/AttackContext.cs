@@ -91,7 +91,7 @@ namespace Rentetor.MetalSlug.TacticMap
         /// <summary>The damage the target at that index takes.</summary>
         public int GetDamage(int index) => TargetsContext.GetDamage(index, Damage);
 
-        /// <summary>Adds the other attack's tiles and targets (its damage as it is now) to this one.</summary>
+        /// <summary>Adds the other attack's tiles and targets (its damage as it is now, or this one's when it has no damage characteristic yet) to this one.</summary>
         public void Merge(AttackContext other)
         {
             if (other == null || other == this) return;
@@ -99,7 +99,7 @@ namespace Rentetor.MetalSlug.TacticMap
             if (Attacker == null) Attacker = other.Attacker;
             foreach (var node in other.RangeContext.Nodes) RangeContext.Nodes.AddNotNullNoDuplicate(node);
             foreach (var node in other.AoeContext.Nodes) AoeContext.Nodes.AddNotNullNoDuplicate(node);
-            other.TargetsContext.CopyTo(TargetsContext, other.Damage);
+            other.TargetsContext.CopyTo(TargetsContext, other.DamageCharacteristic != null ? other.Damage : TargetsContext.AttackerDamage);
             Executed |= other.Executed;
         }
 

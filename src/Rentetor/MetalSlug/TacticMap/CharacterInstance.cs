@@ -62,8 +62,8 @@ namespace Rentetor.MetalSlug.TacticMap
         }
 
         public int MaxHP => _healthCharacteristic != null ? GetCharacteristicValue(_healthCharacteristic) : _sheet != null ? _sheet.MaxHealth : 1;
-        /// <summary>Health left; a unit starts at its sheet's maximum.</summary>
-        public int HP => _hp < 0 ? MaxHP : _hp;
+        /// <summary>Health left, never above the maximum; a unit starts at its sheet's maximum.</summary>
+        public int HP => _hp < 0 ? MaxHP : Mathf.Min(_hp, MaxHP);
         public bool Alive => HP > 0;
         public bool IsAlive() => Alive;
 

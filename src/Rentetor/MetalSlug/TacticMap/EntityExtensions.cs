@@ -9,14 +9,14 @@ namespace Rentetor.MetalSlug.TacticMap
     {
         /// <summary>
         /// An attack aimed at the entity's tile, with no attacker and no target yet. A unit is its
-        /// target when a damage is given (the attacker's damage when it is TargetsContext.AttackerDamage).
+        /// target, with that fixed damage, when a damage above zero is given.
         /// </summary>
         public static AttackContext GetAttackOnEntity(this IEntity entity, TacticMapGraph tacticMap, int damage = int.MinValue)
         {
             var node = entity is CharacterInstance unit ? unit.CurrentNode : FindNode(tacticMap, entity);
             var attack = StaticPooler<AttackContext>.Get();
             attack.TryReset(tacticMap, null, node, node);
-            if (damage != int.MinValue && entity is CharacterInstance character) attack.TargetsContext.Add(character, damage);
+            if (damage > 0 && entity is CharacterInstance character) attack.TargetsContext.Add(character, damage);
             return attack;
         }
 

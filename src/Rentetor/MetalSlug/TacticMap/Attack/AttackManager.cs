@@ -39,7 +39,7 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
             var attacker = attack.Attacker;
             // The projectile FX are a stand-in: the attack only keeps the sheet it is fired with.
             attack.Fx = _fxOverride.SafeGetObject() ?? _defaultFx;
-            if (attack.DamageCharacteristic == null) attack.DamageCharacteristic = _damage;
+            SetDamage(attack);
             if (attacker.IsNotNull())
             {
                 attacker.SetDirection(attack.Direction);
@@ -78,6 +78,12 @@ namespace Rentetor.MetalSlug.TacticMap.Attack
             }
 
             attack.SetExecuted();
+        }
+
+        /// <summary>An attack built without a factory reads its damage from the manager's characteristic.</summary>
+        internal void SetDamage(AttackContext attack)
+        {
+            if (attack.DamageCharacteristic == null) attack.DamageCharacteristic = _damage;
         }
 
         private string GetAttackAnim(CharacterInstance attacker)

@@ -53,10 +53,11 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             _tacticMap.CallNewTurn();
         }
 
-        /// <summary>A unit joins the player's party and stands on the map at its node.</summary>
+        /// <summary>A unit joins the player's party as an assist and stands on the map at its node.</summary>
         public IEnumerator AddPlayerCharacter(CharacterInstance unit)
         {
             unit.SetParty(_playerParty);
+            _playerParty.AddAssist(unit);
             _tacticMap.AddCharacter(unit, unit.CurrentNode);
             yield break;
         }
