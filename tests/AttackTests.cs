@@ -82,7 +82,7 @@ namespace Rentetor.MetalSlug.Tests
         static Game Row(out CharacterInstance user, out CharacterInstance[] units)
         {
             var g = new Game();
-            user = g.Unit("Marco", 2, 0);
+            user = g.Unit("Marco", 2, 0, actions: 2);
             units = new[] { Foe(g, 1, 2, 3), Foe(g, 2, 2, 5), g.Unit("Eri", 3, 2) };
             return g;
         }
@@ -106,7 +106,7 @@ namespace Rentetor.MetalSlug.Tests
         {
             var g = new Game();
             var kit = new Kit(Vector2Int.zero);
-            var user = g.Unit("Marco", 2, 0);
+            var user = g.Unit("Marco", 2, 0, actions: 3);
             var foe = Foe(g, 2, 2, 20);
             Modifiers Plus(int value) => Load<Modifiers>(("_modifiers", new List<ModifierImplementation> { new ModifierImplementation(kit.Damage, ModifierImplementation.EModifierOperation.Add, value) }));
             user.AddModifiers(Plus(1), EChargeType.AttackPerformed);

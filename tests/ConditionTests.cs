@@ -60,7 +60,7 @@ namespace Rentetor.MetalSlug.Tests
         [Fact]
         public void CooldownCondition_BlocksTurnsAfterAUse()
         {
-            var user = game.Unit("Marco", 0, 0);
+            var user = game.Unit("Marco", 0, 0, actions: 2);
             var action = Counted<CooldownCondition>("_cooldown", 1);
 
             Assert.True(Use(action, user));
@@ -94,7 +94,7 @@ namespace Rentetor.MetalSlug.Tests
         [Fact]
         public void NotUsedThisTurnCondition_AllowsOneUseATurn()
         {
-            var user = game.Unit("Marco", 0, 0);
+            var user = game.Unit("Marco", 0, 0, actions: 2);
             var action = Counted<NotUsedThisTurnCondition>(null, 0);
 
             Assert.True(Use(action, user));
@@ -108,7 +108,7 @@ namespace Rentetor.MetalSlug.Tests
         {
             var data = Load<UnitsTrackedData>();
             game.Flow.Set("_unitsData", data);
-            var user = game.Unit("Marco", 0, 0);
+            var user = game.Unit("Marco", 0, 0, actions: 2);
             var ally = game.Unit("Fio", 1, 0);
             game.Unit("Rebel", 0, 1, enemy: true).KillImmediate();
             var action = With(Load<AllyDiedCondition>(("_flow", game.Flow), ("_playerParty", game.Players), ("_unitsData", data), ("_turns", 1)));
@@ -127,7 +127,7 @@ namespace Rentetor.MetalSlug.Tests
         [Fact]
         public void HasTargetConditions_NeedAUnitOrABoss()
         {
-            var user = game.Unit("Marco", 0, 0);
+            var user = game.Unit("Marco", 0, 0, actions: 4);
             var rebel = game.Unit("Rebel", 1, 0, enemy: true);
             Boss(null, 0, 2);
             var target = With(Load<HasTargetCondition>());
@@ -144,7 +144,7 @@ namespace Rentetor.MetalSlug.Tests
         [Fact]
         public void TargetIsFreeCondition_RefusesTilesWhereSomethingStands()
         {
-            var user = game.Unit("Marco", 0, 0);
+            var user = game.Unit("Marco", 0, 0, actions: 2);
             var rebel = game.Unit("Rebel", 1, 0, enemy: true);
             var exception = Load<CharacterInstanceReference>();
             var action = With(Load<TargetIsFreeCondition>(("_exception", exception)));
@@ -158,7 +158,7 @@ namespace Rentetor.MetalSlug.Tests
         [Fact]
         public void UnblockedNodeCondition_RefusesBlockedTiles()
         {
-            var user = game.Unit("Marco", 0, 0);
+            var user = game.Unit("Marco", 0, 0, actions: 3);
             var rebel = game.Unit("Rebel", 1, 0, enemy: true);
             Prop(0, 1).AddModule<Obstacle>();
             var action = With(Load<UnblockedNodeCondition>(("_pathFactory", Load<PathFactory>())));
@@ -176,7 +176,7 @@ namespace Rentetor.MetalSlug.Tests
         public void MovementCondition_ReadsTheMovementLeft()
         {
             var movement = Load<Characteristic>(("_defaultValue", 4));
-            var user = game.Unit("Marco", 0, 0).Set("_movement", movement);
+            var user = game.Unit("Marco", 0, 0, actions: 5).Set("_movement", movement);
             var condition = Load<MovementCondition>(("_movement", movement));
             var type = typeof(MovementCondition).GetNestedType("EConditionType", System.Reflection.BindingFlags.NonPublic);
             bool Check(string name) => Can(With(condition.Set("_type", Enum.Parse(type, name))), user, 1, 0);
@@ -194,7 +194,7 @@ namespace Rentetor.MetalSlug.Tests
         [Fact]
         public void MineConditions_NeedAMineAndRefuseBossesAndProps()
         {
-            var user = game.Unit("Eri", 0, 0);
+            var user = game.Unit("Eri", 0, 0, actions: 3);
             game.Unit("Rebel", 1, 0, enemy: true);
             Prop(2, 0).AddModule<Obstacle>();
             Prop(0, 1).AddModule<Hole>();
@@ -212,7 +212,7 @@ namespace Rentetor.MetalSlug.Tests
         [Fact]
         public void BusterWrathReachTarget_AimsAtTheFirstInLine()
         {
-            var user = game.Unit("Allen", 0, 0);
+            var user = game.Unit("Allen", 0, 0, actions: 2);
             game.Unit("Rebel", 3, 0, enemy: true);
             game.Unit("Rebel", 4, 0, enemy: true);
             var action = Action(new[] { Load<BusterWrathReachTargetCondition>() }, new SpecialActionEffect[0]).Set("_range", new Vector2Int(1, 4));
@@ -226,7 +226,7 @@ namespace Rentetor.MetalSlug.Tests
         [Fact]
         public void OverheadCanReachTargetCondition_NeedsAPathToTheTile()
         {
-            var user = game.Unit("Marco", 0, 0).Set("_movement", Load<Characteristic>(("_defaultValue", 2)));
+            var user = game.Unit("Marco", 0, 0, actions: 2).Set("_movement", Load<Characteristic>(("_defaultValue", 2)));
             var rebel = game.Unit("Rebel", 1, 1, enemy: true);
             var factory = Load<PathFactory>();
             var cache = Load<UnitsRangeCache>(("_pathFactory", factory));
@@ -246,7 +246,7 @@ namespace Rentetor.MetalSlug.Tests
         [Fact]
         public void WildRideCanReachTargetCondition_StopsAtObstaclesAndOtherBosses()
         {
-            var user = game.Unit("Metal", 0, 0);
+            var user = game.Unit("Metal", 0, 0, actions: 3);
             game.Unit("Rebel", 1, 0, enemy: true);
             var rideable = Load<BossSheet>();
             var boss = Boss(Load<BossSheet>(), 0, 1);
@@ -269,7 +269,7 @@ namespace Rentetor.MetalSlug.Tests
         {
             var fio = Load<CharacterSheet>();
             var eri = Load<CharacterSheet>();
-            var user = game.Unit("Marco", 0, 0);
+            var user = game.Unit("Marco", 0, 0, actions: 4);
             var ally = game.Unit("Fio", 1, 0, sheet: fio);
             game.Unit("Other", 2, 0);
             var target = With(Load<UnitSheetCondition>(("_allowed", new List<CharacterSheet> { fio })));
@@ -289,7 +289,7 @@ namespace Rentetor.MetalSlug.Tests
         public void AmmoCondition_NeedsAmmoForEveryAttack()
         {
             var gun = Weapon(Load<WeaponSystem>(), ammo: 6, perAttack: 2);
-            var user = Game.Armed(game.Unit("Marco", 0, 0), gun);
+            var user = Game.Armed(game.Unit("Marco", 0, 0, actions: 3), gun);
             var action = With(Load<AmmoCondition>(("_attacksCount", 3)));
 
             Assert.True(Can(action, user, 1, 0));
@@ -307,7 +307,7 @@ namespace Rentetor.MetalSlug.Tests
             var shotguns = new List<WeaponSystem> { Load<WeaponSystem>() };
             var gun = Weapon(Load<WeaponSystem>());
             var spare = Weapon(shotguns[0], ammo: 1, perAttack: 1);
-            var user = Game.Armed(game.Unit("Marco", 0, 0), gun, spare);
+            var user = Game.Armed(game.Unit("Marco", 0, 0, actions: 3), gun, spare);
             var only = With(Load<WeaponSystemCondition>(("_validSystems", shotguns)));
             var not = With(Load<NotWeaponSystemCondition>(("_forbiddenSystems", shotguns)));
 

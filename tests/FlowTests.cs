@@ -49,7 +49,7 @@ namespace Rentetor.MetalSlug.Tests
         public void TheFlowRecordsTheTurnOfADeath_AndTheDeadLieOnTheirTile()
         {
             var game = new Game();
-            var user = game.Unit("Marco", 2, 0);
+            var user = game.Unit("Marco", 2, 0, actions: 2);
             var foe = game.Unit("Rebel", 2, 2, enemy: true, health: 3);
             var data = ScriptableObject.CreateInstance<UnitsTrackedData>();
             game.Flow.Set("_unitsData", data);
@@ -72,10 +72,25 @@ namespace Rentetor.MetalSlug.Tests
         }
 
         [Fact]
-        public void CaffeinSaPostProcessor_GivesMovementOnlyToUnitsWithCaffein()
+        public void ASpecialActionTakesOneOfTheUnitsActions_GivenBackOnANewTurn()
         {
             var game = new Game();
             var user = game.Unit("Marco", 0, 0);
+            SpecialAction Plain() => SpecialActionTests.Action(new[] { SpecialActionTests.Distance(1, 1) }, new SpecialActionEffect[0]);
+            var other = Plain();
+
+            Assert.NotNull(game.Use(Plain(), user, game[1, 0]));
+            Assert.Null(game.Use(other, user, game[1, 0]));
+            game.Flow.NewTurn();
+            PlayerLoop.RunUntilIdle();
+            Assert.NotNull(game.Use(other, user, game[1, 0]));
+        }
+
+        [Fact]
+        public void CaffeinSaPostProcessor_GivesMovementOnlyToUnitsWithCaffein()
+        {
+            var game = new Game();
+            var user = game.Unit("Marco", 0, 0, actions: 2);
             var caffein = Deserializer.Load<Ability>();
             PostProcessors(game, Deserializer.Load<CaffeinSaPostProcessor>(("_caffein", caffein), ("_bonusMovement", Deserializer.Load<ApplyBonusMovement>())));
             var action = SpecialActionTests.Action(new[] { SpecialActionTests.Distance(1, 1) }, new SpecialActionEffect[0]);
@@ -92,7 +107,7 @@ namespace Rentetor.MetalSlug.Tests
         public void AnticipationSaPostProcessor_GivesTheStatusToMovedUnitsWithAnticipation()
         {
             var game = new Game();
-            var user = game.Unit("Nadia", 0, 0);
+            var user = game.Unit("Nadia", 0, 0, actions: 2);
             game.Unit("Rebel", 2, 0, enemy: true);
             var anticipation = Deserializer.Load<Ability>();
             var weapons = Deserializer.Load<Status>();
@@ -110,7 +125,7 @@ namespace Rentetor.MetalSlug.Tests
         public void InvokeAssistEffect_SpawnsTheAssistWithItsBonusesAndReplacesThePreviousOne()
         {
             var game = new Game();
-            var nadia = game.Unit("Nadia", 2, 2);
+            var nadia = game.Unit("Nadia", 2, 2, actions: 2);
             var botSheet = Deserializer.Load<Characters.CharacterSheet>(("_displayName", "Bot"), ("_maxHealth", 3));
             var prefab = new GameObject("Bot").AddComponent<CharacterInstance>().Set("_sheet", botSheet);
             var engineer = Deserializer.Load<Ability>();
@@ -145,7 +160,7 @@ namespace Rentetor.MetalSlug.Tests
         public void AliceInvocation_BoardsAnEmptySlugAndLeavesOnTheSecondNewTurn()
         {
             var game = new Game();
-            var marco = game.Unit("Marco", 0, 0);
+            var marco = game.Unit("Marco", 0, 0, actions: 2);
             var slugSheet = Deserializer.Load<VehicleSheet>(("_prefix", "metalSlug"));
             var slug = new GameObject("Slug").AddComponent<VehicleInstance>();
             slug.Init(slugSheet);
@@ -180,7 +195,7 @@ namespace Rentetor.MetalSlug.Tests
         public void AliceInvocation_RescuesPrisonersAndActivatesProps()
         {
             var game = new Game();
-            var marco = game.Unit("Marco", 0, 0);
+            var marco = game.Unit("Marco", 0, 0, actions: 3);
             new GameObject("Flow").AddComponent<BasePerformRescuePrisoner>();
             new GameObject("Flow").AddComponent<PerformUseInteractible>();
             var prisoner = new GameObject("Prisoner").AddComponent<PrisonerInstance>();
@@ -213,27 +228,27 @@ namespace Rentetor.MetalSlug.Tests
             user.AddAbility(multitask);
 
             game.Use(plain, user, game[1, 0]);
-            Assert.Equal(2, user.AttackPoints);
-            game.Use(plain, user, game[1, 0]);
-            Assert.Equal(2, user.AttackPoints);
+            Assert.Equal(1, user.AttackPoints);
+            Assert.NotNull(game.Use(plain, user, game[1, 0]));
+            Assert.Equal(0, user.AttackPoints);
 
             game.Flow.NewTurn();
             PlayerLoop.RunUntilIdle();
             game.Use(attack, user, game[1, 0]);
-            Assert.Equal(1, user.AttackPoints);
+            Assert.Equal(0, user.AttackPoints);
 
             game.Flow.NewTurn();
             PlayerLoop.RunUntilIdle();
             user.AddAbility(maxitask);
             game.Use(attack, user, game[1, 0]);
-            Assert.Equal(2, user.AttackPoints);
+            Assert.Equal(1, user.AttackPoints);
         }
 
         [Fact]
         public void ElectricMinesSaPostProcessor_GivesItsBonusesInsideAMineArea()
         {
             var game = new Game();
-            var user = game.Unit("Nadia", 0, 0);
+            var user = game.Unit("Nadia", 0, 0, actions: 2);
             var energize = Deserializer.Load<Ability>();
             var dynamize = Deserializer.Load<Ability>();
             var uses = Deserializer.Load<AbilityUsesCount>(("_flow", game.Flow));
@@ -250,10 +265,12 @@ namespace Rentetor.MetalSlug.Tests
 
             game.Map.SpawnProp(Deserializer.Load<TacticMapFactory>(), game[0, 1]).AddModule<ElectricMine>();
             game.Use(action, user, game[1, 0]);
-            Assert.Equal(2, user.AttackPoints);
+            Assert.Equal(1, user.AttackPoints);
             Assert.Equal(3, user.MovementPoints);
             Assert.Equal(1, uses.GetAbilityUsedCount(user, energize));
             Assert.Equal(1, uses.GetAbilityUsedCount(user, dynamize));
+            // Its last action spent, the unit acts again with the one energize gave.
+            Assert.NotNull(game.Use(action, user, game[1, 0]));
         }
 
         [Fact]

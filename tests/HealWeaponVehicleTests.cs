@@ -101,7 +101,7 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var data = Deserializer.Load<UnitsTrackedData>();
-            var user = game.Unit("Marco", 0, 0);
+            var user = game.Unit("Marco", 0, 0, actions: 2);
             var ally = game.Unit("Eri", 2, 0);
             var other = game.Unit("Tarma", 0, 2);
             ally.KillImmediate();
@@ -127,7 +127,7 @@ namespace Rentetor.MetalSlug.Tests
         public void RepairVehicle_RaisesTheArmorByTheModifiersGain_UpToItsMaximum()
         {
             var game = new Game();
-            var user = game.Unit("Marco", 0, 0);
+            var user = game.Unit("Marco", 0, 0, actions: 2);
             var slug = new GameObject("Slug").AddComponent<VehicleInstance>();
             slug.Init(Deserializer.Load<VehicleSheet>(("_maxArmor", 20)));
             slug.SetNode(game[1, 0]);
@@ -187,7 +187,7 @@ namespace Rentetor.MetalSlug.Tests
             var game = new Game();
             var handgun = Deserializer.Load<WeaponSystem>();
             var nadiaSheet = Deserializer.Load<CharacterSheet>(("_displayName", "Nadia"), ("_maxHealth", 10));
-            var user = Game.Armed(game.Unit("Gunbot", 0, 0), Weapon("main"));
+            var user = Game.Armed(game.Unit("Gunbot", 0, 0, actions: 2), Weapon("main"));
             var empty = Weapon("main", handgun).Set("_ammoPerAttack", 1);
             var nadia = Game.Armed(game.Unit("Nadia", 4, 4, sheet: nadiaSheet), empty);
             var fallback = Weapon();

@@ -87,6 +87,7 @@ namespace Rentetor.MetalSlug.Tests
         [Fact]
         public void TeamAndAbilityModifiers()
         {
+            user.Set("_attackPointsPerTurn", 2);
             var dead = game.Unit("Tarma", 3, 3);
             dead.KillImmediate();
             Use(Action(Load<ModifiersTeamEffect>(("_type", EModifiersType.Mission), ("_party", game.Players), ("_modifiers", Mods(Mod(1))))));
@@ -151,6 +152,7 @@ namespace Rentetor.MetalSlug.Tests
         [Fact]
         public void AdrenalineEffects()
         {
+            user.Set("_attackPointsPerTurn", 2);
             ally.SetAdrenaline(20);
             var effect = Load<AdrenalineModifierEffect>(A, ("_modifier", Mod(150, EModifierOperation.Multiply)));
             var action = Action(effect);
@@ -169,6 +171,8 @@ namespace Rentetor.MetalSlug.Tests
         [Fact]
         public void DodgePowerAndWeaponEffects()
         {
+            user.Set("_attackPointsPerTurn", 2);
+            ally.Set("_attackPointsPerTurn", 4);
             Use(Action(Load<AddDodgeEffect>(A, ("_gainedDodge", 2), ("_targetSelf", true))));
             Use(Action(Load<TransferDodgeEffect>(A)));
             Assert.Equal((0, 2), (user.Surge, ally.Surge));
@@ -192,6 +196,7 @@ namespace Rentetor.MetalSlug.Tests
         [Fact]
         public void CostEffects()
         {
+            user.Set("_attackPointsPerTurn", 3);
             game.Flow.Set("_unitsData", data);
             user.SetAdrenaline(50);
             var costly = Action(Load<RefundAdrenalineEffect>(Td, A)).Set("_adrenalineCost", 30);
@@ -270,6 +275,7 @@ namespace Rentetor.MetalSlug.Tests
         [Fact]
         public void MoveAllyBonusesEffect()
         {
+            user.Set("_attackPointsPerTurn", 2);
             var (status, ability) = (Load<Status>(), Load<Ability>());
             var effect = Load<MoveAllyBonusesEffect>(
                 ("_helpingHand", Game.Nested<MoveAllyBonusesEffect>("SHelpingHand", ("ability", ability), ("bonusMovement", Load<ApplyBonusMovement>()))),
@@ -291,6 +297,7 @@ namespace Rentetor.MetalSlug.Tests
         [Fact]
         public void ComboEffectsListEffect()
         {
+            user.Set("_attackPointsPerTurn", 2);
             data.AddCombo(user, 3);
             var list = Load<ComboEffectsListEffect>(Td, ("_requiredCombo", 2), ("_commonEffects", new List<SpecialActionEffect>()),
                 ("_comboEffects", new List<SpecialActionEffect> { Load<WarmingUpEffect>(A, ("_dodgeGain", 0), ("_powerGain", 2)) }),

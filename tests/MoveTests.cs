@@ -115,7 +115,7 @@ namespace Rentetor.MetalSlug.Tests
         public void MoveTargetEffect_SendsThePickedUnitToTheTile()
         {
             var game = new Game();
-            var user = game.Unit("Ralf", 0, 0);
+            var user = game.Unit("Ralf", 0, 0, actions: 2);
             var rebel = game.Unit("Rebel", 1, 0, enemy: true);
             var move = Deserializer.Load<MoveTargetEffect>(("_pathPostProcess", Post));
 
@@ -270,7 +270,7 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var kit = new AttackTests.Kit(Vector2Int.zero);
-            var user = game.Unit("Clark", 0, 0);
+            var user = game.Unit("Clark", 0, 0, actions: 2);
             var rebel = game.Unit("Rebel", 3, 0, enemy: true);
             var dash = WithWeapon(kit.Effect<BusterWrathEffect>(("_pathPostProcess", Post)));
 

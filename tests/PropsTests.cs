@@ -38,7 +38,7 @@ namespace Rentetor.MetalSlug.Tests
         public void SpawnTrampoline_ReplacesTheTrampolineOnTheMap()
         {
             var game = new Game();
-            var user = game.Unit("Eri", 0, 0);
+            var user = game.Unit("Eri", 0, 0, actions: 2);
             var action = Action(1, 3, Load<SpawnTrampolineEffect>(("_tacticmapFactory", _factory), ("_propTable", _table), ("_maxUses", 3)));
 
             game.Use(action, user, game[1, 0]);
@@ -75,7 +75,7 @@ namespace Rentetor.MetalSlug.Tests
         public void SpawnElectricMine_LaysAMineOwnedByTheUserUpToItsLimit()
         {
             var game = new Game();
-            var user = game.Unit("Eri", 0, 0);
+            var user = game.Unit("Eri", 0, 0, actions: 4);
             var action = Action(1, 3, Load<SpawnElectricMineEffect>(("_hypertension", Hypertension(2)), ("_mineAnim", "drop")));
 
             game.Use(action, user, game[1, 0]);
@@ -115,7 +115,7 @@ namespace Rentetor.MetalSlug.Tests
         public void SpawnAfterImage_SpawnsAfterImagesAndRunsBonusesBelowTheThreshold()
         {
             var game = new Game();
-            var user = game.Unit("Leona", 0, 0);
+            var user = game.Unit("Leona", 0, 0, actions: 3);
             var sheet = Load<CharacterSheet>(("_displayName", "AfterImage"), ("_maxHealth", 1));
             var afterImages = Load<AfterImagePathPostProcessor>(("_afterImageSheet", sheet), ("_maxAfterImages", 2));
             var modifiers = Load<Modifiers>(("_modifiers", new List<ModifierImplementation> { new ModifierImplementation() }));
@@ -214,7 +214,9 @@ namespace Rentetor.MetalSlug.Tests
 
             game.Use(Action(1, 1, energize, dynamize), user, game[x + 1, y]);
 
-            Assert.Equal(inArea ? (actions + 2, moves + 3) : (actions, moves), (user.AttackPoints, user.MovementPoints));
+            // The action took one of the unit's actions; in the area it gets two back, and can act again.
+            Assert.Equal(inArea ? (actions + 1, moves + 3) : (actions - 1, moves), (user.AttackPoints, user.MovementPoints));
+            Assert.Equal(inArea, game.Use(Action(1, 1), user, game[x + 1, y]) != null);
         }
 
         [Fact]

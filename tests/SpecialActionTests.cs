@@ -81,7 +81,7 @@ namespace Rentetor.MetalSlug.Tests
         public void SpecialAction_ConditionsRefuseUseAndTiles()
         {
             var game = new Game();
-            var user = game.Unit("Marco", 0, 0, health: 3);
+            var user = game.Unit("Marco", 0, 0, health: 3, actions: 2);
             var condition = ScriptableObject.CreateInstance<TestCondition>();
             condition.forbiddenColumn = 1;
             var action = Action(new[] { Distance(1, 1) }, new SpecialActionEffect[0], condition);
