@@ -33,8 +33,8 @@ namespace Rentetor.MetalSlug.Example
             var units = new List<CharacterInstance>
             {
                 Spawn(map, "Marco", players, 10, map.GetNode(1, 1)),
-                Spawn(map, "Rebel", enemies, 6, map.GetNode(1, 4)),
-                Spawn(map, "Rebel Sniper", enemies, 4, map.GetNode(3, 1)),
+                Spawn(map, "Raider", enemies, 6, map.GetNode(1, 4)),
+                Spawn(map, "Archer", enemies, 4, map.GetNode(3, 1)),
             };
 
             // The action: one unit at distance 1 to 3 in a straight line; face it, then shoot it

@@ -64,7 +64,7 @@ namespace Rentetor.MetalSlug.Tests
         static SpecialAction Act(SpecialActionTargetting step, params SpecialActionEffect[] effects) => Action(new[] { step }, effects);
         static T New<T>() where T : ScriptableObject => ScriptableObject.CreateInstance<T>();
         static T Load<T>(params (string, object)[] fields) where T : ScriptableObject => Deserializer.Load<T>(fields);
-        static CharacterInstance Foe(Game g, int x, int y, int health = 10) => g.Unit("Rebel", x, y, enemy: true, health: health);
+        static CharacterInstance Foe(Game g, int x, int y, int health = 10) => g.Unit("Raider", x, y, enemy: true, health: health);
         static FxAnimationEffect.Config Cfg() => new FxAnimationEffect.Config();
         static Characteristic Value(int value) => Load<Characteristic>(("_defaultValue", value));
         static ApplyAdrenaline Surge() => Load<ApplyAdrenaline>(("_maxSurge", 10));
@@ -78,12 +78,12 @@ namespace Rentetor.MetalSlug.Tests
             return gun;
         }
 
-        /// <summary>Marco at (2, 0); on row 2 the enemies A (3 HP) at (1, 2) and B (5 HP) at (2, 2), and his ally Eri at (3, 2).</summary>
+        /// <summary>Marco at (2, 0); on row 2 the enemies A (3 HP) at (1, 2) and B (5 HP) at (2, 2), and his ally Ann at (3, 2).</summary>
         static Game Row(out CharacterInstance user, out CharacterInstance[] units)
         {
             var g = new Game();
             user = g.Unit("Marco", 2, 0, actions: 2);
-            units = new[] { Foe(g, 1, 2, 3), Foe(g, 2, 2, 5), g.Unit("Eri", 3, 2) };
+            units = new[] { Foe(g, 1, 2, 3), Foe(g, 2, 2, 5), g.Unit("Ann", 3, 2) };
             return g;
         }
 

@@ -71,7 +71,7 @@ namespace Rentetor.MetalSlug.Tests
             Assert.True(Use(action, user));
 
             game.Map.RemoveEntity(user);
-            Assert.True(Use(action, game.Unit("Tarma", 0, 2)));
+            Assert.True(Use(action, game.Unit("Ben", 0, 2)));
             game.Map.AddEntity(user);
             Assert.True(Use(action, user));
         }
@@ -110,7 +110,7 @@ namespace Rentetor.MetalSlug.Tests
             game.Flow.Set("_unitsData", data);
             var user = game.Unit("Marco", 0, 0, actions: 2);
             var ally = game.Unit("Fio", 1, 0);
-            game.Unit("Rebel", 0, 1, enemy: true).KillImmediate();
+            game.Unit("Raider", 0, 1, enemy: true).KillImmediate();
             var action = With(Load<AllyDiedCondition>(("_flow", game.Flow), ("_playerParty", game.Players), ("_unitsData", data), ("_turns", 1)));
 
             Assert.False(action.CanUse(game.Map, user));
@@ -128,7 +128,7 @@ namespace Rentetor.MetalSlug.Tests
         public void HasTargetConditions_NeedAUnitOrABoss()
         {
             var user = game.Unit("Marco", 0, 0, actions: 4);
-            var rebel = game.Unit("Rebel", 1, 0, enemy: true);
+            var raider = game.Unit("Raider", 1, 0, enemy: true);
             Boss(null, 0, 2);
             var target = With(Load<HasTargetCondition>());
             var killable = With(Load<HasKillableTarget>());
@@ -136,7 +136,7 @@ namespace Rentetor.MetalSlug.Tests
             Assert.True(Can(target, user, 1, 0));
             Assert.False(Can(target, user, 0, 1));
             Assert.True(Can(killable, user, 0, 2));
-            rebel.KillImmediate();
+            raider.KillImmediate();
             Assert.True(Can(target, user, 1, 0));
             Assert.False(Can(killable, user, 1, 0));
         }
@@ -145,13 +145,13 @@ namespace Rentetor.MetalSlug.Tests
         public void TargetIsFreeCondition_RefusesTilesWhereSomethingStands()
         {
             var user = game.Unit("Marco", 0, 0, actions: 2);
-            var rebel = game.Unit("Rebel", 1, 0, enemy: true);
+            var raider = game.Unit("Raider", 1, 0, enemy: true);
             var exception = Load<CharacterInstanceReference>();
             var action = With(Load<TargetIsFreeCondition>(("_exception", exception)));
 
             Assert.True(Can(action, user, 0, 1));
             Assert.False(Can(action, user, 1, 0));
-            exception.SetObject(rebel);
+            exception.SetObject(raider);
             Assert.True(Can(action, user, 1, 0));
         }
 
@@ -159,14 +159,14 @@ namespace Rentetor.MetalSlug.Tests
         public void UnblockedNodeCondition_RefusesBlockedTiles()
         {
             var user = game.Unit("Marco", 0, 0, actions: 3);
-            var rebel = game.Unit("Rebel", 1, 0, enemy: true);
+            var raider = game.Unit("Raider", 1, 0, enemy: true);
             Prop(0, 1).AddModule<Obstacle>();
             var action = With(Load<UnblockedNodeCondition>(("_pathFactory", Load<PathFactory>())));
 
             Assert.True(Can(action, user, 2, 0));
             Assert.False(Can(action, user, 1, 0));
             Assert.False(Can(action, user, 0, 1));
-            rebel.KillImmediate();
+            raider.KillImmediate();
             Assert.True(Can(action, user, 1, 0));
             action.Set("_type", ESpecialActionType.SPAWN_MINE);
             Assert.True(Can(action, user, 0, 1));
@@ -194,8 +194,8 @@ namespace Rentetor.MetalSlug.Tests
         [Fact]
         public void MineConditions_NeedAMineAndRefuseBossesAndProps()
         {
-            var user = game.Unit("Eri", 0, 0, actions: 3);
-            game.Unit("Rebel", 1, 0, enemy: true);
+            var user = game.Unit("Ann", 0, 0, actions: 3);
+            game.Unit("Raider", 1, 0, enemy: true);
             Prop(2, 0).AddModule<Obstacle>();
             Prop(0, 1).AddModule<Hole>();
             Boss(null, 1, 1);
@@ -212,9 +212,9 @@ namespace Rentetor.MetalSlug.Tests
         [Fact]
         public void BusterWrathReachTarget_AimsAtTheFirstInLine()
         {
-            var user = game.Unit("Allen", 0, 0, actions: 2);
-            game.Unit("Rebel", 3, 0, enemy: true);
-            game.Unit("Rebel", 4, 0, enemy: true);
+            var user = game.Unit("Brute", 0, 0, actions: 2);
+            game.Unit("Raider", 3, 0, enemy: true);
+            game.Unit("Raider", 4, 0, enemy: true);
             var action = Action(new[] { Load<BusterWrathReachTargetCondition>() }, new SpecialActionEffect[0]).Set("_range", new Vector2Int(1, 4));
 
             Assert.True(Can(action, user, 3, 0));
@@ -227,7 +227,7 @@ namespace Rentetor.MetalSlug.Tests
         public void OverheadCanReachTargetCondition_NeedsAPathToTheTile()
         {
             var user = game.Unit("Marco", 0, 0, actions: 2).Set("_movement", Load<Characteristic>(("_defaultValue", 2)));
-            var rebel = game.Unit("Rebel", 1, 1, enemy: true);
+            var raider = game.Unit("Raider", 1, 1, enemy: true);
             var factory = Load<PathFactory>();
             var cache = Load<UnitsRangeCache>(("_pathFactory", factory));
             game.Flow.Set("_rangeCache", cache);
@@ -239,7 +239,7 @@ namespace Rentetor.MetalSlug.Tests
             var context = game.Flow.SelectSpecialAction(user, action);
             context.targetNode = game[4, 2];
             Assert.True(condition.CanValidate(context, game[4, 2]));
-            rebel.SetNode(game[2, 0]);
+            raider.SetNode(game[2, 0]);
             game.Flow.NewTurn();
             Assert.False(Can(action, user, 2, 0));
         }
@@ -247,8 +247,8 @@ namespace Rentetor.MetalSlug.Tests
         [Fact]
         public void WildRideCanReachTargetCondition_StopsAtObstaclesAndOtherBosses()
         {
-            var user = game.Unit("Metal", 0, 0, actions: 3);
-            game.Unit("Rebel", 1, 0, enemy: true);
+            var user = game.Unit("Rider", 0, 0, actions: 3);
+            game.Unit("Raider", 1, 0, enemy: true);
             var rideable = Load<BossSheet>();
             var boss = Boss(Load<BossSheet>(), 0, 1);
             var action = With(Load<WildRideCanReachTargetCondition>(("_validBosses", new List<BossSheet> { rideable })));
@@ -269,16 +269,16 @@ namespace Rentetor.MetalSlug.Tests
         public void UnitSheetConditions_ReadLivingUnits()
         {
             var fio = Load<CharacterSheet>();
-            var eri = Load<CharacterSheet>();
+            var ann = Load<CharacterSheet>();
             var user = game.Unit("Marco", 0, 0, actions: 4);
             var ally = game.Unit("Fio", 1, 0, sheet: fio);
             game.Unit("Other", 2, 0);
             var target = With(Load<UnitSheetCondition>(("_allowed", new List<CharacterSheet> { fio })));
-            var party = With(Load<UnitWithSheetCondition>(("_party", game.Players), ("_required", new List<CharacterSheet> { fio }), ("_forbidden", new List<CharacterSheet> { eri })));
+            var party = With(Load<UnitWithSheetCondition>(("_party", game.Players), ("_required", new List<CharacterSheet> { fio }), ("_forbidden", new List<CharacterSheet> { ann })));
 
             Assert.True(Can(target, user, 1, 0) && Can(party, user, 0, 1));
             Assert.False(Can(target, user, 2, 0));
-            var other = game.Unit("Eri", 2, 2, sheet: eri);
+            var other = game.Unit("Ann", 2, 2, sheet: ann);
             Assert.False(Can(party, user, 0, 1));
             other.KillImmediate();
             Assert.True(Can(party, user, 0, 1));

@@ -26,7 +26,7 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var user = game.Unit("Nadia", 0, 0);
-            var rebel = game.Unit("Rebel", 2, 0, enemy: true);
+            var raider = game.Unit("Raider", 2, 0, enemy: true);
             var data = ScriptableObject.CreateInstance<UnitsTrackedData>();
             PostProcessors(game, Deserializer.Load<RecordMovesSaPostProcessor>(("_unitsData", data)));
 
@@ -35,8 +35,8 @@ namespace Rentetor.MetalSlug.Tests
             var moves = data.GetMoves(user);
             Assert.Equal(2, moves.Count);
             Assert.Contains((user, game[2, 0]), moves);
-            Assert.Contains((rebel, game[0, 0]), moves);
-            Assert.Empty(data.GetMoves(rebel));
+            Assert.Contains((raider, game[0, 0]), moves);
+            Assert.Empty(data.GetMoves(raider));
         }
 
         static SpecialAction Swap() => SpecialActionTests.Action(new[] { SpecialActionTests.Distance(1, 3) }, new SpecialActionEffect[]
@@ -50,7 +50,7 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var user = game.Unit("Marco", 2, 0, actions: 2);
-            var foe = game.Unit("Rebel", 2, 2, enemy: true, health: 3);
+            var foe = game.Unit("Raider", 2, 2, enemy: true, health: 3);
             var data = ScriptableObject.CreateInstance<UnitsTrackedData>();
             game.Flow.Set("_unitsData", data);
             game.Flow.NewTurn();
@@ -108,7 +108,7 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var user = game.Unit("Nadia", 0, 0, actions: 2);
-            var rebel = game.Unit("Rebel", 2, 0, enemy: true);
+            var raider = game.Unit("Raider", 2, 0, enemy: true);
             var anticipation = Deserializer.Load<Ability>();
             var weapons = Deserializer.Load<Status>();
             PostProcessors(game, Deserializer.Load<AnticipationSaPostProcessor>(("_anticipation", anticipation), ("_anticipationWeapons", weapons)));
@@ -117,10 +117,10 @@ namespace Rentetor.MetalSlug.Tests
             Assert.False(user.HasStatus(weapons));
 
             user.AddAbility(anticipation);
-            rebel.AddAbility(anticipation);
+            raider.AddAbility(anticipation);
             game.Use(Swap(), user, game[0, 0]);
             Assert.True(user.HasStatus(weapons));
-            Assert.True(rebel.HasStatus(weapons));
+            Assert.True(raider.HasStatus(weapons));
         }
 
         [Fact]
@@ -239,7 +239,7 @@ namespace Rentetor.MetalSlug.Tests
         public void MultitaskSaPostProcessor_GivesAnActionForTheFirstActionOfTheTurn()
         {
             var game = new Game();
-            var user = game.Unit("Eri", 0, 0);
+            var user = game.Unit("Ann", 0, 0);
             var multitask = Deserializer.Load<Ability>();
             var maxitask = Deserializer.Load<Ability>();
             PostProcessors(game, Deserializer.Load<MultitaskSaPostProcessor>(("_multitask", multitask), ("_maxitask", maxitask), ("_applyBonusAction", Deserializer.Load<ApplyBonusAction>())));

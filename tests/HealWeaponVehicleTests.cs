@@ -57,9 +57,9 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var user = game.Unit("Marco", 0, 0);
-            var hurt = game.Unit("Eri", 2, 0);
-            var scratched = game.Unit("Tarma", 0, 2);
-            var enemy = game.Unit("Rebel", 4, 4, enemy: true);
+            var hurt = game.Unit("Ann", 2, 0);
+            var scratched = game.Unit("Ben", 0, 2);
+            var enemy = game.Unit("Raider", 4, 4, enemy: true);
             var dead = game.Unit("Fio", 4, 0);
             dead.KillImmediate();
             hurt.SetHP(3);
@@ -83,7 +83,7 @@ namespace Rentetor.MetalSlug.Tests
             var game = new Game();
             var data = Deserializer.Load<UnitsTrackedData>();
             var user = game.Unit("Marco", 0, 0);
-            var ally = game.Unit("Eri", 2, 0);
+            var ally = game.Unit("Ann", 2, 0);
             ally.KillImmediate();
             ally.SetAttackPoints(0);
             data.RecordDeath(ally, game.Flow.Turns);
@@ -105,8 +105,8 @@ namespace Rentetor.MetalSlug.Tests
             var game = new Game();
             var data = Deserializer.Load<UnitsTrackedData>();
             var user = game.Unit("Marco", 0, 0, actions: 2);
-            var ally = game.Unit("Eri", 2, 0);
-            var other = game.Unit("Tarma", 0, 2);
+            var ally = game.Unit("Ann", 2, 0);
+            var other = game.Unit("Ben", 0, 2);
             ally.KillImmediate();
             other.KillImmediate();
             // Dead this turn: revived, it gets no fresh turn.

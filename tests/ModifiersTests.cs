@@ -43,8 +43,8 @@ namespace Rentetor.MetalSlug.Tests
         {
             adr = Load<ApplyAdrenaline>(Td);
             user = game.Unit("Marco", 0, 0);
-            ally = game.Unit("Eri", 1, 0);
-            enemy = game.Unit("Rebel", 2, 0, enemy: true);
+            ally = game.Unit("Ann", 1, 0);
+            enemy = game.Unit("Raider", 2, 0, enemy: true);
         }
 
         (string, object) A => ("_applyAdrenaline", adr);
@@ -88,7 +88,7 @@ namespace Rentetor.MetalSlug.Tests
         public void TeamAndAbilityModifiers()
         {
             user.Set("_attackPointsPerTurn", 2);
-            var dead = game.Unit("Tarma", 3, 3);
+            var dead = game.Unit("Ben", 3, 3);
             dead.KillImmediate();
             Use(Action(Load<ModifiersTeamEffect>(("_type", EModifiersType.Mission), ("_party", game.Players), ("_modifiers", Mods(Mod(1))))));
             Assert.Equal((6, 6, 5, 5), (D(user), D(ally), D(dead), D(enemy)));

@@ -45,8 +45,8 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var user = game.Unit("Marco", 0, 0);
-            game.Unit("Rebel", 1, 0, enemy: true);
-            game.Unit("Rebel", 1, 1, enemy: true);
+            game.Unit("Raider", 1, 0, enemy: true);
+            game.Unit("Raider", 1, 1, enemy: true);
             var move = Deserializer.Load<OverheadMoveToTargetEffect>(("_pathFactory", Factory()), ("_pathPostProcess", Post));
 
             var context = game.Use(Action(move, Distance(1, 4)), user, game[2, 0]);
@@ -61,15 +61,15 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var user = game.Unit("Nadia", 0, 0);
-            var rebel = game.Unit("Rebel", 2, 0, enemy: true);
+            var raider = game.Unit("Raider", 2, 0, enemy: true);
             var drone = new GameObject("Drone").AddComponent<CharacterInstance>();
             var swap = Deserializer.Load<CharactersNodesPermutationEffect>(("_firstTargetIsSelf", true), ("_dronePrefab", drone), ("_pathPostProcess", Post));
 
             var context = game.Use(Action(swap, Distance(1, 3)), user, game[2, 0]);
 
             Assert.Same(user, On(game, 2, 0));
-            Assert.Same(rebel, On(game, 0, 0));
-            Assert.Equal(game[0, 0], context.moved[rebel]);
+            Assert.Same(raider, On(game, 0, 0));
+            Assert.Equal(game[0, 0], context.moved[raider]);
         }
 
         [Fact]
@@ -94,7 +94,7 @@ namespace Rentetor.MetalSlug.Tests
             var game = new Game();
             var kit = new AttackTests.Kit(Vector2Int.up, Vector2Int.down, Vector2Int.left, Vector2Int.right);
             var user = game.Unit("Fio", 0, 0);
-            var nearOrigin = game.Unit("Rebel", 0, 1, enemy: true);
+            var nearOrigin = game.Unit("Raider", 0, 1, enemy: true);
             var nearLanding = game.Unit("Grunt", 3, 1, enemy: true);
             var jump = kit.Effect<ExplosiveJumpEffect>(("_pathPostProcess", Post));
 
@@ -116,15 +116,15 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var user = game.Unit("Ralf", 0, 0, actions: 2);
-            var rebel = game.Unit("Rebel", 1, 0, enemy: true);
+            var raider = game.Unit("Raider", 1, 0, enemy: true);
             var move = Deserializer.Load<MoveTargetEffect>(("_pathPostProcess", Post));
 
             var context = game.Use(Throw(move), user, game[1, 0], game[3, 0]);
 
-            Assert.Same(rebel, On(game, 3, 0));
-            Assert.Equal(game[3, 0].ElevatedPosition, rebel.transform.position);
-            Assert.Equal(game[3, 0], context.moved[rebel]);
-            Assert.Contains("hit", rebel.View.PlayedAnimations);
+            Assert.Same(raider, On(game, 3, 0));
+            Assert.Equal(game[3, 0].ElevatedPosition, raider.transform.position);
+            Assert.Equal(game[3, 0], context.moved[raider]);
+            Assert.Contains("hit", raider.View.PlayedAnimations);
 
             // With no unit on the first tile there is nothing to send.
             game.Use(Throw(move), user, game[0, 1], game[0, 3]);
@@ -136,14 +136,14 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var user = game.Unit("Clark", 0, 0);
-            var rebel = game.Unit("Rebel", 2, 0, enemy: true);
+            var raider = game.Unit("Raider", 2, 0, enemy: true);
             var lift = Deserializer.Load<ClarkLiftMoveTargetEffect>(("_pathPostProcess", Post));
             var action = Action(lift, Distance(1, 3), SpecialActionTests.Distance(2, 2, ("_usePreviousTargetAsOrigin", true)))
                 .Set("_range", new Vector2Int(1, 3));
 
             game.Use(action, user, game[3, 0], game[3, 2]);
 
-            Assert.Same(rebel, On(game, 3, 2));
+            Assert.Same(raider, On(game, 3, 2));
             Assert.Same(user, On(game, 0, 0));
         }
 
@@ -152,14 +152,14 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var user = game.Unit("Ralf", 0, 0);
-            var rebel = game.Unit("Rebel", 1, 0, enemy: true);
+            var raider = game.Unit("Raider", 1, 0, enemy: true);
             var move = new AttackTests.Kit(Vector2Int.zero).Effect<MoveAndAttackTarget>(("_pathPostProcess", Post));
 
             var context = game.Use(Throw(move), user, game[1, 0], game[3, 0]);
 
-            Assert.Same(rebel, On(game, 3, 0));
-            Assert.Equal(game[3, 0], context.moved[rebel]);
-            Assert.Equal(7, rebel.HP);
+            Assert.Same(raider, On(game, 3, 0));
+            Assert.Equal(game[3, 0], context.moved[raider]);
+            Assert.Equal(7, raider.HP);
         }
 
         [Theory]
@@ -172,7 +172,7 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var user = game.Unit("Ralf", 0, 0);
-            var rebel = game.Unit("Rebel", 1, 0, enemy: true);
+            var raider = game.Unit("Raider", 1, 0, enemy: true);
             var load = typeof(Deserializer).GetMethod(nameof(Deserializer.Load)).MakeGenericMethod(strategyType);
             var strategy = (SpecialActions.Move.MoveTargetStrategy)load.Invoke(null, new object[] { new (string, object)[0] });
             strategy.Set("_anim", "throw").Set("_audioPlayer", Deserializer.Load<Rentetor.Tools.Audio.AudioPlayer>());
@@ -180,9 +180,9 @@ namespace Rentetor.MetalSlug.Tests
 
             game.Use(Throw(move), user, game[1, 0], game[3, 0]);
 
-            Assert.Same(rebel, On(game, 3, 0));
-            Assert.Equal(game[3, 0].ElevatedPosition, rebel.transform.position);
-            Assert.True(rebel.View.Visible);
+            Assert.Same(raider, On(game, 3, 0));
+            Assert.Equal(game[3, 0].ElevatedPosition, raider.transform.position);
+            Assert.True(raider.View.Visible);
             Assert.Contains("throw", user.View.PlayedAnimations);
         }
 
@@ -191,13 +191,13 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var user = game.Unit("Nadia", 0, 0);
-            var rebel = game.Unit("Rebel", 1, 0, enemy: true);
+            var raider = game.Unit("Raider", 1, 0, enemy: true);
 
             var context = game.Use(Throw(Deserializer.Load<MagneticRiftTeleportEffect>()), user, game[1, 0], game[3, 0]);
 
-            Assert.Same(rebel, On(game, 3, 0));
-            Assert.True(rebel.View.Visible);
-            Assert.Equal(game[3, 0], context.moved[rebel]);
+            Assert.Same(raider, On(game, 3, 0));
+            Assert.True(raider.View.Visible);
+            Assert.Equal(game[3, 0], context.moved[raider]);
         }
 
         [Fact]
@@ -206,8 +206,8 @@ namespace Rentetor.MetalSlug.Tests
             var game = new Game();
             var kit = new AttackTests.Kit(Vector2Int.zero);
             var user = game.Unit("Glint", 0, 0, actions: 2);
-            var ally = game.Unit("Eri", 1, 0);
-            var rebel = game.Unit("Rebel", 3, 0, enemy: true);
+            var ally = game.Unit("Ann", 1, 0);
+            var raider = game.Unit("Raider", 3, 0, enemy: true);
             var preview = Deserializer.Load<PathContextReference>();
             preview.SetObject(new PathContext());
             preview.Object.SetOwner(ally);
@@ -216,13 +216,13 @@ namespace Rentetor.MetalSlug.Tests
             game.Use(Throw(swap), user, game[1, 0], game[3, 0]);
 
             Assert.Same(ally, On(game, 3, 0));
-            Assert.Same(rebel, On(game, 1, 0));
-            Assert.Equal(7, rebel.HP);
+            Assert.Same(raider, On(game, 1, 0));
+            Assert.Equal(7, raider.HP);
             Assert.Equal(10, ally.HP);
             Assert.False(preview.HasValue);
 
             game.Use(Throw(swap), user, game[1, 0], game[1, 2]);
-            Assert.Same(rebel, On(game, 1, 2));
+            Assert.Same(raider, On(game, 1, 2));
         }
 
         [Fact]
@@ -231,7 +231,7 @@ namespace Rentetor.MetalSlug.Tests
             var game = new Game();
             var kit = new AttackTests.Kit(Vector2Int.zero);
             var user = game.Unit("Leona", 0, 0);
-            var first = game.Unit("Rebel", 1, 0, enemy: true);
+            var first = game.Unit("Raider", 1, 0, enemy: true);
             var second = game.Unit("Grunt", 2, 0, enemy: true);
             var fxType = typeof(SpaceyKunaiEffect).GetNestedType("SOrientedFx", System.Reflection.BindingFlags.NonPublic);
             var fxs = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(fxType));
@@ -252,7 +252,7 @@ namespace Rentetor.MetalSlug.Tests
             var game = new Game();
             var kit = new AttackTests.Kit(Vector2Int.zero);
             var user = game.Unit("Marco", 0, 0);
-            var first = game.Unit("Rebel", 1, 0, enemy: true);
+            var first = game.Unit("Raider", 1, 0, enemy: true);
             var second = game.Unit("Grunt", 2, 0, enemy: true);
             var ride = WithWeapon(kit.Effect<WildRideEffect>(("_targetCondition", Deserializer.Load<SpecialActions.Conditions.WildRideCanReachTargetCondition>()),
                 ("_applyAdrenaline", Deserializer.Load<TacticMap.Adrenaline.ApplyAdrenaline>(("_maxSurge", 10)))));
@@ -274,14 +274,14 @@ namespace Rentetor.MetalSlug.Tests
             var game = new Game();
             var kit = new AttackTests.Kit(Vector2Int.zero);
             var user = game.Unit("Clark", 0, 0, actions: 2);
-            var rebel = game.Unit("Rebel", 3, 0, enemy: true);
+            var raider = game.Unit("Raider", 3, 0, enemy: true);
             var dash = WithWeapon(kit.Effect<BusterWrathEffect>(("_pathPostProcess", Post)));
 
             var context = game.Use(Action(dash, Distance(1, 4)).Set("_range", new Vector2Int(1, 4)), user, game[3, 0]);
 
             Assert.Same(user, On(game, 2, 0));
             Assert.Equal(game[2, 0], context.moved[user]);
-            Assert.Equal(7, rebel.HP);
+            Assert.Equal(7, raider.HP);
             Assert.Null(user.EquippedWeapon);
 
             // Set to fill the queue itself, its preview queues the path's end, then the unit hit.
@@ -299,8 +299,8 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game(3, 3);
             var user = game.Unit("Marco", 0, 0);
-            game.Unit("Rebel", 1, 0, enemy: true);
-            game.Unit("Rebel", 0, 1, enemy: true);
+            game.Unit("Raider", 1, 0, enemy: true);
+            game.Unit("Raider", 0, 1, enemy: true);
 
             // Walled in, or aimed at a unit's tile: no path, the unit stays on its tile.
             using (var path = Factory().CreatePath(game.Map, user, game[2, 0]))

@@ -58,7 +58,7 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var user = game.Unit("Marco", 0, 0);
-            var enemy = game.Unit("Rebel", 2, 0, enemy: true);
+            var enemy = game.Unit("Raider", 2, 0, enemy: true);
             var effect = Deserializer.Load<FxAnimationEffect>(("_useFxHandle", true), ("_fxHandle", Handle("explosion", "blast")),
                 ("_config", Config(FxAnimationEffect.Config.FxTarget.Target, FxAnimationEffect.Config.TargetType.CharacterInstance, 2)));
             FxPlayer.Played.Clear();
@@ -119,7 +119,7 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var user = game.Unit("Fio", 0, 0);
-            var target = game.Unit("Rebel", 1, 0, enemy: true);
+            var target = game.Unit("Raider", 1, 0, enemy: true);
             var layerType = typeof(PlayChiropracticSpecialEffect).GetNestedType("LayerRef", System.Reflection.BindingFlags.NonPublic);
             var layers = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(layerType));
             foreach (var (names, front) in new[] { (new[] { "b1" }, false), (new[] { "f1", "f2" }, true) })

@@ -38,7 +38,7 @@ namespace Rentetor.MetalSlug.Tests
         public void SpawnTrampoline_ReplacesTheTrampolineOnTheMap()
         {
             var game = new Game();
-            var user = game.Unit("Eri", 0, 0, actions: 2);
+            var user = game.Unit("Ann", 0, 0, actions: 2);
             var action = Action(1, 3, Load<SpawnTrampolineEffect>(("_tacticmapFactory", _factory), ("_propTable", _table), ("_maxUses", 3)));
 
             game.Use(action, user, game[1, 0]);
@@ -55,7 +55,7 @@ namespace Rentetor.MetalSlug.Tests
         public void ActivateInteractible_ActivatesThePropButNotAnAimedOne()
         {
             var game = new Game();
-            var user = game.Unit("Eri", 0, 0, actions: 2);
+            var user = game.Unit("Ann", 0, 0, actions: 2);
             var interactible = game.Map.SpawnProp(_factory, game[2, 0]).AddModule<Interactible>();
             var aimed = game.Map.SpawnProp(_factory, game[0, 2]).AddModule<AimedInteractible>();
             var action = Action(1, 3, Load<ActivateInteractibleEffect>(("_contextReference", game.InteractibleContext)));
@@ -73,7 +73,7 @@ namespace Rentetor.MetalSlug.Tests
         public void SpawnElectricMine_LaysAMineOwnedByTheUserUpToItsLimit()
         {
             var game = new Game();
-            var user = game.Unit("Eri", 0, 0, actions: 4);
+            var user = game.Unit("Ann", 0, 0, actions: 4);
             var action = Action(1, 3, Load<SpawnElectricMineEffect>(("_hypertension", Hypertension(2)), ("_mineAnim", "drop")));
 
             game.Use(action, user, game[1, 0]);
@@ -95,7 +95,7 @@ namespace Rentetor.MetalSlug.Tests
         public void MoveElectricMine_MovesTheMineAndKeepsItsOwner()
         {
             var game = new Game();
-            var user = game.Unit("Eri", 0, 0);
+            var user = game.Unit("Ann", 0, 0);
             var ally = game.Unit("Fio", 4, 4);
             var hypertension = Hypertension();
             Mine(game, hypertension, ally, 1, 0);
@@ -158,12 +158,12 @@ namespace Rentetor.MetalSlug.Tests
         public void DetonateElectricMines_EachMineHitsTheEnemiesAroundIt()
         {
             var game = new Game();
-            var user = game.Unit("Eri", 0, 0);
+            var user = game.Unit("Ann", 0, 0);
             var gun = AttackTests.Gun(user);
             var ally = game.Unit("Fio", 1, 2);
-            var near = game.Unit("Rebel", 2, 3, enemy: true);
-            var onMine = game.Unit("Rebel", 4, 4, enemy: true);
-            var far = game.Unit("Rebel", 0, 4, enemy: true);
+            var near = game.Unit("Raider", 2, 3, enemy: true);
+            var onMine = game.Unit("Raider", 4, 4, enemy: true);
+            var far = game.Unit("Raider", 0, 4, enemy: true);
             var hypertension = Hypertension();
             Mine(game, hypertension, user, 2, 2);
             Mine(game, hypertension, user, 4, 4);
@@ -203,7 +203,7 @@ namespace Rentetor.MetalSlug.Tests
         public void EnergizeAndDynamize_GrantTheirBonusOnlyFromAMineArea(int x, int y, bool inArea)
         {
             var game = new Game();
-            var user = game.Unit("Eri", x, y);
+            var user = game.Unit("Ann", x, y);
             Mine(game, Hypertension(), game.Unit("Fio", 4, 4), 2, 2);
             var computer = Load<AoeComputer>();
             var energize = Load<EnergizeEffect>(("_bonusActionPoints", 2), ("_aoeComputer", computer), ("_applyBonusAction", Load<ApplyBonusAction>()));
@@ -221,9 +221,9 @@ namespace Rentetor.MetalSlug.Tests
         public void OverrideAoE_TheActionsAttacksHitTheOverridingArea()
         {
             var game = new Game();
-            var user = game.Unit("Tarma", 0, 0);
-            var target = game.Unit("Rebel", 2, 0, enemy: true);
-            var beside = game.Unit("Rebel", 2, 1, enemy: true);
+            var user = game.Unit("Ben", 0, 0);
+            var target = game.Unit("Raider", 2, 0, enemy: true);
+            var beside = game.Unit("Raider", 2, 1, enemy: true);
             var reference = Load<AoEPatronReference>();
             var kit = new AttackTests.Kit();
             kit.Factory.Set("_overrideAoe", reference);
@@ -260,8 +260,8 @@ namespace Rentetor.MetalSlug.Tests
             var game = new Game();
             var user = game.Unit("Nadia", 0, 0);
             var ally = game.Unit("Fio", 2, 3);
-            var enemy = game.Unit("Rebel", 2, 2, enemy: true);
-            var outside = game.Unit("Rebel", 4, 4, enemy: true);
+            var enemy = game.Unit("Raider", 2, 2, enemy: true);
+            var outside = game.Unit("Raider", 4, 4, enemy: true);
             var existing = _table.SpawnNanites(game.Map.SpawnProp(_factory, game[3, 2]), 5);
             var mindControl = Load<Status>(("_displayName", "Mind Control"));
             var effect = Load<SpawnNanitesCloudEffect>(("_factory", _factory), ("_propFactory", _table), ("_mindControl", mindControl), ("_aoe", Load<AoEPatron>(("_nodes", Cross))));

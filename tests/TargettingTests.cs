@@ -45,7 +45,7 @@ namespace Rentetor.MetalSlug.Tests
             var game = new Game();
             var user = game.Unit("Marco", 0, 0);
             var shield = Deserializer.Load<Ability>();
-            var enemy = game.Unit("Rebel", 1, 0, enemy: true);
+            var enemy = game.Unit("Raider", 1, 0, enemy: true);
             game.Unit("Shielded", 0, 2, enemy: true).Sheet.Set("_abilities", new List<Ability> { shield });
             game.Unit("Far", 3, 0, enemy: true);
             game.Unit("Fio", 0, 1);
@@ -122,7 +122,7 @@ namespace Rentetor.MetalSlug.Tests
             var user = game.Unit("Marco", 0, 0);
             game.Unit("Boxed", 1, 0, enemy: true);
             game.Unit("Fio", 2, 0);
-            game.Unit("Rebel", 3, 0, enemy: true);
+            game.Unit("Raider", 3, 0, enemy: true);
             var boss = new GameObject("Boss").AddComponent<BossInstance>();
             boss.SetNodes(new[] { game[5, 0] });
             game.Map.AddEntity(boss);
@@ -145,7 +145,7 @@ namespace Rentetor.MetalSlug.Tests
             game.Unit("Fio", 1, 0);
             game.Unit("Dead", 2, 0).KillImmediate();
             game.Unit("Heavy", 0, 2).Sheet.Set("_abilities", new List<Ability> { heavy });
-            game.Unit("Rebel", 1, 1, enemy: true);
+            game.Unit("Raider", 1, 1, enemy: true);
             game.Unit("Far", 4, 0);
             var assist = game.Unit("Alice", 0, 1);
             game.Players.AddAssist(assist);
@@ -180,15 +180,15 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var user = game.Unit("Marco", 0, 0);
-            var rumi = Deserializer.Load<CharacterSheet>();
+            var trader = Deserializer.Load<CharacterSheet>();
             var heavy = Deserializer.Load<Ability>();
             game.Unit("Fio", 1, 0);
-            game.Unit("Tarma", 0, 2);
-            game.Unit("Rumi", 0, 1, sheet: rumi);
+            game.Unit("Ben", 0, 2);
+            game.Unit("Trader", 0, 1, sheet: trader);
             game.Unit("Heavy", 1, 1).Sheet.Set("_abilities", new List<Ability> { heavy });
             game.Unit("Driver", 2, 0).EnterVehicle(new GameObject("Slug").AddComponent<VehicleInstance>());
             game.Unit("Far", 3, 0);
-            var step = Deserializer.Load<TeleportTargetting>(("_rumi", rumi), ("_forbiddenAbilities", new List<Ability> { heavy }));
+            var step = Deserializer.Load<TeleportTargetting>(("_rumi", trader), ("_forbiddenAbilities", new List<Ability> { heavy }));
             var action = Act(new Vector2Int(1, 2), step, step);
 
             Same(new[] { game[1, 0], game[0, 2] }, Valid(game, action, user));
@@ -221,9 +221,9 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var user = game.Unit("Marco", 0, 0);
-            var rebel = game.Unit("Rebel", 4, 4, enemy: true);
+            var raider = game.Unit("Raider", 4, 4, enemy: true);
             game.Map.SpawnProp(_factory, game[2, 2]).AddModule<ElectricMine>().SetOwner(user);
-            game.Map.SpawnProp(_factory, game[4, 3]).AddModule<ElectricMine>().SetOwner(rebel);
+            game.Map.SpawnProp(_factory, game[4, 3]).AddModule<ElectricMine>().SetOwner(raider);
             game.Map.SpawnProp(_factory, game[1, 2]).AddModule<Hole>();
             game[3, 2].Tile = Deserializer.Load<MsTile>(("_isHole", true));
             game.Unit("Fio", 2, 3);
@@ -240,7 +240,7 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game(3, 3);
             var user = game.Unit("Marco", 1, 1);
-            game.Unit("Rebel", 1, 2, enemy: true);
+            game.Unit("Raider", 1, 2, enemy: true);
             game.Unit("Blocked", 2, 1, enemy: true);
             game.Unit("Fio", 0, 1);
             game.Unit("Diagonal", 2, 2, enemy: true);
