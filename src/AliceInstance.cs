@@ -39,7 +39,7 @@ namespace Rentetor.MetalSlug.SpecialActions {
         internal AliceInvocation Owner { get; set; }
 
         internal string AppearAnimation => _appearAnimation;
-        internal string DisappearAnimation => _deathAnimation;
+        internal string DisappearAnimation => _disappearAnimation;
         internal string IdleAnimation => _idleAnimation;
         internal string MoveAnimation => _moveAnimation;
         internal string DeathAnimation => _deathAnimation;

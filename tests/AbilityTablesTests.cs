@@ -126,26 +126,24 @@ namespace Rentetor.MetalSlug.Tests
             go.AddComponent<IsPathSpecialActionBoolTarget>().Set("_context", selected).Set("_target", isPath);
             go.SetActive(true);
 
-            // The player picks an action, then its target: each change of the context sets the values.
-            SAContext Pick(SpecialActionProxy action)
-            {
-                var context = game.Flow.SelectSpecialAction(user, action);
-                context.EnqueueTarget(game[1, 0]);
-                return context;
-            }
+            // The values follow the action the player picks, right at the pick, and are false once it has run.
+            SAContext Pick(SpecialActionProxy action) => game.Flow.SelectSpecialAction(user, action);
             var empty = new SpecialActionTargetting[0];
-            Pick(SpecialActionTests.Action(empty, new SpecialActionEffect[] { Deserializer.Load<AttackEffect>() }));
+            var attack = SpecialActionTests.Action(empty, new SpecialActionEffect[] { Deserializer.Load<AttackEffect>() });
+            Pick(attack);
             Assert.Equal((true, false), (isAttack.Value, isPath.Value));
             Pick(SpecialActionTests.Action(empty, new SpecialActionEffect[] { Deserializer.Load<TeleportUserEffect>() }));
             Assert.Equal((false, true), (isAttack.Value, isPath.Value));
             // An action marked as an attack is one whatever its effects.
-            Pick(SpecialActionTests.Action(empty, new SpecialActionEffect[0]).Set("_isAttack", true));
+            var context = Pick(SpecialActionTests.Action(empty, new SpecialActionEffect[0]).Set("_isAttack", true));
             Assert.Equal((true, false), (isAttack.Value, isPath.Value));
+            PlayerLoop.Run(game.Flow.PerformSpecialAction(context));
+            Assert.Equal((false, false), (isAttack.Value, isPath.Value));
 
             // Once destroyed, a script no longer follows the context.
             Object.Destroy(attackScript);
-            Pick(SpecialActionTests.Action(empty, new SpecialActionEffect[0]));
-            Assert.Equal((true, false), (isAttack.Value, isPath.Value));
+            Pick(attack);
+            Assert.Equal((false, false), (isAttack.Value, isPath.Value));
             Object.Destroy(go);
         }
     }

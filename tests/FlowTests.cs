@@ -190,6 +190,9 @@ namespace Rentetor.MetalSlug.Tests
             game.Flow.NewTurn();
             PlayerLoop.RunUntilIdle();
             Assert.False(slug.Occupied);
+            // She plays her disappear animation, not her death one.
+            Assert.Contains("disappear", alice.View.PlayedAnimations);
+            Assert.DoesNotContain("death", alice.View.PlayedAnimations);
             Assert.DoesNotContain(alice, game.Players.AllInstances);
             Assert.Null(alice.CurrentNode);
             Assert.True(invocation.CanUse(game.Map, marco));

@@ -14,6 +14,8 @@ namespace Rentetor.MetalSlug.TacticMap
     {
         /// <summary>Raised when a context's user or targets change.</summary>
         public static event Action onValueChanged;
+        /// <summary>Raises onValueChanged, as the level does once it has set or cleared its reference to the aimed context.</summary>
+        public static void RaiseValueChanged() => onValueChanged?.Invoke();
 
         public CharacterInstance user;
         public TacticMapGraph tacticMap;

@@ -93,13 +93,14 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
             return context;
         }
 
-        /// <summary>Sets the level's references to the aimed action, or clears them (null).</summary>
+        /// <summary>Sets the level's references to the aimed action, or clears them (null), then announces the change.</summary>
         private void Select(CharacterInstance unit, SpecialActionProxy action, SAContext context)
         {
             if (_selectedUnit != null) _selectedUnit.SetObject(unit);
             if (_selectedAction != null) _selectedAction.SetObject(action);
             if (_selectedContext != null) _selectedContext.SetObject(context);
             if (_interactibleContext != null) _interactibleContext.SetObject(context == null ? null : new InteractibleContext { tacticMap = _tacticMap, user = unit });
+            SAContext.RaiseValueChanged();
         }
 
         /// <summary>Aims a validated action: its area, Prepare and the preview shown until the player confirms or cancels.</summary>
