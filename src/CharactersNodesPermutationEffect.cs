@@ -113,12 +113,12 @@ namespace Rentetor.MetalSlug.SpecialActions
 			yield return SendToNode(context, secondCharacter, firstNode, 1);
 			yield return sendFirstCharacter;
 
-			// Without a post-process, drones and the user stay in their loop state here.
+			yield return SendDronesAway();
+			yield return context.user.PlayAnimThenIdle(_endAnim, EDirection.None);
+			// Without a post-process, the moves are neither recorded nor post-processed.
 			if (_pathPostProcess.IsNull())
 				yield break;
 
-			yield return SendDronesAway();
-			yield return context.user.PlayAnimThenIdle(_endAnim, EDirection.None);
 			// Each path is built from the unit's old node to its new node, so the pair is given
 			// reversed for the second unit.
 			yield return TryPostProcess(context, firstCharacter, firstNode, secondNode);

@@ -169,7 +169,7 @@ namespace Rentetor.MetalSlug.SpecialActions
 				// Range is not cumulative along the path.
 				var parameters = new RangeComputer.SExplorationParameters
 				{
-					range = _range, 
+					range = _useActionRange ? context.selectedSpecialAction.Range : _range,
 					canUseNodeOverVoid = _rangeOverVoid,
 					cumulativeRange = false,
 					overObstacle = !_checkAltitude

@@ -166,6 +166,8 @@ namespace Rentetor.MetalSlug.SpecialActions
 				attacks.Add( attack1 );
 				attacks.Add( attack2 );
 				
+				using(attack1)
+				using(attack2)
 				using(AttackContext merge = attacks.PoolMerge())
 				{
 					yield return _attackPostProcess.SafePostProcess( merge );

@@ -105,7 +105,8 @@ namespace Rentetor.MetalSlug.SpecialActions
             // Both animations run detached. This waits _animBlockFrames frames (13 by default)
             // before hiding the shadow.
             yield return Tick.WaitForFrames(_animBlockFrames);
-            afterImage.ShowShadow(false, true);
+            if (afterImage.IsNotNull())
+                afterImage.ShowShadow(false, true);
         }
 
         protected override IEnumerator CustomPostProcessAttack(SAContext context, AttackContext attack)

@@ -146,7 +146,7 @@ namespace Rentetor.MetalSlug.SpecialActions
                 if (_useFxHandle)
                 {
                     // The front or back handle is chosen by the user's facing.
-                    FxConfig fx = GetHandle(context).Get();
+                    using FxConfig fx = GetHandle(context).Get();
                     fxConfig.animName = fx.animName;
                     fxConfig.instanceName = fx.instanceName;
                     yield return FxPlayer.PlayAndLerp(fxConfig, _config.playAfterFrames);
@@ -223,9 +223,10 @@ namespace Rentetor.MetalSlug.SpecialActions
                 GetTargetSorting(context, config, out targetNode, out layer, out order);
             }
             
-            // For example, a sorting order of 10 with an orderOffset of 2 gives 12.
+            // For example, a sorting order of 10 with an orderOffset of 2 gives 12. With no target
+            // node resolved, the fx plays at the world's origin.
             order += config.orderOffset;
-            var worldPos = targetNode.ElevatedPosition;
+            var worldPos = targetNode?.ElevatedPosition ?? Vector3.zero;
             
             fxConfig.sortingLayer = layer;
             fxConfig.sortingOrder = order;

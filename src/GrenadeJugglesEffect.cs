@@ -73,10 +73,10 @@ namespace Rentetor.MetalSlug.SpecialActions
             {
                 using (var merge = attacks.PoolMerge())
                 {
-                    // Assumes both throws exist; with fewer than two distinct targets the list
-                    // holds one attack and index 1 is out of range.
+                    // With fewer than two distinct targets the list holds one attack and there is
+                    // no second throw.
                     var attack1 = attacks[0];
-                    var attack2 = attacks[1];
+                    var attack2 = attacks.SafeGet(1);
 
                     yield return Prepare(context, attack1, _attack1);
 
@@ -84,10 +84,13 @@ namespace Rentetor.MetalSlug.SpecialActions
                     // set number of frames later, so the two overlap.
                     WaitForRentetorCoroutine performAttack1 = CoroutineHelper.StartCoroutine(Perform(context, attack1, _attack1));
 
-                    yield return _framesBeforeAttack2.WaitForFrames();
+                    if (attack2 != null)
+                    {
+                        yield return _framesBeforeAttack2.WaitForFrames();
 
-                    yield return Prepare(context, attack2, _attack2);
-                    yield return Perform(context, attack2, _attack2);
+                        yield return Prepare(context, attack2, _attack2);
+                        yield return Perform(context, attack2, _attack2);
+                    }
 
                     yield return performAttack1;
 

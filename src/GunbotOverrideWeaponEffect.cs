@@ -17,7 +17,7 @@ namespace Rentetor.MetalSlug.SpecialActions
     /// Lends the user the handgun of a specific party member; if that unit or weapon is missing, a
     /// private instance of the weapon prefab is used.
     /// </summary>
-    [CreateAssetMenu(fileName = "DeactivateWeaponEffect", menuName = "MetalSlug/SpecialActions/Effects/DeactivateWeaponEffect")]
+    [CreateAssetMenu(fileName = "GunbotOverrideWeaponEffect", menuName = "MetalSlug/SpecialActions/Effects/GunbotOverrideWeaponEffect")]
     internal class GunbotOverrideWeaponEffect : OverrideWeaponEffect
     {
         // --- Fields ---

@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace Rentetor.MetalSlug.SpecialActions
 {
-    [CreateAssetMenu(fileName = "ConsumePowerEffect", menuName = "MetalSlug/SpecialActions/Effects/ConsumePowerEffect")]
+    [CreateAssetMenu(fileName = "MaxPowerBonusEffect", menuName = "MetalSlug/SpecialActions/Effects/MaxPowerBonusEffect")]
     internal class MaxPowerBonusEffect : SpecialActionEffect
     {
         [SerializeField]

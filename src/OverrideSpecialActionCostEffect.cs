@@ -11,7 +11,7 @@ namespace Rentetor.MetalSlug.SpecialActions
     /// Overrides the special action cost for a number of uses, e.g. cost 0 with uses 1 makes the
     /// next special action free once.
     /// </summary>
-    [CreateAssetMenu(fileName = "SetActionAvailableEffect", menuName = "MetalSlug/SpecialActions/Effects/SetActionAvailableEffect")]
+    [CreateAssetMenu(fileName = "OverrideSpecialActionCostEffect", menuName = "MetalSlug/SpecialActions/Effects/OverrideSpecialActionCostEffect")]
     internal class OverrideSpecialActionCostEffect : SpecialActionEffect
     {
         [SerializeField]

@@ -129,13 +129,14 @@ namespace Rentetor.MetalSlug.SpecialActions
 
             if (AddedStatus)
             {
-                // The unlock is tied to AddedStatus so every lock is paired with one unlock.
-                _unitsData.LockStatusTransactions(false);
-
                 if (PreviewAttacker.IsNotNull())
                 {
                     PreviewAttacker.AddStatus(_previewStatus, false);
                 }
+
+                // The unlock is tied to AddedStatus so every lock is paired with one unlock; it
+                // comes after the removal, so the removal is no real transaction either.
+                _unitsData.LockStatusTransactions(false);
             }
 
             AddedStatus = false;

@@ -46,6 +46,7 @@ namespace Rentetor.MetalSlug.SpecialActions
             displayGo.transform.position = targetNode.ElevatedPosition;
             
             yield return this.PlayTargetFx(_fxLayersRef, displayRender, context.characterTarget, sortingLayerName);
+            Destroy(displayGo);
         }
 
         private IEnumerator PlayTargetFx(List<LayerRef> Layers, SpriteRenderer renderer, TacticMap.CharacterInstance target, string sortingLayerName)

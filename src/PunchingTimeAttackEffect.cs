@@ -9,7 +9,7 @@ namespace Rentetor.MetalSlug.SpecialActions
     /// After the attack, grants a surge to the user based on the number of targets hit: for
     /// example, 3 targets with a gain of 1 give 3.
     /// </summary>
-    [CreateAssetMenu(fileName = "AttackEffect", menuName = "MetalSlug/SpecialActions/Effects/AttackEffect")]
+    [CreateAssetMenu(fileName = "PunchingTimeAttackEffect", menuName = "MetalSlug/SpecialActions/Effects/PunchingTimeAttackEffect")]
     class PunchingTimeAttackEffect : AttackEffect
     {
         [Header("Dodge")]

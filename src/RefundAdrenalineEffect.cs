@@ -11,7 +11,7 @@ namespace Rentetor.MetalSlug.SpecialActions
     /// <summary>
     /// Gives back the adrenaline that this special action cost the user.
     /// </summary>
-    [CreateAssetMenu(fileName = "SetActionAvailableEffect", menuName = "MetalSlug/SpecialActions/Effects/SetActionAvailableEffect")]
+    [CreateAssetMenu(fileName = "RefundAdrenalineEffect", menuName = "MetalSlug/SpecialActions/Effects/RefundAdrenalineEffect")]
     class RefundAdrenalineEffect : SpecialActionEffect
     {
         [SerializeField] private UnitsTrackedData _trackedData;

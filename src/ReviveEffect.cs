@@ -85,6 +85,10 @@ namespace Rentetor.MetalSlug.SpecialActions
         public override IEnumerator Run(SAContext context)
         {
             CharacterInstance target = GetTarget(context);
+            // As in the preview, a downed character on the chosen tile stands in for a missing
+            // target.
+            if (target == null)
+                context.tacticMap.TryFindCharacterOnNode(context.targetNode, out target);
             if (target == null)
                 yield break;
             

@@ -20,10 +20,10 @@ namespace Rentetor.MetalSlug.SpecialActions
 
         public override EffectDescription GetDescription()
         {
-            // A zero gain makes Feedback return null, so the text then reads ", +1 Dodge" with an
-            // empty part.
-            return new EffectDescription($"{Feedback(_powerGain, _powerFeedback)}, "
-                                       + $"{Feedback(_dodgeGain, _dodgeFeedback)}");
+            // A zero gain makes Feedback return null, so only the other gain is listed.
+            string power = Feedback(_powerGain, _powerFeedback);
+            string dodge = Feedback(_dodgeGain, _dodgeFeedback);
+            return new EffectDescription(power == null || dodge == null ? power ?? dodge : $"{power}, {dodge}");
         }
 
         public override IEnumerator Run(SAContext context)

@@ -255,7 +255,7 @@ namespace Rentetor.MetalSlug.Tests
         public void GrenadeJuggles_ThrowsToTheFirstTargetThenFromIt()
         {
             var g = new Game();
-            var user = g.Unit("Marco", 0, 0);
+            var user = g.Unit("Marco", 0, 0, actions: 2);
             var enemies = new[] { Foe(g, 2, 0), Foe(g, 2, 2) };
             object Throw() => Game.Nested<GrenadeJugglesEffect>("SAttack", ("anim", New<PlayAnimationOnHitTargetEffect>()),
                 ("fx", Load<FxAnimationEffect>(("_config", Cfg()), ("_useFxHandle", true), ("_fxHandle", new FxHandle()))));
@@ -264,6 +264,9 @@ namespace Rentetor.MetalSlug.Tests
 
             Assert.Equal(new[] { g[0, 0], g[2, 0] }, Hits(hit => hit.Attack.Origin, () => g.Use(action, user, g[2, 0], g[2, 2])));
             Assert.Equal(new[] { 7, 7 }, HP(enemies));
+            // With the same target twice there is a single throw.
+            g.Use(Action(new[] { Distance(1, 2), Distance(0, 0, ("_usePreviousTargetAsOrigin", true)) }, new SpecialActionEffect[] { juggle }), user, g[2, 0], g[2, 0]);
+            Assert.Equal(new[] { 4, 7, 10 }, HP(enemies[0], enemies[1], user));
         }
 
         [Fact]
@@ -342,7 +345,7 @@ namespace Rentetor.MetalSlug.Tests
         {
             var g = new Game();
             var kit = new Kit();
-            var user = g.Unit("Leona", 0, 0);
+            var user = g.Unit("Leona", 0, 0, actions: 2);
             var image = g.Unit("Image", 2, 2);
             var enemies = new[] { Foe(g, 2, 4, 3), Foe(g, 4, 2, 3) };
             var flare = kit.Effect<FlareAttackEffect>(("_range", Load<RangeComputer>(("_maxRange", Value(2)))), ("_overrideAoeNodes", kit.Override));
@@ -351,6 +354,8 @@ namespace Rentetor.MetalSlug.Tests
             Assert.True(context.IsPreviewedKilled(image));
             PlayerLoop.Run(g.Flow.PerformSpecialAction(context));
             Assert.Equal(new[] { 0, 0, 0 }, HP(enemies[0], enemies[1], image));
+            // With no after-image on the tile, the strike still runs to its end.
+            Assert.True(g.Use(Act(Distance(4, 4), flare), user, g[4, 0]).hasBeenRun);
         }
 
         [Fact]

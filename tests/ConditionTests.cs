@@ -239,6 +239,8 @@ namespace Rentetor.MetalSlug.Tests
             var context = game.Flow.SelectSpecialAction(user, action);
             context.targetNode = game[4, 2];
             Assert.True(condition.CanValidate(context, game[4, 2]));
+            // The tile judged is the one given, not the one aimed.
+            Assert.False(condition.CanValidate(context, game[1, 1]));
             raider.SetNode(game[2, 0]);
             game.Flow.NewTurn();
             Assert.False(Can(action, user, 2, 0));

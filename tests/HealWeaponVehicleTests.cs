@@ -82,14 +82,17 @@ namespace Rentetor.MetalSlug.Tests
         {
             var game = new Game();
             var data = Deserializer.Load<UnitsTrackedData>();
-            var user = game.Unit("Marco", 0, 0);
+            var user = game.Unit("Marco", 0, 0, actions: 2);
             var ally = game.Unit("Ann", 2, 0);
+            var other = game.Unit("Ben", 0, 2);
             ally.KillImmediate();
+            other.KillImmediate();
             ally.SetAttackPoints(0);
             data.RecordDeath(ally, game.Flow.Turns);
             game.Flow.NewTurn();
+            var revive = Action(new[] { Distance(1, 2) }, new[] { Revive(game, data, "FixedAmount", fixedHealth: 4) });
 
-            Assert.NotNull(game.Use(Action(new[] { Distance(1, 2) }, new[] { Revive(game, data, "FixedAmount", fixedHealth: 4) }), user, game[2, 0]));
+            Assert.NotNull(game.Use(revive, user, game[2, 0]));
 
             Assert.True(ally.Alive);
             Assert.Equal(4, ally.HP);
@@ -97,6 +100,12 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Contains(ally, game.Map.Entities);
             // Dead since an earlier turn, it gets a fresh turn.
             Assert.Equal(1, ally.AttackPoints);
+
+            // With no character target set, the one lying on the tile is revived, as previewed.
+            var context = game.Aim(revive, user, game[0, 2]);
+            context.characterTarget = null;
+            PlayerLoop.Run(game.Flow.PerformSpecialAction(context));
+            Assert.True(other.Alive);
         }
 
         [Fact]

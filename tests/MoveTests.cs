@@ -60,7 +60,7 @@ namespace Rentetor.MetalSlug.Tests
         public void CharactersNodesPermutationEffect_SwapsTheUserAndTheTarget()
         {
             var game = new Game();
-            var user = game.Unit("Nadia", 0, 0);
+            var user = game.Unit("Nadia", 0, 0, actions: 2);
             var raider = game.Unit("Raider", 2, 0, enemy: true);
             var drone = new GameObject("Drone").AddComponent<CharacterInstance>();
             var swap = Deserializer.Load<CharactersNodesPermutationEffect>(("_firstTargetIsSelf", true), ("_dronePrefab", drone), ("_pathPostProcess", Post));
@@ -70,6 +70,12 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Same(user, On(game, 2, 0));
             Assert.Same(raider, On(game, 0, 0));
             Assert.Equal(game[0, 0], context.moved[raider]);
+
+            // Without a path post-process, the user still ends its loop once the units are swapped.
+            user.View.PlayedAnimations.Clear();
+            game.Use(Action(Deserializer.Load<CharactersNodesPermutationEffect>(("_firstTargetIsSelf", true), ("_dronePrefab", drone)), Distance(1, 3)), user, game[0, 0]);
+            Assert.Same(user, On(game, 0, 0));
+            Assert.Contains("nudgeEnd", user.View.PlayedAnimations);
         }
 
         [Fact]

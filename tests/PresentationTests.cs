@@ -57,7 +57,7 @@ namespace Rentetor.MetalSlug.Tests
         public void FxAnimationEffect_PlaysTheHandleOnTheTargetInItsSortingPlusTheOffset()
         {
             var game = new Game();
-            var user = game.Unit("Marco", 0, 0);
+            var user = game.Unit("Marco", 0, 0, actions: 2);
             var enemy = game.Unit("Raider", 2, 0, enemy: true);
             var effect = Deserializer.Load<FxAnimationEffect>(("_useFxHandle", true), ("_fxHandle", Handle("explosion", "blast")),
                 ("_config", Config(FxAnimationEffect.Config.FxTarget.Target, FxAnimationEffect.Config.TargetType.CharacterInstance, 2)));
@@ -72,6 +72,10 @@ namespace Rentetor.MetalSlug.Tests
             Assert.Equal(game[2, 0].ElevatedPosition + Vector3.up, fx.worldPos);
             Assert.Equal(game[2, 0].ElevatedPosition, fx.endLerpPosition);
             Assert.Equal(3, fx.lerpFrames);
+
+            // With no character on the tile, the fx still plays.
+            game.Use(Action(new[] { Distance(1, 2) }, new[] { effect }), user, game[1, 0]);
+            Assert.Equal(2, FxPlayer.Played.Count);
         }
 
         [Theory]
@@ -130,13 +134,13 @@ namespace Rentetor.MetalSlug.Tests
             }
             var effect = Deserializer.Load<PlayChiropracticSpecialEffect>(("_fxLayersRef", layers));
             var shown = new List<(string, int)>();
-            CoroutineHelperWatch(shown);
+            var seen = CoroutineHelperWatch(shown);
 
             game.Use(Action(new[] { Distance(1, 1) }, new[] { effect }), user, game[1, 0]);
 
             int order = target.View.Renderer.sortingOrder;
             Assert.Equal(new[] { ("b1", order - 1), ("f1", order + 1), ("f2", order + 1) }, shown);
-            var renderer = Flame();
+            var renderer = seen[^1];
             Assert.Null(renderer.sprite);
             Assert.Equal(target.View.Renderer.sortingLayerName, renderer.sortingLayerName);
             Assert.Equal(game[1, 0].ElevatedPosition, renderer.transform.position);
@@ -245,9 +249,10 @@ namespace Rentetor.MetalSlug.Tests
 
         static SpriteRenderer Flame() => UnityEngine.Object.FindObjectsOfType<SpriteRenderer>().LastOrDefault(r => r.gameObject?.name == "Chiro_Flame");
 
-        /// <summary>Records, each frame, the sprite the effect's renderer shows when it changes.</summary>
-        static void CoroutineHelperWatch(List<(string, int)> shown)
+        /// <summary>Records, each frame, the sprite the effect's renderer shows when it changes; returns the renderers seen.</summary>
+        static List<SpriteRenderer> CoroutineHelperWatch(List<(string, int)> shown)
         {
+            var seen = new List<SpriteRenderer>();
             IEnumerator Watch()
             {
                 var before = Flame();
@@ -255,11 +260,12 @@ namespace Rentetor.MetalSlug.Tests
                 {
                     var renderer = Flame();
                     var sprite = renderer != before ? renderer.sprite : null;
-                    if (sprite != null && (shown.Count == 0 || shown[^1].Item1 != sprite.name)) shown.Add((sprite.name, renderer.sortingOrder));
+                    if (sprite != null && (shown.Count == 0 || shown[^1].Item1 != sprite.name)) { shown.Add((sprite.name, renderer.sortingOrder)); seen.Add(renderer); }
                     yield return null;
                 }
             }
             PlayerLoop.Start(Watch());
+            return seen;
         }
     }
 }

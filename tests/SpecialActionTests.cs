@@ -180,6 +180,10 @@ namespace Rentetor.MetalSlug.Tests
             var range = game.Range(Action(new[] { step }, new SpecialActionEffect[0]), user);
             Assert.Contains(game[2, 0], range);
             Assert.DoesNotContain(game[3, 0], range);
+
+            // The cross exploration takes the action's range where the step uses it.
+            var byAction = Distance(0, 1, ("_useActionRange", true), ("_crossShape", true), ("_rangeComputer", computer));
+            Assert.Contains(game[2, 0], game.Range(Action(new[] { byAction }, new SpecialActionEffect[0]).Set("_range", new Vector2Int(1, 4)), user));
         }
 
         [Fact]

@@ -5,11 +5,7 @@ using UnityEngine.Events;
 
 namespace Rentetor.MetalSlug.SpecialActions.Conditions
 {
-    /// <summary>
-    /// The asset menu entry uses the name HasTargetCondition, the same name HasTargetCondition
-    /// registers.
-    /// </summary>
-    [CreateAssetMenu(fileName = nameof(HasTargetCondition), menuName = "MetalSlug/SpecialActions/Conditions/" + nameof(HasTargetCondition))]
+    [CreateAssetMenu(fileName = nameof(HasKillableTarget), menuName = "MetalSlug/SpecialActions/Conditions/" + nameof(HasKillableTarget))]
     internal class HasKillableTarget : SpecialActionCondition
     {
         public override string ToString() => "Has killable target";

@@ -29,10 +29,10 @@ namespace Rentetor.MetalSlug.SpecialActions.Conditions {
                     return true;
 
             // The using block disposes the path context. The fallback passes only when the path
-            // has nonzero length and ends exactly on context.targetNode, so a zero-length path or
-            // one that stops short fails.
-            using (PathContext path = _pathFactory.CreatePath(context.tacticMap, context.user, context.targetNode))
-                return path.Distance > 0 && path.Target == context.targetNode;
+            // has nonzero length and ends exactly on the target, so a zero-length path or one that
+            // stops short fails.
+            using (PathContext path = _pathFactory.CreatePath(context.tacticMap, context.user, target))
+                return path.Distance > 0 && path.Target == target;
         }
     }
 }
