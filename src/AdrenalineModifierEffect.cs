@@ -96,9 +96,9 @@ namespace Rentetor.MetalSlug.SpecialActions
         /// </summary>
         int GetAdrenalineToAdd(CharacterInstance target)
         {
-            var toAdd = target.Adrenaline;
-            toAdd = _modifier.GetModifiedValue(toAdd);
-            return toAdd - target.Adrenaline;
+            var adrenaline = target.Adrenaline;
+            adrenaline = _modifier.GetModifiedValue(adrenaline);
+            return adrenaline - target.Adrenaline;
         }
 
         /// <summary>

@@ -232,19 +232,19 @@ namespace Rentetor.MetalSlug.SpecialActions
             onNodeHit?.Invoke(target);
 
             // Works on a pooled copy, so the caller's list is not changed.
-            using (nodes.Pool(out var hitNode))
+            using (nodes.Pool(out var nodesToHit))
             {
-                hitNode.Remove(target);
+                nodesToHit.Remove(target);
 
-                while (hitNode.Count > 0)
+                while (nodesToHit.Count > 0)
                 {
                     // Each remaining node is hit once, in random order, with a random delay
                     // between hits taken from the range in _randomDelayBetweenBombHits.
                     var delay = _randomDelayBetweenBombHits.RandomRange();
                     yield return new RentetorWaitForSeconds(delay);
 
-                    var random = hitNode.Random();
-                    hitNode.Remove(random);
+                    var random = nodesToHit.Random();
+                    nodesToHit.Remove(random);
                     var fxs = _randomizedBombSmallHits.Random()?.fxs;
                     
                     onNodeHit?.Invoke(random);

@@ -87,8 +87,8 @@ namespace Rentetor.MetalSlug.SpecialActions
 			using (context.PoolTargetsInQueue(out var queue))
 			using (context.tacticMap.PoolEntitiesOnNodes(queue, out var entitiesInQueue))
 			{
-				if (context.tacticMap.TryGetEntityOnNode(target, out var by))
-					return !entitiesInQueue.Contains(by);
+				if (context.tacticMap.TryGetEntityOnNode(target, out var entity))
+					return !entitiesInQueue.Contains(entity);
 			}
 			
 			return true;

@@ -63,15 +63,15 @@ namespace Rentetor.MetalSlug.SpecialActions
         {
             // The pooled list of routine handles is released when Run finishes, after every heal
             // has been awaited.
-            using var _ = PoolableList<WaitForRentetorCoroutine>.Pool(out var heals);
+            using var _ = PoolableList<WaitForRentetorCoroutine>.Pool(out var routines);
             foreach (var heal in Heals)
             {
                  // Heals start together rather than one after another, so every unit plays its
                  // effect at the same time.
-                 Heal(heal).StartAndAddRoutine(heals);
+                 Heal(heal).StartAndAddRoutine(routines);
             }
 
-            yield return heals.WaitForRoutines();
+            yield return routines.WaitForRoutines();
         }
 
         public override IEnumerator Clean(SAContext context)

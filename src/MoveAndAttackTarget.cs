@@ -236,10 +236,10 @@ namespace Rentetor.MetalSlug.SpecialActions
         private AttackContext GetAttack(SAContext context, PathContext path)
         {
             // The attack origin is the acting user's node, not the moved unit's.
-            Pathfinding.Node owner = context.user.CurrentNode;
+            Pathfinding.Node origin = context.user.CurrentNode;
             Pathfinding.Node target = path.Target;
 
-            AttackContext attack = CreateAttack(context, owner, target);
+            AttackContext attack = CreateAttack(context, origin, target);
             attack.SetIsDummy(false, false);
             attack.NoHitAnim = _skipHitAnim;
             // Zero cost and non-dummy settings apply to both preview and real attack.

@@ -29,11 +29,11 @@ namespace Rentetor.MetalSlug.SpecialActions
 
         public override IEnumerator Run(SAContext context)
         {
-            Pathfinding.Node unitTarget = context.GetQueuedTarget(0);
-            Pathfinding.Node originTarget = context.GetQueuedTarget(1);
+            Pathfinding.Node originNode = context.GetQueuedTarget(0);
+            Pathfinding.Node destinationNode = context.GetQueuedTarget(1);
             // Stops when the first node has no electric mine or the second already holds a land
             // mine.
-            if(!context.tacticMap.TryFindPropModule(unitTarget, out ElectricMine mine) || context.tacticMap.TryFindPropModule<LandMine>(originTarget, out _))
+            if(!context.tacticMap.TryFindPropModule(originNode, out ElectricMine mine) || context.tacticMap.TryFindPropModule<LandMine>(destinationNode, out _))
                 yield break;
 
             // A mine without a resolvable owner is respawned as owned by the user.
@@ -45,8 +45,8 @@ namespace Rentetor.MetalSlug.SpecialActions
 
             // The old mine is removed before the new one is spawned on the destination.
             context.tacticMap.DeactivateProp(mine);
-            _audioPlayer.SafePlay(_outSfx, originTarget.ElevatedPosition);
-            yield return _hypertension.SpawnMine(context.tacticMap, owner, originTarget, false, false, _outAnim);
+            _audioPlayer.SafePlay(_outSfx, destinationNode.ElevatedPosition);
+            yield return _hypertension.SpawnMine(context.tacticMap, owner, destinationNode, false, false, _outAnim);
         }
         public override IEnumerator Clean(SAContext context)
         {

@@ -49,7 +49,7 @@ namespace Rentetor.MetalSlug.SpecialActions
             Destroy(displayGo);
         }
 
-        private IEnumerator PlayTargetFx(List<LayerRef> Layers, SpriteRenderer renderer, TacticMap.CharacterInstance target, string sortingLayerName)
+        private IEnumerator PlayTargetFx(List<LayerRef> layers, SpriteRenderer renderer, TacticMap.CharacterInstance target, string sortingLayerName)
         {
             renderer.sortingLayerName = sortingLayerName;
 
@@ -57,7 +57,7 @@ namespace Rentetor.MetalSlug.SpecialActions
             // layers use 9 and front layers use 11.
             var back = target.View.Renderer.sortingOrder - 1;
             
-            foreach (var layer in Layers)
+            foreach (var layer in layers)
             {
                 var layerOrder = layer.front ? back + 2 : back;
                 renderer.sortingOrder = layerOrder;

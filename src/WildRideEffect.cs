@@ -101,7 +101,7 @@ namespace Rentetor.MetalSlug.SpecialActions
                 using (PoolableList<AttackContext>.Pool(out attacks))
                 {
                     bool hasNext = path.Count > 1;
-                    Node user = context.user.CurrentNode;
+                    Node userNode = context.user.CurrentNode;
                     // The whole path is one straight line, so the first step gives the direction
                     // for every attack.
                     EDirection direction = hasNext ? path[1].DirectionFrom(path[0]) : EDirection.none;
@@ -128,7 +128,7 @@ namespace Rentetor.MetalSlug.SpecialActions
 
                     // Puts the simulated position back to the real node so the preview leaves no
                     // trace on the user.
-                    context.user.SimulateNode(user);
+                    context.user.SimulateNode(userNode);
                     attacks.FreeAndClear();
                 }
             }

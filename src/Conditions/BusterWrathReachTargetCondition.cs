@@ -102,14 +102,14 @@ namespace Rentetor.MetalSlug.SpecialActions.Conditions
 
             using (PoolableList<Node>.Pool(out var nodes))
             {
-                if (!FillNodes(nodes, context, target, out var direction, out var destination, out var attack))
+                if (!FillNodes(nodes, context, target, out var direction, out var destination, out var attackTarget))
                 {
                     return false;
                 }
 
                 // The clicked cell must be the first obstacle met, not a target further along the
                 // line.
-                return target == attack;
+                return target == attackTarget;
             }
         }
     }

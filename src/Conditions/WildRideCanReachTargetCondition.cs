@@ -42,9 +42,9 @@ namespace Rentetor.MetalSlug.SpecialActions.Conditions
 
                 // A destructible on a cell is set to ground elevation before the elevation check,
                 // so it does not break the ride.
-                if(tacticMap.TryFindPropModule(node, out Destructible b))
+                if(tacticMap.TryFindPropModule(node, out Destructible destructible))
                 {
-                    b.SetGroundElevation();
+                    destructible.SetGroundElevation();
                 }
 
                 if (node == null || !node.HasSameElevation(origin))
@@ -53,7 +53,7 @@ namespace Rentetor.MetalSlug.SpecialActions.Conditions
                 }
 
                 // An obstacle stops the ride unless the same cell also holds a destructible.
-                if (tacticMap.TryFindPropModule(node, out Obstacle _) && b == null)
+                if (tacticMap.TryFindPropModule(node, out Obstacle _) && destructible == null)
                 {
                     return false;
                 }

@@ -37,7 +37,7 @@ namespace Rentetor.MetalSlug.SpecialActions.UI
                 provider = p;
                 return true;
             }
-            else if (sa is SpecialAction sa2 && sa2.TryGetFirstEffect(out provider))
+            else if (sa is SpecialAction action && action.TryGetFirstEffect(out provider))
             {
                 return true;
             }
