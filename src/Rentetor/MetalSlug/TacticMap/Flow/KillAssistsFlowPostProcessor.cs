@@ -80,8 +80,8 @@ namespace Rentetor.MetalSlug.TacticMap.Flow
                 yield break;
             }
 
-            using var _bots_pooled = _playerParty.PoolUnitsAliveWithSheets(_bots.bots, out var bots);
-            using var _killAssistCurrentCoroutines = CoroutineHelper.PoolRoutinesContainer(out var killAssistCurrentCoroutines);
+            using var botsPool = _playerParty.PoolUnitsAliveWithSheets(_bots.bots, out var bots);
+            using var routinesPool = CoroutineHelper.PoolRoutinesContainer(out var killAssistCurrentCoroutines);
 
             // The gunbot is deactivated before the other bots so its destruction sequence plays
             // first.

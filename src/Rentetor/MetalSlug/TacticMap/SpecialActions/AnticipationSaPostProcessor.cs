@@ -35,8 +35,8 @@ namespace Rentetor.MetalSlug.TacticMap.SpecialActions
                 yield break;
             }
 
-            using var _effects_pooled = sa.PoolEffects<IPathEffect>(out var effects);
-            using var _moved_pooled = Tools.PoolableList<CharacterInstance>.Pool(out var moved);
+            using var effectsPool = sa.PoolEffects<IPathEffect>(out var effects);
+            using var movedPool = Tools.PoolableList<CharacterInstance>.Pool(out var moved);
 
             foreach (var effect in effects)
             {

@@ -58,10 +58,10 @@ namespace Rentetor.MetalSlug.TacticMap.SpecialActions
         /// </summary>
         private bool IsInAOE(SAContext context)
         {
-            using var _mines_pooled = context.tacticMap.PoolPropModules<ElectricMine>(out var mines);
+            using var minesPool = context.tacticMap.PoolPropModules<ElectricMine>(out var mines);
             foreach (var mine in mines)
             {
-                using var _aoeNodes_pooled = mine.PoolAoeNodes(context.tacticMap, _aoeComputer, out var aoeNodes);
+                using var aoeNodesPool = mine.PoolAoeNodes(context.tacticMap, _aoeComputer, out var aoeNodes);
                 if (aoeNodes.Contains(context.Origin))
                 {
                     return true;
