@@ -48,7 +48,7 @@ namespace Rentetor.MetalSlug.SpecialActions
             {
                 case EActionPointsType.Movement:
                     int moveActionPoints = target.MovementActionPoints;
-                    // The result is written back as is. The shown code does not clamp it.
+                    // The result is written back as is.
                     moveActionPoints = _modifier.GetModifiedValue(moveActionPoints);
                     target.SetMovementActionPoints(moveActionPoints);
                     break;

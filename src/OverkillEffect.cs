@@ -126,10 +126,10 @@ namespace Rentetor.MetalSlug.SpecialActions
             CharacterInstance user = context.user;
             user.ShowShadow(false, true);
 
-            EDirection d = GetOverkillDirection(direction);
+            EDirection startDirection = GetOverkillDirection(direction);
 
             _audioPlayer.SafePlay(_startSfx, user.transform);
-            yield return user.PlayAnim(_startAnim, d, showShadow: true);
+            yield return user.PlayAnim(_startAnim, startDirection, showShadow: true);
             // Hides the user between the start and attack animations, which reads as the teleport.
             yield return user.Show(0, false);
             yield return Tick.WaitForFrames(_framesBeforeAttack);
@@ -138,8 +138,8 @@ namespace Rentetor.MetalSlug.SpecialActions
         private IEnumerator AttackAnim(SAContext context, EDirection direction)
         {
             CharacterInstance user = context.user;
-            // Moved onto the target node only visually; CurrentNode is unchanged, which line 135
-            // relies on to return.
+            // Moved onto the target node only visually; CurrentNode is unchanged, which the snap back
+            // below relies on.
             user.SetPosition(context.targetNode.ElevatedPosition);
             yield return user.Show(0, true);
 
