@@ -72,7 +72,7 @@ namespace Rentetor.MetalSlug.SpecialActions
             using (var agent = PoolableWrapper<CharacterInstance>.Pool())
             {
                 yield return SpawnAssist(context, agent);
-                yield return Appear(context, (CharacterInstance)agent);
+                yield return Appear(context, agent);
                 yield return _flow.AddPlayerCharacter(agent.value);
             }
 

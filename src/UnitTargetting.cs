@@ -104,7 +104,7 @@ namespace Rentetor.MetalSlug.SpecialActions
         {
             int distance = origin.Distance(target);
             // Either the action's range or the local _range applies, never both.
-            if (!((_useActionRange ? context.selectedSpecialAction.Range : _range)).IsInRange(distance)) return false;
+            if (!(_useActionRange ? context.selectedSpecialAction.Range : _range).IsInRange(distance)) return false;
 
             if (_checkAltitude && !origin.HasSameAltitude(target)) return false;
             if (_crossShape && !origin.IsAligned(target)) return false;

@@ -246,7 +246,7 @@ namespace Rentetor.MetalSlug.Tests
             g.Unit("Bot2", 4, 0, sheet: bot);
             var enemies = new[] { Foe(g, 2, 3), Foe(g, 4, 1), Foe(g, 0, 4) };
 
-            g.Use(Act(Distance(1, 1), new Kit(Cross).Effect<CoilBlastAttackEffect>(("_playerParty", (object)g.Players), ("_botSheets", new List<CharacterSheet> { bot }),
+            g.Use(Act(Distance(1, 1), new Kit(Cross).Effect<CoilBlastAttackEffect>(("_playerParty", g.Players), ("_botSheets", new List<CharacterSheet> { bot }),
                 ("_fx", new FxSortHandle { handle = new FxHandle(), config = Cfg() }))), user, g[1, 0]);
             Assert.Equal(new[] { 7, 7, 10 }, HP(enemies));
         }

@@ -104,7 +104,7 @@ namespace Rentetor.MetalSlug.Tests
             var nearLanding = game.Unit("Grunt", 3, 1, enemy: true);
             var jump = kit.Effect<ExplosiveJumpEffect>(("_pathPostProcess", Post));
 
-            var context = game.Use(Action(jump, Distance(1, 3)), user, game[3, 0]);
+            game.Use(Action(jump, Distance(1, 3)), user, game[3, 0]);
 
             Assert.Same(user, On(game, 3, 0));
             Assert.Equal(game[3, 0].ElevatedPosition, user.transform.position);

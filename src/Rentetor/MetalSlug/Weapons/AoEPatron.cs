@@ -18,6 +18,6 @@ namespace Rentetor.MetalSlug.Weapons
         public int GetNodesCount() => IsEmpty() ? 1 : _nodes.Count;
 
         /// <summary>The offsets from the pivot, drawn facing Up; the pivot alone when empty.</summary>
-        public IEnumerable<Vector2Int> Cells => IsEmpty() ? new[] { Vector2Int.zero } : (IEnumerable<Vector2Int>)_nodes;
+        public IEnumerable<Vector2Int> Cells => IsEmpty() ? new[] { Vector2Int.zero } : _nodes;
     }
 }

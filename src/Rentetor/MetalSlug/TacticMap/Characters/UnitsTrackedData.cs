@@ -52,7 +52,7 @@ namespace Rentetor.MetalSlug.TacticMap.Characters
         public void RecordMove(CharacterInstance user, CharacterInstance moved, Node node) => Get(user).moves.Add((moved, node));
 
         public IReadOnlyList<(CharacterInstance unit, Node node)> GetMoves(CharacterInstance user)
-            => user != null && _records.TryGetValue(user, out var r) ? r.moves : (IReadOnlyList<(CharacterInstance, Node)>)Array.Empty<(CharacterInstance, Node)>();
+            => user != null && _records.TryGetValue(user, out var r) ? r.moves : Array.Empty<(CharacterInstance, Node)>();
 
         /// <summary>The turn the unit died on, -1 while it has not.</summary>
         public int TurnOfDeath(CharacterInstance unit) => unit != null && _records.TryGetValue(unit, out var r) ? r.turnOfDeath : -1;
