@@ -85,10 +85,6 @@ namespace Rentetor.MetalSlug.SpecialActions
         public override IEnumerator Run(SAContext context)
         {
             CharacterInstance target = GetTarget(context);
-            // As in the preview, a downed character on the chosen tile stands in for a missing
-            // target.
-            if (target == null)
-                context.tacticMap.TryFindCharacterOnNode(context.targetNode, out target);
             if (target == null)
                 yield break;
             
@@ -131,11 +127,6 @@ namespace Rentetor.MetalSlug.SpecialActions
         {
             HealContext heal = Heal;
             CharacterInstance target = GetTarget(context);
-
-            // With no explicit target, a downed character standing on the chosen tile is used
-            // instead.
-            if (target == null)
-                context.tacticMap.TryFindCharacterOnNode(context.targetNode, out target);
                 
             // A living target, missing target or missing user leaves an empty heal, so nothing is
             // previewed.
@@ -164,13 +155,18 @@ namespace Rentetor.MetalSlug.SpecialActions
 
         /// <summary>
         /// The serialized reference, when set, takes priority over the context's character target.
+        /// With no explicit target, a downed character standing on the chosen tile is used
+        /// instead, for the preview and the run alike.
         /// </summary>
         private CharacterInstance GetTarget(SAContext context)
         {
             CharacterInstance target = _targetReference.SafeGetObject();
             if (target.IsNotNull())
                 return target;
-            return context.characterTarget;
+            if (context.characterTarget != null)
+                return context.characterTarget;
+            context.tacticMap.TryFindCharacterOnNode(context.targetNode, out target);
+            return target;
         }
         
         private enum EReviveHealthSource
